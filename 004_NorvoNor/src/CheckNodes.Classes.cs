@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace NorvoNor
+{
+    partial class MemberSelectorTreeDlg : Form
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+using ExcelShared;
+using NorvoNor.AppResources;
+using NorvoNor.Hooks;
+using Newtonsoft.Json;
+
+namespace NorvoNor
+{
+    public partial class MemberSelectorTreeDlg : Form
+    {
+    }
+}

@@ -192,8 +192,8 @@ namespace ExcelShared.RangeProcessor
 			}
 			if(bAlignWithA1)
 			{
-				// The corner keeps the range's size but starts at A1, not at where it ends on the
-				// sheet. Example: with the data range at C3:D4 (2×2), the result is A1:B2.
+				// The corner is the range's own bottom-right cell, so the range is widened to start at A1.
+				// Example: with the data range at C3:D4, the result is A1:D4.
 				oRange = oSheet.Range[oSheet.Cells[1, 1], oRange.Cells[oRange.Rows.Count, oRange.Columns.Count]];
 			}
 			return oRange;

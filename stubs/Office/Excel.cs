@@ -1,0 +1,524 @@
+// Stand-in for the Excel interop assembly (Microsoft.Office.Interop.Excel): Excel is not on these
+// machines. It holds an in-memory workbook so that what the add-in writes can be read back. Only the
+// members that the project's code calls are here.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace Microsoft.Office.Interop.Excel
+{
+	public enum XlApplicationInternational { xlDecimalSeparator = 3, xlThousandsSeparator = 4, xlListSeparator = 5 }
+	public enum XlSearchOrder { xlByRows = 1, xlByColumns = 2 }
+	public enum XlFindLookIn { xlFormulas = -4123, xlComments = -4144, xlValues = -4163 }
+	public enum XlLookAt { xlWhole = 1, xlPart = 2 }
+	public enum XlSearchDirection { xlNext = 1, xlPrevious = 2 }
+	public enum XlReferenceStyle { xlR1C1 = -4150, xlA1 = 1 }
+
+	/// <summary>One cell of the in-memory sheet.</summary>
+	public class Cell
+	{
+		public object Value;
+		public string Formula;
+		public object NumberFormat;
+
+		public bool IsEmpty => Value == null && string.IsNullOrEmpty(Formula);
+	}
+
+	public class Application
+	{
+		public Application()
+		{
+			Workbooks = new Workbooks(this);
+		}
+
+		public Workbooks Workbooks { get; }
+		public Workbook ActiveWorkbook { get; set; }
+		public dynamic ActiveSheet => ActiveWorkbook?.ActiveSheet;
+
+		public string this[XlApplicationInternational eIndex]
+		{
+			get
+			{
+				switch (eIndex)
+				{
+					case XlApplicationInternational.xlDecimalSeparator: return ".";
+					case XlApplicationInternational.xlThousandsSeparator: return ",";
+					default: return ",";
+				}
+			}
+		}
+
+		public dynamic International(XlApplicationInternational eIndex) => this[eIndex];
+
+		public Range Union(Range oArg1, Range oArg2, params object[] aoArgs)
+		{
+			List<Range> arRanges = new List<Range> { oArg1, oArg2 };
+			arRanges.AddRange(aoArgs.OfType<Range>());
+			arRanges.RemoveAll(r => r == null);
+			List<Rectangle> arAreas = new List<Rectangle>();
+			foreach (Rectangle rc in arRanges.SelectMany(r => r.m_arAreas))
+			{
+				// An area that another one already holds adds nothing.
+				if (!arAreas.Any(rcHeld => rcHeld.Contains(rc)))
+				{
+					arAreas.Add(rc);
+				}
+			}
+			return new Range(arRanges[0].Worksheet, arAreas);
+		}
+	}
+
+	public class Workbooks : IEnumerable
+	{
+		private readonly Application m_oApp;
+		private readonly List<Workbook> m_arBooks = new List<Workbook>();
+
+		internal Workbooks(Application oApp) { m_oApp = oApp; }
+
+		public int Count => m_arBooks.Count;
+		public Workbook this[object oIndex] => oIndex is string s ? m_arBooks.First(b => b.Name == s) : m_arBooks[Convert.ToInt32(oIndex) - 1];
+
+		public Workbook Add(object oTemplate = null)
+		{
+			Workbook oBook = new Workbook(m_oApp, "Book" + (m_arBooks.Count + 1));
+			m_arBooks.Add(oBook);
+			m_oApp.ActiveWorkbook = oBook;
+			return oBook;
+		}
+
+		public IEnumerator GetEnumerator() => m_arBooks.GetEnumerator();
+	}
+
+	public class Workbook
+	{
+		internal Workbook(Application oApp, string sName)
+		{
+			Application = oApp;
+			Name = sName;
+			Worksheets = new Sheets(this);
+			ActiveSheet = Worksheets.Add();
+		}
+
+		public Application Application { get; }
+		public string Name { get; set; }
+		public Sheets Worksheets { get; }
+		public Sheets Sheets => Worksheets;
+		public Worksheet ActiveSheet { get; set; }
+	}
+
+	public class Sheets : IEnumerable
+	{
+		private readonly Workbook m_oBook;
+		private readonly List<Worksheet> m_arSheets = new List<Worksheet>();
+
+		internal Sheets(Workbook oBook) { m_oBook = oBook; }
+
+		public int Count => m_arSheets.Count;
+		public dynamic this[object oIndex] => oIndex is string s ? m_arSheets.First(w => w.Name == s) : m_arSheets[Convert.ToInt32(oIndex) - 1];
+
+		public Worksheet Add(object oBefore = null, object oAfter = null, object oCount = null, object oType = null)
+		{
+			Worksheet oSheet = new Worksheet(m_oBook, "Sheet" + (m_arSheets.Count + 1));
+			m_arSheets.Add(oSheet);
+			m_oBook.ActiveSheet = oSheet;
+			return oSheet;
+		}
+
+		public IEnumerator GetEnumerator() => m_arSheets.GetEnumerator();
+	}
+
+	public class Worksheet
+	{
+		public const int MaxRows = 1048576;
+		public const int MaxColumns = 16384;
+
+		internal readonly Dictionary<Point, Cell> m_mapCells = new Dictionary<Point, Cell>();
+
+		public Worksheet(Workbook oBook, string sName)
+		{
+			Parent = oBook;
+			Name = sName;
+		}
+
+		public Workbook Parent { get; }
+		public Application Application => Parent?.Application;
+		public string Name { get; set; }
+
+		/// <summary>The cell at a column (X) and row (Y); null when nothing was ever written there.</summary>
+		public Cell GetCell(int iRow, int iCol, bool bCreate = false)
+		{
+			Point pt = new Point(iCol, iRow);
+			if (!m_mapCells.TryGetValue(pt, out Cell oCell) && bCreate)
+			{
+				oCell = new Cell();
+				m_mapCells[pt] = oCell;
+			}
+			return oCell;
+		}
+
+		/// <summary>The rectangle around every cell that holds something; A1 when the sheet is empty.</summary>
+		public Excel.Range UsedRange
+		{
+			get
+			{
+				List<Point> arUsed = m_mapCells.Where(kv => !kv.Value.IsEmpty).Select(kv => kv.Key).ToList();
+				if (arUsed.Count == 0)
+				{
+					return new Excel.Range(this, new Rectangle(1, 1, 1, 1));
+				}
+				int iLeft = arUsed.Min(p => p.X), iTop = arUsed.Min(p => p.Y);
+				return new Excel.Range(this, new Rectangle(iLeft, iTop, arUsed.Max(p => p.X) - iLeft + 1, arUsed.Max(p => p.Y) - iTop + 1));
+			}
+		}
+
+		public Excel.Range Cells => new Excel.Range(this, new Rectangle(1, 1, MaxColumns, MaxRows));
+
+		public RangeAccessor Range => new RangeAccessor(this);
+
+		public Excel.Range this[string sAddress] => Excel.Range.Parse(this, sAddress);
+	}
+
+	/// <summary>The indexed property Worksheet.Range[Cell1, Cell2].</summary>
+	public class RangeAccessor
+	{
+		private readonly Worksheet m_oSheet;
+
+		internal RangeAccessor(Worksheet oSheet) { m_oSheet = oSheet; }
+
+		public Range this[object oCell1, object oCell2 = null]
+		{
+			get
+			{
+				Range oFirst = oCell1 as Range ?? Range.Parse(m_oSheet, oCell1.ToString());
+				if (oCell2 == null || oCell2 == Type.Missing)
+				{
+					return oFirst;
+				}
+				Range oSecond = oCell2 as Range ?? Range.Parse(m_oSheet, oCell2.ToString());
+				Rectangle rc1 = oFirst.m_arAreas[0], rc2 = oSecond.m_arAreas[0];
+				Rectangle rc = Rectangle.Union(rc1, rc2);
+				return new Range(m_oSheet, rc);
+			}
+		}
+	}
+
+	/// <summary>The indexed property Range.Address[RowAbsolute, ColumnAbsolute, ReferenceStyle, External, RelativeTo].</summary>
+	public class AddressAccessor
+	{
+		private readonly Range m_oRange;
+
+		internal AddressAccessor(Range oRange) { m_oRange = oRange; }
+
+		public string this[object oRowAbsolute = null, object oColumnAbsolute = null, object oReferenceStyle = null, object oExternal = null, object oRelativeTo = null]
+			=> m_oRange.get_Address(oRowAbsolute, oColumnAbsolute, oReferenceStyle, oExternal, oRelativeTo);
+
+		public override string ToString() => m_oRange.get_Address();
+
+		public static implicit operator string(AddressAccessor oAddress) => oAddress.ToString();
+	}
+
+	public class Areas : IEnumerable
+	{
+		private readonly Range m_oRange;
+
+		internal Areas(Range oRange) { m_oRange = oRange; }
+
+		public int Count => m_oRange.m_arAreas.Count;
+		public Range this[int iIndex] => new Range(m_oRange.Worksheet, m_oRange.m_arAreas[iIndex - 1]);
+
+		public IEnumerator GetEnumerator() => m_oRange.m_arAreas.Select(rc => new Range(m_oRange.Worksheet, rc)).GetEnumerator();
+	}
+
+	/// <summary>
+	///		A set of rectangular areas on a sheet. Rectangles hold the column in X and the row in Y, 1-based.
+	///		A range of rows or columns (Range.Rows, Range.Columns) counts and enumerates whole rows or columns.
+	/// </summary>
+	public class Range : IEnumerable
+	{
+		internal enum Kind { Cells, Rows, Columns }
+
+		internal readonly List<Rectangle> m_arAreas;
+		private readonly Kind m_eKind;
+
+		public Range(Worksheet oSheet, Rectangle rcArea) : this(oSheet, new List<Rectangle> { rcArea }) { }
+
+		internal Range(Worksheet oSheet, List<Rectangle> arAreas, Kind eKind = Kind.Cells)
+		{
+			Worksheet = oSheet;
+			m_arAreas = arAreas;
+			m_eKind = eKind;
+		}
+
+		public Worksheet Worksheet { get; }
+		public Worksheet Parent => Worksheet;
+		public Application Application => Worksheet.Application;
+
+		private Rectangle First => m_arAreas[0];
+
+		public int Row => First.Y;
+		public int Column => First.X;
+
+		public int Count
+		{
+			get
+			{
+				switch (m_eKind)
+				{
+					case Kind.Rows: return First.Height;
+					case Kind.Columns: return First.Width;
+					default: return m_arAreas.Sum(rc => rc.Width * rc.Height);
+				}
+			}
+		}
+
+		public Areas Areas => new Areas(this);
+		public Range Cells => new Range(Worksheet, m_arAreas);
+		public Range Rows => new Range(Worksheet, m_arAreas, Kind.Rows);
+		public Range Columns => new Range(Worksheet, m_arAreas, Kind.Columns);
+
+		/// <summary>
+		///		[i]: the i-th cell (row by row in the first area; the i-th row or column for Rows/Columns);
+		///		[r, c]: the cell at row r and column c counted from the range's top-left corner.
+		/// </summary>
+		public dynamic this[object oRowIndex, object oColumnIndex = null]
+		{
+			get
+			{
+				int i = Convert.ToInt32(oRowIndex);
+				if (oColumnIndex != null && oColumnIndex != Type.Missing)
+				{
+					int c = Convert.ToInt32(oColumnIndex);
+					return new Range(Worksheet, new Rectangle(First.X + c - 1, First.Y + i - 1, 1, 1));
+				}
+				switch (m_eKind)
+				{
+					case Kind.Rows: return new Range(Worksheet, new Rectangle(First.X, First.Y + i - 1, First.Width, 1));
+					case Kind.Columns: return new Range(Worksheet, new Rectangle(First.X + i - 1, First.Y, 1, First.Height));
+					default:
+						return new Range(Worksheet, new Rectangle(First.X + (i - 1) % First.Width, First.Y + (i - 1) / First.Width, 1, 1));
+				}
+			}
+		}
+
+		internal IEnumerable<Point> CellPoints()
+		{
+			foreach (Rectangle rc in m_arAreas)
+			{
+				for (int r = rc.Top; r < rc.Bottom; r++)
+				{
+					for (int c = rc.Left; c < rc.Right; c++)
+					{
+						yield return new Point(c, r);
+					}
+				}
+			}
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			switch (m_eKind)
+			{
+				case Kind.Rows:
+					return m_arAreas.SelectMany(rc => Enumerable.Range(rc.Top, rc.Height).Select(r => new Range(Worksheet, new Rectangle(rc.X, r, rc.Width, 1)))).GetEnumerator();
+				case Kind.Columns:
+					return m_arAreas.SelectMany(rc => Enumerable.Range(rc.Left, rc.Width).Select(c => new Range(Worksheet, new Rectangle(c, rc.Y, 1, rc.Height)))).GetEnumerator();
+				default:
+					return CellPoints().Select(p => new Range(Worksheet, new Rectangle(p.X, p.Y, 1, 1))).GetEnumerator();
+			}
+		}
+
+		private object GetCellValues(Func<Cell, object> fnGet)
+		{
+			if (First.Width == 1 && First.Height == 1)
+			{
+				Cell oCell = Worksheet.GetCell(First.Y, First.X);
+				return oCell == null ? null : fnGet(oCell);
+			}
+			object[,] aoValues = (object[,])Array.CreateInstance(typeof(object), new[] { First.Height, First.Width }, new[] { 1, 1 });
+			for (int r = 0; r < First.Height; r++)
+			{
+				for (int c = 0; c < First.Width; c++)
+				{
+					Cell oCell = Worksheet.GetCell(First.Y + r, First.X + c);
+					aoValues[r + 1, c + 1] = oCell == null ? null : fnGet(oCell);
+				}
+			}
+			return aoValues;
+		}
+
+		private void SetCellValues(object oValue, Action<Cell, object> fnSet)
+		{
+			if (oValue is object[,] aoValues)
+			{
+				int iRowBase = aoValues.GetLowerBound(0), iColBase = aoValues.GetLowerBound(1);
+				for (int r = 0; r < First.Height && r < aoValues.GetLength(0); r++)
+				{
+					for (int c = 0; c < First.Width && c < aoValues.GetLength(1); c++)
+					{
+						fnSet(Worksheet.GetCell(First.Y + r, First.X + c, true), aoValues[iRowBase + r, iColBase + c]);
+					}
+				}
+				return;
+			}
+			foreach (Point p in CellPoints())
+			{
+				fnSet(Worksheet.GetCell(p.Y, p.X, true), oValue);
+			}
+		}
+
+		public dynamic Value2
+		{
+			get { return GetCellValues(c => c.Value); }
+			set { SetCellValues((object)value, (c, v) => { c.Value = v; c.Formula = null; }); }
+		}
+
+		public dynamic Value
+		{
+			get { return Value2; }
+			set { Value2 = value; }
+		}
+
+		public dynamic Formula
+		{
+			get { return GetCellValues(c => c.Formula ?? (c.Value == null ? "" : Convert.ToString(c.Value))); }
+			set
+			{
+				SetCellValues((object)value, (c, v) =>
+				{
+					string s = v == null ? null : Convert.ToString(v);
+					if (s != null && s.StartsWith("="))
+					{
+						c.Formula = s;
+					}
+					else
+					{
+						c.Formula = null;
+						c.Value = string.IsNullOrEmpty(s) ? null : v;
+					}
+				});
+			}
+		}
+
+		public dynamic Text => GetCellValues(c => c.Value == null ? "" : Convert.ToString(c.Value));
+
+		public AddressAccessor Address => new AddressAccessor(this);
+
+		public string get_Address(object oRowAbsolute = null, object oColumnAbsolute = null, object oReferenceStyle = null, object oExternal = null, object oRelativeTo = null)
+		{
+			bool bRowAbs = !(oRowAbsolute is bool b1) || b1;
+			bool bColAbs = !(oColumnAbsolute is bool b2) || b2;
+			string sAddress = string.Join(",", m_arAreas.Select(rc => AreaAddress(rc, bRowAbs, bColAbs)));
+			if (oExternal is bool bExternal && bExternal)
+			{
+				sAddress = $"[{Worksheet.Parent?.Name}]{Worksheet.Name}!{sAddress}";
+			}
+			return sAddress;
+		}
+
+		private static string AreaAddress(Rectangle rc, bool bRowAbs, bool bColAbs)
+		{
+			string sRow = bRowAbs ? "$" : "", sCol = bColAbs ? "$" : "";
+			string sStart = $"{sCol}{ColumnName(rc.X)}{sRow}{rc.Y}";
+			if (rc.Width == 1 && rc.Height == 1)
+			{
+				return sStart;
+			}
+			return $"{sStart}:{sCol}{ColumnName(rc.Right - 1)}{sRow}{rc.Bottom - 1}";
+		}
+
+		public static string ColumnName(int iCol)
+		{
+			string s = "";
+			for (; iCol > 0; iCol = (iCol - 1) / 26)
+			{
+				s = (char)('A' + (iCol - 1) % 26) + s;
+			}
+			return s;
+		}
+
+		private static readonly Regex s_rxCell = new Regex(@"^\$?([A-Za-z]{1,3})?\$?(\d+)?$");
+
+		/// <summary>Parses an A1 address: cells, areas, whole rows or columns, joined by ',' or ';', an optional sheet prefix.</summary>
+		public static Range Parse(Worksheet oSheet, string sAddress)
+		{
+			int iBang = sAddress.LastIndexOf('!');
+			if (iBang >= 0)
+			{
+				sAddress = sAddress.Substring(iBang + 1);
+			}
+			List<Rectangle> arAreas = new List<Rectangle>();
+			foreach (string sArea in sAddress.Split(',', ';'))
+			{
+				string[] asCorners = sArea.Trim().Split(':');
+				Point pt1 = ParseCorner(asCorners[0], true), pt2 = ParseCorner(asCorners.Length > 1 ? asCorners[1] : asCorners[0], false);
+				int iLeft = Math.Min(pt1.X, pt2.X), iTop = Math.Min(pt1.Y, pt2.Y);
+				arAreas.Add(new Rectangle(iLeft, iTop, Math.Max(pt1.X, pt2.X) - iLeft + 1, Math.Max(pt1.Y, pt2.Y) - iTop + 1));
+			}
+			return new Range(oSheet, arAreas);
+		}
+
+		private static Point ParseCorner(string sCorner, bool bStart)
+		{
+			Match m = s_rxCell.Match(sCorner);
+			if (!m.Success || (!m.Groups[1].Success && !m.Groups[2].Success))
+			{
+				throw new ArgumentException("Not an A1 reference: " + sCorner);
+			}
+			int iCol = bStart ? 1 : Worksheet.MaxColumns, iRow = bStart ? 1 : Worksheet.MaxRows;
+			if (m.Groups[1].Success)
+			{
+				iCol = m.Groups[1].Value.ToUpperInvariant().Aggregate(0, (n, ch) => n * 26 + ch - 'A' + 1);
+			}
+			if (m.Groups[2].Success)
+			{
+				iRow = int.Parse(m.Groups[2].Value);
+			}
+			return new Point(iCol, iRow);
+		}
+
+		/// <summary>
+		///		Finds the first cell after oAfter whose formula (or value) matches sWhat, '*' and '?' as wildcards,
+		///		going by rows or by columns, forwards or backwards, wrapping around; null when none matches.
+		/// </summary>
+		public Range Find(object oWhat, object oAfter = null, object oLookIn = null, object oLookAt = null, object oSearchOrder = null,
+			XlSearchDirection eSearchDirection = XlSearchDirection.xlNext, object oMatchCase = null, object oMatchByte = null, object oSearchFormat = null)
+		{
+			bool bByColumns = oSearchOrder is XlSearchOrder e && e == XlSearchOrder.xlByColumns;
+			bool bWhole = oLookAt is XlLookAt eLook && eLook == XlLookAt.xlWhole;
+			bool bMatchCase = oMatchCase is bool bCase && bCase;
+			bool bValues = oLookIn is XlFindLookIn eIn && eIn == XlFindLookIn.xlValues;
+			string sPattern = Regex.Escape(Convert.ToString(oWhat)).Replace(@"\*", ".*").Replace(@"\?", ".");
+			sPattern = bWhole ? "^" + sPattern + "$" : sPattern;
+			Regex rx = new Regex(sPattern, bMatchCase ? RegexOptions.None : RegexOptions.IgnoreCase);
+
+			List<Point> arPoints = CellPoints().Where(p =>
+			{
+				Cell oCell = Worksheet.GetCell(p.Y, p.X);
+				if (oCell == null || oCell.IsEmpty)
+				{
+					return false;
+				}
+				string sText = !bValues && oCell.Formula != null ? oCell.Formula : Convert.ToString(oCell.Value);
+				return rx.IsMatch(sText);
+			}).ToList();
+			if (arPoints.Count == 0)
+			{
+				return null;
+			}
+			Func<Point, long> fnOrder = bByColumns ? (Func<Point, long>)(p => (long)p.X * Worksheet.MaxRows + p.Y) : (p => (long)p.Y * Worksheet.MaxColumns + p.X);
+			arPoints = arPoints.OrderBy(fnOrder).ToList();
+			long lAfter = oAfter is Range oAfterRange ? fnOrder(new Point(oAfterRange.Column, oAfterRange.Row)) : (eSearchDirection == XlSearchDirection.xlNext ? -1 : long.MaxValue);
+			List<Point> arCandidates = eSearchDirection == XlSearchDirection.xlPrevious
+				? arPoints.Where(p => fnOrder(p) < lAfter).ToList()
+				: arPoints.Where(p => fnOrder(p) > lAfter).ToList();
+			Point ptFound = eSearchDirection == XlSearchDirection.xlPrevious
+				? (arCandidates.Count > 0 ? arCandidates.Last() : arPoints.Last())
+				: (arCandidates.Count > 0 ? arCandidates.First() : arPoints.First());
+			return new Range(Worksheet, new Rectangle(ptFound.X, ptFound.Y, 1, 1));
+		}
+	}
+}

@@ -1,7 +1,7 @@
 namespace NorvoNor
 {
 	using NorvoNor.UiApi;
-	using NorvoNor.UI.Substitution_Variables.Run.SubVarRun;
+	using static NorvoNor.UI.Substitution_Variables.Run.SubVarRun;
 	using System.Collections.Generic;
 
     public class ChartDataPOV : ScopedLifetimeBase

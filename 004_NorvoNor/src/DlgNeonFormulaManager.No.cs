@@ -5,7 +5,6 @@ using Microsoft.Web.WebView2.WinForms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NorvoNor.Properties;
-using NorvoNor.UI.Substitution_Variables.Design;
 using NorvoNor.UiApi;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
-using static NorvoNor.CIConnectionParam;
 namespace NorvoNor
 {
 	public partial class NeonFormulaManager : Form, IMessageFilter

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using UtilityHelper;
 
 using Excel = Microsoft.Office.Interop.Excel;
 

@@ -1,4 +1,4 @@
-using NeonFormulaManager;
+using static NorvoNor.NeonFormulaManager;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -6,7 +6,6 @@ using Microsoft.CSharp.RuntimeBinder;
 using NorvoNor.API;
 using System.Timers;
 using NorvoNor.UI;
-using NorvoNor.Interfaces;
 
 namespace NorvoNor
 {

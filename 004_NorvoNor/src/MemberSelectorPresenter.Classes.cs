@@ -6,7 +6,6 @@ using NorvoNor.UiApi;
 using ExcelShared;
 using System.Threading;
 using NorvoNor.Hooks;
-using NorvoNor.AppResources;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 

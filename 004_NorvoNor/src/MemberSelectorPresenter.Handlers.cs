@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using NorvoNor.UiApi;
 using ExcelShared;
 using NorvoNor.Hooks;
-using NorvoNor.AppResources;
 
 namespace NorvoNor
 {

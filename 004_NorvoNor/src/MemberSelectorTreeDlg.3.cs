@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using NorvoNor.AppResources;
 using NorvoNor.Hooks;
 using Newtonsoft.Json;
 

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Threading;
 using System.Linq;
 using NorvoNor.Hooks;
-using NorvoNor.AppResources;
 using System.Windows.Threading;
 using System.Runtime.InteropServices;
 

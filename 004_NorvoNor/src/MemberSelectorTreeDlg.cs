@@ -6,7 +6,6 @@ using NorvoNor.UiApi;
 using ExcelShared;
 using System.Linq;
 using NorvoNor.Hooks;
-using NorvoNor.AppResources;
 using System.Windows.Threading;
 
 namespace NorvoNor

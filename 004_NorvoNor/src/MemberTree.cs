@@ -1,5 +1,4 @@
 using System.Windows.Threading;
-using static NorvoNor.SpotlightModelDataLink;
 
 namespace NorvoNor
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using UtilityHelper;
 using NorvoNor;
 using NorvoNor.UiApi;
 

@@ -10,7 +10,6 @@ using Microsoft.Office.Interop.Excel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
-using NorvoNor.UI.Substitution_Variables.Design;
 
 namespace NorvoNor
 {

@@ -1,5 +1,4 @@
 using Excel = Microsoft.Office.Interop.Excel;
-using EltaRa;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System;
@@ -13,7 +12,6 @@ using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
 using static NorvoNor.NeonFormulaManager.DistinctDimensionMembersMap;
 using NorvoNor.UiApi;
 using System.Collections.Concurrent;
-using static EltaRa.JsonExtensions;
 using System.Xml.Linq;
 using Newtonsoft.Json.Converters;
 using NorvoNor.Properties;

@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 using NorvoNor.Properties;
-using UtilityHelper;
 
 namespace NorvoNor
 {

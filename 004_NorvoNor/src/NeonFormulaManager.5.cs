@@ -4,20 +4,11 @@ using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Windows.Forms;
 using ExcelShared;
-using MemberSelectorTreeDlg;
+using static NorvoNor.MemberSelectorTreeDlg;
 using Newtonsoft.Json;
-using Spotlight.Application.OpenForm.Browser;
-using Spotlight.Application.SystemConfiguration;
 using NorvoNor.Properties;
-using NorvoNor.Shared;
 using NorvoNor.UI;
 using NorvoNor.UiApi;
-using NorvoNor.UI.OptionsDialog;
-using NorvoNor.UI.ProgressDlg;
-using NorvoNor.UI.ReferenceCellPicker;
-using NorvoNor.UI.Substitution_Variables.Design;
-using NorvoNor.WebView2;
-using UtilityHelper;
 
 namespace NorvoNor
 {

@@ -1,4 +1,3 @@
-using AxlsxExtension;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
@@ -10,7 +9,6 @@ using System.Linq;
 using Microsoft.Office.Interop.Excel;
 using System.Windows.Forms;
 using System.Windows;
-using ControlFactory;
 using System.Drawing.Drawing2D;
 using NorvoNor.UiApi;
 

@@ -5,7 +5,6 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using RestSharp.Extensions.MonoHttp;
 using NorvoNor.UiApi;
-using RENRIZAModules;
 using System.Linq.Expressions;
 using System.Windows;
 

@@ -1,6 +1,5 @@
 using RestSharp.Extensions;
 using NorvoNor.UiApi;
-using WelteFen.API.Model;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,11 +8,8 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Excel;
-using ExcelFunctionsForRanges = UtilityHelper.ExcelFunctionsForRanges;
 using ExcelShared.RangeProcessor;
 using NorvoNor.Properties;
-using static WeakReferenceExtension;
-using static NorvoNor.SignOffBlockMap;
 
 namespace NorvoNor
 {

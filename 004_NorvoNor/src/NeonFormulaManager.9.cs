@@ -1,6 +1,4 @@
 using NorvoNor.UI;
-using NorvoNor.UI.SetupReport;
-using NorvoNor.UI.Substitution_Variables.Design;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -10,8 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 using static NorvoNor.NeonFormulaInfo;
-using static NorvoNor.NeonKeywords;
-using static NorvoNor.NeonNotifications;
 using static NorvoNor.UiApi;
 
 namespace NorvoNor

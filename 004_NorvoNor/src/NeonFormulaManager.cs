@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Linq;
-using UtilityHelper;
 using NorvoNor;
 using NorvoNor.UI.Substitution_Variables;
 using NorvoNor.UI.Substitution_Variables.Run;

@@ -10,11 +10,9 @@ using NeonFormulaData = NorvoNor.UiApi.NeonFormulaData;
 using UiDataPoint = NorvoNor.UiApi.UiDataPoint;
 using ExcelShared;
 using ExcelShared.RangeProcessor;
-using CdpFramework;
 using static NorvoNor.UiApi.UiDataPoint;
 using static NorvoNor.UiApi.MemberFilter;
 using NorvoNor.Properties;
-using UtilityHelper;
 using NorvoNor.UiApi;
 
 

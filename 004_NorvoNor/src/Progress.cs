@@ -2,7 +2,6 @@ using NorvoNor.Hooks;
 using System;
 using System.Threading;
 using System.Windows.Forms;
-using UtilityHelper;
 
 namespace NorvoNor
 {

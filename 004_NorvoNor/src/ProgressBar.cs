@@ -1,5 +1,4 @@
 using NorvoNor.Hooks;
-using NeonXL;
 using NorvoNor.Properties;
 using System;
 using System.Diagnostics;

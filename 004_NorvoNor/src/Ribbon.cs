@@ -8,8 +8,6 @@ namespace NorvoNor
     using NorvoNor.Helpers;
     using NorvoNor.UI.Comments;
     using NorvoNor.UI.CTP;
-    using NorvoNor.UI.DataHistory;
-    using NorvoNor.UI.WebViewContent;
 
     /// <summary>
     /// Ribbon callbacks for the add-in. All state is static, and the control ids below must match

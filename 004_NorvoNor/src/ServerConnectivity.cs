@@ -1,4 +1,3 @@
-using NorvoNor.Annotations;
 using NorvoNor.Helpers;
 using NorvoNor.Hooks;
 using NorvoNor.UI.Comments;
@@ -9,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Windows.Forms;
-using UtilityHelper;
 using NorvoNor.Properties;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

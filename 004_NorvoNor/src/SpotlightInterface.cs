@@ -1,9 +1,6 @@
 using RestSharp;
 using RestSharp.Authenticators;
-using Spotlight;
-using NorvoNor.Logging;
 using NorvoNor.Models;
-using NorvoNor.Security;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using UtilityHelper;
 
 using NorvoNor.UI.Substitution_Variables.Run;
-using NorvoNor.UI.Substitution_Variables.Design;
 
 namespace NorvoNor
 {

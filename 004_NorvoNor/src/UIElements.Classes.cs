@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using ExcelShared;
-using NorvoNor.AppResources;
 using NorvoNor.Hooks;
 using Newtonsoft.Json;
 

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.CSharp.RuntimeBinder;
-using NorvoNor.UI.Controls;
 
 #endregion
 

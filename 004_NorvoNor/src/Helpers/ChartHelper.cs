@@ -1,6 +1,6 @@
 using Microsoft.Office.Interop.Excel;
 using Newtonsoft.Json;
-using NorvoNor.UI.Substitution_Variables.Run.SubVarRun;
+using static NorvoNor.UI.Substitution_Variables.Run.SubVarRun;
 using NorvoNor.UiApi;
 using System;
 using System.Collections.Generic;

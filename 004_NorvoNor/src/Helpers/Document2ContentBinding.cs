@@ -3,7 +3,6 @@ namespace NorvoNor.Helpers
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;
-    using UtilityHelper;
 
     public class Document2ContentBinding
     {

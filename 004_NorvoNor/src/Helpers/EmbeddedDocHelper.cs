@@ -5,7 +5,6 @@ using NorvoNor.Hooks;
 using NorvoNor.Properties;
 using NorvoNor.UI.Substitution_Variables.Run;
 using NorvoNor.UiApi;
-using NorvoNor.Uploader;
 using System;
 using System.Collections.Generic;
 using System.Threading;

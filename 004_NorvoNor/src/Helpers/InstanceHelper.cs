@@ -1,4 +1,3 @@
-using NorvoNor.Spotlight;
 using System;
 using System.Threading;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
-using NorvoNor.UI.Substitution_Variables.Design;
 
 namespace NorvoNor.Hooks
 {

@@ -9,7 +9,6 @@ namespace NorvoNor.UiApi
     using Helpers;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Converters;
-    using UtilityHelper;
 
 
     public class ApiHelper

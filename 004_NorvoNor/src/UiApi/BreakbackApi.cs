@@ -1,7 +1,6 @@
 namespace NorvoNor.UiApi
 {
     using System.Collections.Generic;
-    using Response;
     public class BreakbackApi
     {
 

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using CoreComponents.Common;
 using Newtonsoft.Json.Linq;
 using NorvoNor.Properties;
 using NorvoNor.UI.Substitution_Variables.Run;

@@ -1,4 +1,3 @@
-using CoreComponents.Common;
 using Newtonsoft.Json.Linq;
 
 namespace NorvoNor.UiApi

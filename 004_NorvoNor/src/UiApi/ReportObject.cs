@@ -1,4 +1,3 @@
-using CoreComponents.Common;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 using ExcelShared;
-using MemberSelectorTreeDlg;
+using static NorvoNor.MemberSelectorTreeDlg;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

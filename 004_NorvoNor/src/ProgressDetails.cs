@@ -141,10 +141,9 @@ namespace NorvoNor
                         };
 
                         WorksheetStatus.StatusEnum eStatus = item.Status;
-                        // Summary mode turns a leftover Inactive status into NotCompeleted, so it
-                        // shows in red as Cancelled. Outside summary mode an Inactive row gets no
-                        // status text and keeps the default colour.
-                        if (m_bSummaryMode && eStatus == WorksheetStatus.StatusEnum.Inactive)
+                        // In summary mode a status that was never updated (NotCompeleted) shows in
+                        // red as Cancelled.
+                        if (m_bSummaryMode && eStatus == WorksheetStatus.StatusEnum.NotCompeleted)
                         {
                             // a refresh has been cancelled so the worksheet status has not been updated
                             // and shows as inactive

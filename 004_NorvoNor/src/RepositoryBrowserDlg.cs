@@ -569,7 +569,7 @@ namespace NorvoNor
             }
 
             arMembers = null;
-            MemberSearchRequest oMemberRequest = new MemberSearchRequest(sParentId);
+            MemberSearchRequest oMemberRequest = new MemberSearchRequest(sParentId, "");
 
             AsyncState<List<RepositoryTreeItem>> oResultState = m_oFoldersCache.GetChildren(oMemberRequest, new CancellationToken(), bBypassCache);
 
@@ -714,7 +714,7 @@ namespace NorvoNor
             }
 
             arMembers = null;
-            MemberSearchRequest oMemberRequest = new MemberSearchRequest(sParentId);
+            MemberSearchRequest oMemberRequest = new MemberSearchRequest(sParentId, "");
 
             // When the reports hierarchy was loaded in one go, children come from cachedData
             // before the cache is asked.
@@ -1128,7 +1128,7 @@ namespace NorvoNor
 
             if (!string.IsNullOrEmpty(sSelectedItemId))
             {
-                taskAsyncSelect = RepositoryApi.SearchAsync(GetRepositoryType(), GetRepositoryMode(), "", eSearchBy, sSelectedItemId);
+                taskAsyncSelect = RepositoryApi.SearchAsync(GetRepositoryType(), GetRepositoryMode(), "", eSearchBy, sSelectedItemId, true);
                 arTasks.Add(taskAsyncSelect.Task);
             }
             try
@@ -1229,7 +1229,7 @@ namespace NorvoNor
             arTasks.Add(mainTreeItemsRequest.Task);
 
             // Unlike the reports path, this search runs even when no id is given.
-            var taskAsyncSelect = RepositoryApi.SearchAsync(GetRepositoryType(), GetRepositoryMode(), "", eSearchBy, sSelectedItemId);
+            var taskAsyncSelect = RepositoryApi.SearchAsync(GetRepositoryType(), GetRepositoryMode(), "", eSearchBy, sSelectedItemId, true);
             arTasks.Add(taskAsyncSelect.Task);
 
             try
@@ -1513,7 +1513,7 @@ namespace NorvoNor
 
             foreach (SearchRepositoryTreeItemsResult result in lineageReversed)
             {
-                MemberSearchRequest oMemberRequest = new MemberSearchRequest(result.id);
+                MemberSearchRequest oMemberRequest = new MemberSearchRequest(result.id, "");
                 AsyncState<List<RepositoryTreeItem>> oResultState = m_oFoldersCache.GetChildren(oMemberRequest, new CancellationToken(), bBypassCache);
 
                 m_arLocateSearchResults.Add(oResultState);

@@ -2,7 +2,7 @@ using NorvoNor.Hooks;
 using System;
 using System.Windows.Forms;
 using System.Windows.Threading;
-using static NorvoNor.NeonExtensions;
+using static ExcelShared.NeonExtensions;
 
 namespace NorvoNor
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using static NorvoNor.NeonExtensions;
+using static ExcelShared.NeonExtensions;
 
 namespace NorvoNor
 {

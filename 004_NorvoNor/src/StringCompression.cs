@@ -7,9 +7,9 @@ namespace NorvoNor
 	using Newtonsoft.Json;
 	using Newtonsoft.Json.Serialization;
 	using System.Reflection;
-	public class StringCompression
+	public static class StringCompression
     {
-		public static string Zip(string str)
+		public static string Zip(this string str)
 		{
 			var bytes = Encoding.UTF8.GetBytes(str);
 
@@ -25,7 +25,7 @@ namespace NorvoNor
 			}
 		}
 
-		public static string Unzip(string str)
+		public static string Unzip(this string str)
 		{
 			var bytes = Convert.FromBase64String(str);
 

@@ -7,7 +7,7 @@ namespace NorvoNor
     /// Extends the standard .NET ProgressBar component to allow the user to
     /// display custom text in the middle of the control.
     /// </summary>
-    public class TextProgressBar : ProgressBar
+    public class TextProgressBar : System.Windows.Forms.ProgressBar
     {
         private const int WmPaint = 0xF;
 

@@ -17,6 +17,13 @@ namespace Microsoft.Office.Interop.Excel
 	public enum XlLookAt { xlWhole = 1, xlPart = 2 }
 	public enum XlSearchDirection { xlNext = 1, xlPrevious = 2 }
 	public enum XlReferenceStyle { xlR1C1 = -4150, xlA1 = 1 }
+	public enum XlReferenceType { xlAbsolute = 1, xlAbsRowRelColumn = 2, xlRelRowAbsColumn = 3, xlRelative = 4 }
+	public enum XlRowCol { xlRows = 1, xlColumns = 2 }
+	public enum XlWindowState { xlMaximized = -4137, xlMinimized = -4140, xlNormal = -4143 }
+	public enum XlInsertShiftDirection { xlShiftToRight = -4161, xlShiftDown = -4121 }
+	public enum XlInsertFormatOrigin { xlFormatFromLeftOrAbove = 0, xlFormatFromRightOrBelow = 1 }
+	public enum XlDeleteShiftDirection { xlShiftToLeft = -4159, xlShiftUp = -4162 }
+	public enum XlBuiltInDialog { xlDialogFormatNumber = 42 }
 
 	/// <summary>One cell of the in-memory sheet.</summary>
 	public class Cell
@@ -28,7 +35,12 @@ namespace Microsoft.Office.Interop.Excel
 		public bool IsEmpty => Value == null && string.IsNullOrEmpty(Formula);
 	}
 
-	public class Application
+	public interface _Application
+	{
+		dynamic InputBox(string Prompt, object Title = null, object Default = null, object Left = null, object Top = null, object HelpFile = null, object HelpContextID = null, object Type = null);
+	}
+
+	public class Application : _Application
 	{
 		public Application()
 		{
@@ -38,6 +50,51 @@ namespace Microsoft.Office.Interop.Excel
 		public Workbooks Workbooks { get; }
 		public Workbook ActiveWorkbook { get; set; }
 		public dynamic ActiveSheet => ActiveWorkbook?.ActiveSheet;
+		public dynamic Selection { get; set; }
+
+		public bool Visible { get; set; } = true;
+		public bool DisplayAlerts { get; set; } = true;
+		public bool ScreenUpdating { get; set; } = true;
+		public bool EnableEvents { get; set; } = true;
+		public bool UserControl { get; set; } = true;
+		public XlWindowState WindowState { get; set; } = XlWindowState.xlNormal;
+		public int Hwnd { get; set; }
+
+		public Range Cells => ((Worksheet)ActiveSheet).Cells;
+		public RangeAccessor Range => ((Worksheet)ActiveSheet).Range;
+		public WorksheetFunction WorksheetFunction => new WorksheetFunction();
+		public Dialogs Dialogs { get; } = new Dialogs();
+
+		/// <summary>The host shows the InputBox dialog; without a host the default answer is returned.</summary>
+		public Func<string, string, object, int, object> InputBoxHandler { get; set; }
+
+		public dynamic InputBox(string Prompt, object Title = null, object Default = null, object Left = null, object Top = null, object HelpFile = null, object HelpContextID = null, object Type = null)
+		{
+			int iType = Type == null ? 2 : Convert.ToInt32(Type);
+			if (InputBoxHandler != null)
+			{
+				return InputBoxHandler(Prompt, Title as string, Default, iType);
+			}
+			if (iType == 8 && ActiveWorkbook != null && Default is string sAddress)
+			{
+				return Excel.Range.Parse(ActiveWorkbook.ActiveSheet, sAddress);
+			}
+			return Default ?? false;
+		}
+
+		/// <summary>Rewrites the A1 references of a formula as absolute or relative.</summary>
+		public object ConvertFormula(object Formula, XlReferenceStyle FromReferenceStyle, object ToReferenceStyle = null, object ToAbsolute = null, object RelativeTo = null)
+		{
+			XlReferenceType eType = ToAbsolute is XlReferenceType e ? e : XlReferenceType.xlAbsolute;
+			bool bRowAbs = eType == XlReferenceType.xlAbsolute || eType == XlReferenceType.xlAbsRowRelColumn;
+			bool bColAbs = eType == XlReferenceType.xlAbsolute || eType == XlReferenceType.xlRelRowAbsColumn;
+			return Regex.Replace(Convert.ToString(Formula), @"\$?([A-Za-z]{1,3})\$?(\d+)", m =>
+				(bColAbs ? "$" : "") + m.Groups[1].Value.ToUpperInvariant() + (bRowAbs ? "$" : "") + m.Groups[2].Value);
+		}
+
+		public void Quit()
+		{
+		}
 
 		public string this[XlApplicationInternational eIndex]
 		{
@@ -90,10 +147,75 @@ namespace Microsoft.Office.Interop.Excel
 			return oBook;
 		}
 
+		internal void Remove(Workbook oBook)
+		{
+			m_arBooks.Remove(oBook);
+			if (m_oApp.ActiveWorkbook == oBook)
+			{
+				m_oApp.ActiveWorkbook = m_arBooks.LastOrDefault();
+			}
+		}
+
 		public IEnumerator GetEnumerator() => m_arBooks.GetEnumerator();
 	}
 
-	public class Workbook
+	public interface _Workbook
+	{
+		void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null);
+	}
+
+	public class WorksheetFunction
+	{
+		/// <summary>The value formatted by a number format; the plain number when the format is General.</summary>
+		public string Text(object Arg1, string Arg2)
+		{
+			double dValue = Convert.ToDouble(Arg1);
+			if (string.IsNullOrEmpty(Arg2) || Arg2 == "General")
+			{
+				return dValue.ToString();
+			}
+			return dValue.ToString(Arg2.Replace("\"", ""));
+		}
+	}
+
+	public class Dialog
+	{
+		public bool Show() => false;
+	}
+
+	public class Dialogs
+	{
+		public Dialog this[XlBuiltInDialog eDialog] => new Dialog();
+	}
+
+	public class Name
+	{
+		public string NameLocal { get; set; }
+		public Range RefersToRange { get; set; }
+		public string RefersTo => "=" + RefersToRange.get_Address(null, null, null, true);
+		public void Delete() => m_oNames.m_arNames.Remove(this);
+		internal Names m_oNames;
+	}
+
+	public class Names : IEnumerable
+	{
+		internal readonly List<Name> m_arNames = new List<Name>();
+
+		public int Count => m_arNames.Count;
+		public Name Item(object oIndex) => oIndex is string s ? m_arNames.First(n => n.NameLocal == s) : m_arNames[Convert.ToInt32(oIndex) - 1];
+
+		public Name Add(object Name, object RefersTo = null)
+		{
+			m_arNames.RemoveAll(n => n.NameLocal == (string)Name);
+			Name oName = new Name { NameLocal = (string)Name, RefersToRange = RefersTo as Range, m_oNames = this };
+			m_arNames.Add(oName);
+			return oName;
+		}
+
+		public IEnumerator GetEnumerator() => m_arNames.GetEnumerator();
+	}
+
+	public class Workbook : _Workbook
 	{
 		internal Workbook(Application oApp, string sName)
 		{
@@ -108,6 +230,18 @@ namespace Microsoft.Office.Interop.Excel
 		public Sheets Worksheets { get; }
 		public Sheets Sheets => Worksheets;
 		public Worksheet ActiveSheet { get; set; }
+		public Names Names { get; } = new Names();
+		public bool Saved { get; set; } = true;
+
+		public void Activate()
+		{
+			Application.ActiveWorkbook = this;
+		}
+
+		public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
+		{
+			Application.Workbooks.Remove(this);
+		}
 	}
 
 	public class Sheets : IEnumerable
@@ -176,6 +310,28 @@ namespace Microsoft.Office.Interop.Excel
 		}
 
 		public Excel.Range Cells => new Excel.Range(this, new Rectangle(1, 1, MaxColumns, MaxRows));
+		public Excel.Range Rows => new Excel.Range(this, new List<Rectangle> { new Rectangle(1, 1, MaxColumns, MaxRows) }, Excel.Range.Kind.Rows);
+		public Excel.Range Columns => new Excel.Range(this, new List<Rectangle> { new Rectangle(1, 1, MaxColumns, MaxRows) }, Excel.Range.Kind.Columns);
+		public Names Names { get; } = new Names();
+
+		/// <summary>Moves the cells at or past iFrom (rows when bRows, else columns) that lie inside the band by iBy.</summary>
+		internal void ShiftCells(bool bRows, int iFrom, int iBy, int iBandStart, int iBandEnd)
+		{
+			List<KeyValuePair<Point, Cell>> arMoved = m_mapCells.Where(kv => (bRows ? kv.Key.Y : kv.Key.X) >= iFrom
+				&& (bRows ? kv.Key.X : kv.Key.Y) >= iBandStart && (bRows ? kv.Key.X : kv.Key.Y) <= iBandEnd).ToList();
+			foreach (var kv in arMoved)
+			{
+				m_mapCells.Remove(kv.Key);
+			}
+			foreach (var kv in arMoved)
+			{
+				Point pt = bRows ? new Point(kv.Key.X, kv.Key.Y + iBy) : new Point(kv.Key.X + iBy, kv.Key.Y);
+				if (pt.X >= 1 && pt.Y >= 1)
+				{
+					m_mapCells[pt] = kv.Value;
+				}
+			}
+		}
 
 		public RangeAccessor Range => new RangeAccessor(this);
 
@@ -239,14 +395,14 @@ namespace Microsoft.Office.Interop.Excel
 	/// </summary>
 	public class Range : IEnumerable
 	{
-		internal enum Kind { Cells, Rows, Columns }
+		public enum Kind { Cells, Rows, Columns }
 
 		internal readonly List<Rectangle> m_arAreas;
 		private readonly Kind m_eKind;
 
 		public Range(Worksheet oSheet, Rectangle rcArea) : this(oSheet, new List<Rectangle> { rcArea }) { }
 
-		internal Range(Worksheet oSheet, List<Rectangle> arAreas, Kind eKind = Kind.Cells)
+		public Range(Worksheet oSheet, List<Rectangle> arAreas, Kind eKind = Kind.Cells)
 		{
 			Worksheet = oSheet;
 			m_arAreas = arAreas;
@@ -275,7 +431,51 @@ namespace Microsoft.Office.Interop.Excel
 			}
 		}
 
+		public long CountLarge => Count;
 		public Areas Areas => new Areas(this);
+		public Range EntireRow => new Range(Worksheet, m_arAreas.Select(rc => new Rectangle(1, rc.Y, Worksheet.MaxColumns, rc.Height)).ToList());
+		public Range EntireColumn => new Range(Worksheet, m_arAreas.Select(rc => new Rectangle(rc.X, 1, rc.Width, Worksheet.MaxRows)).ToList());
+
+		public void Select()
+		{
+			Application.Selection = this;
+		}
+
+		public void Clear()
+		{
+			foreach (Point p in CellPoints().ToList())
+			{
+				Worksheet.m_mapCells.Remove(p);
+			}
+		}
+
+		public void ClearContents()
+		{
+			SetCellValues(null, (c, v) => { c.Value = null; c.Formula = null; });
+		}
+
+		public void ClearComments()
+		{
+		}
+
+		/// <summary>Inserts blank cells in place of the range, shifting the cells there down (or right).</summary>
+		public object Insert(object Shift = null, object CopyOrigin = null)
+		{
+			bool bDown = !(Shift is XlInsertShiftDirection e) || e == XlInsertShiftDirection.xlShiftDown;
+			Rectangle rc = First;
+			Worksheet.ShiftCells(bDown, bDown ? rc.Y : rc.X, bDown ? rc.Height : rc.Width, bDown ? rc.X : rc.Y, bDown ? rc.Right - 1 : rc.Bottom - 1);
+			return true;
+		}
+
+		/// <summary>Deletes the range's cells, shifting the cells below up (or from the right left).</summary>
+		public object Delete(object Shift = null)
+		{
+			bool bUp = !(Shift is XlDeleteShiftDirection e) || e == XlDeleteShiftDirection.xlShiftUp;
+			Rectangle rc = First;
+			Clear();
+			Worksheet.ShiftCells(bUp, bUp ? rc.Bottom : rc.Right, bUp ? -rc.Height : -rc.Width, bUp ? rc.X : rc.Y, bUp ? rc.Right - 1 : rc.Bottom - 1);
+			return true;
+		}
 		public Range Cells => new Range(Worksheet, m_arAreas);
 		public Range Rows => new Range(Worksheet, m_arAreas, Kind.Rows);
 		public Range Columns => new Range(Worksheet, m_arAreas, Kind.Columns);
@@ -401,6 +601,12 @@ namespace Microsoft.Office.Interop.Excel
 					}
 				});
 			}
+		}
+
+		public dynamic NumberFormat
+		{
+			get { return GetCellValues(c => c.NumberFormat ?? "General"); }
+			set { SetCellValues((object)value, (c, v) => c.NumberFormat = v); }
 		}
 
 		public dynamic Text => GetCellValues(c => c.Value == null ? "" : Convert.ToString(c.Value));

@@ -55,7 +55,7 @@ namespace NorvoNor.Helpers
 		{
 			using (new SpotlightLoader()) {
 				using (new ExcelWindowSuppressor()) {
-					using (new ProgressScope(showProgress: false, message: "Pasting Chart Data...", disposeAsync: false)) {
+					using (new ProgressScope(true, "Pasting Chart Data...")) {
 						dynamic chartData = oChart.ChartData;
 						chartData.Activate();
 						Workbook workbook = chartData.Workbook;

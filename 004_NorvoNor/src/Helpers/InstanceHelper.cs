@@ -66,7 +66,7 @@ namespace NorvoNor.Helpers
                     case OfficeApp.Excel:
                         // An Excel instance not under user control never counts as first started
                         // by the user.
-                        if (NorvoNorCF.Get.Application.UserControl == false)
+                        if (((Microsoft.Office.Interop.Excel.Application)NorvoNorCF.Get.Application).UserControl == false)
                             return null;
                         sAppKey = "{DD8A23A4-2B19-4E4F-ACBE-A94C9394CC39}";
                         break;

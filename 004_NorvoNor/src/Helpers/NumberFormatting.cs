@@ -6,7 +6,7 @@ using Microsoft.Office.Interop.Excel;
 using NorvoNor.Hooks;
 using NorvoNor.Properties;
 using DataType = NorvoNor.UiApi.UiDataPoint.Type;
-using DataPoint = NeonFormulaInfo;
+using DataPoint = NorvoNor.NeonFormulaInfo;
 
 namespace NorvoNor.Helpers
 {

@@ -55,8 +55,7 @@ namespace NorvoNor.Helpers
 
             NeonFormulaInfo.BackgroundPOVInfo backgroundPov = new NeonFormulaInfo.BackgroundPOVInfo(NorvoNorCF.Get.CellParent(xSelection));
 
-            // The backgroundPov built just above is replaced by this out parameter.
-            NeonFormulaInfo.DetectBackgroundPOV(xFormulas, out backgroundPov);
+            NeonFormulaInfo.DetectBackgroundPOV(xFormulas, ref backgroundPov);
 
             foreach (NeonFormulaInfo oResult in xFormulas)
             {
@@ -85,7 +84,7 @@ namespace NorvoNor.Helpers
                 string sReplacementValue = "";
 
                 // Resolve subvars.
-                oSubVarResolver.FetchSubVarValue(oTargetFormula.model, sKey, oTargetFormula.display, ref sValue, out sReplacementValue);
+                oSubVarResolver.FetchSubVarValue(oTargetFormula.model, sKey, oTargetFormula.display, ref sValue, ref sReplacementValue);
 
                 // Subvars exist in formula.
                 if (!string.IsNullOrWhiteSpace(sReplacementValue))

@@ -756,6 +756,15 @@ namespace NorvoNor.UiApi
         public string model { get; set; }
         public string view { get; set; }
 
+        /// <summary>Adds or replaces one entry of params, keeping the others.</summary>
+        public void AddParam(string sName, object oValue)
+        {
+            if (@params == null)
+            {
+                @params = new Dictionary<string, object>();
+            }
+            @params[sName] = oValue;
+        }
 
         public string GetDimensionFromRC(int iRow, int iCol)
         {

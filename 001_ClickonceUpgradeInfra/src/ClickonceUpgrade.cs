@@ -23,7 +23,7 @@ namespace ClickonceUpgradeInfra
         {
             try
             {
-                var clickoncePublshedVersion = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.ClickoncePublishedVersion);
+                var clickoncePublshedVersion = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.PublishedClickonceVersion);
                 if (byPassTimeIntervalCheck)
                 {
                     // call the update
@@ -43,9 +43,9 @@ namespace ClickonceUpgradeInfra
         static void CheckTimeAndApplyUpdates()
         {
             bool callUpdate = false;
-            var clickoncePublshedVersion = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.ClickoncePublishedVersion);
-            var lastUpdateTimeStr = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.ClickonceUpdateTime);
-            var updateTimediffMinutesStr = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.UpdateTimeDiffMinutes);
+            var clickoncePublshedVersion = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.PublishedClickonceVersion);
+            var lastUpdateTimeStr = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.LastCheckedClickonceUpdateTime);
+            var updateTimediffMinutesStr = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.UpdateTimeDifferenceMinutes);
             long lastUpdateTime = string.IsNullOrEmpty(lastUpdateTimeStr) ? 0 : long.Parse(lastUpdateTimeStr);
             long timeDiffMinutes = string.IsNullOrEmpty(updateTimediffMinutesStr) ? 0 : long.Parse(updateTimediffMinutesStr);
             DateTime lastUpdateDt = DateTime.FromFileTime(lastUpdateTime);
@@ -64,13 +64,13 @@ namespace ClickonceUpgradeInfra
 
             if (lastUpdateTime == 0)
             {
-                OptionsPersistence.WriteOption(OptionsPersistence.OptionKeys.ClickonceUpdateTime, now.ToFileTime().ToString());
-                OptionsPersistence.WriteOption(OptionsPersistence.OptionKeys.UpdateTimeDiffMinutes, updateDiff.ToString());
+                OptionsPersistence.WriteOption(OptionsPersistence.OptionKeys.LastCheckedClickonceUpdateTime, now.ToFileTime().ToString());
+                OptionsPersistence.WriteOption(OptionsPersistence.OptionKeys.UpdateTimeDifferenceMinutes, updateDiff.ToString());
             }
 
             if (ts.TotalMinutes > updateDiff)
             {
-                OptionsPersistence.WriteOption(OptionsPersistence.OptionKeys.ClickonceUpdateTime, now.ToFileTime().ToString());
+                OptionsPersistence.WriteOption(OptionsPersistence.OptionKeys.LastCheckedClickonceUpdateTime, now.ToFileTime().ToString());
                 callUpdate = true;
             }
 

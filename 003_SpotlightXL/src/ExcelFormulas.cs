@@ -21,7 +21,7 @@ namespace SpotlightXL
 	public class ExcelFormulas : Extensibility.IDTExtensibility2, ISpotlightXLFormulas
 	{
 		private static Excel.Application m_oExcelApplication;
-		private static BooleanRegistryOption m_bUseMSCoreeLoader = new BooleanRegistryOption(OptionsPersistence.OptionKeys.UseMSCoreeLoader);
+		private static BooleanRegistryOption m_bUseMSCoreeLoader = new BooleanRegistryOption(OptionsPersistence.OptionKeys.EBRUseMSCoreeLoader);
 		/// <summary>
 		/// Static, so every instance shares one cached SpotlightXL object; clearing it forces the
 		/// next call to look the add-in up again.

@@ -19,7 +19,8 @@ namespace NorvoNor
         Error,
         Warning,
         Info,
-        Debug
+        Debug,
+        Trace
     }
 
     public enum OfficeApp

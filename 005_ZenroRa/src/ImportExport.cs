@@ -46,7 +46,7 @@ namespace ZenroRa
 
             m_sFileCueBanner = ImportExport_ImportExport_Load_Backup_file_location;
             // A wParam of 1 keeps the cue text visible even while the box has focus.
-            Hooks.NativeMethods.SendMessage(textFile.Handle, Hooks.NativeMethods.WindowsMessagesEnum.EM_SETCUEBANNER, new IntPtr(1), m_sFileCueBanner);
+            NorvoNor.Hooks.NativeMethods.SendMessage(textFile.Handle, NorvoNor.Hooks.NativeMethods.WindowsMessagesEnum.EM_SETCUEBANNER, new IntPtr(1), m_sFileCueBanner);
 
             labelFile.TextAlign = ContentAlignment.MiddleLeft;
             labelModel.TextAlign = ContentAlignment.MiddleLeft;

@@ -59,4 +59,9 @@ namespace Microsoft.Office.Interop.Word
         Microsoft.Office.Core.COMAddIns COMAddIns { [DispId(111), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
 
+    [ComImport, TypeIdentifier, Guid("00020970-0000-0000-C000-000000000046")]
+    public interface Application : _Application
+    {
+    }
+
 }

@@ -64,6 +64,7 @@ namespace Microsoft.Office.Interop.Excel
 		public RangeAccessor Range => ((Worksheet)ActiveSheet).Range;
 		public WorksheetFunction WorksheetFunction => new WorksheetFunction();
 		public Dialogs Dialogs { get; } = new Dialogs();
+		public Microsoft.Office.Core.COMAddIns COMAddIns { get; } = new Microsoft.Office.Core.COMAddIns();
 
 		/// <summary>The host shows the InputBox dialog; without a host the default answer is returned.</summary>
 		public Func<string, string, object, int, object> InputBoxHandler { get; set; }
@@ -232,6 +233,8 @@ namespace Microsoft.Office.Interop.Excel
 		public Worksheet ActiveSheet { get; set; }
 		public Names Names { get; } = new Names();
 		public bool Saved { get; set; } = true;
+		public Microsoft.Office.Core.CustomXMLParts CustomXMLParts { get; } = new Microsoft.Office.Core.CustomXMLParts();
+		public dynamic CustomDocumentProperties { get; } = new Microsoft.Office.Core.DocumentProperties();
 
 		public void Activate()
 		{

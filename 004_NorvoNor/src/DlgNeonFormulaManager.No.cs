@@ -703,7 +703,7 @@ namespace NorvoNor
 					{
 						if (m_oParent.m_eMode == Mode.ModifyMultipleFormulas ||
 						    m_oParent.m_eMode == Mode.ModifySingleFormula ||
-						    m_oParent.m_eMode == Mode.Default ||
+						    m_oParent.m_eMode == Mode.CreateNewDataPoint ||
 						    m_oParent.m_eMode == Mode.CreateNewMember)
 						{
 							return (IsSelectedByUser && (!IsExcludableFromPOVControl() || GetExcludeFromPOV()));
@@ -818,6 +818,89 @@ namespace NorvoNor
 							sRef = $"{sRef} {sValue}";
 						}
 					}
+				}
+			}
+
+			/// <summary>
+			/// What is wrong with the cell the value refers to: WrongType when Excel does not take
+			/// the reference as a range, ValueNotFound when the cell is empty.
+			/// </summary>
+			public class Alert
+			{
+				public enum Type
+				{
+					None,
+					WrongType,
+					ValueNotFound
+				}
+
+				public Type m_eType;
+
+				public Alert(Type eType)
+				{
+					m_eType = eType;
+				}
+			}
+
+			/// <summary>
+			/// Only a cell reference (the new value, else the current one) is checked; any other
+			/// value gives Alert.Type.None.
+			/// </summary>
+			public Alert GetAlert()
+			{
+				string sCellRef;
+				string sValue;
+				bool bAbsoluteRef;
+				if (IsValueCellRef(GetNewValue(true, UiApi.MemberFilter.MemberDisplayOptions.MemberOnly), out sCellRef, out bAbsoluteRef))
+				{
+					if (!ReadRefCell(sCellRef, out sValue))
+					{
+						return new Alert(Alert.Type.WrongType);
+					}
+					if (string.IsNullOrWhiteSpace(sValue))
+					{
+						return new Alert(Alert.Type.ValueNotFound);
+					}
+				}
+
+				return new Alert(Alert.Type.None);
+			}
+
+			/// <summary>
+			/// True when the value shown beside the cell reference (m_sNewRefValue, read through the
+			/// form's cache when the row was drawn) is no longer what the referenced cell holds.
+			/// </summary>
+			public bool IsDimValueAndCatOutOfSync()
+			{
+				string sCellRef;
+				string sValue;
+				bool bAbsoluteRef;
+				if (!string.IsNullOrEmpty(m_sNewRefValue) &&
+				    IsValueCellRef(GetNewValue(true, UiApi.MemberFilter.MemberDisplayOptions.MemberOnly), out sCellRef, out bAbsoluteRef) &&
+				    ReadRefCell(sCellRef, out sValue))
+				{
+					return sValue != m_sNewRefValue;
+				}
+
+				return false;
+			}
+
+			/// <summary>
+			/// Reads the referenced cell from Excel itself, not from the form's cache. False when
+			/// the reference is not a range; an empty cell gives "".
+			/// </summary>
+			private static bool ReadRefCell(string sCellRef, out string sValue)
+			{
+				sValue = "";
+				try
+				{
+					dynamic oValue = NeonGlobals.excelApplication.Range[sCellRef].Value2;
+					sValue = NeonExtensions.IsNull(oValue) ? "" : oValue.ToString();
+					return true;
+				}
+				catch
+				{
+					return false;
 				}
 			}
 

@@ -394,7 +394,7 @@ namespace NorvoNor
                 m_oSelectedRow = m_listMembers.SelectedRows[0];
                 MemberData oMember = (MemberData)m_oSelectedRow.Tag;
 
-                Microsoft.Office.Interop.Excel.Range oRange = oMember.GetRange();
+                Microsoft.Office.Interop.Excel.Range oRange = oMember.GetRange() as Microsoft.Office.Interop.Excel.Range;
                 if (oRange == null)
                     return;
 
@@ -411,7 +411,7 @@ namespace NorvoNor
                 Hide();
                 
                 ((_Application)NeonGlobals.excelApplication).InputBox(string.Format(Properties.Resources.Member_Name_Range_Selector_Caption_ViewRange, oMember.GetDimension().m_sName, oMember.GetCurrentValue(UiApi.MemberFilter.MemberDisplayOptions.AsString)),
-                                                                                    Properties.Resources.Product_Name, oRange[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing], Type.Missing, Type.Missing, Type.Missing, Type.Missing, 8);
+                                                                                    Properties.Resources.Product_Name, oRange.Address[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing], Type.Missing, Type.Missing, Type.Missing, Type.Missing, 8);
                 // The InputBox can re-enable the main window, so a modal form disables it again.
                 if (IsModalForm())
                     NorvoNorCF.Get.EnableMainWnd(false, false);
@@ -626,7 +626,7 @@ namespace NorvoNor
             m_oSelectedRow              = m_listMembers.SelectedRows[0];
             MemberData oPrevSelectedMember   = (MemberData)m_oSelectedRow.Tag;
 
-            if (oPrevSelectedMember.IsSubVar() == UiApi.SubVar.SubVarType.None)
+            if (oPrevSelectedMember.IsSubVar() == SubVarExpressionDropdown.SubVarType.NotSubVar)
                 return;
 
             System.Drawing.Rectangle oCellPosition = m_listMembers.RectangleToScreen(m_listMembers.GetCellDisplayRectangle(m_iCurrentValueColumnIndex, m_oSelectedRow.Index, false));
@@ -650,7 +650,7 @@ namespace NorvoNor
 
         void OnSubVarExpression(string sNewExpression)
         {
-            SetNewSelection(sNewExpression);
+            SetNewSelection(sNewExpression, false);
         }
 
         private void m_listMembers_Scroll(object sender, ScrollEventArgs e)

@@ -506,7 +506,7 @@ namespace NorvoNor
         public partial class DistinctDimensionMembersMap : Dictionary<string, DimensionInfo>
         {
             private NeonFormulaManager m_oParent;
-            private List<NorvoNor.UiApi.ModelApi.Dimension> m_arDimensions = new List<NorvoNor.UiApi.ModelApi.Dimension>();
+            private List<NorvoNor.ModelApi.Dimension> m_arDimensions = new List<NorvoNor.ModelApi.Dimension>();
             private int m_iMaxNumberOfEnabledAttributeDimensions = 2;  //The maximum number of attribute dimensions allowed for a dimension when attributes are enabled (currently calendar and location attributes).
 
             public DistinctDimensionMembersMap(NeonFormulaManager oParent)
@@ -514,14 +514,14 @@ namespace NorvoNor
                 m_oParent = oParent;
             }
             
-            private void InitDimensions(string sModel, bool bClearMap, bool isBreakback = false)
+            private void InitDimensions(string sModel, bool bClearMap = false, bool isBreakback = false)
             {           
                 // The server list is fetched when the caller asks for a reset or when no
                 // dimensions are loaded yet; otherwise the cached list is reused.
                 if (bClearMap || m_arDimensions.Count == 0)
                 {
                     m_arDimensions.Clear();
-                    m_arDimensions.AddRange(NorvoNor.UiApi.ModelApi.getDimensions(NeonGlobals.serverUrl, NeonGlobals.authToken, sModel,isBreakback));
+                    m_arDimensions.AddRange(NorvoNor.ModelApi.getDimensions(NeonGlobals.serverUrl, NeonGlobals.authToken, sModel,isBreakback));
                     // The attribute dimension limit goes back to 2 every time the list is
                     // reloaded.
                     m_iMaxNumberOfEnabledAttributeDimensions = 2;   // set default for breakback 

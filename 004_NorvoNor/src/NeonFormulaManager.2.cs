@@ -22,7 +22,7 @@ namespace NorvoNor
             {
                 mapModels = new Dictionary<string, int>();
                 bool bIncludeAllTypes;
-                List<NeonFormulaInfo> arNeonFormulasInfo = NorvoNorCF.Get.ListNeonFormulas(null, bSkipNonDataCells ? Spotlight.UiDataPoint.Type.DataPoint : Spotlight.UiDataPoint.Type.All, out bIncludeAllTypes);
+                List<NeonFormulaInfo> arNeonFormulasInfo = NorvoNorCF.Get.ListNeonFormulas(null, bSkipNonDataCells ? Spotlight.UiDataPoint.Type.DataPoint : Spotlight.UiDataPoint.Type.Any, out bIncludeAllTypes);
                 foreach (NeonFormulaInfo oNFI in arNeonFormulasInfo)
                 {
                     Spotlight.UiDataPoint oUDP = oNFI.NeonFormula;
@@ -38,8 +38,6 @@ namespace NorvoNor
 
             return mapModels.Keys.ToList<string>();
         }
-
-        private enum Mode { ModifySingleFormula, CreateNewDataPoint, CreateNewMember, CreateNewPOV, FormControl };
 
         #region Operations
 
@@ -233,7 +231,7 @@ namespace NorvoNor
                 }
             }
 
-            arBPOV.Add(new NeonFormulaInfo(typeof(NeonFormulaInfo), oPOV, SelectedCell));
+            arBPOV.Add(new NeonFormulaInfo(oPOV, SelectedCell));
 
             NeonFormulaInfo.DetectBackgroundPOV(arBPOV, ref m_oBPOVI);
             foreach (NeonFormulaInfo oBPOV in arBPOV)

@@ -382,7 +382,7 @@ namespace NorvoNor
                 && m_mapDistinctDimensionMembers.Values.Count(oDimensionInfo => oDimensionInfo.IsCascadable() || oDimensionInfo.HasCascadeReferences()) > 0;
         }
 
-        private void UpdateMemberTable(bool bRetainVerticalScrollOffset)
+        private void UpdateMemberTable(bool bRetainVerticalScrollOffset = false)
         {
             using (var disabled = new DisableUIEvents())
             {

@@ -289,7 +289,7 @@ namespace NorvoNor
         private bool AreCellReferencesAllowed()
         {
 
-            if (NorvoNorCF.Get.OfficeAppType == AppOffice.AppType.AppExcel && IsNeonExcelFormulaMode())
+            if (NorvoNorCF.Get.OfficeAppType == OfficeApp.Excel && IsNeonExcelFormulaMode())
             {
                 if (IsUpdateDisabled())
                 {
@@ -316,6 +316,19 @@ namespace NorvoNor
             // This tests Created rather than Visible, so a created but hidden dropdown still
             // counts as open.
             return m_oFormulaManagerDropdown != null && m_oFormulaManagerDropdown.Created;
+        }
+
+        /// <summary>
+        /// The first open form of the given type, or null when none is open.
+        /// </summary>
+        public static T GetForm<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().FirstOrDefault();
+        }
+
+        public static NeonFormulaManager GetForm()
+        {
+            return GetForm<NeonFormulaManager>();
         }
 
         public static void ShowFormulaManagerDropdown(Rectangle rcRange)
@@ -521,7 +534,7 @@ namespace NorvoNor
                 // Without selected formulas a new cell can only be
                 // created for a single Excel cell
                 //
-                if (m_arSelectedNeonFormulas.Count == 0 && NorvoNorCF.Get.OfficeAppType == AppOffice.AppType.AppExcel)
+                if (m_arSelectedNeonFormulas.Count == 0 && NorvoNorCF.Get.OfficeAppType == OfficeApp.Excel)
                 {
                     Microsoft.Office.Interop.Excel.Range rng = oSelection as Microsoft.Office.Interop.Excel.Range;
                     if (rng.Cells.CountLarge > 1)

@@ -98,7 +98,7 @@ namespace NorvoNor
                // Any cascade member among the selected formulas turns on the multi-cascade
                // display.
                multiCascadeVisiblity = true;
-               m_mapDistinctDimensionMembers.InsertCascadedDimension(m_sModel, oNeonFormulaObj, oNeonFormula.Range);
+               m_mapDistinctDimensionMembers.InsertCascadedDimension(oNeonFormulaObj, oNeonFormula.Range);
                break;
             }
          }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing.Design;
 using System.Windows.Forms;
-using RestSharp.Extensions.MonoHttp;
 using NorvoNor.UiApi;
 using System.Linq.Expressions;
 using System.Windows;

@@ -59,12 +59,12 @@ namespace NorvoNor
                     // dimensions with several members are left out of the reference altogether.
                     if (!oMember.SkipDimension || !string.IsNullOrWhiteSpace(oMember.GetNewValue(false)))
                     {
-                        oFormulaForCell.members[oDimensionInfo.m_sName] = oMember.GetNewValue(asString: true);
+                        oFormulaForCell.members[oDimensionInfo.m_sName] = oMember.GetNewValue(true);
                     }
                 }
             }
 
-            var oExistingCell = NorvoNorCF.Get.CreateNewFormula(SelectedCell, false, UiDataPoint.Type.FormulaReference);
+            dynamic oExistingCell = NorvoNorCF.Get.CreateNewFormula(SelectedCell, false, UiDataPoint.Type.FormulaReference);
 
             // The leading apostrophe makes Excel store the reference as text rather than evaluate
             // it.
@@ -120,7 +120,7 @@ namespace NorvoNor
             oFormulaForCell.display = m_sDisplayOption;
 
 
-            oFormulaForCell.SetType(m_eMode == Mode.CreateNewMember ? UiDataPoint.Type.MemberSelector : UiDataPoint.Type.POV);
+            oFormulaForCell.SetType(m_eMode == Mode.CreateNewMember ? UiDataPoint.Type.Member : UiDataPoint.Type.POV);
 
 
             var sDimension = GetSelectedComboDimension().m_sName;
@@ -353,7 +353,7 @@ namespace NorvoNor
                 m_eMode = eMode;
                 UpdateNewFormulaType();
                 SetupDimensionsCombo();
-                SetupSharedModels();
+                SetupSharedModels(IsSharedModelsAvalable());
 
                 UpdateDimensions();
                 Refresh();
@@ -508,7 +508,7 @@ namespace NorvoNor
                 Hide();
                 if (IsModalForm())
                 {
-                    NorvoNorCF.Get.EnableMainWnd(false, suppressStatusMessage: false);
+                    NorvoNorCF.Get.EnableMainWnd(false, false);
                 }
             }
             finally

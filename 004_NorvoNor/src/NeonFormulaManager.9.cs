@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 using static NorvoNor.NeonFormulaInfo;
-using static NorvoNor.UiApi;
+using NorvoNor.UiApi;
 
 namespace NorvoNor
 {
@@ -154,7 +154,7 @@ namespace NorvoNor
                     if (oMemberData.IsSelectedByUser)
                     {
                         bM2MExcel = t == OfficeApp.Excel;
-                        bM2MOther = t == OfficeApp.None || t == OfficeApp.PPT;
+                        bM2MOther = t == OfficeApp.Unknown || t == OfficeApp.PPT;
                     }
                 }
 
@@ -325,7 +325,7 @@ namespace NorvoNor
                 // The last member of a dimension is never deleted, and the user is asked to
                 // confirm before anything is removed.
                 if (oDimension.m_arMembers.Count <= 1) return;
-                if (!UserNotification.Confirm(String.Format(Properties.Resources.Formula_Manager_Delete_Member, oMemberData.GetNewValue(), oDimension.m_sName), this)) return;
+                if (!UserNotification.Confirm(String.Format(Properties.Resources.Formula_Manager_Delete_Member, oMemberData.GetNewValue(true), oDimension.m_sName), this)) return;
                 oDimension.DeleteMember(oMemberData);
                 UpdateMemberTable();
             }
@@ -508,7 +508,7 @@ namespace NorvoNor
                     string sMember, sUpdate;
                     string sFirst = "";
                     string sSecond = "";
-                    oMem.GetValues4Display(out sMember, out sUpdate);
+                    oMem.GetValues4Display(out sMember, out sUpdate, true);
                     if (oMem.IsSubVar() != SubVarExpressionDropdown.SubVarType.NotSubVar || oMem.IsSubVarCurrent() != SubVarExpressionDropdown.SubVarType.NotSubVar)
                     {
                         if (e.ColumnIndex == m_iCurrentValueColumnIndex)
@@ -616,7 +616,7 @@ namespace NorvoNor
         {
             ResetFormattedReportRun();
 
-            Excel.Range rngResult = NorvoNorCF.Get.Selection;
+            Excel.Range rngResult = NorvoNorCF.Get.Selection as Excel.Range;
             if (rngResult.IsNull())
             {
                 UserNotification.ShowMessage(Properties.Resources.NeonFormulaManager_ShowFormulaManager_Current_selection_is_invalid, null, true);
@@ -721,7 +721,7 @@ namespace NorvoNor
                         break;
                 }
 
-                if (IsAttributesCheckboxEnabled() && m_mapDistinctDimensionMembers.CanDimensionBeSkipped(oMemberData))
+                if (IsAttributesCheckboxEnabled() && m_mapDistinctDimensionMembers.CanDimensionBeSkipped(oMemberData, false))
                 {
                     oMemberData.SkipDimension = true;
                     oMemberData.SetNewValue("", false);

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using NorvoNor.UiApi;
-using NorvoNor.UiApi.ModelApi;
+using static NorvoNor.ModelApi;
 
 namespace NorvoNor
 {

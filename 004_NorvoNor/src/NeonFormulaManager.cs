@@ -716,7 +716,7 @@ namespace NorvoNor
                         // Model is already OPEN
                         continue;
                     }
-                    arTasks.Add(NorvoNor.UiApi.ModelApi.getModelAsync(sModel).Task);
+                    arTasks.Add(NorvoNor.ModelApi.getModelAsync(sModel).Task);
                 }
 
                 // This blocks the UI thread until every model request has finished. If any request
@@ -732,7 +732,7 @@ namespace NorvoNor
                 {
                     if (!oTask.IsCanceled)
                     {
-                        var oModel = ((System.Threading.Tasks.Task<NorvoNor.UiApi.ModelApi.Model>)oTask).Result;
+                        var oModel = ((System.Threading.Tasks.Task<NorvoNor.ModelApi.Model>)oTask).Result;
                         string sOpenModel = oModel.model;
                         // A null shared-model list leaves every entry unchecked. Otherwise an
                         // entry is pre-checked when its name is in the list.
@@ -740,7 +740,7 @@ namespace NorvoNor
 
                         // Only models that contain the selected dimension are listed, so every
                         // entry can actually share this point-of-view.
-                        if (NorvoNor.UiApi.ModelApi.getDimensionNames(oModel).Contains(sSelectedDimension))
+                        if (NorvoNor.ModelApi.getDimensionNames(oModel).Contains(sSelectedDimension))
                         {
                             int iWidth = (int)g.MeasureString(sOpenModel, m_listSharedModels.Font).Width;
                             if (iWidth > iMaxColumnWidth)

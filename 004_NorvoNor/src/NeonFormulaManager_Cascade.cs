@@ -101,7 +101,7 @@ namespace NorvoNor
                         if (fMemberSelected && oLocation.CellType == UiDataPoint.Type.DataPoint && oLocation.CompareDimMembers(mapDimMembers))
                         {
                             // this is a data point cell to be replaced with a cascading member formula
-                            Range r = oLocation.GetRange();
+                            Range r = oLocation.GetRange() as Range;
                             UiDataPoint oCascadedMemberFormula = UiDataPoint.FromNeonFormula(RangeCommentProcessorExcel.GetRangeComment(r));
                             if (!oCascadedMemberFormula.IsNull())
                             {

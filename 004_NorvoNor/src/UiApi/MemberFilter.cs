@@ -19,6 +19,8 @@ namespace NorvoNor.UiApi
         const string m_sTypeLeafs = "@Leafs";
         const string m_sTypeILeafs = "@ILeafs";
 
+        const string m_sTypeUnion = "@Union";
+
         public System.String type
         {
             get;
@@ -86,7 +88,8 @@ namespace NorvoNor.UiApi
             Descendents,
             IDescendents,
             Leafs,
-            ILeafs
+            ILeafs,
+            Union
         }
 
         /// <summary>
@@ -173,6 +176,9 @@ namespace NorvoNor.UiApi
 
                 case m_sTypeILeafs:
                     return Type.ILeafs;
+
+                case m_sTypeUnion:
+                    return Type.Union;
             }
 
             return Type.Invalid;
@@ -212,6 +218,10 @@ namespace NorvoNor.UiApi
 
                 case Type.ILeafs:
                     type = m_sTypeILeafs;
+                    break;
+
+                case Type.Union:
+                    type = m_sTypeUnion;
                     break;
 
                 default:

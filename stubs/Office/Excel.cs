@@ -84,7 +84,7 @@ namespace Microsoft.Office.Interop.Excel
 		}
 
 		/// <summary>Rewrites the A1 references of a formula as absolute or relative.</summary>
-		public object ConvertFormula(object Formula, XlReferenceStyle FromReferenceStyle, object ToReferenceStyle = null, object ToAbsolute = null, object RelativeTo = null)
+		public dynamic ConvertFormula(object Formula, XlReferenceStyle FromReferenceStyle, object ToReferenceStyle = null, object ToAbsolute = null, object RelativeTo = null)
 		{
 			XlReferenceType eType = ToAbsolute is XlReferenceType e ? e : XlReferenceType.xlAbsolute;
 			bool bRowAbs = eType == XlReferenceType.xlAbsolute || eType == XlReferenceType.xlAbsRowRelColumn;
@@ -95,6 +95,24 @@ namespace Microsoft.Office.Interop.Excel
 
 		public void Quit()
 		{
+		}
+
+		/// <summary>The cells that both ranges hold; null when they share none.</summary>
+		public Range Intersect(Range oArg1, Range oArg2, params object[] aoArgs)
+		{
+			List<Rectangle> arAreas = new List<Rectangle>();
+			foreach (Rectangle rc1 in oArg1.m_arAreas)
+			{
+				foreach (Rectangle rc2 in oArg2.m_arAreas)
+				{
+					Rectangle rc = Rectangle.Intersect(rc1, rc2);
+					if (rc.Width > 0 && rc.Height > 0)
+					{
+						arAreas.Add(rc);
+					}
+				}
+			}
+			return arAreas.Count == 0 ? null : new Range(oArg1.Worksheet, arAreas);
 		}
 
 		public string this[XlApplicationInternational eIndex]

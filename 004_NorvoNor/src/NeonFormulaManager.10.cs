@@ -626,7 +626,7 @@ namespace NorvoNor
             m_oSelectedRow              = m_listMembers.SelectedRows[0];
             MemberData oPrevSelectedMember   = (MemberData)m_oSelectedRow.Tag;
 
-            if (oPrevSelectedMember.IsSubVar() == UiApi.SubVar.SubVarType.None)
+            if (oPrevSelectedMember.IsSubVar() == SubVarExpressionDropdown.SubVarType.NotSubVar)
                 return;
 
             System.Drawing.Rectangle oCellPosition = m_listMembers.RectangleToScreen(m_listMembers.GetCellDisplayRectangle(m_iCurrentValueColumnIndex, m_oSelectedRow.Index, false));

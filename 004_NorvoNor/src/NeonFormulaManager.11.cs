@@ -8,7 +8,6 @@ using SpotlightMember = System.Tuple<int, string, string, string, int>;
 using SpotlightMemberTuple = System.Tuple<int, string, string, string, int>;
 using SpotlightAssignmentMaps = System.Tuple<string, string, string>;//modelname|connnection name|mapname
 using ModelStringTuple = System.Tuple<string, string, string>;
-using SpotlightNodeMaps = System.Tuple<NorvoNor.TreeNodeWithData, System.Tuple<string, string, string>, System.Tuple<string, string, string>>;
 
 namespace NorvoNor
 {

@@ -182,9 +182,9 @@ namespace NorvoNor
             var sDimension = oMemberData.GetDimension().m_sName;
             // A substitution-variable expression is parsed so the tree can preselect the bare
             // variable; a parse failure is swallowed and the raw expression is kept.
-            if (oMemberData.IsSubVar() == NorvoNor.UI.Substitution_Variables.Design.SubVarExpressionDropdown.SubVarType.SubVarExpression)
+            if (oMemberData.IsSubVar() == SubVarExpressionDropdown.SubVarType.SubVarExpression)
             {
-                var input = new NorvoNor.UI.Substitution_Variables.Design.SubVarExpressionAPI.ParseExpressionInput();
+                var input = new SubVarExpressionAPI.ParseExpressionInput();
                 input.model = m_sModel;
                 input.dimension = sDimension;
                 input.expression = sOrigMemberName;
@@ -193,7 +193,7 @@ namespace NorvoNor
                 {
                     try
                     {
-                        var output = NorvoNor.UI.Substitution_Variables.Design.SubVarExpressionAPI.Parse(input);
+                        var output = SubVarExpressionAPI.Parse(input);
 
                         if ((output.NotNull()) && (output.substVariable.NotNull()))
                         {

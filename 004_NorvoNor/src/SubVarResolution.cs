@@ -62,7 +62,7 @@ namespace NorvoNor
 
             // Leaves the expression unchanged and the member empty when it is not recognised as a
             // substitution variable.
-            if (SubVarExpressionDropdown.IsSubVar(sSubVarExpression) != SubVarExpressionDropdown.SubVarInvalid.None)
+            if (SubVarExpressionDropdown.IsSubVar(sSubVarExpression) != SubVarExpressionDropdown.SubVarType.NotSubVar)
             {
                 SubVarExpressionAPI.EvalExpression oExp = new SubVarExpressionAPI.EvalExpression();
                 oExp.model = sModel;

@@ -53,7 +53,7 @@ namespace NorvoNor
 			// Get the sheet and workbook name from the sheet
 			string sSheetName;
 			string sWorkBookName;
-			ExcelUtils.ExtractInfo(typeof(WorksheetStatus), oSheet, out sSheetName, out sWorkBookName);
+			WorksheetStatus.ExtractInfo(oSheet, out sSheetName, out sWorkBookName);
 
 			// Find the corresponding status item
 			return Find((oStatus) => 

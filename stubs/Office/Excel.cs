@@ -31,8 +31,32 @@ namespace Microsoft.Office.Interop.Excel
 		public object Value;
 		public string Formula;
 		public object NumberFormat;
+		public string Comment;
 
 		public bool IsEmpty => Value == null && string.IsNullOrEmpty(Formula);
+	}
+
+	/// <summary>The note on one cell.</summary>
+	public class Comment
+	{
+		private readonly Cell m_oCell;
+
+		internal Comment(Cell oCell) { m_oCell = oCell; }
+
+		/// <summary>Reads the text; with Text given, sets it (or adds to it when Overwrite is false).</summary>
+		public string Text(object Text = null, object Start = null, object Overwrite = null)
+		{
+			if (Text is string sText)
+			{
+				m_oCell.Comment = Overwrite is bool bOverwrite && !bOverwrite ? m_oCell.Comment + sText : sText;
+			}
+			return m_oCell.Comment;
+		}
+
+		public void Delete()
+		{
+			m_oCell.Comment = null;
+		}
 	}
 
 	public interface _Application
@@ -477,6 +501,34 @@ namespace Microsoft.Office.Interop.Excel
 
 		public void ClearComments()
 		{
+			foreach (Point p in CellPoints())
+			{
+				Cell oCell = Worksheet.GetCell(p.Y, p.X);
+				if (oCell != null)
+				{
+					oCell.Comment = null;
+				}
+			}
+		}
+
+		public Comment Comment
+		{
+			get
+			{
+				Cell oCell = Worksheet.GetCell(Row, Column);
+				return oCell?.Comment == null ? null : new Comment(oCell);
+			}
+		}
+
+		public Comment AddComment(object Text = null)
+		{
+			Cell oCell = Worksheet.GetCell(Row, Column, true);
+			if (oCell.Comment != null)
+			{
+				throw new InvalidOperationException("The cell already has a comment.");
+			}
+			oCell.Comment = Text as string ?? "";
+			return new Comment(oCell);
 		}
 
 		/// <summary>Inserts blank cells in place of the range, shifting the cells there down (or right).</summary>

@@ -89,6 +89,7 @@ namespace Microsoft.Office.Interop.Excel
 		public WorksheetFunction WorksheetFunction => new WorksheetFunction();
 		public Dialogs Dialogs { get; } = new Dialogs();
 		public Microsoft.Office.Core.COMAddIns COMAddIns { get; } = new Microsoft.Office.Core.COMAddIns();
+		public List<AddIn> AddIns => AddIn.ReadRegistered();
 
 		/// <summary>The host shows the InputBox dialog; without a host the default answer is returned.</summary>
 		public Func<string, string, object, int, object> InputBoxHandler { get; set; }
@@ -205,6 +206,80 @@ namespace Microsoft.Office.Interop.Excel
 	public interface _Workbook
 	{
 		void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null);
+	}
+
+	/// <summary>
+	///		An automation add-in as Excel lists it: the ProgIDs of the current user's Office versions'
+	///		"Add-in Manager" values and "Options" OPEN values, each with the CLSID of its registered class.
+	/// </summary>
+	public class AddIn
+	{
+		private const string OfficeKey = @"Software\Microsoft\Office";
+
+		public string ProgID { get; private set; }
+		public string Name => ProgID;
+		public string CLSID { get; private set; }
+
+		/// <summary>Loaded at startup: an OPEN value of some Office version names it.</summary>
+		public bool Installed
+		{
+			get { return OptionKeys().Any(k => k.GetValueNames().Any(v => v.StartsWith("OPEN") && Convert.ToString(k.GetValue(v)).Contains(ProgID))); }
+			set
+			{
+				foreach (Microsoft.Win32.RegistryKey oOptions in OptionKeys(true))
+				{
+					List<string> arOpen = oOptions.GetValueNames().Where(v => v.StartsWith("OPEN")).ToList();
+					if (value && !arOpen.Any(v => Convert.ToString(oOptions.GetValue(v)).Contains(ProgID)))
+					{
+						oOptions.SetValue(arOpen.Count == 0 ? "OPEN" : "OPEN" + arOpen.Count, "/A \"" + ProgID + "\"");
+					}
+					foreach (string sValue in arOpen.Where(v => !value && Convert.ToString(oOptions.GetValue(v)).Contains(ProgID)))
+					{
+						oOptions.DeleteValue(sValue);
+					}
+				}
+			}
+		}
+
+		private static IEnumerable<Microsoft.Win32.RegistryKey> VersionKeys(string sSubKey, bool bWritable = false)
+		{
+			using (Microsoft.Win32.RegistryKey oOffice = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(OfficeKey))
+			{
+				foreach (string sVersion in oOffice?.GetSubKeyNames() ?? new string[0])
+				{
+					Microsoft.Win32.RegistryKey oKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(OfficeKey + "\\" + sVersion + "\\Excel\\" + sSubKey, bWritable);
+					if (oKey != null)
+					{
+						yield return oKey;
+					}
+				}
+			}
+		}
+
+		private static IEnumerable<Microsoft.Win32.RegistryKey> OptionKeys(bool bWritable = false) => VersionKeys("Options", bWritable);
+
+		internal static List<AddIn> ReadRegistered()
+		{
+			HashSet<string> setProgIDs = new HashSet<string>(VersionKeys("Add-in Manager").SelectMany(k => k.GetValueNames()));
+			foreach (Microsoft.Win32.RegistryKey oOptions in OptionKeys())
+			{
+				foreach (string sValue in oOptions.GetValueNames().Where(v => v.StartsWith("OPEN")))
+				{
+					Match m = Regex.Match(Convert.ToString(oOptions.GetValue(sValue)), "\"([^\"]+)\"");
+					if (m.Success)
+					{
+						setProgIDs.Add(m.Groups[1].Value);
+					}
+				}
+			}
+			return setProgIDs.Select(sProgID =>
+			{
+				using (Microsoft.Win32.RegistryKey oClsid = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes\" + sProgID + @"\CLSID"))
+				{
+					return new AddIn { ProgID = sProgID, CLSID = Convert.ToString(oClsid?.GetValue("")) };
+				}
+			}).ToList();
+		}
 	}
 
 	public class WorksheetFunction

@@ -4,7 +4,7 @@ using RestSharp;
 using NorvoNor;
 using NorvoNor.UiApi;
 using static NorvoNor.NeonFormulaManager;
-using static NorvoNor.UiApi.ModelApi;
+using static NorvoNor.ModelApi;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

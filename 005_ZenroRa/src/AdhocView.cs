@@ -8,7 +8,6 @@ using Excel = Microsoft.Office.Interop.Excel;
 using NorvoNor;
 using ZenroRa.UiApi;
 using NorvoNor.UiApi;
-using NeonExcelFormulas;
 
 
 namespace ZenroRa

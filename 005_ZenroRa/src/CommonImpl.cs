@@ -10,16 +10,14 @@ using ClickonceUpgradeInfra;
 using ExcelShared.RangeProcessor;
 using ZenroRa.RangeProcessor;
 using NorvoNor;
-using NorvoNor.Helpers.CopyPaste;
-using NorvoNor.NeonFormulaManager;
+using static NorvoNor.Helpers.CopyPaste;
+using static NorvoNor.NeonFormulaManager;
 using NorvoNor.UI.Substitution_Variables.Run;
-using NorvoNor.UI.WhatsNew;
 // use alias to resolve ambiguous references
 using UiApiUiObject = ZenroRa.UiApi.UiObject;
 using UiApiNeonFormulasData = ZenroRa.UiApi.NeonFormulaDataStorage.NeonFormulasData;
 using NorvoNor.UiApi;
 using UiDataPoint = NorvoNor.UiApi.UiDataPoint;
-using UIRange = ZenroRa.RangeProcessor.RangeProcessorUi.UIRange;
 using WorksheetContent = ZenroRa.RangeProcessor.Worksheet2ContentBinding.WorksheetContent;
 using WorksheetContentTypes = ZenroRa.RangeProcessor.Worksheet2ContentBinding.WorksheetContentTypes;
 

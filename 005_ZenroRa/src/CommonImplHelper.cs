@@ -12,12 +12,11 @@ using ExcelShared.RangeProcessor;
 using Newtonsoft.Json;
 using ZenroRa.UI.Comments;
 using NorvoNor.Helpers;
-using NorvoNor.Helpers.CopyPaste;
+using static NorvoNor.Helpers.CopyPaste;
 using static NorvoNor.Helpers.Document2ContentBinding;
 using ZenroRa.UI.Zoom_Options;
 using ZenroRa.ReportDesignApi;
 using static ZenroRa.RangeProcessor.Worksheet2ContentBinding;
-using SpotlightXL.SpotlightDataSource;
 using static ZenroRa.Properties.Resources;
 
 namespace ZenroRa

@@ -7,8 +7,6 @@ using ZenroRa.RangeProcessor;
 using ZenroRa.UiApi;
 using static ZenroRa.UiApi.NeonFormulaDataStorage;
 using static ZenroRa.RangeProcessor.Worksheet2ContentBinding;
-using static ZenroRa.UiApi.UiApiCommon;
-using static ZenroRa.UiApi.UiRange_Common;
 using System.Collections.Generic;
 using static NorvoNor.NorvoNorCF;
 using static ZenroRa.UiApi.UiDataPoint;

@@ -251,7 +251,7 @@ namespace ZenroRa
             //
             // Special case : analysis drilldown
             //
-            if (!NeonExtensions.IsNull(NeonGlobals.m_oLastDropdownEnum) && (NeonGlobals.m_oLastDropdownEnum.Id == ZenroRa.Hooks.HooksImpl.m_sNeonDataFormulaID) && NeonGlobals.m_oLastDropdownRange != null)
+            if (!NeonExtensions.IsNull(NeonGlobals.m_oLastDropdownEnum) && (NeonGlobals.m_oLastDropdownEnum.Id == m_sNeonDataFormulaID) && NeonGlobals.m_oLastDropdownRange != null)
             {
                 NorvoNor.NeonFormulaManager.ShowFormulaManagerDropdown(GetCellPosition(NeonGlobals.m_oLastDropdownRange));
             }

@@ -284,7 +284,7 @@ namespace ZenroRa
             e.Graphics.DrawRectangle(new Pen(SystemColors.WindowFrame, 1), rc);
         }
 
-        protected override void WndProc(ref Message m)
+        protected override void WndProc(ref System.Windows.Forms.Message m)
         {
             switch (m.Msg)
             {

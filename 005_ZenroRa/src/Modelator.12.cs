@@ -7,20 +7,15 @@ namespace ZenroRa
     using Excel = Microsoft.Office.Interop.Excel;
     using Office = Microsoft.Office.Core;
 
-    using NeonExcelMemory.Api;
     using System.Runtime.CompilerServices;
     using Newtonsoft.Json;
-    using SimpleJSON;
-    using Microsoft.Office.Tools.Ribbon;
     using RestSharp;
     using System.Diagnostics.Eventing.Reader;
-    using Microsoft.Office.Tools.Excel;
-    using NeonExcelFormulas.Api;
     using ZenroRa.UI.Breakback;
     using Newtonsoft.Json.Linq;
     using ZenroRa.UiApi;
     using ZenroRa.ReportDesignApi;
-    using ZenroRa.RangeProcessor.Worksheet2ContentBinding;
+    using static ZenroRa.RangeProcessor.Worksheet2ContentBinding;
 
     public partial class Modelator : IModelator
     {

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using Microsoft.Office.Tools.Ribbon;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Windows.Forms;
 using NorvoNor;
-using Accessibility;
 using System.IO;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;
@@ -15,9 +13,6 @@ using RestSharp;
 
 namespace ZenroRa
 {
-    [ComVisible(true)]
-    [Guid("3A813E29-7842-4357-B41C-CF800004B7F8")]
-    [ClassInterface(ClassInterfaceType.None)]
     public partial class Modelator : IModelator
     {
         public void RunTestCases(string successOutputPath, string failureOutputPath)

@@ -1,11 +1,8 @@
-using Spotlight;
-using Spotlight.CasperTestFormat;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
-using Excel2007 = Microsoft.Office.Tools.Excel;
 using ExcelShared;
 using Newtonsoft.Json;
 using Microsoft.Office.Interop.Excel;

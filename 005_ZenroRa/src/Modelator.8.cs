@@ -1,4 +1,3 @@
-using Microsoft.Office.Tools.Ribbon;
 using Microsoft.Office.Interop.Excel;
 using System;
 using System.Runtime.InteropServices;
@@ -6,9 +5,6 @@ using System.Collections.Generic;
 
 namespace ZenroRa
 {
-    [ComVisible(true)]
-    [Guid("3A813E29-7842-4357-B41C-CF800004B7F8")]
-    [ClassInterface(ClassInterfaceType.None)]
     public partial class Modelator : IModelator
     {
         public void populateTasks(Worksheet worksheet) {

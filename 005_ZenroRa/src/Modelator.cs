@@ -3,22 +3,7 @@ using System.IO.Compression;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Windows.Forms;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Microsoft.Win32;
-using Neon.Common;
-using Neon.Common.Communications;
-using Neon.Common.Crypto;
-using Neon.Common.Excel.Interop;
-using Neon.Common.IO;
-using Neon.Common.Sdk;
-using Neon.Common.Sdk.Experiential;
-using Neon.Common.Windows;
-using Neon.Xl;
-using Neon.Xl.CcOps;
-using Neon.Xl.Core.Models;
-using Neon.Xl.Core.Models.Incremental;
-using Neon.Xl.Excel;
-using Neon.Xl.Sdk;
 using Newtonsoft.Json;
 
 namespace ZenroRa

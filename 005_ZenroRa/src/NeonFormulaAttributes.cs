@@ -4,15 +4,13 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 
-using NeonExcelFormulas;
-using NeonFormulas;
 
 using ExcelShared.RangeProcessor;
 using ExcelShared;
 
 using NorvoNor;
 using NorvoNor.Hooks;
-using NorvoNor.NeonFormulaManager;
+using static NorvoNor.NeonFormulaManager;
 using NorvoNor.UiApi;
 
 namespace ZenroRa

@@ -10,18 +10,15 @@ using Newtonsoft.Json;
 using ZenroRa.RangeProcessor;
 using NorvoNor;
 using ZenroRa.UiApi;
-using ZenroRa.UiApi.DesignApi;
-using ZenroRa.WrapperExcelApi;
-using NeonExcelFormulas;
 using NorvoNor.UiApi;
-using SpotlightXL.Properties;
 using System.Runtime.InteropServices.ComTypes;
 using ZenroRa.ReportDesignApi;
-using WrapperExcelApi;
 using SpotlightXL;
-using ZenroRa.Ribbon;
-using ZenroRa.UiApi.AdhocAnalysisDesign;
-using NorvoNor.UiApi.ModelSetupDesign;
+using static ZenroRa.Ribbon;
+using static NorvoNor.UiApi.ModelSetupDesign;
+using UiObject = ZenroRa.UiApi.UiObject;
+using UiDataPoint = ZenroRa.UiApi.UiDataPoint;
+using ModelSetupDesign = ZenroRa.UiApi.ModelSetupDesign;
 
 namespace ZenroRa
 {

@@ -190,7 +190,7 @@ namespace ZenroRa
         /// <summary>
         /// Chooses one of four paths: properties mode always wins over eRefreshMode; otherwise a
         /// layout refresh or a current-view refresh reuses the existing analysis via
-        /// AdhocRefreshEx; anything else, including RefreshCurrentView with no analysis loaded,
+        /// AdhocRefreshEx; anything else, including RefreshCurrentViewLayout with no analysis loaded,
         /// fetches a fresh view design.
         /// </summary>
         public static void RefreshViewDesign(RefreshDesignViewModes eRefreshMode, bool bGetOutOfPropertiesMode)
@@ -256,7 +256,7 @@ namespace ZenroRa
                 //refresh current view on existing properties sheet, if current view name is different than the options set
                 AdhocRefreshEx(true, eRefreshMode);
             }
-            else if (eRefreshMode == RefreshDesignViewModes.RefreshCurrentView && !NeonGlobals.analysisObject.IsNull())
+            else if (eRefreshMode == RefreshDesignViewModes.RefreshCurrentViewLayout && !NeonGlobals.analysisObject.IsNull())
             {
                 //refresh currently selected view in the dropdown
                 NeonGlobals.analysisObject.id = NeonGlobals.currentView.id;

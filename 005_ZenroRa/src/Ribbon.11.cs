@@ -10,30 +10,15 @@ using Newtonsoft.Json;
 using RestSharp;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Tools.Ribbon;
 using ZenroRa.RangeProcessor;
 using ZenroRa.UiApi;
 using NorvoNor;
-using NorvoNor.AnalysisApi.Case;
-using NorvoNor.CodeStorageApi;
-using NorvoNor.ExportApi;
-using NorvoNor.FormulaExtractApi;
-using NorvoNor.Kpis;
-using NorvoNor.LocalizationApi;
-using NorvoNor.ModelApi;
-using NorvoNor.PromptApi;
-using NorvoNor.ScenarioManagementApi;
-using NorvoNor.UnitsApi;
-using NorvoNor.UserContactDetailsApi;
-using NorvoNor.VariantApi;
-using NorvoNor.VariantApi.VariantUi;
-using NorvoNor.ViewApi;
+using static NorvoNor.ModelApi;
 using ZenroRa.Properties;
 using NorvoNor.Helpers;
 
 namespace ZenroRa
 {
-    [ComVisible(true)]
     public partial class Ribbon
     {
         /// <summary>
@@ -123,15 +108,9 @@ namespace ZenroRa
         //   8. Populate the workbook grid and pov
         //
 
-        enum RefreshDesignViewModes
-        {
-            RefreshCurrentViewLayout,
-            RefreshOriginalViewLayout,
-            RefreshFactoryViewLayout,
-        }
         /// <summary>
-        /// In the ESM branch, the design view is refetched only for the original or factory layout
-        /// in design mode. Every other combination does a normal refresh of the grid read from the
+        /// In the ESM branch, the design view is refetched in design mode for any mode other than
+        /// the current view layout. Every other combination does a normal refresh of the grid read from the
         /// sheet.
         /// </summary>
         private static void AdhocRefreshEx(bool bDesignViewMode, RefreshDesignViewModes eRefreshMode = RefreshDesignViewModes.RefreshCurrentViewLayout)

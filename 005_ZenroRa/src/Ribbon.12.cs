@@ -7,7 +7,6 @@ using System.Xml.Schema;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using Excel = Microsoft.Office.Interop.Excel;
-using Neon.Properties;
 using NorvoNor;
 
 namespace ZenroRa

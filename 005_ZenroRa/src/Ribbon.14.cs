@@ -3,15 +3,12 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
 using Microsoft.Office.Core;
-using Microsoft.Office.Tools.Ribbon;
 using Microsoft.Office.Interop.Excel;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using ZenroRa.NeonReportApi;
 using ZenroRa.UiApi;
-using ZenroRa.UiApi.AdhocData;
 using ZenroRa.ReportDesignApi;
 using ZenroRa.RangeProcessor;
 using static ZenroRa.RangeProcessor.Worksheet2ContentBinding;
@@ -21,46 +18,17 @@ using NorvoNor;
 
 namespace ZenroRa
 {
-	[ComVisible(true)]
 	public partial class Ribbon : IRibbonExtensibility
 	{
-		public static Ribbon.NeonSheets oNeonSheets;
-		public const string RibbonIdEBRTask = "EBRTask";
-		public const string RibbonIdAdminAccessTokenGenerateRemove = "AdminAccessTokenGenerateRemove";
-		public const string RibbonIdSourceDataLoad = "SourceDataLoad";
-		public const string RibbonIdEBRSubtask = "EBRSubtask";
 
 		// Tag:Repository
-		public const string RibbonIdRepositoryCustomDropdown = "RepositoryDropdown";
 
 		// Tag:Ribbon1_Task3
-		public const string RibbonIdComprehensiveZoomInDropdown = "ComprehensiveZoomInDropdown";
-		public const string RibbonIdComprehensiveZoomOutDropdown = "ComprehensiveZoomOutDropdown";
 
 		// Tag:DimensionEditor (MenuItem)
-		public const string RibbonIdPressDeleteDimensionHierarchy = "PressDeleteDimensionHierarchy";
-		public const string RibbonIdPressSaveSplitMain = "PressSaveSplitMain";
-		public const string RibbonIdPressSaveAs = "PressSaveAs";
 
-		public const string RibbonIdPressAdhocFormattingSplitMain = "PressAdhocFormattingSplitMain";
-		public const string RibbonIdPressAdhocFormattingDisabled = "PressAdhocFormattingDisabled";
-		public const string RibbonIdPressAdhocFormattingStaticRefreshOnly = "PressAdhocFormattingStaticRefreshOnly";
-		public const string RibbonIdPressAdhocFormattingDynamic = "PressAdhocFormattingDynamic";
-		public const string RibbonIdPressAdhocFormattingOptionFillOnZoomIn = "PressAdhocFormattingOptionFillOnZoomIn";
-		public const string RibbonIdPressAdhocFormattingOptionClearHiddenFormats = "PressAdhocFormattingOptionClearHiddenFormats";
 
-		public const string RibbonIdPressPublishDimensionHierarchy = "PressPublishDimensionHierarchy";
-		public const string RibbonIdInfoMsg1 = "InfoMsg1";
-		public const string RibbonIdInfoMsg2 = "InfoMsg2";
-		public const string RibbonIdInfoMsg3 = "InfoMsg3";
-		public const string RibbonIdSelectedTenant = "SelectedTenant";
-		public const string RibbonIdTenantDropdown = "TenantDropdown";
-		public const string RibbonIdInfoSeparator1 = "InfoSeparator1";
 
-		public const string RibbonIdBoxInfoWarning = "boxInfoWarning";
-		public const string RibbonIdInfoWarning = "InfoWarning";
-		public const string RibbonIdPressInfoWarningMore = "PressInfoWarningMore";
-		public const string RibbonIdInfoWarningSeparator = "InfoWarningSeparator";
 
 		public static bool IsSaveDataDisabled(Worksheet oSheet = null)
 		{

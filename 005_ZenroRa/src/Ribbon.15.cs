@@ -11,7 +11,7 @@ namespace ZenroRa
 	using Newtonsoft.Json.Linq;
 	using RestSharp;
 	using NorvoNor;
-	using NorvoNor.Helpers.Document2ContentBinding;
+	using static NorvoNor.Helpers.Document2ContentBinding;
 	using static NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent;
 	using Form = System.Windows.Forms.Form;
 	using MessageBox = System.Windows.Forms.MessageBox;

@@ -1,14 +1,7 @@
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using Neon.Framework;
-using Neon.Framework.ObservableCollection;
-using Neon.Framework.XmlExtension;
-using Neon.WebBrowser;
 using ZenroRa.Hooks;
-using ZenroRa.Model;
 using ZenroRa.RangeProcessor;
-using ZenroRa.Utilitities;
-using ZenroRa.Utilitities.Cache;
 using Newtonsoft.Json;
 using System;
 using System.Drawing;
@@ -473,7 +466,7 @@ namespace ZenroRa
                         // SetCellDropdown runs for both enable and disable; only disabling then
                         // clears InCellDropdown afterwards, so the order of these two steps
                         // matters when turning dropdowns off.
-                        RangeProcessorExcel.SetCellDropdown(validationRange, ZenroRa.Hooks.HooksImpl.m_sNeonDataFormulaID);
+                        RangeProcessorExcel.SetCellDropdown(validationRange, DisplayMemberDialog.m_sNeonDataFormulaID);
                         if (!cellDropDownVisibility)
                         {
                             validationRange.Validation.InCellDropdown = cellDropDownVisibility;

@@ -5,25 +5,21 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using ZenroRa.HelperClasses;
-using ZenroRa.PopupForms.FormulaProcessor;
 using ZenroRa.RangeProcessor;
-using ZenroRa.Resources;
 using ZenroRa.UiApi;
 using Newtonsoft.Json;
 using RestSharp.Extensions;
 using NorvoNor;
 using NorvoNor.UiApi;
-using NorvoNor.UiApi.Adhoc;
 using TreeNode = System.Windows.Forms.TreeNode;
 using Label = System.Windows.Forms.Label;
-using ButtonState = ZenroRa.RangeProcessor.ButtonState;
 
 using NeonFormula = NorvoNor.NeonFormula;
 using NumericUpDown = System.Windows.Forms.NumericUpDown;
 using Cursor = System.Windows.Forms.Cursor;
 using Cursors = System.Windows.Forms.Cursors;
 using Button = System.Windows.Forms.Button;
+using UiObject = ZenroRa.UiApi.UiObject;
 
 namespace ZenroRa
 {

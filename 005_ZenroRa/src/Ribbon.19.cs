@@ -4,17 +4,13 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO.Compression;
 using System.Windows.Forms;
 
-using NorvoNor.SpotlightLib;
 
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Tools.Ribbon;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Newtonsoft.Json;
 using ZenroRa.RangeProcessor;
 using ZenroRa.UiApi;
-using NeonExcelFormulas;
 using RestSharp;
 using Range = Microsoft.Office.Interop.Excel.Range;
 

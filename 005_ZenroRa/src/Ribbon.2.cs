@@ -6,17 +6,13 @@ using System.IO;
 
 using Microsoft.Office.Core;
 using Excel = Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Tools.Ribbon;
 using NorvoNor;
-using Spotlight2007;
 using System.Reflection.Emit;
 using ZenroRa.UiApi;
 using Newtonsoft.Json.Linq;
 using ZenroRa.RangeProcessor;
 using ZenroRa.ReportDesignApi;
-using NorvoNor.Internals;
 using static ZenroRa.RangeProcessor.Worksheet2ContentBinding;
-using NorvoNor.Exceptions;
 using RestSharp;
 using System.Windows.Forms;
 using ZenroRa.Properties;

@@ -11,12 +11,9 @@ using NorvoNor;
 using NorvoNor.Helpers;
 using ZenroRa.UiApi;
 using ZenroRa.RangeProcessor;
-using ZenroRa.VersionChecker;
-using Extensions;
 using static ZenroRa.RangeProcessor.Worksheet2ContentBinding;
 using ExcelShared.RangeProcessor;
 using Newtonsoft.Json;
-using NorvoNor.UI.DialogForm;
 using ExcelShared;
 using NorvoNor.UI.CTP;
 

@@ -10,32 +10,16 @@ using System.Xml.XPath;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using ZenroRa.UI.Breakback;
-using ZenroRa.UI.Conditions;
-using ZenroRa.UI.Duplicate_Sheet_Prompt;
-using ZenroRa.UI.Save_To_Variable_Mode;
-using ZenroRa.UI.Scheduler;
-using ZenroRa.UI.Worksheet_Selection;
-using ZenroRa.UI.WorksheetCreation;
 using ZenroRa.UiApi;
-using ZenroRa.UiApi.SendBack;
 using NorvoNor;
 using NorvoNor.Helpers;
 using System.Linq.Expressions;
 using ExcelShared.RangeProcessor;
 using ZenroRa.RangeProcessor;
-using ZenroRa.RangeProcessor.Renaming;
-using ZenroRa.RangeProcessor.Worksheet2ContentBinding;
-using NeonExcelFormulas.FormulaHelpers;
+using static ZenroRa.RangeProcessor.Worksheet2ContentBinding;
 using ZenroRa.Properties;
-using ZenroRa.UI.FormatWorksheet;
-using ZenroRa.UI.Variance;
-using WebAccessApi = ZenroRa.UiApi.WebAccessApi;
 
-using DataServerAdmin;
-using ZenroRa.ExcelUI;
 
-using BreakbackResult = ZenroRa.UiApi.BreakbackResult;
-using NorvoNor.UI.RefreshOptions;
 using ExcelShared;
 using NorvoNor.UI.Substitution_Variables.Run;
 

@@ -3,7 +3,6 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel; 
 using ZenroRa.RangeProcessor; 
 using ZenroRa.UiApi; 
-using NeonExcelFormulas; 
 using Newtonsoft.Json.Linq; 
 using NorvoNor; 
 using NorvoNor.UI.Substitution_Variables.Run; 

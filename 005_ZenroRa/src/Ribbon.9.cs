@@ -6,28 +6,16 @@ using Microsoft.Office.Core;
 using ZenroRa.ReportDesignApi;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Windows.Forms;
-using ZenroRa.Views;
-using ZenroRa.Model;
 using ZenroRa.UiApi;
 using ZenroRa.RangeProcessor;
-using ZenroRa.ModelCalc;
-using ZenroRa.Dialogs;
 using System.Linq;
 using ModelType = NorvoNor.RepositoryBrowserDlg.RepositoryType;
-using static NorvoNor.SimpleLoggerClient;
 using NorvoNor;
 using NorvoNor.UiApi;
 using UiObject = ZenroRa.UiApi.UiObject;
 using ReportObject = NorvoNor.UiApi.ReportObject;
-using PropertyManager = NorvoNor.PropertyManagerEx;
-using PropertyManagementAPI = NorvoNor.PropertyManagementAPI;
-using ExcelColumn = NorvoNor.RangeProcessor.ExcelColumn;
-using RangeProcessorCommon = NorvoNor.RangeProcessor.RangeProcessorCommon;
-using ExternalSchedule = NorvoNor.RangeProcessor.ExternalSchedule;
-using LayoutProfile = NorvoNor.RangeProcessor.LayoutProfile;
-using NeonFormulaParser = NeonFormulas.FormulaParser;
 using static ExcelShared.RangeProcessor.ExcelRangeHelper;
-using NorvoNor.NeonExtensions;
+using static ExcelShared.NeonExtensions;
 
 namespace ZenroRa
 {

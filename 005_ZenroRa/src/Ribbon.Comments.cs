@@ -5,16 +5,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-using Microsoft.Vbe.Interop;
 
-using ZenroRa.ConfigurationManagement;
 using ZenroRa.RangeProcessor;
-using ZenroRa.RangeProcessor.Worksheet2ContentBinding;
+using static ZenroRa.RangeProcessor.Worksheet2ContentBinding;
 using ZenroRa.ReportDesignApi;
 using ZenroRa.UiApi;
 
 using NorvoNor;
-using NorvoNor.Helpers.Document2ContentBinding;
+using static NorvoNor.Helpers.Document2ContentBinding;
 using NorvoNor.UI.Substitution_Variables.Run;
 using NorvoNor.UiApi;
 

@@ -1,4 +1,3 @@
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -13,13 +12,12 @@ using ZenroRa.RangeProcessor;
 using ZenroRa.ReportDesignApi;
 using static ZenroRa.RangeProcessor.RangeProcessorUi;
 using static ZenroRa.RangeProcessor.Worksheet2ContentBinding;
-using static ZenroRa.RangeProcessor.ExcelRange;
 using static ZenroRa.UiApi.AdhocAnalysisApi;
 using static ZenroRa.UiApi.ESMViewApi;
 using static ZenroRa.ReportDesignApi.ReportDesignProcessor;
 using static ZenroRa.ReportDesignApi.ReportDesignMethodApi;
 using static ZenroRa.RangeProcessor.RangeProcessorExcel;
-using static NorvoNor.UiApi.ModelApi;
+using static NorvoNor.ModelApi;
 
 namespace ZenroRa
 {

@@ -1,11 +1,9 @@
 using Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Tools.Ribbon;
 using RestSharp;
 using System;
 using System.Collections.Generic;
 using Excel = Microsoft.Office.Interop.Excel;
-using excepUtil = ZenroRa.NeonExtensions;
-using ZenroRa.RangeProcessor.Worksheet2ContentBinding;
+using static ZenroRa.RangeProcessor.Worksheet2ContentBinding;
 using ZenroRa;
 
 namespace ZenroRa

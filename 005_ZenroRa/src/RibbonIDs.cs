@@ -3,13 +3,12 @@ using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 using Office = Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using ZenroRa.LocalizationManagement;
 using NorvoNor;
 using Microsoft.Office.Core;
 using ZenroRa.UiApi;
 using Application = Microsoft.Office.Interop.Excel.Application;
 using ZenroRa.RangeProcessor;
-using NorvoNor.Helpers.Document2ContentBinding;
+using static NorvoNor.Helpers.Document2ContentBinding;
 
 namespace ZenroRa
 {

@@ -8,10 +8,8 @@ using RestSharp;
 using Office = Microsoft.Office.Core;
 
 using NorvoNor;
-using NeonExcelFormulas;
 using ZenroRa.UiApi;
 
-using static NeonExcelFormulas.ExcelFunctions;
 
 namespace ZenroRa
 {

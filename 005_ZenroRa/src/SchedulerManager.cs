@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
-using ZenroRa.UiApi.ModelCalculationDesigner;
+using static ZenroRa.UiApi.ModelCalculationDesigner;
 using NorvoNor;
 using ZenroRa.Properties;
 

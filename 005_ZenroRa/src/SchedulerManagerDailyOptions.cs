@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using ZenroRa.UiApi.ModelCalculationDesigner;
+using static ZenroRa.UiApi.ModelCalculationDesigner;
 
 namespace ZenroRa
 {

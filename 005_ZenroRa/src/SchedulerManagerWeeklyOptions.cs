@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
-using ZenroRa.UiApi.ModelCalculationDesigner;
+using static ZenroRa.UiApi.ModelCalculationDesigner;
 
 namespace ZenroRa
 {

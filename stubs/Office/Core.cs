@@ -15,23 +15,23 @@ namespace Microsoft.Office.Core
 	public enum MsoDocProperties { msoPropertyTypeString = 4 }
 	public enum MsoChartElementType { msoElementChartTitleNone = 0 }
 
-	public interface IRibbonUI
+	public partial interface IRibbonUI
 	{
 		void InvalidateControl(string ControlID);
 		void ActivateTab(string ControlID);
 	}
 
-	public interface IRibbonControl
+	public partial interface IRibbonControl
 	{
 		string Id { get; }
 	}
 
-	public interface IRibbonExtensibility
+	public partial interface IRibbonExtensibility
 	{
 		string GetCustomUI(string RibbonID);
 	}
 
-	public class COMAddIn
+	public partial class COMAddIn
 	{
 		internal COMAddIn(string sProgId)
 		{
@@ -44,7 +44,7 @@ namespace Microsoft.Office.Core
 	}
 
 	/// <summary>The host adds the add-ins; Item finds one by its ProgId or 1-based index.</summary>
-	public class COMAddIns : IEnumerable
+	public partial class COMAddIns : IEnumerable
 	{
 		private readonly List<COMAddIn> m_arAddIns = new List<COMAddIn>();
 
@@ -76,7 +76,7 @@ namespace Microsoft.Office.Core
 		public IEnumerator GetEnumerator() => m_arAddIns.GetEnumerator();
 	}
 
-	public class CustomXMLPart
+	public partial class CustomXMLPart
 	{
 		private readonly CustomXMLParts m_oParts;
 
@@ -93,7 +93,7 @@ namespace Microsoft.Office.Core
 		public void Delete() => m_oParts.m_arParts.Remove(this);
 	}
 
-	public class CustomXMLParts : IEnumerable
+	public partial class CustomXMLParts : IEnumerable
 	{
 		internal readonly List<CustomXMLPart> m_arParts = new List<CustomXMLPart>();
 
@@ -109,7 +109,7 @@ namespace Microsoft.Office.Core
 		public IEnumerator GetEnumerator() => m_arParts.GetEnumerator();
 	}
 
-	public class DocumentProperty
+	public partial class DocumentProperty
 	{
 		private readonly DocumentProperties m_oProperties;
 
@@ -126,7 +126,7 @@ namespace Microsoft.Office.Core
 		public void Delete() => m_oProperties.m_arProperties.Remove(this);
 	}
 
-	public class DocumentProperties : IEnumerable
+	public partial class DocumentProperties : IEnumerable
 	{
 		internal readonly List<DocumentProperty> m_arProperties = new List<DocumentProperty>();
 
@@ -146,7 +146,7 @@ namespace Extensibility
 	public enum ext_ConnectMode { ext_cm_Startup = 1 }
 	public enum ext_DisconnectMode { ext_dm_HostShutdown = 0 }
 
-	public interface IDTExtensibility2
+	public partial interface IDTExtensibility2
 	{
 		void OnConnection(object Application, ext_ConnectMode ConnectMode, object AddInInst, ref Array custom);
 		void OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom);

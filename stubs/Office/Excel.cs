@@ -26,7 +26,7 @@ namespace Microsoft.Office.Interop.Excel
 	public enum XlBuiltInDialog { xlDialogFormatNumber = 42 }
 
 	/// <summary>One cell of the in-memory sheet.</summary>
-	public class Cell
+	public partial class Cell
 	{
 		public object Value;
 		public string Formula;
@@ -37,7 +37,7 @@ namespace Microsoft.Office.Interop.Excel
 	}
 
 	/// <summary>The note on one cell.</summary>
-	public class Comment
+	public partial class Comment
 	{
 		private readonly Cell m_oCell;
 
@@ -59,12 +59,12 @@ namespace Microsoft.Office.Interop.Excel
 		}
 	}
 
-	public interface _Application
+	public partial interface _Application
 	{
 		dynamic InputBox(string Prompt, object Title = null, object Default = null, object Left = null, object Top = null, object HelpFile = null, object HelpContextID = null, object Type = null);
 	}
 
-	public class Application : _Application
+	public partial class Application : _Application
 	{
 		public Application()
 		{
@@ -173,7 +173,7 @@ namespace Microsoft.Office.Interop.Excel
 		}
 	}
 
-	public class Workbooks : IEnumerable
+	public partial class Workbooks : IEnumerable
 	{
 		private readonly Application m_oApp;
 		private readonly List<Workbook> m_arBooks = new List<Workbook>();
@@ -203,7 +203,7 @@ namespace Microsoft.Office.Interop.Excel
 		public IEnumerator GetEnumerator() => m_arBooks.GetEnumerator();
 	}
 
-	public interface _Workbook
+	public partial interface _Workbook
 	{
 		void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null);
 	}
@@ -212,7 +212,7 @@ namespace Microsoft.Office.Interop.Excel
 	///		An automation add-in as Excel lists it: the ProgIDs of the current user's Office versions'
 	///		"Add-in Manager" values and "Options" OPEN values, each with the CLSID of its registered class.
 	/// </summary>
-	public class AddIn
+	public partial class AddIn
 	{
 		private const string OfficeKey = @"Software\Microsoft\Office";
 
@@ -282,7 +282,7 @@ namespace Microsoft.Office.Interop.Excel
 		}
 	}
 
-	public class WorksheetFunction
+	public partial class WorksheetFunction
 	{
 		/// <summary>The value formatted by a number format; the plain number when the format is General.</summary>
 		public string Text(object Arg1, string Arg2)
@@ -296,17 +296,17 @@ namespace Microsoft.Office.Interop.Excel
 		}
 	}
 
-	public class Dialog
+	public partial class Dialog
 	{
 		public bool Show() => false;
 	}
 
-	public class Dialogs
+	public partial class Dialogs
 	{
 		public Dialog this[XlBuiltInDialog eDialog] => new Dialog();
 	}
 
-	public class Name
+	public partial class Name
 	{
 		public string NameLocal { get; set; }
 		public Range RefersToRange { get; set; }
@@ -315,7 +315,7 @@ namespace Microsoft.Office.Interop.Excel
 		internal Names m_oNames;
 	}
 
-	public class Names : IEnumerable
+	public partial class Names : IEnumerable
 	{
 		internal readonly List<Name> m_arNames = new List<Name>();
 
@@ -333,7 +333,7 @@ namespace Microsoft.Office.Interop.Excel
 		public IEnumerator GetEnumerator() => m_arNames.GetEnumerator();
 	}
 
-	public class Workbook : _Workbook
+	public partial class Workbook : _Workbook
 	{
 		internal Workbook(Application oApp, string sName)
 		{
@@ -364,7 +364,7 @@ namespace Microsoft.Office.Interop.Excel
 		}
 	}
 
-	public class Sheets : IEnumerable
+	public partial class Sheets : IEnumerable
 	{
 		private readonly Workbook m_oBook;
 		private readonly List<Worksheet> m_arSheets = new List<Worksheet>();
@@ -385,12 +385,12 @@ namespace Microsoft.Office.Interop.Excel
 		public IEnumerator GetEnumerator() => m_arSheets.GetEnumerator();
 	}
 
-	public class Worksheet
+	public partial class Worksheet : _Worksheet
 	{
 		public const int MaxRows = 1048576;
 		public const int MaxColumns = 16384;
 
-		internal readonly Dictionary<Point, Cell> m_mapCells = new Dictionary<Point, Cell>();
+		internal readonly Dictionary<System.Drawing.Point, Cell> m_mapCells = new Dictionary<System.Drawing.Point, Cell>();
 
 		public Worksheet(Workbook oBook, string sName)
 		{
@@ -405,7 +405,7 @@ namespace Microsoft.Office.Interop.Excel
 		/// <summary>The cell at a column (X) and row (Y); null when nothing was ever written there.</summary>
 		public Cell GetCell(int iRow, int iCol, bool bCreate = false)
 		{
-			Point pt = new Point(iCol, iRow);
+			System.Drawing.Point pt = new System.Drawing.Point(iCol, iRow);
 			if (!m_mapCells.TryGetValue(pt, out Cell oCell) && bCreate)
 			{
 				oCell = new Cell();
@@ -419,7 +419,7 @@ namespace Microsoft.Office.Interop.Excel
 		{
 			get
 			{
-				List<Point> arUsed = m_mapCells.Where(kv => !kv.Value.IsEmpty).Select(kv => kv.Key).ToList();
+				List<System.Drawing.Point> arUsed = m_mapCells.Where(kv => !kv.Value.IsEmpty).Select(kv => kv.Key).ToList();
 				if (arUsed.Count == 0)
 				{
 					return new Excel.Range(this, new Rectangle(1, 1, 1, 1));
@@ -433,11 +433,12 @@ namespace Microsoft.Office.Interop.Excel
 		public Excel.Range Rows => new Excel.Range(this, new List<Rectangle> { new Rectangle(1, 1, MaxColumns, MaxRows) }, Excel.Range.Kind.Rows);
 		public Excel.Range Columns => new Excel.Range(this, new List<Rectangle> { new Rectangle(1, 1, MaxColumns, MaxRows) }, Excel.Range.Kind.Columns);
 		public Names Names { get; } = new Names();
+		public CustomProperties CustomProperties { get; } = new CustomProperties();
 
 		/// <summary>Moves the cells at or past iFrom (rows when bRows, else columns) that lie inside the band by iBy.</summary>
 		internal void ShiftCells(bool bRows, int iFrom, int iBy, int iBandStart, int iBandEnd)
 		{
-			List<KeyValuePair<Point, Cell>> arMoved = m_mapCells.Where(kv => (bRows ? kv.Key.Y : kv.Key.X) >= iFrom
+			List<KeyValuePair<System.Drawing.Point, Cell>> arMoved = m_mapCells.Where(kv => (bRows ? kv.Key.Y : kv.Key.X) >= iFrom
 				&& (bRows ? kv.Key.X : kv.Key.Y) >= iBandStart && (bRows ? kv.Key.X : kv.Key.Y) <= iBandEnd).ToList();
 			foreach (var kv in arMoved)
 			{
@@ -445,7 +446,7 @@ namespace Microsoft.Office.Interop.Excel
 			}
 			foreach (var kv in arMoved)
 			{
-				Point pt = bRows ? new Point(kv.Key.X, kv.Key.Y + iBy) : new Point(kv.Key.X + iBy, kv.Key.Y);
+				System.Drawing.Point pt = bRows ? new System.Drawing.Point(kv.Key.X, kv.Key.Y + iBy) : new System.Drawing.Point(kv.Key.X + iBy, kv.Key.Y);
 				if (pt.X >= 1 && pt.Y >= 1)
 				{
 					m_mapCells[pt] = kv.Value;
@@ -459,7 +460,7 @@ namespace Microsoft.Office.Interop.Excel
 	}
 
 	/// <summary>The indexed property Worksheet.Range[Cell1, Cell2].</summary>
-	public class RangeAccessor
+	public partial class RangeAccessor
 	{
 		private readonly Worksheet m_oSheet;
 
@@ -483,7 +484,7 @@ namespace Microsoft.Office.Interop.Excel
 	}
 
 	/// <summary>The indexed property Range.Address[RowAbsolute, ColumnAbsolute, ReferenceStyle, External, RelativeTo].</summary>
-	public class AddressAccessor
+	public partial class AddressAccessor
 	{
 		private readonly Range m_oRange;
 
@@ -497,7 +498,7 @@ namespace Microsoft.Office.Interop.Excel
 		public static implicit operator string(AddressAccessor oAddress) => oAddress.ToString();
 	}
 
-	public class Areas : IEnumerable
+	public partial class Areas : IEnumerable
 	{
 		private readonly Range m_oRange;
 
@@ -513,7 +514,7 @@ namespace Microsoft.Office.Interop.Excel
 	///		A set of rectangular areas on a sheet. Rectangles hold the column in X and the row in Y, 1-based.
 	///		A range of rows or columns (Range.Rows, Range.Columns) counts and enumerates whole rows or columns.
 	/// </summary>
-	public class Range : IEnumerable
+	public partial class Range : IEnumerable
 	{
 		public enum Kind { Cells, Rows, Columns }
 
@@ -563,7 +564,7 @@ namespace Microsoft.Office.Interop.Excel
 
 		public void Clear()
 		{
-			foreach (Point p in CellPoints().ToList())
+			foreach (System.Drawing.Point p in CellPoints().ToList())
 			{
 				Worksheet.m_mapCells.Remove(p);
 			}
@@ -576,7 +577,7 @@ namespace Microsoft.Office.Interop.Excel
 
 		public void ClearComments()
 		{
-			foreach (Point p in CellPoints())
+			foreach (System.Drawing.Point p in CellPoints())
 			{
 				Cell oCell = Worksheet.GetCell(p.Y, p.X);
 				if (oCell != null)
@@ -652,7 +653,7 @@ namespace Microsoft.Office.Interop.Excel
 			}
 		}
 
-		internal IEnumerable<Point> CellPoints()
+		internal IEnumerable<System.Drawing.Point> CellPoints()
 		{
 			foreach (Rectangle rc in m_arAreas)
 			{
@@ -660,7 +661,7 @@ namespace Microsoft.Office.Interop.Excel
 				{
 					for (int c = rc.Left; c < rc.Right; c++)
 					{
-						yield return new Point(c, r);
+						yield return new System.Drawing.Point(c, r);
 					}
 				}
 			}
@@ -712,7 +713,7 @@ namespace Microsoft.Office.Interop.Excel
 				}
 				return;
 			}
-			foreach (Point p in CellPoints())
+			foreach (System.Drawing.Point p in CellPoints())
 			{
 				fnSet(Worksheet.GetCell(p.Y, p.X, true), oValue);
 			}
@@ -808,14 +809,14 @@ namespace Microsoft.Office.Interop.Excel
 			foreach (string sArea in sAddress.Split(',', ';'))
 			{
 				string[] asCorners = sArea.Trim().Split(':');
-				Point pt1 = ParseCorner(asCorners[0], true), pt2 = ParseCorner(asCorners.Length > 1 ? asCorners[1] : asCorners[0], false);
+				System.Drawing.Point pt1 = ParseCorner(asCorners[0], true), pt2 = ParseCorner(asCorners.Length > 1 ? asCorners[1] : asCorners[0], false);
 				int iLeft = Math.Min(pt1.X, pt2.X), iTop = Math.Min(pt1.Y, pt2.Y);
 				arAreas.Add(new Rectangle(iLeft, iTop, Math.Max(pt1.X, pt2.X) - iLeft + 1, Math.Max(pt1.Y, pt2.Y) - iTop + 1));
 			}
 			return new Range(oSheet, arAreas);
 		}
 
-		private static Point ParseCorner(string sCorner, bool bStart)
+		private static System.Drawing.Point ParseCorner(string sCorner, bool bStart)
 		{
 			Match m = s_rxCell.Match(sCorner);
 			if (!m.Success || (!m.Groups[1].Success && !m.Groups[2].Success))
@@ -831,7 +832,7 @@ namespace Microsoft.Office.Interop.Excel
 			{
 				iRow = int.Parse(m.Groups[2].Value);
 			}
-			return new Point(iCol, iRow);
+			return new System.Drawing.Point(iCol, iRow);
 		}
 
 		/// <summary>
@@ -849,7 +850,7 @@ namespace Microsoft.Office.Interop.Excel
 			sPattern = bWhole ? "^" + sPattern + "$" : sPattern;
 			Regex rx = new Regex(sPattern, bMatchCase ? RegexOptions.None : RegexOptions.IgnoreCase);
 
-			List<Point> arPoints = CellPoints().Where(p =>
+			List<System.Drawing.Point> arPoints = CellPoints().Where(p =>
 			{
 				Cell oCell = Worksheet.GetCell(p.Y, p.X);
 				if (oCell == null || oCell.IsEmpty)
@@ -863,13 +864,13 @@ namespace Microsoft.Office.Interop.Excel
 			{
 				return null;
 			}
-			Func<Point, long> fnOrder = bByColumns ? (Func<Point, long>)(p => (long)p.X * Worksheet.MaxRows + p.Y) : (p => (long)p.Y * Worksheet.MaxColumns + p.X);
+			Func<System.Drawing.Point, long> fnOrder = bByColumns ? (Func<System.Drawing.Point, long>)(p => (long)p.X * Worksheet.MaxRows + p.Y) : (p => (long)p.Y * Worksheet.MaxColumns + p.X);
 			arPoints = arPoints.OrderBy(fnOrder).ToList();
-			long lAfter = oAfter is Range oAfterRange ? fnOrder(new Point(oAfterRange.Column, oAfterRange.Row)) : (eSearchDirection == XlSearchDirection.xlNext ? -1 : long.MaxValue);
-			List<Point> arCandidates = eSearchDirection == XlSearchDirection.xlPrevious
+			long lAfter = oAfter is Range oAfterRange ? fnOrder(new System.Drawing.Point(oAfterRange.Column, oAfterRange.Row)) : (eSearchDirection == XlSearchDirection.xlNext ? -1 : long.MaxValue);
+			List<System.Drawing.Point> arCandidates = eSearchDirection == XlSearchDirection.xlPrevious
 				? arPoints.Where(p => fnOrder(p) < lAfter).ToList()
 				: arPoints.Where(p => fnOrder(p) > lAfter).ToList();
-			Point ptFound = eSearchDirection == XlSearchDirection.xlPrevious
+			System.Drawing.Point ptFound = eSearchDirection == XlSearchDirection.xlPrevious
 				? (arCandidates.Count > 0 ? arCandidates.Last() : arPoints.Last())
 				: (arCandidates.Count > 0 ? arCandidates.First() : arPoints.First());
 			return new Range(Worksheet, new Rectangle(ptFound.X, ptFound.Y, 1, 1));

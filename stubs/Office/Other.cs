@@ -4,7 +4,7 @@ using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.PowerPoint
 {
-	public interface Application
+	public partial interface Application
 	{
 		MsoTriState Visible { get; set; }
 		Presentations Presentations { get; }
@@ -13,23 +13,23 @@ namespace Microsoft.Office.Interop.PowerPoint
 		COMAddIns COMAddIns { get; }
 	}
 
-	public interface Presentations
+	public partial interface Presentations
 	{
 		int Count { get; }
 		Presentation Add(MsoTriState WithWindow = MsoTriState.msoTrue);
 	}
 
-	public interface Presentation
+	public partial interface Presentation
 	{
 		DocumentWindows Windows { get; }
 	}
 
-	public interface DocumentWindows
+	public partial interface DocumentWindows
 	{
 		DocumentWindow this[int Index] { get; }
 	}
 
-	public interface DocumentWindow
+	public partial interface DocumentWindow
 	{
 		void Activate();
 	}
@@ -37,7 +37,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 
 namespace Microsoft.Office.Interop.Word
 {
-	public interface Document
+	public partial interface Document
 	{
 		void Activate();
 	}

@@ -10,7 +10,6 @@ using RestSharp;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using NorvoNor;
-using NeonExcelFormulas;
 
 namespace ZenroRa.RangeProcessor
 {

@@ -1,4 +1,3 @@
-using Neon.Spotlight;
 
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using ExcelShared.RangeProcessor;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Microsoft.Office.Interop.Excel;
 using Newtonsoft.Json;
 using ZenroRa.ReportDesignApi;
@@ -12,10 +11,6 @@ using System.Windows;
 using System.Windows.Threading;
 
 using ZenroRa;
-using NeonExcelFormulas;
-using ZenroRa.CalculationsApi;
-using ZenroRa.ReportDesignApi.DataObjects;
-using spotlight_extensions;
 
 namespace ZenroRa.RangeProcessor
 {

@@ -6,9 +6,7 @@ using Microsoft.Office.Interop.Excel;
 
 namespace ZenroRa.RangeProcessor
 {
-    using Neon.Spotlight;
 
-    using NeonFormulas;
 
     using NorvoNor;
 
@@ -236,7 +234,7 @@ namespace ZenroRa.RangeProcessor
             {
                 this.m_oCell.Formula = sOriginalFormula;
 
-                RangeProcessorExcel.SetCellDropdown(this.m_oCell, ZenroRa.Hooks.HooksImpl.m_sNeonDataFormulaID);
+                RangeProcessorExcel.SetCellDropdown(this.m_oCell, DisplayMemberDialog.m_sNeonDataFormulaID);
             }
 
             return;

@@ -5,7 +5,7 @@ using System.Linq;
 using ExcelShared;
 using NorvoNor;
 using ZenroRa.UiApi;
-using NorvoNor.MemberSelectorTreeDlg;
+using static NorvoNor.MemberSelectorTreeDlg;
 using ExcelShared.RangeProcessor;
 
 // NEON Excel semantic of Excel ranges.
@@ -343,13 +343,13 @@ namespace ZenroRa.RangeProcessor
             switch (oNeonFormula.GetFormulaType())
             {
                 case NorvoNor.UiApi.UiDataPoint.Type.DataGridPOVProperties:
-                    SetCellDropdown(oRange, Hooks.HooksImpl.m_sNeonPOVFormulaID);
+                    SetCellDropdown(oRange, DisplayMemberDialog.m_sNeonPOVFormulaID);
                     break;
                 case NorvoNor.UiApi.UiDataPoint.Type.DataPoint:
                 case NorvoNor.UiApi.UiDataPoint.Type.RepeatingDataPointRow:
                     // Issue 1316, will still keep using NeonDataFormulaID as its doc ID for option 
                     // XL_RANGE_COMMENT_OPTION_EXCEL_DATA_VALIDATION_DEFAULT.
-                    SetCellDropdown(oRange, Hooks.HooksImpl.m_sNeonDataFormulaID);
+                    SetCellDropdown(oRange, DisplayMemberDialog.m_sNeonDataFormulaID);
                     break;
                 // else -- just leave it unprotected
                 default:

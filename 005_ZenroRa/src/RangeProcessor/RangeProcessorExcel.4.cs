@@ -7,9 +7,7 @@ using ExcelShared;
 using ExcelShared.RangeProcessor;
 using ZenroRa.UI;
 using ZenroRa.Hooks;
-using SQLActions;
 using ZenroRa.UI.Comments;
-using ZenroRa.UI.Dataset;
 
 namespace ZenroRa.RangeProcessor
 {
@@ -119,7 +117,7 @@ namespace ZenroRa.RangeProcessor
                     oRange.Locked = true;
 
                 // The dropdown goes on after the cell has been locked and its validation removed.
-                SetCellDropdown(oRange, HooksImpl.m_sNeonCommentFormulaID);
+                SetCellDropdown(oRange, DisplayMemberDialog.m_sNeonCommentFormulaID);
             }
             catch (OutOfMemoryException)
             {

@@ -4,19 +4,16 @@ using System.Linq;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Forms;
-using LicenseShared;
 using Microsoft.Win32;
 using ZenroRa.Properties;
-using ZenroRa.RangeProcessor.StatementHelpers;
 using ZenroRa.ReportDesignApi;
 using ZenroRa.UI;
 using ZenroRa.UiApi;
 using NorvoNor;
 using System.Runtime.CompilerServices;
 using Microsoft.Office.Interop.Excel;
-using ZenroRa.UI.RefreshAndCopyDown;
 using ExcelShared.RangeProcessor;
-using ZenroRa.UiApi.NeonFormulaDataStorage;
+using static ZenroRa.UiApi.NeonFormulaDataStorage;
 
 namespace ZenroRa.RangeProcessor
 {

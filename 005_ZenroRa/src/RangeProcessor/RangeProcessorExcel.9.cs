@@ -7,13 +7,9 @@ using ExcelShared.RangeProcessor;
 using NorvoNor;
 using ZenroRa.UiApi;
 using ZenroRa.UI;
-using ZenroRa.WebApi;
-using ZenroRa.UiApi.ModelSetupDesign;
+using static ZenroRa.UiApi.ModelSetupDesign;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using NeonExcelFormulas;
-using NAND = NorvoNor.SpotlightExcel.NeonAttributesNameDescription;
-using ZenroRa.UI.QuickSyncProgressModelessDialog;
 
 namespace ZenroRa.RangeProcessor
 {

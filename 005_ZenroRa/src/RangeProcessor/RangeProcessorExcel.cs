@@ -11,17 +11,13 @@ using ZenroRa.Properties;
 using ExcelShared.RangeProcessor;
 using ZenroRa.UiApi;
 using static NorvoNor.NeonGlobals;
-using static NorvoNor.NeonExtensions;
-using Neon.Excel.Formulas;
+using static ExcelShared.NeonExtensions;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using ZenroRa.Neon.Excel.Formulas;
 using System.Linq.Expressions;
 using Microsoft.VisualBasic;
 using ZenroRa.ReportDesignApi;
 using static ZenroRa.Ribbon;
-using ZenroRa.RangeProcessor.DataClasses;
-using Neon.Excel.DesignPane.Sheet.Ribbon;
 
 namespace ZenroRa.RangeProcessor
 {

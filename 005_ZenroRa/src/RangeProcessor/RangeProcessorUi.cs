@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 using System.Drawing;
 using static NorvoNor.MemberSelectorTreeDlg;
 using ZenroRa.ReportDesignApi;
-using static ExcelShared.RangeProcessor;
+using ExcelShared.RangeProcessor;
 
 namespace ZenroRa.RangeProcessor {
 	/// <summary>

@@ -7,8 +7,7 @@ using NorvoNor;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using ExcelShared;
-using static ExcelShared.RangeProcessor;
-using static ExcelShared.ExcelUtilities;
+using ExcelShared.RangeProcessor;
 using static NorvoNor.MemberSelectorTreeDlg;
 
 namespace ZenroRa.RangeProcessor {

@@ -2,14 +2,11 @@ using NorvoNor;
 using System;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
-using IEnumerableExtension;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using Microsoft.Office.Tools.Excel;
 using ZenroRa.UiApi;
 using System.Linq;
 using NorvoNorCF = NorvoNor.NorvoNorCF;
-using SpotlightXLSCommonCF = SpotlightXLSCommon.SpotlightXLSCommonCF;
 
 namespace ZenroRa.RangeProcessor
 {

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Range = Microsoft.Office.Interop.Excel.Range;
 using UiObject = ZenroRa.UiApi.UiObject;
+using ReportDesignSettings = ZenroRa.UiApi.ReportDesignSettings;
 
 //Description: methods specific to report design
 

@@ -1,13 +1,11 @@
 using ExcelShared;
 using ExcelShared.RangeProcessor;
 using Microsoft.Office.Interop.Excel;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ZenroRa.RangeProcessor;
-using ZenroRa.RangeProcessor.RangeProcessorExcelFormat;
+using static ZenroRa.RangeProcessor.RangeProcessorExcelFormat;
 using ZenroRa.UiApi;
-using ZenroRa.UserApi;
 using NorvoNor;
 using NorvoNor.UiApi;
 using System;
@@ -22,6 +20,8 @@ using Application = Microsoft.Office.Interop.Excel.Application;
 using Point = Microsoft.Office.Interop.Excel.Point;
 using Rectangle = System.Drawing.Rectangle;
 using UiDataPoint = ZenroRa.UiApi.UiDataPoint;
+using UiRange = ZenroRa.UiApi.UiRange;
+using UiObject = ZenroRa.UiApi.UiObject;
 
 namespace ZenroRa.ReportDesignApi
 {

@@ -1,14 +1,11 @@
 using Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Tools.Excel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ZenroRa.RangeProcessor;
 using ZenroRa.UI.Comments;
-using NeonExcelFormulas;
 using NorvoNor;
 using NorvoNor.Helpers;
 using NorvoNor.UI;
-using NorvoNor.UI.Substitution_Variables.Auxiliary_Calculations.Int;
 using NorvoNor.UI.Substitution_Variables.Run;
 using NorvoNor.UiApi;
 using System;
@@ -22,9 +19,8 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 using ExcelShared.RangeProcessor;
-using NorvoNor.NeonFormulaManager;
-using NorvoNor.UI.Substitution_Variables.General;
-using NorvoNor.MemberSelectorTreeDlg;
+using static NorvoNor.NeonFormulaManager;
+using static NorvoNor.MemberSelectorTreeDlg;
 using SubVarRunInfo = NorvoNor.UI.Substitution_Variables.Run.SubVarRun.SubVarRunInfo;
 
 namespace ZenroRa.UiApi

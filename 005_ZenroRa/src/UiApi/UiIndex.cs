@@ -1,6 +1,6 @@
 using Microsoft.Office.Interop.Excel;
 using ZenroRa.RangeProcessor;
-using NorvoNor.MemberSelectorTreeDlg;
+using static NorvoNor.MemberSelectorTreeDlg;
 using System;
 using System.Collections.Generic;
 

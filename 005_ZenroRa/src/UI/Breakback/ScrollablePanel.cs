@@ -9,7 +9,7 @@ namespace ZenroRa.UI.Breakback
 		{
 		}
 
-		protected override void WndProc(ref Message m)
+		protected override void WndProc(ref System.Windows.Forms.Message m)
 		{
 			// Rewrites the SB_THUMBTRACK scroll code to SB_THUMBPOSITION and keeps the high word,
 			// so dragging updates position like a final thumb release.

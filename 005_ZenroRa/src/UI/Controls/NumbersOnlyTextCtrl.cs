@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using NorvoNor.Extensions;
 using NorvoNor.Hooks;
 using ZenroRa.RangeProcessor;
 

@@ -1,6 +1,5 @@
 using ZenroRa.Properties;
 using ZenroRa.UiApi;
-using NeonExcelFormulas;
 using NorvoNor;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using ZenroRa.UI.Zoom_Options;
 using ZenroRa.UiApi;
-using NeonExcelFormulas;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NorvoNor;

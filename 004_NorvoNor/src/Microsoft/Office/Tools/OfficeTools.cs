@@ -11,7 +11,7 @@ namespace Microsoft.Office.Tools
     /// The GUID and TypeIdentifier tie this to the Office tools type, so it must not be changed
     /// alone.
     /// </summary>
-    [ComImport, TypeIdentifier, Guid("881b42fd-484d-4494-8500-779de4e4aac1")]
+    [ComImport, Guid("881b42fd-484d-4494-8500-779de4e4aac1")]
     public interface CustomTaskPane : IDisposable
     {
         UserControl Control { get; }
@@ -19,7 +19,7 @@ namespace Microsoft.Office.Tools
         bool Visible { get; set; }
     }
 
-    [ComImport, TypeIdentifier, Guid("c3a84bf1-e95b-4d23-952d-59e35673958e"), DefaultMember("Item")]
+    [ComImport, Guid("c3a84bf1-e95b-4d23-952d-59e35673958e"), DefaultMember("Item")]
     public interface CustomTaskPaneCollection : IEnumerable<CustomTaskPane>, IEnumerable, IDisposable
     {
         /// <summary>

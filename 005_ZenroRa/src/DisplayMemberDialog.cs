@@ -36,7 +36,7 @@ namespace ZenroRa
                     sList = range.Validation.Formula1;
                 } catch (Exception oEx)
                 {
-                    NorvoNor.Logger.Log("OnWindowCreated::oEx" + oEx.ToString(), LogLevel.eRELEASE);
+                    NorvoNor.Logger.Log("OnWindowCreated::oEx" + oEx.ToString(), LogLevel.Application);
                     return;
                 }
 
@@ -44,7 +44,7 @@ namespace ZenroRa
                 //Hook for Analysis Drilldown
                 //
                 matchedDropdownList = new List<ZenroRa.RangeProcessor.ExcelRangeObject>();
-                NorvoNor.Logger.Log("OnWindowCreated::sList" + sList, LogLevel.eRELEASE);
+                NorvoNor.Logger.Log("OnWindowCreated::sList" + sList, LogLevel.Application);
                 // The three fixed IDs are compared against the validation formula to route special
                 // formula cells before the general search of dropdown tables.
                 if (sList == m_sNeonPOVFormulaID)
@@ -149,7 +149,7 @@ namespace ZenroRa
                     // closes.
                     NeonGlobals.m_oLastDropdownEnum = matchedDropdownList[0];
                     NeonGlobals.m_oLastDropdownRange = range;
-                    NorvoNor.Logger.Log("POSTING UI THREAD", LogLevel.eRELEASE);
+                    NorvoNor.Logger.Log("POSTING UI THREAD", LogLevel.Application);
                     //Posting on the current dispatcher queue that it has to be execute after the current one has completed
                     System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync((Action)(() => { ShowInSheetDropdownOrBeginDragDrop(); }));
                 }
@@ -237,7 +237,7 @@ namespace ZenroRa
 
         private static void ShowMemberSelectorDropdown()
         {
-            NorvoNor.Logger.Log("ShowMemberSelectorDropdown::1", LogLevel.eRELEASE);
+            NorvoNor.Logger.Log("ShowMemberSelectorDropdown::1", LogLevel.Application);
             if (NeonGlobals.IsApplicationReady() == false)
             {
                 return;
@@ -246,7 +246,7 @@ namespace ZenroRa
             {
                 return;
             }
-            NorvoNor.Logger.Log("ShowMemberSelectorDropdown::2", LogLevel.eRELEASE);
+            NorvoNor.Logger.Log("ShowMemberSelectorDropdown::2", LogLevel.Application);
 
             //
             // Special case : analysis drilldown
@@ -267,7 +267,7 @@ namespace ZenroRa
             //
             else if (NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownEnum) && NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownRange) &&  NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo) && (NeonExtensions.GetOption<string>(NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo, "type", "") == "member") && NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo.ContainsKey("model") && NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo.ContainsKey("dimension"))
             {
-                NorvoNor.Logger.Log("ShowMemberSelectorDropdown::3", LogLevel.eRELEASE);
+                NorvoNor.Logger.Log("ShowMemberSelectorDropdown::3", LogLevel.Application);
                 SubVarDisplay eSubVarDisplay = SubVarDisplay.VARNONE;
                 // Show-all is offered only for POV formula cells.
                 bool bAllowShowAll = (NeonGlobals.m_oLastDropdownEnum.Id == m_sNeonPOVFormulaID);
@@ -303,7 +303,7 @@ namespace ZenroRa
             //
             else if (NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownEnum) && NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownRange) && NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo) && (NeonExtensions.GetOption<string>(NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo, "type", "") == "member") && !NeonExtensions.GetOption<bool>(NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo, "isFlatList", true) && NeonGlobals.currentSubMenuSelection == "DesignVariables")
             {
-                NorvoNor.Logger.Log("ShowMemberSelectorDropdown::4", LogLevel.eRELEASE);
+                NorvoNor.Logger.Log("ShowMemberSelectorDropdown::4", LogLevel.Application);
                 DropDownListDlg.DisplayDropdown(
                     Convert.ToString(NeonGlobals.m_oLastDropdownRange.Value),
                     NeonGlobals.m_oLastDropdownEnum.Values,
@@ -322,10 +322,10 @@ namespace ZenroRa
             //
             else if (NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownEnum) && NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownEnum.Values))
             {
-                NorvoNor.Logger.Log("ShowMemberSelectorDropdown::6", LogLevel.eRELEASE);
+                NorvoNor.Logger.Log("ShowMemberSelectorDropdown::6", LogLevel.Application);
                 MemberSelectorDlg.DisplayDropdown(true);
             }
-            NorvoNor.Logger.Log("ShowMemberSelectorDropdown::7", LogLevel.eRELEASE);
+            NorvoNor.Logger.Log("ShowMemberSelectorDropdown::7", LogLevel.Application);
         }
 
         private static void OnDropDownMemberSelected(DropDownMemberInfo oSelectedMember)
@@ -354,7 +354,7 @@ namespace ZenroRa
                             && NeonGlobals.m_oLastDropdownEnum.StartRow == nCurrentRow &&
                             listMembers != null && listMembers.Count() > 0)
                         {
-                            NorvoNor.Logger.Log("Dynamic column", LogLevel.eDEBUG);
+                            NorvoNor.Logger.Log("Dynamic column", LogLevel.Debug);
                             int index = nCurrentCol - NeonGlobals.m_oLastDropdownEnum.StartColumn;
                             // An offset past the end appends instead, which fills only the next
                             // free slot; a larger gap still lands at the end of the list.
@@ -369,7 +369,7 @@ namespace ZenroRa
                             && NeonGlobals.m_oLastDropdownEnum.StartColumn == nCurrentCol &&
                             listMembers != null && listMembers.Count() > 0)
                         {
-                            NorvoNor.Logger.Log("Dynamic row", LogLevel.eDEBUG);
+                            NorvoNor.Logger.Log("Dynamic row", LogLevel.Debug);
                             int index = nCurrentRow - NeonGlobals.m_oLastDropdownEnum.StartRow;
                             if (index < listMembers.Count())
                                 listMembers[index] = oSelectedMember;
@@ -378,12 +378,12 @@ namespace ZenroRa
                         }
                         else
                         {
-                            NorvoNor.Logger.Log("ERROR while matching the DropDown for selected member", LogLevel.eERROR);
+                            NorvoNor.Logger.Log("ERROR while matching the DropDown for selected member", LogLevel.Error);
                         }
                     }
                     catch (Exception ex)
                     {
-                        NorvoNor.Logger.Log(ex.ToString(), LogLevel.eERROR);
+                        NorvoNor.Logger.Log(ex.ToString(), LogLevel.Error);
                     }
 
                     /////////////////////////////////
@@ -538,7 +538,7 @@ namespace ZenroRa
                                 && NeonGlobals.m_oLastDropdownEnum.StartRow == nCurrentRow &&
                                 listMembers != null && listMembers.Count() > 0)
                             {
-                                NorvoNor.Logger.Log("Dynamic column", LogLevel.eDEBUG);
+                                NorvoNor.Logger.Log("Dynamic column", LogLevel.Debug);
                                 int index = nCurrentCol - NeonGlobals.m_oLastDropdownEnum.StartColumn;
                                 if (index < listMembers.Count())
                                     listMembers[index] = oSelectedMember;
@@ -551,7 +551,7 @@ namespace ZenroRa
                                 && NeonGlobals.m_oLastDropdownEnum.StartColumn == nCurrentCol &&
                                 listMembers != null && listMembers.Count() > 0)
                             {
-                                NorvoNor.Logger.Log("Dynamic row", LogLevel.eDEBUG);
+                                NorvoNor.Logger.Log("Dynamic row", LogLevel.Debug);
                                 int index = nCurrentRow - NeonGlobals.m_oLastDropdownEnum.StartRow;
                                 if (index < listMembers.Count())
                                     listMembers[index] = oSelectedMember;
@@ -560,11 +560,11 @@ namespace ZenroRa
                             }
                             else
                             {
-                                NorvoNor.Logger.Log("ERROR while matching the DropDown for selected member", LogLevel.eERROR);
+                                NorvoNor.Logger.Log("ERROR while matching the DropDown for selected member", LogLevel.Error);
                             }
                         } catch (Exception ex)
                         {
-                            NorvoNor.Logger.Log(ex.ToString(), LogLevel.eERROR);
+                            NorvoNor.Logger.Log(ex.ToString(), LogLevel.Error);
                         }
                         NeonGlobals.m_oLastDropdownEnum.SetSingleSelectMembers(listMembers);
 
@@ -611,7 +611,7 @@ namespace ZenroRa
                     && NeonGlobals.m_oLastDropdownEnum.StartRow == nCurrentRow &&
                     listMembers != null && listMembers.Count() > 0)
                 {
-                    NorvoNor.Logger.Log("Dynamic column", LogLevel.eINFO);
+                    NorvoNor.Logger.Log("Dynamic column", LogLevel.Info);
                     int index = nCurrentCol - NeonGlobals.m_oLastDropdownEnum.StartColumn;
                     if (index < listMembers.Count())
                         return listMembers[index];
@@ -624,7 +624,7 @@ namespace ZenroRa
                     && NeonGlobals.m_oLastDropdownEnum.StartColumn == nCurrentCol &&
                     listMembers != null && listMembers.Count() > 0)
                 {
-                    NorvoNor.Logger.Log("Dynamic Row", LogLevel.eINFO);
+                    NorvoNor.Logger.Log("Dynamic Row", LogLevel.Info);
                     int index = nCurrentRow - NeonGlobals.m_oLastDropdownEnum.StartRow;
                     if (index < listMembers.Count())
                         return listMembers[index];
@@ -633,12 +633,12 @@ namespace ZenroRa
                 }
                 else
                 {
-                    NorvoNor.Logger.Log("WARNING! No cell matching the DropDown for selected member", LogLevel.eERROR);
+                    NorvoNor.Logger.Log("WARNING! No cell matching the DropDown for selected member", LogLevel.Error);
                 }
             }
             catch (Exception ex)
             {
-                NorvoNor.Logger.Log(ex.ToString(), LogLevel.eERROR);
+                NorvoNor.Logger.Log(ex.ToString(), LogLevel.Error);
             }
             return null;
         }
@@ -662,7 +662,7 @@ namespace ZenroRa
                     && NeonGlobals.m_oLastDropdownEnum.StartRow == nCurrentRow &&
                     listMembers != null && listMembers.Count() > 0)
                 {
-                    NorvoNor.Logger.Log("Dynamic column", LogLevel.eINFO);
+                    NorvoNor.Logger.Log("Dynamic column", LogLevel.Info);
                     int index = nCurrentCol - NeonGlobals.m_oLastDropdownEnum.StartColumn;
                     if (index < listMembers.Count())
                         return listMembers[index];
@@ -675,7 +675,7 @@ namespace ZenroRa
                     && NeonGlobals.m_oLastDropdownEnum.StartColumn == nCurrentCol &&
                     listMembers != null && listMembers.Count() > 0)
                 {
-                    NorvoNor.Logger.Log("Dynamic Row", LogLevel.eINFO);
+                    NorvoNor.Logger.Log("Dynamic Row", LogLevel.Info);
                     int index = nCurrentRow - NeonGlobals.m_oLastDropdownEnum.StartRow;
                     if (index < listMembers.Count())
                         return listMembers[index];
@@ -684,12 +684,12 @@ namespace ZenroRa
                 }
                 else
                 {
-                    NorvoNor.Logger.Log("WARNING! No cell matching the DropDown for selected member", LogLevel.eERROR);
+                    NorvoNor.Logger.Log("WARNING! No cell matching the DropDown for selected member", LogLevel.Error);
                 }
             }
             catch (Exception ex)
             {
-                NorvoNor.Logger.Log(ex.ToString(), LogLevel.eERROR);
+                NorvoNor.Logger.Log(ex.ToString(), LogLevel.Error);
             }
             return null;
         }

@@ -175,7 +175,7 @@ namespace ZenroRa.RangeProcessor
                         }
                         catch (System.Exception ex)
                         {
-                            NorvoNor.Logger.Log(ex, NorvoNor.LogLevel.WARN);
+                            NorvoNor.Logger.Log(ex, NorvoNor.LogLevel.Warning);
                         }
 
                         // Standard logic

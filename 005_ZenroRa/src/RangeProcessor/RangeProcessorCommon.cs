@@ -248,15 +248,15 @@ namespace ZenroRa.RangeProcessor
                 int rowOutlineLevel = (int)EachCell.EntireRow.OutlineLevel;
 
 
-                Boolean bCellBold = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<bool, bool>(EachCell.Font.Bold, false));
-                Boolean bCellItalic = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<bool, bool>(EachCell.Font.Italic, false));
-                int bUnderline = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<int, int>(EachCell.Font.Underline, FORMATCELL_UNDERLINE_NONE));
-                int iIntent = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<int, int>(EachCell.IndentLevel, FORMATCELL_INDENT_NONE));
+                Boolean bCellBold = (NeonExtensions.GetDynamicValueCheckType<bool, bool>(EachCell.Font.Bold, false));
+                Boolean bCellItalic = (NeonExtensions.GetDynamicValueCheckType<bool, bool>(EachCell.Font.Italic, false));
+                int bUnderline = (NeonExtensions.GetDynamicValueCheckType<int, int>(EachCell.Font.Underline, FORMATCELL_UNDERLINE_NONE));
+                int iIntent = (NeonExtensions.GetDynamicValueCheckType<int, int>(EachCell.IndentLevel, FORMATCELL_INDENT_NONE));
                 // Colours are read as doubles and stored as whole numbers; a cell equal to the
                 // default colour is not recorded.
-                int iFontColor = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<double, int>(EachCell.Font.Color, FORMATCELL_FONTCOLOR_NONE));
-                int iColor = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<double, int>(EachCell.Interior.Color, FORMATCELL_BKCOLOR_NONE));
-                string sNumberFormat = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<string, string>(EachCell.NumberFormat, FORMATCELL_NUMBERFORMAT_GENERAL));
+                int iFontColor = (NeonExtensions.GetDynamicValueCheckType<double, int>(EachCell.Font.Color, FORMATCELL_FONTCOLOR_NONE));
+                int iColor = (NeonExtensions.GetDynamicValueCheckType<double, int>(EachCell.Interior.Color, FORMATCELL_BKCOLOR_NONE));
+                string sNumberFormat = (NeonExtensions.GetDynamicValueCheckType<string, string>(EachCell.NumberFormat, FORMATCELL_NUMBERFORMAT_GENERAL));
                 __BorderProps oBorderProps_Bottom = GetCellBorderProps(EachCell, XlBordersIndex.xlEdgeBottom);
                 __BorderProps oBorderProps_Right = GetCellBorderProps(EachCell, XlBordersIndex.xlEdgeRight);
                 __BorderProps oBorderProps_Top = null;
@@ -306,10 +306,10 @@ namespace ZenroRa.RangeProcessor
 
 
 
-                Double oColumnWidth = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<double, double>(EachCell.ColumnWidth, FORMATCELL_COLUMNWIDTH_NONE));
-                Double oFontSize = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<double, double>(EachCell.Font.Size, FORMATCELL_FONTSIZE_NONE));
-                Double oRowHeight = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<double, double>(EachCell.RowHeight, FORMATCELL_HEIGHT_NONE));
-                int iHorizontalAlign = (spotlight_extensions.NeonExtensions.GetDynamicValueCheckType<int, int>(EachCell.HorizontalAlignment, FORMATCELL_ALIGN_NONE));
+                Double oColumnWidth = (NeonExtensions.GetDynamicValueCheckType<double, double>(EachCell.ColumnWidth, FORMATCELL_COLUMNWIDTH_NONE));
+                Double oFontSize = (NeonExtensions.GetDynamicValueCheckType<double, double>(EachCell.Font.Size, FORMATCELL_FONTSIZE_NONE));
+                Double oRowHeight = (NeonExtensions.GetDynamicValueCheckType<double, double>(EachCell.RowHeight, FORMATCELL_HEIGHT_NONE));
+                int iHorizontalAlign = (NeonExtensions.GetDynamicValueCheckType<int, int>(EachCell.HorizontalAlignment, FORMATCELL_ALIGN_NONE));
 
 
 
@@ -786,8 +786,8 @@ namespace ZenroRa.RangeProcessor
                                 var dispatcher = Dispatcher.CurrentDispatcher;
                                 dispatcher.InvokeAsync((() =>
                                 {
-                                    using (new spotlight_extensions.PauseExcelWindowRedrawsAndEvents())
-                                    using (new spotlight_extensions.DisableUIEvents())
+                                    using (new PauseExcelWindowRedrawsAndEvents())
+                                    using (new DisableUIEvents())
                                     {
                                         for (int row = 1; row < oRange.Rows.Count + 1; row++)
                                         {

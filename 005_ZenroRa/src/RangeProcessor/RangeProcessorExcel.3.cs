@@ -102,7 +102,7 @@ namespace ZenroRa.RangeProcessor
             }
             catch (Exception ex)
             {
-                Logger.Log(ex, LogLevel.ERROR);
+                Logger.Log(ex, LogLevel.Error);
             }
         }
 
@@ -195,7 +195,7 @@ namespace ZenroRa.RangeProcessor
             }
             catch (System.Exception ex)
             {
-                Logger.Log(ex, LogLevel.ERROR);
+                Logger.Log(ex, LogLevel.Error);
             }
         }
 
@@ -245,7 +245,7 @@ namespace ZenroRa.RangeProcessor
             }
             catch (System.Exception ex)
             {
-                Logger.Log(ex, LogLevel.ERROR);
+                Logger.Log(ex, LogLevel.Error);
             }
         }
 
@@ -272,7 +272,7 @@ namespace ZenroRa.RangeProcessor
             }
             catch (System.Exception ex)
             {
-                Logger.Log(ex, LogLevel.ERROR);
+                Logger.Log(ex, LogLevel.Error);
             }
         }
 

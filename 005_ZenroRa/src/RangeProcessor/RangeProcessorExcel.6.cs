@@ -252,7 +252,7 @@ namespace ZenroRa.RangeProcessor
             }
             catch (Exception ex)
             {
-                Logger.Log(ex, LogLevel.INFO);
+                Logger.Log(ex, LogLevel.Info);
 
                 // If reading formulas throws, computed values are returned instead. A formula
                 // check on that data then sees values only.

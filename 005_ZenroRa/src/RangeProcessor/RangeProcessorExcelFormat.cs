@@ -200,7 +200,7 @@ namespace ZenroRa.RangeProcessor
                 }
                 catch (Exception e)
                 {
-                    Logger.Log(e, LogLevel.Verbose);
+                    Logger.Log(e, LogLevel.Trace);
                     throw new ArgumentException(string.Format($"{nameof(ExcelFormatDecoder)}.{nameof(DecodeHAFormat)}() - Invalid format string '{{0}}'.", haFormat));
                 }
 
@@ -319,7 +319,7 @@ namespace ZenroRa.RangeProcessor
                 }
                 catch (Exception e)
                 {
-                    Logger.Log(e, LogLevel.Verbose);
+                    Logger.Log(e, LogLevel.Trace);
                     throw new ArgumentException(string.Format($"{nameof(ExcelFormatDecoder)}.{nameof(EncodeExcelColor)}() - Invalid format string '{{0}}'.", haFormat));
                 }
 
@@ -360,7 +360,7 @@ namespace ZenroRa.RangeProcessor
                 }
                 catch (Exception e)
                 {
-                    Logger.Log(e, LogLevel.Verbose);
+                    Logger.Log(e, LogLevel.Trace);
                     return null;
                 }
 

@@ -763,7 +763,7 @@ namespace ZenroRa.ReportDesignApi
 			}
 			catch (Exception x)
 			{
-				Logger.Log(x, LogLevel.ERROR);
+				Logger.Log(x, LogLevel.Error);
 			}
 		}
 
@@ -951,7 +951,7 @@ namespace ZenroRa.ReportDesignApi
 			}
 			catch (Exception x)
 			{
-				Logger.Log (x, LogLevel.ERROR);
+				Logger.Log (x, LogLevel.Error);
 			}
 
 			excelSheet.DisplayPageBreaks = NeonGlobals.currentSubMenuSelection == "DesignFormattedReport";
@@ -1234,7 +1234,7 @@ namespace ZenroRa.ReportDesignApi
 							}
 							catch (Exception x)
 							{
-								Logger.Log (x, LogLevel.ERROR);
+								Logger.Log (x, LogLevel.Error);
 							}
 						}
 					}
@@ -1516,7 +1516,7 @@ namespace ZenroRa.ReportDesignApi
 				Chart chart = chart1.Chart;
 				UserNotification.ShowMessage (string.Format(Properties.Resources.Capture_Chart_Not_Supported, chart.ChartType.ConvertToString()));
 				chart.ChartArea.Select();
-				Logger.Log(ex, LogLevel.ERROR);
+				Logger.Log(ex, LogLevel.Error);
 				throw new Exception ("");
 			}
 		}
@@ -1542,7 +1542,7 @@ namespace ZenroRa.ReportDesignApi
 			}
 			catch (Exception x)
 			{
-				Logger.Log (x, LogLevel.ERROR);
+				Logger.Log (x, LogLevel.Error);
 			}
 		}
 

@@ -443,7 +443,7 @@ namespace ZenroRa.UiApi
         }
         else
         {
-          Logger.Log( "The key: " + oFormulaData.m_sId + " already exists in the dictionary", LogLevel.DEVEL );
+          Logger.Log( "The key: " + oFormulaData.m_sId + " already exists in the dictionary", LogLevel.Trace );
         }
       }
       //----------------------------------------------------------------------------
@@ -908,7 +908,7 @@ namespace ZenroRa.UiApi
         }
         catch (Exception ex)
         {
-          Logger.Log(ex, LogLevel.ERROR);
+          Logger.Log(ex, LogLevel.Error);
         }
       }
 
@@ -976,7 +976,7 @@ namespace ZenroRa.UiApi
       Excel.Workbook oWorkbook = NeonGlobals.excelApplication.ActiveWorkbook;
       Excel.Worksheet oSheet = NeonGlobals.excelApplication.ActiveSheet;
       using (LoggerMetric oLogMetric = new LoggerMetric( "Data refresh for EBR sheet " + oSheet.Name + " in EBR workbook " + oWorkbook.Name + " completed successfully",
-                                                         NorvoNor.LogLevel.PERFORMANCE_DATA ))
+                                                         NorvoNor.LogLevel.Debug ))
       {
         Execute(Mode.QueryData);
       }
@@ -1938,7 +1938,7 @@ namespace ZenroRa.UiApi
                 if(oBaseEx is AggregateException)
                 {
                   oBaseEx = (oBaseEx as AggregateException).Flatten().InnerExceptions[0];
-                  Logger.Log(oBaseEx, LogLevel.ERROR);
+                  Logger.Log(oBaseEx, LogLevel.Error);
                 }
 
                 if (ServerConnectivity.IsConnectionTransportException(oBaseEx) == true)
@@ -2133,7 +2133,7 @@ namespace ZenroRa.UiApi
         oQuery.options["SequenceNumber"] = iChunk;
       }
 
-      Logger.Log("ComposeChunk:: SequenceNumber: " + oQuery.options["SequenceNumber"], LogLevel.DEVEL);
+      Logger.Log("ComposeChunk:: SequenceNumber: " + oQuery.options["SequenceNumber"], LogLevel.Trace);
       return true;
     }
     //----------------------------------------------------------------------------
@@ -2244,7 +2244,7 @@ namespace ZenroRa.UiApi
         }
       }
 
-      Logger.Log("CalcChunkSize:: IsChunkingOptimizationEnabled:" + bEnableChunkingOptimization + ", IsAxisQueryApiForEbrEnabled: " + NeonGlobals.IsAxisQueryApiForEbrEnabled() + ", ChunkSize:" + iChunkSize + ", Total number of datapoints:" + iDataPointsTotal + ", Total number of Chunks:" + iChunkCount, LogLevel.DEBUG);
+      Logger.Log("CalcChunkSize:: IsChunkingOptimizationEnabled:" + bEnableChunkingOptimization + ", IsAxisQueryApiForEbrEnabled: " + NeonGlobals.IsAxisQueryApiForEbrEnabled() + ", ChunkSize:" + iChunkSize + ", Total number of datapoints:" + iDataPointsTotal + ", Total number of Chunks:" + iChunkCount, LogLevel.Debug);
     }
     //----------------------------------------------------------------------------
     static void UpdateQueryDataProgress(int iPercentage)

@@ -328,7 +328,7 @@ namespace ZenroRa
                         NeonGlobals.ChangeCurrentView("", "", sModelName, false, false);
 
                         NorvoNor.UiApi.UiDataPoint oDataPoint = lstUiDataPoints[0];
-                        NeonGlobals.analysisObject = AdhocAnalysisApi.OpenInExcel(NeonGlobals.serverUrl, NeonGlobals.authToken, oDataPoint);
+                        NeonGlobals.analysisObject = UiApi.AdhocAnalysisApi.OpenInExcel(NeonGlobals.serverUrl, NeonGlobals.authToken, oDataPoint);
                         RangeProcessorExcel.populateGridRangeAndSetViewBinding(RangeProcessorUi.UiRangesToExcelRanges(NeonGlobals.analysisObject), true, true);
                         ThisAddIn.OnNeonSheetActivate();
 

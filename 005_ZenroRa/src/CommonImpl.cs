@@ -76,7 +76,7 @@ namespace ZenroRa
             UpgradeHandler.HandleApplicationEnvironmentSwitch(ThisAddIn.OnClickonceCleanup);
 
             // Is this the first time the user has logged on after installing / upgrading? Yes:  display "what's new"
-            WhatsNew.Display();
+            NorvoNor.UI.WhatsNew.WhatsNew.Display();
         }
 
         bool INorvoNor.IsNeonExcelFormulasMode()
@@ -238,7 +238,7 @@ namespace ZenroRa
                     UiDataPoint oNeonForm = null;
                     if (CommonImplHelper.IsCommentFormulaCell(oCell, out oNeonForm))
                     {
-                        if (oNeonForm.GetFormulaType() == UiDataPoint.Type.Dimension && 
+                        if (oNeonForm.GetFormulaType() == UiDataPoint.Type.Member && 
                             oNewDataPoint.GetFormulaType() == UiDataPoint.Type.DataPoint && 
                             oNewDataPoint.model == oNeonForm.model 
                             && oNewDataPoint.members.NotNull())
@@ -253,7 +253,7 @@ namespace ZenroRa
                                 bUpdateDimDone = true;
                         }
                         
-                        if (oNeonForm.GetFormulaType() == UiDataPoint.Type.CascadeData && 
+                        if (oNeonForm.GetFormulaType() == UiDataPoint.Type.CascadeMember && 
                             oNewDataPoint.model == oNeonForm.model )
                         {
                             // Update Cascade reference dim which was copied and pasted
@@ -312,7 +312,7 @@ namespace ZenroRa
             // Data points and headers take the given value. Other types never show sValue; they
             // show the "updated" marker text.
             if (eType == UiDataPoint.Type.DataPoint  ||    // No other verification needed
-                eType == UiDataPoint.Type.Header)
+                eType == UiDataPoint.Type.Member)
             {
                 newValue = sValue;
             }
@@ -405,7 +405,7 @@ namespace ZenroRa
         bool INorvoNor.MetadataManager_IsUpdateDisabled()
         {
             // For Task 11535 Python: Performance: Python Report Design: Opening spreadsheet with Neon content
-            if (Ribbon.IsNeonExcelFormulasMode() && NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() != NorvoNor.NeonGlobals.EBRAccess.Advanced)
+            if (Ribbon.IsNeonExcelFormulasMode() && NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() != NorvoNor.NeonGlobals.EBRAccess.Design)
                 return true;
 
             // Disable Update for a formatted report
@@ -444,7 +444,7 @@ namespace ZenroRa
                 if (!oSheetContent.GetReportingContent().IsSnapshot() && 
                     NeonGlobals.reportExcelRanges.NotNull() && NeonGlobals.reportExcelRanges.m_Options.NotNull() && NeonGlobals.reportExcelRanges.m_Options.ContainsKey(SubVarRun.GetOptionsKey()))
                 {
-                    oSubVars = NeonGlobals.reportExcelRanges.m_Options[SubVarRun.GetOptionsKey()].ToObject<List<SubVarRun.SubVarRunInfo>>();
+                    oSubVars = ((dynamic)NeonGlobals.reportExcelRanges.m_Options[SubVarRun.GetOptionsKey()]).ToObject<List<SubVarRun.SubVarRunInfo>>();
                     sDisplayOption = NeonGlobals.reportExcelRanges.m_Options.GetOption("display", "");
                 }
             }
@@ -455,7 +455,7 @@ namespace ZenroRa
                 UiApiNeonFormulasData oNeonFormulasData = UiApiNeonFormulasData.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet as Worksheet);
                 if (oNeonFormulasData.NotNull() &&  oNeonFormulasData.m_mapOptions.NotNull() && oNeonFormulasData.m_mapOptions.ContainsKey(SubVarRun.GetOptionsKey()))
                 {
-                    oSubVars = oNeonFormulasData.m_mapOptions[SubVarRun.GetOptionsKey()].ToObject<List<SubVarRun.SubVarRunInfo>>();
+                    oSubVars = ((dynamic)oNeonFormulasData.m_mapOptions[SubVarRun.GetOptionsKey()]).ToObject<List<SubVarRun.SubVarRunInfo>>();
                     // In formulas mode the display option comes from the Pin & Display dropdown,
                     // not from stored options.
                     sDisplayOption = UiDataPoint.GetDisplayString(false); // from Pin & Display dropdown
@@ -636,7 +636,7 @@ namespace ZenroRa
                         oUISheetContent.m_eWorksheetUI == Ribbon.NeonSheetIDs.SheetIdModelCalculation &&
                         oUISheetContent.m_oUIRanges.NotNull() && 
                         oUISheetContent.m_oUIRanges.state.NotNull() &&
-                        oUISheetContent.m_oUIRanges.state.GetJsonValue<string>("source._id") == sRenamedItemArtifactId)
+                        NeonExtensions.GetJsonValue<string>(oUISheetContent.m_oUIRanges.state, "source._id") == sRenamedItemArtifactId)
                     {
                         NeonGlobals.modelObject = (UiApiUiObject)uiObject;
                         

@@ -31,7 +31,7 @@ namespace ZenroRa
 
             try
             {
-                using (new PauseExcelWindowRedrawsAndEvents(pauseRedraws:false, pauseEvents:true))
+                using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: true))
                 {
                     // CountLarge returns a 64-bit count, so selections larger than int can be
                     // handled. It is read as dynamic and compared with 1.
@@ -49,12 +49,12 @@ namespace ZenroRa
                         xlSpecialCells = oSelection.SpecialCells(Excel.XlCellType.xlCellTypeFormulas);
                     }
 
-                    if (eDataPointType == UiDataPoint.Type.DataSourceFilter)
+                    if (eDataPointType == UiDataPoint.Type.POV)
                     {
                         ProgressScope.UpdateSummary(FindEBRFormulas_Locating_POV_Formulas);
                         Excel.Range xlSpecialCellsWithPOV = null;
-                        // Only cells whose content contains "@POV" are kept for data-source
-                        // filters. When none match, the result is an empty list, not an error.
+                        // Only cells whose content contains "@POV" are kept for POV
+                        // formulas. When none match, the result is an empty list, not an error.
                         if (!RangeProcessorExcel.FindAll(xlSpecialCells, ref xlSpecialCellsWithPOV, "@POV"))
                         {
                             return neonFormulas;
@@ -89,16 +89,16 @@ namespace ZenroRa
                 UiDataPoint oDataPoint = null;
                 if (IsExcelFormulaCell(xlCell, out oDataPoint))
                 {
-                    // With Type.Undefined every recognised formula is kept. Any other type keeps
+                    // With Type.Any every recognised formula is kept. Any other type keeps
                     // only formulas whose type matches exactly.
-                    if (eDataPointType != UiDataPoint.Type.Undefined && eDataPointType != oDataPoint.GetFormulaType())
+                    if (eDataPointType != UiDataPoint.Type.Any && eDataPointType != oDataPoint.GetFormulaType())
                     {
                         //Filter all other formulas that don't match the type
                         continue;
                     }
 
                     // return neon formulas
-                    neonFormulas.Add(new NeonFormulaInfo(oDataPoint, xlCell, bTextOnly: true));
+                    neonFormulas.Add(new NeonFormulaInfo(oDataPoint, xlCell, bSelectedByUser: true));
                     iFormulasFound++;
                 }
                 iProcessed++;
@@ -150,7 +150,7 @@ namespace ZenroRa
 
             try
             {
-                using (new PauseExcelWindowRedrawsAndEvents(pauseRedraws:false, pauseEvents:true))
+                using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: true))
                 {
                     // SpecialCells throws when no cell in the selection has a comment. That is
                     // logged and gives an empty result.
@@ -173,11 +173,11 @@ namespace ZenroRa
                     UiDataPoint oDataPoint = null;
                     if (IsCommentFormulaCell(cell, out oDataPoint))
                     {
-                        if (eDataPointType == UiDataPoint.Type.Undefined ||
+                        if (eDataPointType == UiDataPoint.Type.Any ||
                             eDataPointType == oDataPoint.GetFormulaType())
                         {
                             // return neon formulas
-                            neonFormulas.Add(new NeonFormulaInfo(oDataPoint, cell, bTextOnly: true));
+                            neonFormulas.Add(new NeonFormulaInfo(oDataPoint, cell, bSelectedByUser: true));
                         }
                     }
                 }
@@ -213,7 +213,7 @@ namespace ZenroRa
 
             // The oSelection argument is replaced here, so the whole true used range of the active
             // sheet is scanned and the caller's selection is ignored.
-            oSelection = ExcelShared.RangeProcessor.ExcelRangeHelper.GetTrueUsedRange(NeonGlobals.excelApplication, 
+            oSelection = ExcelShared.RangeProcessor.ExcelRangeHelper.GetTrueUsedRange(
                 NeonGlobals.excelApplication.ActiveSheet) as Excel.Range;
             // An empty sheet has no used range. It yields an empty list before any report metadata
             // is fetched.
@@ -271,13 +271,13 @@ namespace ZenroRa
 
                 // A declaration that fails to parse is not checked for null here before its type
                 // is read.
-                if (eDataPointType != UiDataPoint.Type.Undefined && eDataPointType != oDataPoint.GetFormulaType())
+                if (eDataPointType != UiDataPoint.Type.Any && eDataPointType != oDataPoint.GetFormulaType())
                 {
                     continue;
                 }
 
                 // return neon formulas
-                neonFormulas.Add(new NeonFormulaInfo(oDataPoint, cell, bTextOnly: true));
+                neonFormulas.Add(new NeonFormulaInfo(oDataPoint, cell, bSelectedByUser: true));
             }
 
             return neonFormulas;
@@ -290,7 +290,7 @@ namespace ZenroRa
         /// </summary>
         internal static void PasteFormulas(FormulasInfo oFormulasInfo)
         {
-            Excel.Range xlTopCell = Ribbon.GetSelectedRange(bAllowWholeRows: false);
+            Excel.Range xlTopCell = Ribbon.GetSelectedRange(false);
             if (xlTopCell.IsNull())
             {
                 return;
@@ -313,7 +313,7 @@ namespace ZenroRa
                 Excel.Range xlTargetCell = xlCells[xlTopCell.Row + oInfo.m_rcCellRange.Y,
                     xlTopCell.Column + oInfo.m_rcCellRange.X] as Excel.Range;
                 RangeProcessorExcel.SetRangeNeonFormula(xlTargetCell,
-                    UiDataPoint.FromNeonFormula(oInfo.m_oNeonFormula.ToNeonFormula(true)));
+                    UiDataPoint.FromNeonFormula(oInfo.m_oNeonFormula.ToNeonFormula(true)), "");
                 // The number format is set after the formula so that the copied format is what the
                 // cell ends up with.
                 xlTargetCell.NumberFormat = oInfo.m_sNumberFormat;
@@ -322,7 +322,7 @@ namespace ZenroRa
 
         internal static Rectangle GetFormulaRect(Excel.Range oCellRange)
         {
-            return RangeProcessorExcel.Range2Rectangle(oCellRange);
+            return ExcelRangeHelper.Range2Rectangle(oCellRange);
         }
 
         public static void ShowRibbonDropdown(string sDropdownID, Rectangle rcDropdown)
@@ -345,7 +345,7 @@ namespace ZenroRa
                         sArtifactId = GetCurrentViewId();
                         break;
                     case "DesignAdhocView":
-                        eRepoType = RepositoryBrowserDlg.RepositoryType.ViewsDesign;
+                        eRepoType = RepositoryBrowserDlg.RepositoryType.DesignView;
                         sArtifactId = GetCurrentViewId();
                         break;
                     case "RunFormattedReport":
@@ -353,23 +353,23 @@ namespace ZenroRa
                         sArtifactId = GetCurrentReportId();
                         break;
                     case "DesignFormattedReport":
-                        eRepoType = RepositoryBrowserDlg.RepositoryType.ReportDesign;
+                        eRepoType = RepositoryBrowserDlg.RepositoryType.DesignReport;
                         sArtifactId = GetCurrentReportId();
                         break;
                     case "DesignModelCalculation":
-                        eRepoType = RepositoryBrowserDlg.RepositoryType.CalcScripts;
+                        eRepoType = RepositoryBrowserDlg.RepositoryType.CalcScript;
                         sArtifactId = GetCurrentCalcScriptId();
                         break;
                     case "DesignModelFormula":
-                        eRepoType = RepositoryBrowserDlg.RepositoryType.FormulaScripts;
+                        eRepoType = RepositoryBrowserDlg.RepositoryType.Formula;
                         sArtifactId = GetCurrentFormulaId();
                         break;
                     case "DesignModelMap":
-                        eRepoType = RepositoryBrowserDlg.RepositoryType.ModelMap;
+                        eRepoType = RepositoryBrowserDlg.RepositoryType.Map;
                         sArtifactId = GetCurrentMapId();
                         break;
                     case "SourceModelMap":
-                        eRepoType = RepositoryBrowserDlg.RepositoryType.DataSourceMaps;
+                        eRepoType = RepositoryBrowserDlg.RepositoryType.EsmMap;
                         sArtifactId = GetCurrentMapId();
                         break;
                     default:
@@ -378,7 +378,7 @@ namespace ZenroRa
                         // documents are listed. Otherwise this throws.
                         if (Ribbon.IsNeonExcelFormulasMode())
                         {
-                            eRepoType = RepositoryBrowserDlg.RepositoryType.Documents;
+                            eRepoType = RepositoryBrowserDlg.RepositoryType.DocumentDownload;
                             sArtifactId = GetCurrentDocumentId();
                         }
                         else
@@ -391,11 +391,11 @@ namespace ZenroRa
             }
             else if (sDropdownID == "ComprehensiveZoomInDropdown")
             {
-                ZoomOptionsForm.DisplayDropdown(isZoomIn: true, parentRectangle: rcDropdown);
+                ZoomOptionsForm.DisplayDropdown(true, rcDropdown);
             }
             else if (sDropdownID == "ComprehensiveZoomOutDropdown")
             {
-                ZoomOptionsForm.DisplayDropdown(isZoomIn: false, parentRectangle: rcDropdown);
+                ZoomOptionsForm.DisplayDropdown(false, rcDropdown);
             }
         }
 
@@ -404,12 +404,12 @@ namespace ZenroRa
         {
             // The sheet's unsaved or changed state is processed first, before the new item
             // replaces what the sheet shows.
-            using (new PauseExcelWindowRedrawsAndEvents(pauseRedraws: false, pauseEvents: true))
+            using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: true))
             {
                 switch (eRepoType)
                 {
                     case RepositoryBrowserDlg.RepositoryType.Views:
-                    case RepositoryBrowserDlg.RepositoryType.ViewsDesign:
+                    case RepositoryBrowserDlg.RepositoryType.DesignView:
                         Ribbon.ProcessSheetChangedStateOnAdhocAction();
                         break;
                     case RepositoryBrowserDlg.RepositoryType.Reports:
@@ -419,15 +419,14 @@ namespace ZenroRa
                         break;
                 }
 
-                using (new ProgressScope(openProgress: false,
-                    sTitle: string.Format(Progress_Title_Opening_Repository_Item, oSelectedItem.name), 
-                    block: false))
+                using (new ProgressScope(false,
+                    string.Format(Progress_Title_Opening_Repository_Item, oSelectedItem.name)))
                 {
                     List<String> modelIds = oSelectedItem.GetModels();
                     switch (eRepoType)
                     {
                         case RepositoryBrowserDlg.RepositoryType.Views:
-                        case RepositoryBrowserDlg.RepositoryType.ViewsDesign:
+                        case RepositoryBrowserDlg.RepositoryType.DesignView:
                             // Views need a model. An item with no models throws instead of opening
                             // without one, and only the first model is used.
                             if (modelIds.Count == 0)
@@ -437,7 +436,7 @@ namespace ZenroRa
                             }
                             String modelId = modelIds[0];
                             NeonGlobals.ChangeCurrentView(oSelectedItem.artifactId, oSelectedItem.name, modelId, 
-                                bRefreshSheet: false, isESMItem: oSelectedItem.IsEsmItem());
+                                false, oSelectedItem.IsEsmItem());
                             // When the view can't be made current, a placeholder view with the
                             // same id, name and model is added and selected so the ribbon still
                             // has a current view.
@@ -446,20 +445,20 @@ namespace ZenroRa
                                 NeonGlobals.AddAndSelectDummyView(oSelectedItem.artifactId, oSelectedItem.name, modelId, 
                                     oSelectedItem.IsEsmItem(), null);
                             }
-                            Ribbon.GetDefaultView();
+                            Ribbon.GetDefaultView(true);
                             break;
                         case RepositoryBrowserDlg.RepositoryType.Reports:
-                            NeonGlobals.ChangeCurrentReport(oSelectedItem.artifactId, oSelectedItem.name, bRefreshSheet: false);
-                            Ribbon.RunSelectedReport(bNewInstance: false);
+                            NeonGlobals.ChangeCurrentReport(oSelectedItem.artifactId, oSelectedItem.name, false);
+                            Ribbon.RunSelectedReport(false);
                             break;
-                        case RepositoryBrowserDlg.RepositoryType.ReportDesign:
+                        case RepositoryBrowserDlg.RepositoryType.DesignReport:
                             // The user is warned before the report in the design sheet is
                             // switched.
                             Ribbon.WarnOnReportDesignChange();
-                            NeonGlobals.ChangeCurrentReport(oSelectedItem.artifactId, oSelectedItem.name, bRefreshSheet: false);
-                            Ribbon.RefreshReportDesign(bIgnoreNoReportSelected: true);
+                            NeonGlobals.ChangeCurrentReport(oSelectedItem.artifactId, oSelectedItem.name, false);
+                            Ribbon.RefreshReportDesign(true);
                             break;
-                        case RepositoryBrowserDlg.RepositoryType.CalcScripts:
+                        case RepositoryBrowserDlg.RepositoryType.CalcScript:
                             if (modelIds.Count == 0)
                             {
                                 throw new Exception(String.Format("Item {0} doesn't have an associated model",
@@ -467,7 +466,7 @@ namespace ZenroRa
                             }
                             Ribbon.OpenModelCalculation(oSelectedItem.name, modelIds[0]);
                             break;
-                        case RepositoryBrowserDlg.RepositoryType.FormulaScripts:
+                        case RepositoryBrowserDlg.RepositoryType.Formula:
                             if (modelIds.Count == 0)
                             {
                                 throw new Exception(String.Format("Item {0} doesn't have an associated model",
@@ -475,7 +474,7 @@ namespace ZenroRa
                             }
                             Ribbon.OpenModelFormula(oSelectedItem.name, modelIds[0]);
                             break;
-                        case RepositoryBrowserDlg.RepositoryType.ModelMap:
+                        case RepositoryBrowserDlg.RepositoryType.Map:
                             if (modelIds.Count == 0)
                             {
                                 throw new Exception(String.Format("Item {0} doesn't have an associated model",
@@ -483,7 +482,7 @@ namespace ZenroRa
                             }
                             Ribbon.OpenModelMap(oSelectedItem.name, modelIds[0]);
                             break;
-                        case RepositoryBrowserDlg.RepositoryType.DataSourceMaps:
+                        case RepositoryBrowserDlg.RepositoryType.EsmMap:
                             if (modelIds.Count == 0)
                             {
                                 throw new Exception(String.Format("Item {0} doesn't have an associated model",
@@ -491,8 +490,8 @@ namespace ZenroRa
                             }
                             Ribbon.OpenDataSourceMap(oSelectedItem.name, modelIds[0]);
                             break;
-                        case RepositoryBrowserDlg.RepositoryType.Documents:
-                            ReportSharing.OnDocumentDownload(oSelectedItem.id, oSelectedItem.name);
+                        case RepositoryBrowserDlg.RepositoryType.DocumentDownload:
+                            NorvoNor.Helpers.ReportSharing.OnDocumentDownload(oSelectedItem.id, oSelectedItem.name);
                             break;
                         default:
                             break;
@@ -523,15 +522,15 @@ namespace ZenroRa
                         ViewContent oViewContent = oWorksheetContent.GetViewContent();
                         if (oViewContent.NotNull() && oViewContent.m_sId == sDeletedItemArtifactId)
                         {
-                            using (new PauseExcelWindowRedrawsAndEvents(pauseRedraws: false, pauseEvents: true))
+                            using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: true))
                             {
                                 // A run sheet is cleared and unbound and the sub-task is started
                                 // again. A design sheet keeps its binding and is only cleared and
                                 // refreshed.
                                 if (oWorksheetContent.m_eType == WorksheetContentTypes.Adhoc)
                                 {
-                                    RangeProcessorExcel.ClearSheet(NeonGlobals.excelApplication.ActiveSheet, bForceClear: true);
-                                    Worksheet2ContentBinding.ResetBinding(bRefreshCustomRibbon: false);
+                                    RangeProcessorExcel.ClearSheet(NeonGlobals.excelApplication.ActiveSheet, true);
+                                    Worksheet2ContentBinding.ResetBinding(false);
                                     Ribbon.RunAdhocSubTask();
                                 }
                                 else
@@ -548,12 +547,12 @@ namespace ZenroRa
                         ReportingContent oReportingContent = oWorksheetContent.GetReportingContent();
                         if (oReportingContent.NotNull() && oReportingContent.m_sReportId == sDeletedItemArtifactId)
                         {
-                            using (new PauseExcelWindowRedrawsAndEvents(pauseRedraws: false, pauseEvents: true))
+                            using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: true))
                             {
                                 if (oWorksheetContent.m_eType == WorksheetContentTypes.FormattedReport)
                                 {
-                                    RangeProcessorExcel.ClearSheet(NeonGlobals.excelApplication.ActiveSheet, bForceClear: true);
-                                    Worksheet2ContentBinding.ResetBinding(bRefreshCustomRibbon: false);
+                                    RangeProcessorExcel.ClearSheet(NeonGlobals.excelApplication.ActiveSheet, true);
+                                    Worksheet2ContentBinding.ResetBinding(false);
                                     Ribbon.RunReportSubTask();
                                 }
                                 else
@@ -561,7 +560,7 @@ namespace ZenroRa
                                     // Empty id and name clear the current report, so the design
                                     // refresh then shows no report.
                                     NeonGlobals.ChangeCurrentReport("", "");
-                                    Ribbon.RefreshReportDesign(bIgnoreNoReportSelected: true);
+                                    Ribbon.RefreshReportDesign(true);
                                 }
                             }
                         }
@@ -583,7 +582,7 @@ namespace ZenroRa
                     if (worksheetUIContent.m_eWorksheetUI == Ribbon.NeonSheetIDs.SheetIdModelCalculation &&
                         worksheetUIContent.m_oUIRanges.NotNull() && worksheetUIContent.m_oUIRanges.state.NotNull())
                     {
-                        var sourceArtifactId = worksheetUIContent.m_oUIRanges.state.GetJsonValue<string>("source._id");
+                        var sourceArtifactId = NeonExtensions.GetJsonValue<string>(worksheetUIContent.m_oUIRanges.state, "source._id");
                         if (sourceArtifactId == sDeletedItemArtifactId)
                         {
                             Ribbon.OpenDefaultCalculation();
@@ -617,7 +616,7 @@ namespace ZenroRa
         private static string GetCurrentDocumentId()
         {
             SharedDocumentContent oDocumentBinding = null;
-            if (Document2ContentBinding.SharedDocumentContent.GetSharedDocumentBinding(ref oDocumentBinding, null))
+            if (Document2ContentBinding.GetSharedDocumentBinding(out oDocumentBinding, null))
             {
                 // Only shared reports give an id here. Any other shared document, or none at all,
                 // gives "".
@@ -684,7 +683,7 @@ namespace ZenroRa
 
             try
             {
-                using (new PauseExcelWindowRedrawsAndEvents(pauseRedraws: false, pauseEvents: true))
+                using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: true))
                 {
                     dynamic oCellCount = oSelection.CountLarge;
                     if (oCellCount == 1)

@@ -69,7 +69,7 @@ namespace ZenroRa
                         oDropdown.m_mapSupplementalInfo["selection"] = JArray.FromObject(oDataPoint.selection);
                         // The current selection is stored as autoRefresh only when POV auto
                         // refresh is enabled for the workbook.
-                        if (NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.GetPOVAutorefresh(range.Parent.Parent) != NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.NONE)
+                        if (NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.GetPOVAutorefresh(range.Parent.Parent) != NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Off)
                             oDropdown.m_mapSupplementalInfo["autoRefresh"] = oDataPoint.GetSelection();
                         matchedDropdownList.Add(oDropdown);
                     }
@@ -268,7 +268,7 @@ namespace ZenroRa
             else if (NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownEnum) && NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownRange) &&  NeonExtensions.NotNull(NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo) && (NeonExtensions.GetOption<string>(NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo, "type", "") == "member") && NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo.ContainsKey("model") && NeonGlobals.m_oLastDropdownEnum.m_mapSupplementalInfo.ContainsKey("dimension"))
             {
                 NorvoNor.Logger.Log("ShowMemberSelectorDropdown::3", LogLevel.Application);
-                SubVarDisplay eSubVarDisplay = SubVarDisplay.VARNONE;
+                SubVarDisplay eSubVarDisplay = SubVarDisplay.Members;
                 // Show-all is offered only for POV formula cells.
                 bool bAllowShowAll = (NeonGlobals.m_oLastDropdownEnum.Id == m_sNeonPOVFormulaID);
                 // Substitution variables are listed in full only on the model scope and variables
@@ -277,7 +277,7 @@ namespace ZenroRa
                 {
                     if ((NeonGlobals.currentSubMenuSelection == "DesignModelScope") || (NeonGlobals.currentSubMenuSelection == "DesignVariables"))
                     {
-                        eSubVarDisplay = SubVarDisplay.VARALL;
+                        eSubVarDisplay = SubVarDisplay.MembersAndSubVars;
                     }
                 }
                 MemberSelectorTreeDlg.DisplayDropdown(
@@ -473,7 +473,7 @@ namespace ZenroRa
                         {
                             oDataPoint.SetSelection(sSelectedMember);
                         }
-                        ZenroRa.RangeProcessor.RangeProcessorExcel.SetRangeNeonFormula(NeonGlobals.m_oLastDropdownRange, oDataPoint);
+                        ZenroRa.RangeProcessor.RangeProcessorExcel.SetRangeNeonFormula(NeonGlobals.m_oLastDropdownRange, oDataPoint, "");
                     }
                     else
                     {
@@ -488,11 +488,11 @@ namespace ZenroRa
                     {
                         string sRefreshOp = "PressRefreshDropdown";
                         NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh eAutorefresh = NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.GetPOVAutorefresh((Microsoft.Office.Interop.Excel.Workbook)NeonGlobals.m_oLastDropdownRange.Parent.Parent);
-                        // Refresh scope follows the workbook's POV auto refresh setting: ALL
+                        // Refresh scope follows the workbook's POV auto refresh setting: Document
                         // refreshes everything, otherwise the dropdown's sheet.
-                        if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.ALL)
+                        if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Document)
                             sRefreshOp = "PressRefreshAll";
-                        else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.SHEET)
+                        else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Sheet)
                             sRefreshOp = "PressRefreshDropdown";
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
                         System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync((Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
@@ -515,7 +515,7 @@ namespace ZenroRa
                         {
                             oDataPoint.SetSelection(oSelectedMember.Member);
                         }
-                        ZenroRa.RangeProcessor.RangeProcessorExcel.SetRangeNeonFormula(NeonGlobals.m_oLastDropdownRange, oDataPoint);
+                        ZenroRa.RangeProcessor.RangeProcessorExcel.SetRangeNeonFormula(NeonGlobals.m_oLastDropdownRange, oDataPoint, "");
                     }
                     else
                     {
@@ -579,9 +579,9 @@ namespace ZenroRa
                     {
                         string sRefreshOp = "PressRefreshDropdown";
                         NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh eAutorefresh = NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.GetPOVAutorefresh((Microsoft.Office.Interop.Excel.Workbook)NeonGlobals.m_oLastDropdownRange.Parent.Parent);
-                        if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.ALL)
+                        if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Document)
                             sRefreshOp = "PressRefreshAll";
-                        else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.SHEET)
+                        else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Sheet)
                             sRefreshOp = "PressRefreshDropdown";
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
                         System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync((Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
@@ -711,7 +711,7 @@ namespace ZenroRa
                             oDataPoint.members[oDataPoint.members.Keys.First()] = "";
                             oDataPoint.selection = listSelectedMembers;
                         }
-                        ZenroRa.RangeProcessor.RangeProcessorExcel.SetRangeNeonFormula(NeonGlobals.m_oLastDropdownRange, oDataPoint);
+                        ZenroRa.RangeProcessor.RangeProcessorExcel.SetRangeNeonFormula(NeonGlobals.m_oLastDropdownRange, oDataPoint, "");
                     }
                     else
                     {
@@ -738,9 +738,9 @@ namespace ZenroRa
                     {
                         string sRefreshOp = "PressRefreshDropdown";
                         NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh eAutorefresh = NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.GetPOVAutorefresh((Microsoft.Office.Interop.Excel.Workbook)NeonGlobals.m_oLastDropdownRange.Parent.Parent);
-                        if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.ALL)
+                        if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Document)
                             sRefreshOp = "PressRefreshAll";
-                        else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.SHEET)
+                        else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Sheet)
                             sRefreshOp = "PressRefreshDropdown";
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
                         System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync((Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));

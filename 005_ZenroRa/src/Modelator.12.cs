@@ -124,12 +124,12 @@ namespace ZenroRa
                                 // An empty objectName saves the current view under its own name. A
                                 // non-empty one saves it under that new name. A null objectName
                                 // throws here.
-                                if (objectName.Equals("")) { Ribbon.SaveViewDesign(NeonGlobals.currentView.name); }
+                                if (objectName.Equals("")) { Ribbon.SaveViewDesign(NeonGlobals.currentView.name, ""); }
                                 else { Ribbon.OnViewDesignNameSave("", "", "", objectName); }
                                 workingWorksheet = workingWorkbook.ActiveSheet;
                                 return;
                             case "DesignFormattedReport":
-                                if (objectName.Equals("")) { Ribbon.SaveFormattedReport(NeonGlobals.currentReport.id, NeonGlobals.currentReport.name); }
+                                if (objectName.Equals("")) { Ribbon.SaveFormattedReport(NeonGlobals.currentReport.id, NeonGlobals.currentReport.name, ""); }
                                 else { Ribbon.OnReportDesignNameSave("", "", "", objectName); }
                                 return;
                             default: break;

@@ -205,5 +205,15 @@ namespace ZenroRa
             }
             Globals.ThisAddIn.Application.ScreenUpdating = true;
         }
+
+        /// <summary>
+        /// The results workbook gets its own copy of the test-case sheet, placed first because
+        /// executeTestCases reads the cases from the first worksheet and the results are looked up
+        /// by the copy's name; the source workbook is left unchanged.
+        /// </summary>
+        private void copyTestCases()
+        {
+            testCaseWorksheet.Copy(Before: workingWorkbook.Worksheets[1]);
+        }
     }
 }

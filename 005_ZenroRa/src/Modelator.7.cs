@@ -58,7 +58,7 @@ namespace ZenroRa
             row++;
             worksheet.Cells[row, 5].Value2 = Globals.ThisAddIn.Application.Version;
             row++;
-            worksheet.Cells[row, 5].Value2 = string.Format("{0} - {1}", NeonGlobals.clientVersion, getVersionWithRevison());
+            worksheet.Cells[row, 5].Value2 = string.Format("{0} - {1}", NorvoNor.NeonGlobals.clientVersion, getVersionWithRevison());
             row++;
             // Row 12 holds raw milliseconds and row 13 the same value in seconds; for example
             // 12345 ms becomes "12.35".

@@ -37,10 +37,10 @@ namespace ZenroRa
         /// Each task remembers its last subtask; these start from the ribbon defaults and
         /// ResetOnDisconnect restores them.
         /// </summary>
-        public static string adminSubMenu = Ribbon.Ribbon.GetDefaultSubtask4Task("AdminApplication");
-        public static string interactiveAnalysisSubMenu = Ribbon.Ribbon.GetDefaultSubtask4Task("AdhocAnalysis");
-        public static string formattedReportSubMenu = Ribbon.Ribbon.GetDefaultSubtask4Task("FormattedReport");
-        public static string designModelSubMenu = Ribbon.Ribbon.GetDefaultSubtask4Task("DesignModel");
+        public static string adminSubMenu = Ribbon.GetDefaultSubtask4Task("AdminApplication");
+        public static string interactiveAnalysisSubMenu = Ribbon.GetDefaultSubtask4Task("AdhocAnalysis");
+        public static string formattedReportSubMenu = Ribbon.GetDefaultSubtask4Task("FormattedReport");
+        public static string designModelSubMenu = Ribbon.GetDefaultSubtask4Task("DesignModel");
 
         // this object is the UI Design Object used for serialization
         public static UiObject analysisObject = new UiObject();
@@ -175,7 +175,7 @@ namespace ZenroRa
             _XLApplicationInstance = applicationInstance;
         }
 
-        public static void ChangeCurrentView(string sViewId, string sViewName, string sModel, bool bForceGetViews, bool bEsmView)
+        public static void ChangeCurrentView(string sViewId, string sViewName, string sModel, bool bForceGetViews = false, bool bEsmView = false)
         {
             if (ServerConnectivity.IsConnected(false))
             {
@@ -195,7 +195,7 @@ namespace ZenroRa
                     // A negative index means the model is still unknown after reloading; views are
                     // then left as they were and the view index below comes out -1.
                     if ((currentModelIndex >= 0) && (bForceGetViews || (sCurrentModel != currentModel) || GetViewIndex(sViewId, sViewName) < 0))
-                        currentViews = AdhocAnalysisApi.GetViews(serverUrl, authToken, currentModelInfo.m_sName, (currentSubMenuSelection == "DesignAdhocView"), bEsmView);
+                        currentViews = UiApi.AdhocAnalysisApi.GetViews(serverUrl, authToken, currentModelInfo.m_sName, (currentSubMenuSelection == "DesignAdhocView"), bEsmView);
                 }
             }
             else
@@ -248,7 +248,7 @@ namespace ZenroRa
             currentViewIndex = GetViewIndex(sViewId, sViewName);
         }
 
-        public static void ChangeCurrentReport(string sId, string sName, bool bForceGetReports)
+        public static void ChangeCurrentReport(string sId, string sName, bool bForceGetReports = false)
         {
             if (ServerConnectivity.IsConnected(false))
             {
@@ -459,10 +459,10 @@ namespace ZenroRa
             lastActionSelection = null;
 
             // Each task's subtask goes back to its ribbon default, as in the field initialisers.
-            interactiveAnalysisSubMenu = Ribbon.Ribbon.GetDefaultSubtask4Task("AdhocAnalysis");
-            adminSubMenu = Ribbon.Ribbon.GetDefaultSubtask4Task("AdminApplication");
-            formattedReportSubMenu = Ribbon.Ribbon.GetDefaultSubtask4Task("FormattedReport");
-            designModelSubMenu = Ribbon.Ribbon.GetDefaultSubtask4Task("DesignModel");
+            interactiveAnalysisSubMenu = Ribbon.GetDefaultSubtask4Task("AdhocAnalysis");
+            adminSubMenu = Ribbon.GetDefaultSubtask4Task("AdminApplication");
+            formattedReportSubMenu = Ribbon.GetDefaultSubtask4Task("FormattedReport");
+            designModelSubMenu = Ribbon.GetDefaultSubtask4Task("DesignModel");
 
             currentModels = null;
             // Indices go back to 0, not -1; the null lists still make currentModelInfo,
@@ -540,7 +540,7 @@ namespace ZenroRa
             {
                 // The sheet info is looked up by the current subtask; if none is registered for
                 // it, the model object is returned whether or not separate model tabs are enabled.
-                Ribbon.Ribbon.NeonSheets.NeonSheetInfo oSheetInfo = Ribbon.Ribbon.oNeonSheets.BySubtask(currentSubMenuSelection);
+                Ribbon.NeonSheets.NeonSheetInfo oSheetInfo = Ribbon.oNeonSheets.BySubtask(currentSubMenuSelection);
                 if (!NeonExtensions.IsNull(oSheetInfo))
                     return oSheetInfo.GetUiObject();
 
@@ -551,7 +551,7 @@ namespace ZenroRa
             {
                 // With separate model tabs enabled, a subtask that has no sheet info is an error
                 // instead of falling back to modelObject.
-                Ribbon.Ribbon.NeonSheets.NeonSheetInfo oSheetInfo = Ribbon.Ribbon.oNeonSheets.BySubtask(currentSubMenuSelection);
+                Ribbon.NeonSheets.NeonSheetInfo oSheetInfo = Ribbon.oNeonSheets.BySubtask(currentSubMenuSelection);
                 if (!NeonExtensions.IsNull(oSheetInfo))
                     oSheetInfo.SetUiObject(value);
                 else if (!IsModelSeparateTabsEnabled())
@@ -565,7 +565,7 @@ namespace ZenroRa
         {
             get
             {
-                Ribbon.Ribbon.NeonSheets.NeonSheetInfo oSheetInfo = Ribbon.Ribbon.oNeonSheets.BySubtask(currentSubMenuSelection);
+                Ribbon.NeonSheets.NeonSheetInfo oSheetInfo = Ribbon.oNeonSheets.BySubtask(currentSubMenuSelection);
                 if (!NeonExtensions.IsNull(oSheetInfo))
                     return oSheetInfo.GetExcelRanges();
                 else if (!IsModelSeparateTabsEnabled())
@@ -578,7 +578,7 @@ namespace ZenroRa
 
             set
             {
-                Ribbon.Ribbon.NeonSheets.NeonSheetInfo oSheetInfo = Ribbon.Ribbon.oNeonSheets.BySubtask(currentSubMenuSelection);
+                Ribbon.NeonSheets.NeonSheetInfo oSheetInfo = Ribbon.oNeonSheets.BySubtask(currentSubMenuSelection);
                 if (!NeonExtensions.IsNull(oSheetInfo))
                     oSheetInfo.SetExcelRanges(value);
                 else if (!IsModelSeparateTabsEnabled())
@@ -590,14 +590,14 @@ namespace ZenroRa
 
         public static bool requestAutoRetry { get; set; } = false;
 
-        static BooleanRegistryOption m_oEnableNewPOVFilter = new BooleanRegistryOption(OptionsPersistence.OptionKeys.EnableNewPOVFilter);
+        static BooleanRegistryOption m_oEnableNewPOVFilter = new BooleanRegistryOption(OptionsPersistence.OptionKeys.NewPOVFilterEnabled);
         static BooleanRegistryOption m_oEnableVariableManagement = new BooleanRegistryOption(OptionsPersistence.OptionKeys.EnableVariableManagement);
         static BooleanRegistryOption m_oEnableVersionedHierarchyManagement = new BooleanRegistryOption(OptionsPersistence.OptionKeys.EnableVersionedHierarchyManagement);
-        static BooleanRegistryOption m_oEnableChunkingOptimization = new BooleanRegistryOption(OptionsPersistence.OptionKeys.EableChunkingOptimization);
+        static BooleanRegistryOption m_oEnableChunkingOptimization = new BooleanRegistryOption(OptionsPersistence.OptionKeys.EnableChunkingOptimization);
         static BooleanRegistryOption m_oEnabledAxisQueryApiForEbr = new BooleanRegistryOption(OptionsPersistence.OptionKeys.EnableAxisQueryApiForEbr);
         static BooleanRegistryOption m_oModelSeparateTabsEnabled = new BooleanRegistryOption(OptionsPersistence.OptionKeys.ModelSeparateTabsEnabled);
-        static BooleanRegistryOption m_oAppJsonLogging = new BooleanRegistryOption(OptionsPersistence.OptionKeys.AppJsonLogging);
-        static BooleanRegistryOption m_oAdhocFormattingRetention = new BooleanRegistryOption(OptionsPersistence.OptionKeys.AdhocFormattingRetention);
+        static BooleanRegistryOption m_oAppJsonLogging = new BooleanRegistryOption(OptionsPersistence.OptionKeys.ApplicationJSONLogging);
+        static BooleanRegistryOption m_oAdhocFormattingRetention = new BooleanRegistryOption(OptionsPersistence.OptionKeys.AdhocFormattingRetentionEnabled);
         static BooleanRegistryOption m_oEnableDoubleQuoteEncoding4EBR = new BooleanRegistryOption(OptionsPersistence.OptionKeys.EnableDoubleQuoteEncoding4EBR);
         static BooleanRegistryOption m_oEnableCubeValueConversion = new BooleanRegistryOption(OptionsPersistence.OptionKeys.EnableCubeValueConversion);
         static BooleanRegistryOption m_oEnableZoomOptions = new BooleanRegistryOption(OptionsPersistence.OptionKeys.EnableZoomOptions);

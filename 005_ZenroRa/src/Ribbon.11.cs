@@ -87,7 +87,7 @@ namespace ZenroRa
             if (NeonGlobals.m_oSheetChangedState.MetadataChanged && oUIGrid.NotNull())
             {
                 var oExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(oUIGrid);
-                RangeProcessorExcel.getGridRangeEx(oExcelRanges, pbSkipPovExtraction: true);
+                RangeProcessorExcel.getGridRangeEx(oExcelRanges, isSkipDataGrid: true);
 
                 RangeProcessorUi.ExcelRangesToUiRanges(oUIGrid, oExcelRanges);
             }
@@ -119,7 +119,7 @@ namespace ZenroRa
 
             if (NeonGlobals.currentView.IsEsmView())
             {
-                RangeProcessorExcel.getGridRangeEx(NeonGlobals.analysisExcelRanges, pbSkipPovExtraction: true);
+                RangeProcessorExcel.getGridRangeEx(NeonGlobals.analysisExcelRanges, isSkipDataGrid: true);
                 // The global object is cloned so that the stored analysis stays intact if the
                 // server call throws.
                 oUIGrid = NeonGlobals.analysisObject.Clone();
@@ -164,7 +164,7 @@ namespace ZenroRa
                 };
 
                 // Retrieve the grid / pov from the workbook
-                RangeProcessorExcel.getGridRangeEx(NeonGlobals.analysisExcelRanges, pbSkipPovExtraction: true);
+                RangeProcessorExcel.getGridRangeEx(NeonGlobals.analysisExcelRanges, isSkipDataGrid: true);
 
                 // Clone the existing UiObject and populate it with the grid / pov from the workbook
                 oUIGrid = NeonGlobals.analysisObject.Clone();

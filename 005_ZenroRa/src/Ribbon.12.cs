@@ -220,8 +220,8 @@ namespace ZenroRa
                 case RibbonIdEBRTask:
                     // The EBR task shows for both edit and view-only access, and stays hidden for
                     // any other access level.
-                    retval = NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NeonGlobals.EBRAccess.Edit ||
-                             NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NeonGlobals.EBRAccess.ViewOnly;
+                    retval = NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NorvoNor.NeonGlobals.EBRAccess.Design ||
+                             NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NorvoNor.NeonGlobals.EBRAccess.Run;
                     break;
             }
 
@@ -337,7 +337,7 @@ namespace ZenroRa
                         if ( controlId == RibbonIdRunAdhocEBR ||
                              controlId == RibbonIdRunAdhocPPT ||
                              controlId == RibbonIdRunAdhocWORD )
-                            retval = NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NeonGlobals.EBRAccess.Edit;
+                            retval = NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NorvoNor.NeonGlobals.EBRAccess.Design;
                     }
                     break;
 
@@ -402,7 +402,7 @@ namespace ZenroRa
                              (controlId == RibbonIdAdminGroupAccess) ||
                              (controlId == RibbonIdAdminUserGroup) ||
                              (controlId == RibbonIdNavigationAccess) ||
-                             (controlId == RibbonIdReportManagement && NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NeonGlobals.EBRAccess.Edit) ||
+                             (controlId == RibbonIdReportManagement && NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NorvoNor.NeonGlobals.EBRAccess.Design) ||
                              (controlId == RibbonIdCPMSettings) ||
                              (controlId == RibbonIdDBStats) ||
                              (controlId == RibbonIdAuditLog) ||
@@ -440,7 +440,7 @@ namespace ZenroRa
                 return false;
 
             // Check if EBR is enabled.
-            NeonGlobals.EBRAccess isEbrEnabled = NeonGlobals.IsExcelFormulaBasedReportingEnabled();
+            NorvoNor.NeonGlobals.EBRAccess isEbrEnabled = NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled();
 
             // show Select Model dropdown only in model metadata, map, formula and adhoc view/design
             if (controlId == RibbonIdSelectModel)
@@ -474,7 +474,7 @@ namespace ZenroRa
                     NeonGlobals.currentSubMenuSelection == RibbonIdDesignModelFormula ||
                     NeonGlobals.currentSubMenuSelection == RibbonIdDesignModelMap  ||
                     NeonGlobals.currentSubMenuSelection == RibbonIdSourceModelMap  ||
-                    (IsNeonExcelFormulasMode() && (isEbrEnabled == NeonGlobals.EBRAccess.Edit || isEbrEnabled == NeonGlobals.EBRAccess.ViewOnly))) // If EBR
+                    (IsNeonExcelFormulasMode() && (isEbrEnabled == NorvoNor.NeonGlobals.EBRAccess.Design || isEbrEnabled == NorvoNor.NeonGlobals.EBRAccess.Run))) // If EBR
                     retVal = true;
             }
 

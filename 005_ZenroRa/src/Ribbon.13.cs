@@ -22,7 +22,7 @@ namespace ZenroRa
 			bool bVisible = false;
 			// With no server connection or no active workbook, every control is hidden, so none of
 			// the checks below run against a missing workbook or sheet.
-			if (ServerConnectivity.IsConnected() == false || this.IsActiveWorkbookNull())
+			if (ServerConnectivity.IsConnected() == false || IsActiveWorkbookNull())
 			{
 				return false;
 			}
@@ -53,7 +53,7 @@ namespace ZenroRa
 
 			// The sheet type is read once here and shared by the conversion, snapshot,
 			// copy-formulas and signals cases below.
-			Worksheet2ContentBinding.WorksheetContentTypes neonSheetType = this.GetNeonSheetContentType();
+			Worksheet2ContentBinding.WorksheetContentTypes neonSheetType = GetNeonSheetContentType();
 			switch (controlId)
 			{
 				case RibbonIdPressRefresh:
@@ -117,7 +117,7 @@ namespace ZenroRa
 					// loaded through IsSelect, or in Excel-formula mode.
 					if (((NeonGlobals.currentSubMenuSelection == RibbonIdRunFormattedReport && bIsFormattedReport)
 							|| NeonGlobals.currentSubMenuSelection == RibbonIdRunAdhocView
-							|| this.IsNeonExcelFormulasMode()))
+							|| IsNeonExcelFormulasMode()))
 					{
 						bVisible = true;
 					}
@@ -308,7 +308,7 @@ namespace ZenroRa
 						bSaveAllowed = true;
 					}
 					else if (NeonGlobals.currentSubMenuSelection == RibbonIdRunFormattedReport &&
-							bIsFormattedReport && this.IsValidExcelSession4SaveWithoutRefresh())
+							bIsFormattedReport && IsValidExcelSession4SaveWithoutRefresh())
 					{
 						// A snapshot report is read-only, so Save stays hidden even when the
 						// session is valid.
@@ -318,11 +318,11 @@ namespace ZenroRa
 					// Excel-formula mode can allow saving without a menu, but only when the
 					// feature is enabled and the active sheet actually contains Neon formulas.
 					if (bSaveAllowed ||
-							(this.IsNeonExcelFormulasMode() && NeonGlobals.IsExcelFormulaBasedSaveEnabled() && RangeProcessorExcel.IsExcelNeonFormulasPresentInSheet(NeonGlobals.excelApplication.ActiveSheet)))
+							(IsNeonExcelFormulasMode() && NeonGlobals.IsExcelFormulaBasedSaveEnabled() && RangeProcessorExcel.IsExcelNeonFormulasPresentInSheet(NeonGlobals.excelApplication.ActiveSheet)))
 					{
 						// The disabled-save setting overrides every route above. Returning early
 						// also skips any later logic.
-						if (this.IsSaveDataDisabled())
+						if (IsSaveDataDisabled())
 						{
 							return false;
 						}
@@ -393,7 +393,7 @@ namespace ZenroRa
 					{
 						// When opening attached calculations is disabled, the method returns false
 						// straight away.
-						if (this.IsOpenAttachedCalculationDisabled())
+						if (IsOpenAttachedCalculationDisabled())
 						{
 							return false;
 						}
@@ -406,7 +406,7 @@ namespace ZenroRa
 				{
 					if ((NeonGlobals.currentSubMenuSelection == RibbonIdRunAdhocView &&
 							bControlMainActionEnabled)
-							&& NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NeonGlobals.EBRAccess.FULL)
+							&& NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NorvoNor.NeonGlobals.EBRAccess.Design)
 					{
 						bVisible = true;
 					}
@@ -419,7 +419,7 @@ namespace ZenroRa
 					{
 						bVisible = true;
 					}
-					else if (NeonGlobals.newEsmEnabled == false &&
+					else if (NorvoNor.NeonGlobals.newEsmEnabled == false &&
 							NeonGlobals.currentSubMenuSelection == RibbonIdSourceModelSetup &&
 							(NeonGlobals.userRole == "Admin" || NeonGlobals.userRole == "Designer")
 							)
@@ -547,7 +547,7 @@ namespace ZenroRa
 				case RibbonIdPressVariables:
 				{
 					if ((NeonGlobals.currentSubMenuSelection == RibbonIdDesignFormattedReport &&
-							NeonGlobals.bReportDesignPropertiesMode == false) || this.IsNeonExcelFormulasMode() && !(NeonFormulaManager.IsUpdateDisabled() && !RangeProcessorExcel.IsExcelNeonFormulasPresentInSheet(NeonGlobals.excelApplication.ActiveSheet)))
+							NeonGlobals.bReportDesignPropertiesMode == false) || IsNeonExcelFormulasMode() && !(NeonFormulaManager.IsUpdateDisabled() && !RangeProcessorExcel.IsExcelNeonFormulasPresentInSheet(NeonGlobals.excelApplication.ActiveSheet)))
 					{
 						bVisible = true;
 					}
@@ -566,7 +566,7 @@ namespace ZenroRa
 				case RibbonIdPressEBRAutorefreshSheet:
 				case RibbonIdPressEBRAutorefreshDocument:
 				{
-					if (this.IsNeonExcelFormulasMode() && RangeProcessorExcel.IsExcelNeonFormulasPresentInSheet(NeonGlobals.excelApplication.ActiveSheet))
+					if (IsNeonExcelFormulasMode() && RangeProcessorExcel.IsExcelNeonFormulasPresentInSheet(NeonGlobals.excelApplication.ActiveSheet))
 					{
 						bVisible = true;
 					}
@@ -608,13 +608,13 @@ namespace ZenroRa
 						// If drill-through is disabled, the method returns false before the
 						// signal-context sheet check below. That check is reached only when the
 						// first condition fails.
-						if (this.IsDrillThroughDisabled())
+						if (IsDrillThroughDisabled())
 						{
 							return false;
 						}
 						bVisible = true;
 					}
-					else if (this.GetNeonSheetId() == NeonSheetIDs.SheetIdPredictSignalContext)
+					else if (GetNeonSheetId() == NeonSheetIDs.SheetIdPredictSignalContext)
 					{
 						bVisible = true;
 					}
@@ -699,7 +699,7 @@ namespace ZenroRa
 					}
 					break;
 				case RibbonIdPressModelLockUnlock:
-					if (NeonGlobals.currentSubMenuSelection == RibbonIdDesignModelSetup && this.IsModelLockable())
+					if (NeonGlobals.currentSubMenuSelection == RibbonIdDesignModelSetup && IsModelLockable())
 					{
 						bVisible = true;
 					}
@@ -763,7 +763,7 @@ namespace ZenroRa
 							NeonGlobals.currentReport.IsSnapshot()) &&
 							neonSheetType != Worksheet2ContentBinding.WorksheetContentTypes.FormattedReportDesign)
 						||
-						NeonGlobals.IsExcelFormulaBasedReportingEnabled() != NeonGlobals.EBRAccess.FULL)
+						NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() != NorvoNor.NeonGlobals.EBRAccess.Design)
 						{
 							bVisible = false;
 						}
@@ -777,7 +777,7 @@ namespace ZenroRa
 				case RibbonIdPressDocumentUpload:
 				case RibbonIdPressDocumentUploadAs:
 				{
-					if (NeonGlobals.IsExcelFormulaBasedReportingEnabled() != NeonGlobals.EBRAccess.FULL ||
+					if (NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() != NorvoNor.NeonGlobals.EBRAccess.Design ||
 						IsNeonExcelFormulasMode() == false)
 					{
 						bVisible = false;
@@ -801,7 +801,7 @@ namespace ZenroRa
 				case RibbonIdContextPredictSignals:
 				case RibbonIdContextPressPredictSignalsMenu:
 				{
-					bVisible = this.GetVisiblityForSignalsMenu(neonSheetType);
+					bVisible = GetVisiblityForSignalsMenu(neonSheetType);
 					break;
 				}
 				case RibbonIdPressResolveSignals:
@@ -842,7 +842,7 @@ namespace ZenroRa
 						     NeonGlobals.currentReport.IsSelect() ||
 						     NeonGlobals.currentReport.IsSnapshot()) &&
 						    (neonSheetType != Worksheet2ContentBinding.WorksheetContentTypes.Adhoc || NeonGlobals.currentModelInfo.m_bEsmModel == true) &&
-						    (this.IsNeonExcelFormulasMode() == false))
+						    (IsNeonExcelFormulasMode() == false))
 						{
 							bVisible = false;
 						}
@@ -855,7 +855,7 @@ namespace ZenroRa
 					}
 				case RibbonIdPressPasteFormulas:
 					{
-						if (this.IsNeonExcelFormulasMode() == false)
+						if (IsNeonExcelFormulasMode() == false)
 						{
 							bVisible = false;
 						}
@@ -868,7 +868,7 @@ namespace ZenroRa
 					}
 				case RibbonIdPressCommentSetting:
 				{
-					if (this.IsNeonExcelFormulasMode() == false || NorvoNorCF.Get.Comments.ServerEBREnabled == false)
+					if (IsNeonExcelFormulasMode() == false || NorvoNorCF.Get.Comments.ServerEBREnabled == false)
 					{
 						bVisible = false;
 					}
@@ -882,7 +882,7 @@ namespace ZenroRa
 				case RibbonIdPressRepairEBRFormulas:
 				case RibbonIdPressRepairEBRFormulasAllSheets:
 					{
-						if (NeonGlobals.IsEnableDoubleQuoteEncoding4EBR() == false || this.IsNeonExcelFormulasMode() == false)
+						if (NeonGlobals.IsEnableDoubleQuoteEncoding4EBR() == false || IsNeonExcelFormulasMode() == false)
 						{
 							bVisible = false;
 						}
@@ -895,7 +895,7 @@ namespace ZenroRa
 				case RibbonIdPressEQAMigration:
 				case RibbonIdPressEQAMigrationAllSheets:
 					{
-						if (NeonGlobals.IsEnableCubeValueConversion() == false || this.IsNeonExcelFormulasMode() == false)
+						if (NeonGlobals.IsEnableCubeValueConversion() == false || IsNeonExcelFormulasMode() == false)
 						{
 							bVisible = false;
 						}
@@ -907,7 +907,7 @@ namespace ZenroRa
 					break;
 				case RibbonIdPressTakeSnapshotFile:
 					{
-						if ((this.IsNeonExcelFormulasMode() == false))
+						if ((IsNeonExcelFormulasMode() == false))
 						{
 							bVisible = false;
 						}
@@ -936,7 +936,7 @@ namespace ZenroRa
 				case RibbonIdPressZoominDataLeaf:
 				case RibbonIdPressZoominDataLeafContextMenu:
 					// we may be disabling these through SC
-					return NeonGlobals.enableZoomInDataLeafLevels;
+					return NorvoNor.NeonGlobals.enableZoomInDataLeafLevels;
 				case RibbonIdAdhocOptionDisplay:
 				case RibbonIdAdhocOptionSuppressRows:
 				case RibbonIdAdhocOptionSuppressCols:
@@ -945,7 +945,7 @@ namespace ZenroRa
 				case RibbonIdAdhocOptionColumnWidth:
 					// visibility is based on whether the module is enabled, plus which tab (only in certain tabs visble),
 					// and whether the always show option is selected)
-					bVisible = (NeonGlobals.enableDisplayViewProps &&
+					bVisible = (NorvoNor.NeonGlobals.enableDisplayViewProps &&
 					            NeonGlobals.m_oAdhocPropertiesShowAlways.IsTrue &&
 					            bControlMainActionEnabled &&
 					            !NeonGlobals.bViewDesignPropertiesMode &&
@@ -960,14 +960,14 @@ namespace ZenroRa
 				case RibbonIdAdhocOptionNumberFormatMenu:
 				case RibbonIdAdhocOptionShowAlwaysToggle:
 					// the menus visibility a little different - all drop downs, plus the always on toggle
-					bVisible = (NeonGlobals.enableDisplayViewProps &&
+					bVisible = (NorvoNor.NeonGlobals.enableDisplayViewProps &&
 					            bControlMainActionEnabled &&
 					            !NeonGlobals.bViewDesignPropertiesMode &&
 					            (NeonGlobals.currentSubMenuSelection == RibbonIdRunAdhocView ||
 					             NeonGlobals.currentSubMenuSelection == RibbonIdDesignAdhocView));
 					break;
 				case RibbonIdPressGoToSourceSignalContext:
-					if (this.GetNeonSheetId() == NeonSheetIDs.SheetIdPredictSignalContext)
+					if (GetNeonSheetId() == NeonSheetIDs.SheetIdPredictSignalContext)
 					{
 						bVisible = true;
 					}

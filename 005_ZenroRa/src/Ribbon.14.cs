@@ -123,7 +123,7 @@ namespace ZenroRa
 		{
 			// The result is true only on a sheet without Neon content, with EBR access specified
 			// and the EBR task and subtask both selected.
-			return NeonGlobals.IsExcelFormulaBasedReportingEnabled() != NorvoNor.NeonGlobals.EBRAccess.Unspecified
+			return NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() != NorvoNor.NeonGlobals.EBRAccess.Disabled
 				&& Ribbon.GetNeonSheetContentType() == WorksheetContentTypes.NoNeonContent
 				&& NeonGlobals.currentMenuSelection == RibbonIdEBRTask
 				&& NeonGlobals.currentSubMenuSelection == Ribbon.RibbonIdEBRSubtask;
@@ -184,7 +184,7 @@ namespace ZenroRa
 			Worksheet workSheetReport = getWorkSheet(Ribbon.NeonSheetIDs.SheetIdReport, false);
 			if (workSheetReport.IsNull()) return false;
 
-			WorksheetContent oCurrentContentBinding = workSheetReport.GetBinding<WorksheetContent>();
+			WorksheetContent oCurrentContentBinding = Worksheet2ContentBinding.GetBinding<WorksheetContent>(workSheetReport);
 			if (!oCurrentContentBinding.IsNull() && oCurrentContentBinding.m_eType == WorksheetContentTypes.FormattedReportDesign)
 			{
 				ReportingContent rc = oCurrentContentBinding.GetReportingContent();
@@ -211,7 +211,7 @@ namespace ZenroRa
 			}
 			if (!oSheet.IsNull())
 			{
-				return oSheet.GetBinding<WorksheetContent>();
+				return Worksheet2ContentBinding.GetBinding<WorksheetContent>(oSheet);
 			}
 			return null;
 		}
@@ -228,7 +228,7 @@ namespace ZenroRa
 				{
 					oSheet = NeonGlobals.excelApplication.ActiveWorkbook.ActiveSheet as Worksheet;
 				}
-				WorksheetContentType oCtype = oSheet.GetBinding<WorksheetContentType>();
+				WorksheetContentType oCtype = Worksheet2ContentBinding.GetBinding<WorksheetContentType>(oSheet);
 				if (!oCtype.IsNull())
 				{
 					neonWorksheetContentID = oCtype.m_eType;

@@ -613,17 +613,17 @@ namespace ZenroRa
 
 					switch (autorefresh)
 					{
-						case POVAutoRefresh.SheetSpecific:
+						case POVAutoRefresh.Sheet:
 							{
 								sResult = Properties.Resources.Ribbon_GetLabelEx_EBRAutorefreshMenuSheet;
 								break;
 							}
-						case POVAutoRefresh.DocumentWide:
+						case POVAutoRefresh.Document:
 							{
 								sResult = Properties.Resources.Ribbon_GetLabelEx_EBRAutorefreshMenuDocument;
 								break;
 							}
-						case POVAutoRefresh.Disabled:
+						case POVAutoRefresh.Off:
 							{
 								sResult = Properties.Resources.Ribbon_GetLabelEx_EBRAutorefreshMenuOff;
 								break;

@@ -287,7 +287,7 @@ namespace ZenroRa
                         // All in-cell dropdown controls share one rule: shown only when the
                         // data-cell dropdown feature is on and the current context is an EBR
                         // report.
-                        return NeonGlobals.EBRDataCellDropdownEnabled && IsEBRReport();
+                        return NorvoNor.NeonGlobals.EBRDataCellDropdownEnabled && IsEBRReport();
                 }
                 return NorvoNor.Ribbon.GetVisibleEx(control.Id);
             }

@@ -391,7 +391,7 @@ namespace ZenroRa
             {
                 // The image is looked up by the control's id, so one callback serves every control
                 // that uses it.
-                return Ribbon.getImageEx(control.Id);
+                return getImageEx(control.Id);
             }
             catch (Exception ex)
             {

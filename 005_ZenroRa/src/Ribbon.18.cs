@@ -20,6 +20,8 @@ using Cursor = System.Windows.Forms.Cursor;
 using Cursors = System.Windows.Forms.Cursors;
 using Button = System.Windows.Forms.Button;
 using UiObject = ZenroRa.UiApi.UiObject;
+using ModelSetupDesign = ZenroRa.UiApi.ModelSetupDesign;
+using UiConstants = ZenroRa.UiApi.UiConstants;
 
 namespace ZenroRa
 {

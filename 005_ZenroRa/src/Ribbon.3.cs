@@ -69,7 +69,7 @@ namespace ZenroRa
                     // whichever of the two was used last.
                     case RibbonIdRunAdhocModeling:
 
-                        RestoreAdhocContext(RibbonIdRunAdhocModeling);
+                        RestoreAdhocContext(RibbonIdRunAdhocModeling, true);
                         // Only modeling refreshes the ad hoc grid before rebinding; the formula
                         // case rebinds the existing grid as it stands.
                         AdhocRefresh();
@@ -80,7 +80,7 @@ namespace ZenroRa
 
                     case RibbonIdRunAdhocFormula:
 
-                        RestoreAdhocContext(RibbonIdRunAdhocFormula);
+                        RestoreAdhocContext(RibbonIdRunAdhocFormula, true);
                         NeonGlobals.currentSubMenuSelection = sControlID;
                         NeonGlobals.interactiveAnalysisSubMenu = sControlID;
                         RangeProcessorExcel.populateGridRangeAndSetViewBinding(null, false);
@@ -130,7 +130,7 @@ namespace ZenroRa
                         NeonGlobals.currentSubMenuSelection = sControlID;
                         NeonGlobals.designModelSubMenu = sControlID;
                         IsSheetContentConsistentWithSubtask();
-                        ModelMapDesign.ModelMapDesign modelMap =
+                        UiObject modelMap =
                             UiApi.ModelMapDesign.GetModelMapRequest(NeonGlobals.serverUrl,NeonGlobals.authToken);
                         NeonGlobals.modelObject = modelMap;
                         NeonGlobals.modelExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(modelMap);
@@ -142,7 +142,7 @@ namespace ZenroRa
                         NeonGlobals.currentSubMenuSelection = sControlID;
                         NeonGlobals.designModelSubMenu = sControlID;
                         IsSheetContentConsistentWithSubtask();
-                        ModelFormulaDesign.ModelFormulaDesign modelFormula =
+                        UiObject modelFormula =
                             UiApi.ModelFormulaDesigner.GetModelFormulaRequest(NeonGlobals.serverUrl, NeonGlobals.authToken);
                         NeonGlobals.modelObject = modelFormula;
                         NeonGlobals.modelExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(modelFormula);
@@ -154,7 +154,7 @@ namespace ZenroRa
                         NeonGlobals.currentSubMenuSelection = sControlID;
                         NeonGlobals.designModelSubMenu = sControlID;
                         IsSheetContentConsistentWithSubtask();
-                        ModelScopeDesign.ModelScopeDesign modelScope =
+                        UiObject modelScope =
                             UiApi.ModelScopeDesigner.GetModelScopeRequest(NeonGlobals.serverUrl, NeonGlobals.authToken);
                         NeonGlobals.modelObject = modelScope;
                         NeonGlobals.modelExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(modelScope);
@@ -178,7 +178,7 @@ namespace ZenroRa
                         NeonGlobals.currentSubMenuSelection = sControlID;
                         NeonGlobals.designModelSubMenu = sControlID;
                         IsSheetContentConsistentWithSubtask();
-                        ModelDimensionDesign.ModelDimensionDesign modelDimension =
+                        UiObject modelDimension =
                             UiApi.ModelDimensionDesign.GetModelDimensionRequest(NeonGlobals.serverUrl, NeonGlobals.authToken);
                         NeonGlobals.modelObject = modelDimension;
                         NeonGlobals.modelExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(modelDimension);
@@ -190,7 +190,7 @@ namespace ZenroRa
                         NeonGlobals.currentSubMenuSelection = sControlID;
                         NeonGlobals.designModelSubMenu = sControlID;
                         IsSheetContentConsistentWithSubtask();
-                        ModelDimensionDesign.ModelDimensionDesign modelDimensionAttr =
+                        UiObject modelDimensionAttr =
                             UiApi.ModelDimensionDesign.GetModelAttributeRequest(NeonGlobals.serverUrl, NeonGlobals.authToken);
                         NeonGlobals.modelObject = modelDimensionAttr;
                         NeonGlobals.modelExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(modelDimensionAttr);
@@ -212,7 +212,7 @@ namespace ZenroRa
                         {
                             break;
                         }
-                        ModelPermissionDesign.ModelPermissionDesign adminObject =
+                        UiObject adminObject =
                             UiApi.ModelPermissionDesign.GetModelPermissionRequest(NeonGlobals.serverUrl, NeonGlobals.authToken);
                         NeonGlobals.adminObject = adminObject;
                         NeonGlobals.adminExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(adminObject);
@@ -224,7 +224,7 @@ namespace ZenroRa
                         NeonGlobals.currentSubMenuSelection = sControlID;
                         NeonGlobals.designModelSubMenu = sControlID;
                         IsSheetContentConsistentWithSubtask();
-                        ModelLookupDesign.ModelLookupDesign modelLookup =
+                        UiObject modelLookup =
                             UiApi.ModelLookupDesign.GetModelLookupRequest(NeonGlobals.serverUrl, NeonGlobals.authToken);
                         NeonGlobals.modelObject = modelLookup;
                         NeonGlobals.modelExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(modelLookup);
@@ -274,7 +274,7 @@ namespace ZenroRa
                         {
                             break;
                         }
-                        ModelDataDesign.ModelDataDesign modelData =
+                        UiObject modelData =
                             UiApi.ModelDataDesign.GetModelDataRequest(NeonGlobals.serverUrl, NeonGlobals.authToken);
                         NeonGlobals.modelObject = modelData;
                         NeonGlobals.modelExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(modelData);
@@ -289,7 +289,7 @@ namespace ZenroRa
                         {
                             break;
                         }
-                        ModelImportExportDataManager.ModelImportExportDataManager modelImportExport =
+                        UiObject modelImportExport =
                             UiApi.ModelImportExportDataManager.GetModelImportExportDataRequest(
                                 NeonGlobals.serverUrl,
                                 NeonGlobals.authToken);
@@ -506,17 +506,17 @@ namespace ZenroRa
 
                     case RibbonIdPressEBRAutorefreshOff:
                         OnEBRAutorefresh(NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent
-                            .POVAutoRefresh.OFF);
+                            .POVAutoRefresh.Off);
                         break;
 
                     case RibbonIdPressEBRAutorefreshSheet:
                         OnEBRAutorefresh(NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent
-                            .POVAutoRefresh.SHEET);
+                            .POVAutoRefresh.Sheet);
                         break;
 
                     case RibbonIdPressEBRAutorefreshDocument:
                         OnEBRAutorefresh(NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent
-                            .POVAutoRefresh.DOCUMENT);
+                            .POVAutoRefresh.Document);
                         break;
 
                     case RibbonIdCTP:
@@ -629,8 +629,8 @@ namespace ZenroRa
                         // The new setting is the opposite of the current comment state: ON when
                         // comments are disabled, OFF when they are enabled.
                         OnCommentSettingChange(!NorvoNorCF.Get.Comments.Enabled
-                            ? NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.CommentSetting.ON
-                            : NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.CommentSetting.OFF);
+                            ? NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.CommentSetting.On
+                            : NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.CommentSetting.Off);
 
                         break;
 

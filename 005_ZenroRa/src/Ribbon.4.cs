@@ -45,7 +45,7 @@ namespace ZenroRa
     private static void ToggleCTP()
     {
       // GetCTP can return null when no task pane of this type exists. The toggle is then skipped.
-      CTPHandler ctpInstance = CTPHandler.GetCTP(CTPHandler.ContentTypes.GenericTextEdit);
+      CTPHandler ctpInstance = CTPHandler.GetCTP(CTPHandler.ContentTypes.TASK_LIST);
       if (ctpInstance.NotNull())
       {
         // This flips the current visibility, so repeated presses alternate between showing and
@@ -62,7 +62,7 @@ namespace ZenroRa
     {
       // Without formula-based reporting access the button does nothing. The sheet search below
       // runs only for users who have access.
-      if (NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NorvoNor.NeonGlobals.EBRAccess.EBR_NO_ACCESS)
+      if (NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NorvoNor.NeonGlobals.EBRAccess.Disabled)
       {
         return;
       }
@@ -126,7 +126,7 @@ namespace ZenroRa
     /// </summary>
     internal static bool IsBlankSheet(Excel.Worksheet oSheet)
     {
-      return (NeonSheetIDs) GetNeonSheetId(oSheet) == NeonSheetIDs.SheetIdNoNeonContent &&
+      return (NeonSheetIDs) GetNeonSheetId(oSheet) == NeonSheetIDs.SheetIdRegularExcel &&
               GetNeonSheetContentType(oSheet) == WorksheetContentTypes.NoNeonContent;
     }
 
@@ -164,7 +164,7 @@ namespace ZenroRa
       Excel.Worksheet spotlightTemplate = NeonGlobals.excelApplication.ActiveWorkbook.Worksheets.Add(); // Always adding before current sheet
       wsAdhoc.Activate();
 
-      CaptureAdhocData(spotlightTemplate);
+      CaptureAdhocData(spotlightTemplate, true);
       Worksheet2ContentBinding.SetSheetName(spotlightTemplate, sDocumentName);
 
       ActivateSheetAndRestoreContext(spotlightTemplate);
@@ -194,9 +194,9 @@ namespace ZenroRa
 
       bool bOpenedPPTorWord = false;
       // The result is dynamic, so ImportCells is bound at run time. The PowerPoint and Word
-      // objects only need to share that one member name. The ref flag reports whether the call
+      // objects only need to share that one member name. The out flag reports whether the call
       // opened the application.
-      dynamic spotlight = bPPT ? (object)InterprocHelper.GetSpotlightInPPT(ref bOpenedPPTorWord) : InterprocHelper.GetSpotlightInWord(ref bOpenedPPTorWord);
+      dynamic spotlight = bPPT ? (object)InterprocHelper.GetSpotlightInPPT(out bOpenedPPTorWord) : InterprocHelper.GetSpotlightInWord(out bOpenedPPTorWord);
       // When the call had to open PowerPoint or Word, the import goes into its active document.
       importInfo.m_bUseActiveDocument = bOpenedPPTorWord;
       // The whole ImportCellsInfo crosses the process boundary as one JSON string. The field names

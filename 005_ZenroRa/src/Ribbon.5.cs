@@ -19,6 +19,7 @@ using ReportObject = NorvoNor.UiApi.ReportObject;
 using StackFrame = System.Diagnostics.StackFrame;
 using Task = System.Threading.Tasks.Task;
 using NorvoNor.UiApi;
+using ModelSetupDesign = ZenroRa.UiApi.ModelSetupDesign;
 
 namespace ZenroRa
 {
@@ -106,7 +107,7 @@ namespace ZenroRa
     {
       // This applies only to an adhoc grid on a sheet whose id is 0. Its view content is moved
       // onto the default adhoc sheet and becomes the current view and analysis object.
-      if (GetNeonSheetContentType().HasValue && GetNeonSheetContentType().Value == WorksheetContentTypes.Adhoc && GetNeonSheetId().Value == 0)
+      if (GetNeonSheetContentType() == WorksheetContentTypes.Adhoc && GetNeonSheetId() == 0)
       {
         var wc = GetNeonSheetContent();
         if (wc.NotNull() && wc.m_eType == WorksheetContentTypes.Adhoc)
@@ -231,12 +232,12 @@ namespace ZenroRa
       if (GetNeonSheetId() == NeonSheetIDs.SheetIdReport)
         GetOutOfReportDesignPropertiesModeAndDeletePropertiesSheet();
       var wc = GetNeonSheetContent();
-      // A sheet that already shows a report selection is just reactivated. Any other sheet clears
-      // the current report and starts a new run.
-      if (wc.IsNull() || wc.m_eType != WorksheetContentTypes.FormattedReportSelection)
+      // A sheet that already shows a formatted report (a run or the report selection) is just
+      // reactivated. Any other sheet clears the current report and starts a new run.
+      if (wc.IsNull() || wc.m_eType != WorksheetContentTypes.FormattedReport)
       {
         NeonGlobals.ChangeCurrentReport("", "", false);
-        RunFormattedReport();
+        RunFormattedReport(false);
       }
       else
       {
@@ -277,11 +278,11 @@ namespace ZenroRa
       NeonGlobals.interactiveAnalysisSubMenu = RibbonIdRunAdhocView;
       SetActiveWorksheet();
 
-      // A disconnected sheet resets model and view to empty and loads the default view from
-      // scratch.
-      if (GetNeonSheetId().Value == NeonSheetIDs.SheetIdDisconnected)
+      // A regular sheet, not connected to a Neon sheet, resets model and view to empty and loads
+      // the default view from scratch.
+      if (GetNeonSheetId() == NeonSheetIDs.SheetIdRegularExcel)
       {
-        NeonGlobals.ChangeCurrentView("", "", "");
+        NeonGlobals.ChangeCurrentView("", "", "", false, false);
         GetDefaultView(true);
       }
       else
@@ -376,7 +377,7 @@ namespace ZenroRa
 
       // Redraws and events are paused while an option is applied, so one refresh happens at the
       // end and sheet event handlers do not react to each intermediate change.
-      using (new NorvoNor.PauseExcelWindowRedrawsAndEvents(false, true))
+      using (new PauseExcelWindowRedrawsAndEvents(false, true))
       {
         string sMessage = "";
         // Each dropdown item forwards to its matching toggle handler, so dropdowns and toggles
@@ -451,7 +452,7 @@ namespace ZenroRa
       // edited leaves the grid and its options untouched.
       if(Check4EditMode())
         return;
-      using (new NorvoNor.PauseExcelWindowRedrawsAndEvents(false, true))
+      using (new PauseExcelWindowRedrawsAndEvents(false, true))
       {
         string sMessage = "";
         switch (controlId)

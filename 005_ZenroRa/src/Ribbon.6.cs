@@ -40,7 +40,7 @@ namespace ZenroRa
             // Redraws and events stay paused for the whole action. Disposal restores them on every
             // exit path, including the early return after a cancelled confirmation and any
             // exception thrown by a server call.
-            using (new NorvoNor.PauseExcelWindowRedrawsAndEvents(false, true))
+            using (new PauseExcelWindowRedrawsAndEvents(false, true))
             {
                 // The status text stays empty unless a branch sets it. The message call at the end
                 // runs even when it is empty.
@@ -64,7 +64,7 @@ namespace ZenroRa
                             case RibbonIdRunAdhocView:
                                 // Column widths are captured here and put back on dispose, so the
                                 // refreshed grid keeps the user's widths.
-                                using (var retainColumnsWidth = new RangeUtils.RetainColumnsWidth())
+                                using (var retainColumnsWidth = new RetainColumnsWidth())
                                 {
                                     AdhocRefresh();
                                 }
@@ -74,7 +74,7 @@ namespace ZenroRa
                                 break;
                             case RibbonIdDesignAdhocView:
                                 //Retain Current view layout when performing refresh.
-                                RefreshViewDesign(Ribbon.RefreshDesignViewModes.RefreshCurrentViewLayout);
+                                RefreshViewDesign(Ribbon.RefreshDesignViewModes.RefreshCurrentViewLayout, false);
                                 break;
                             case RibbonIdDesignModelSetup:
                                 RefreshModelSetup();
@@ -277,7 +277,7 @@ namespace ZenroRa
 
                         // All zoom-in variants share one width-retaining scope, so column widths
                         // survive the server repaint.
-                        using (var retainColumnsWidth = new RangeUtils.RetainColumnsWidth())
+                        using (var retainColumnsWidth = new RetainColumnsWidth())
                         {
                             // A row or column of -1 means no grid cell is selected. The zoom is
                             // then skipped without any message.
@@ -352,7 +352,7 @@ namespace ZenroRa
                     case RibbonIdPressZoomoutRoot:
                     case RibbonIdPressZoomoutRootContextMenu:
                         {
-                            using (var retainColumnsWidth = new RangeUtils.RetainColumnsWidth())
+                            using (var retainColumnsWidth = new RetainColumnsWidth())
                             {
                                 // Same rule as zoom in: with no selected cell, zoom out does
                                 // nothing.
@@ -571,9 +571,9 @@ namespace ZenroRa
                                     RangeProcessorExcel.populateGridRangeAndSetWorksheetUIBinding(NeonGlobals.modelExcelRanges);
                                     break;
                                 case RibbonIdDesignModelAttribute:
-                                    // Attribute sheets are read with the attrs option, unlike the
-                                    // other model designers.
-                                    RangeProcessorExcel.getGridRange(NeonGlobals.modelExcelRanges, attrs: true);
+                                    // Attribute sheets are read with fixed members only, as in
+                                    // RefreshModelAttribute, unlike the other model designers.
+                                    RangeProcessorExcel.getGridRange(NeonGlobals.modelExcelRanges, bIncludeOnlyFixedMember: true);
                                     RangeProcessorUi.ExcelRangesToUiRanges(NeonGlobals.modelObject, NeonGlobals.modelExcelRanges);
                                     NeonGlobals.modelObject = ModelDimensionDesign.DeleteModelAttribute(NeonGlobals.serverUrl, NeonGlobals.authToken, NeonGlobals.modelObject);
                                     NeonGlobals.modelExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(NeonGlobals.modelObject);
@@ -677,7 +677,7 @@ namespace ZenroRa
 
                     case RibbonIdPressKeepOnly:
                     case RibbonIdPressKeepOnlyContextMenu:
-                        using (var retainColumnsWidth = new RangeUtils.RetainColumnsWidth())
+                        using (var retainColumnsWidth = new RetainColumnsWidth())
                         {
                             // Keep-only and remove-only act on every selected cell. An empty
                             // selection makes no server call.
@@ -691,7 +691,7 @@ namespace ZenroRa
 
                     case RibbonIdPressRemoveOnly:
                     case RibbonIdPressRemoveOnlyContextMenu:
-                        using (var retainColumnsWidth = new RangeUtils.RetainColumnsWidth())
+                        using (var retainColumnsWidth = new RetainColumnsWidth())
                         {
                             var selection = GetMultipleSelectedCells();
                             if (selection.Count > 0)
@@ -780,7 +780,8 @@ namespace ZenroRa
                                 NeonGlobals.currentReport.name,
                                 Worksheet2ContentBinding.WorksheetContentTypes.FormattedReport,
                                 NeonGlobals.reportExcelRanges,
-                                NeonGlobals.reportObject
+                                NeonGlobals.reportObject,
+                                false
                                 );
                             // Ribbon controls are re-queried, since their state may depend on the
                             // new binding.
@@ -1070,14 +1071,14 @@ namespace ZenroRa
                                     break;
                                 }
                             }
-                            SaveFormattedReport();
+                            SaveFormattedReport(false);
                             e = string.Format(Properties.Resources.Ribbon_OnButtonAction_Formatted_Analysis_definition_saved_);
                             // The report sheet counts as unchanged only after a successful save.
                             NorvoNor.NorvoNorCF.Get.isReportSheetChanged = false;
                         }
                         else if (NeonGlobals.currentSubMenuSelection == RibbonIdDesignAdhocView)
                         {
-                            SaveViewDesign();
+                            SaveViewDesign(false);
                             e = string.Format(Properties.Resources.Ribbon_OnButtonAction_View_definition_was_saved_);
                         }
 
@@ -1204,7 +1205,7 @@ namespace ZenroRa
                         break;
 
                     case RibbonIdPressLabelAsComments:
-                        CaptureAdhocData(null);
+                        CaptureAdhocData(null, false);
                         break;
 
                     case RibbonIdPressLabelAsFormulas:
@@ -1309,7 +1310,7 @@ namespace ZenroRa
                         break;
                     case RibbonIdPressPublishDimensionHierarchy:
                         // Publishing asks first with its own title. Declining does nothing.
-                        if (!NorvoNor.UserNotification.Confirm(Properties.Resources.Publish_DimensionSetup_Confirmation, title: "Publish Dimension Hierarchy"))
+                        if (!NorvoNor.UserNotification.Confirm(Properties.Resources.Publish_DimensionSetup_Confirmation, sCaption: "Publish Dimension Hierarchy"))
                         {
                             //do nothing
                         }

@@ -174,7 +174,7 @@ namespace ZenroRa
                 AdhocRefresh();
             }
 
-            List<string> dimensionNames = NorvoNor.UiApi.ModelApi.getDimensionNames(
+            List<string> dimensionNames = NorvoNor.ModelApi.getDimensionNames(
                 NeonGlobals.serverUrl,
                 NeonGlobals.authToken,
                 NeonGlobals.currentModel);
@@ -248,7 +248,8 @@ namespace ZenroRa
 
             var listFormulas = CommonImplHelper.FindNeonFormulasInFormattedReportRun(
                 oSelection,
-                oContent.GetReportingContent());
+                oContent.GetReportingContent(),
+                NorvoNor.UiApi.UiDataPoint.Type.Any);
 
             if (listFormulas.IsNull())
                 return;
@@ -258,7 +259,7 @@ namespace ZenroRa
 
         private static void CopyFormulasFromEBR(Range oSelection, List<NeonFormula> listFormulas4Copy)
         {
-            var listFormulas = CommonImplHelper.FindNeonFormulasInEBR(oSelection);
+            var listFormulas = CommonImplHelper.FindNeonFormulasInEBR(oSelection, NorvoNor.UiApi.UiDataPoint.Type.Any);
             Copy(listFormulas, listFormulas4Copy);
         }
 
@@ -376,7 +377,7 @@ namespace ZenroRa
 
             // When the workbook has no shared binding yet, a new one is created. The setting is
             // always stored, even on a first use.
-            Document2ContentBinding.GetSharedDocumentBinding(ref oContent);
+            Document2ContentBinding.GetSharedDocumentBinding(out oContent);
             if ( null == oContent)
             {
                 oContent = new Document2ContentBinding.SharedDocumentContent();
@@ -390,7 +391,7 @@ namespace ZenroRa
         {
             Document2ContentBinding.SharedDocumentContent oContent = null;
 
-            Document2ContentBinding.GetSharedDocumentBinding(ref oContent);
+            Document2ContentBinding.GetSharedDocumentBinding(out oContent);
             if (null == oContent)
             {
                 oContent = new Document2ContentBinding.SharedDocumentContent();
@@ -486,7 +487,7 @@ namespace ZenroRa
                     case WorksheetContentTypes.FormattedReportDesign:
                         WarnOnReportDesignChange("");
                         ConvertNeonFormulas2ExcelFormulas(oSheet,
-                            CommonImplHelper.FindNeonFormulasInFormattedReportDesign(oSheet.Cells),
+                            CommonImplHelper.FindNeonFormulasInFormattedReportDesign(oSheet.Cells, NorvoNor.UiApi.UiDataPoint.Type.Any),
                             null);
 
                         break;
@@ -522,11 +523,11 @@ namespace ZenroRa
                                             RangeProcessorCommon.getRange(comment.StartRow + i, comment.StartColumn, 1,
                                                 1)];
                                     var uiFormula = UiDataPoint.FromNeonFormula(s);
-                                    // POV formulas also push the cell's current value into the POV
-                                    // controller, so the selection matches what the report shows.
+                                    // POV formulas take the cell's current value as their
+                                    // selection, so the selection matches what the report shows.
                                     if (uiFormula.GetFormulaType() == UiDataPoint.Type.POV)
                                     {
-                                        NeonGlobals.excelPOVController.SetSelection(uiFormula, r.Value2);
+                                        uiFormula.SetSelection(Convert.ToString(r.Value2));
                                     }
                                     // The true flag is passed for POV cells collected from the
                                     // report metadata.

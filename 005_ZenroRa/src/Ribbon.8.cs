@@ -30,7 +30,7 @@ namespace ZenroRa {
             // NormalizeMembers takes the list by ref and may replace it. The count check that
             // follows catches a result whose length no longer matches, which would otherwise pair
             // formulas with the wrong cells.
-            NorvoNor.UiApi.AdhocAnalysisApi.NormalizeMembers(ref listFormulaDataPoint, NorvoNor.UiApi.AdhocAnalysisApi.NormalizationOptions.All); 
+            NorvoNor.UiApi.AdhocAnalysisApi.NormalizeMembers(ref listFormulaDataPoint, NorvoNor.UiApi.AdhocAnalysisApi.NormalizationOptions.UseTarget); 
 
             if (listNeonFormulas.Count() != listFormulaDataPoint.Count()) { 
                 throw new Exception("OnConvertReport2ExcelFormulas() - listNeonFormulas.Count() != listNormalizedFormulas.Count()"); 
@@ -81,7 +81,7 @@ namespace ZenroRa {
                 Worksheet2ContentBinding.SetSheetName(oActiveSheet, sSheetName, "{0}"); 
             } 
 
-            RangeProcessorExcel.SetSheetTabColor(oActiveSheet); 
+            RangeProcessorExcel.SetSheetTabColor(oActiveSheet, ""); 
 
             SetEBRTaskSubtask(); 
 
@@ -94,7 +94,7 @@ namespace ZenroRa {
         } 
 
         static void OnManageDimensions() { 
-            string sModelName = NeonGlobals.currentWorksheetUIDescriptor.GetOption<string>("name"); 
+            string sModelName = NeonGlobals.currentWorksheetUIDescriptor.GetOption<string>("name", ""); 
 
             if (string.IsNullOrEmpty(sModelName) == false) { 
                 AddRemoveDimension addRemoveDimension = new AddRemoveDimension(sModelName); 
@@ -166,11 +166,11 @@ namespace ZenroRa {
                     oWorksheetUI = NeonGlobals.modelObject.Clone(); 
                     RangeProcessorUi.ExcelRangesToUiRanges(oWorksheetUI, NeonGlobals.modelExcelRanges); 
 
-                    return ModelCalculationDesigner.GetSchedulerMetadata(NeonGlobals.serverUrl, NeonGlobals.authToken, "calcScript", oWorksheetUI); 
+                    return ModelCalculationDesigner.GetSchedulerMetadata(NeonGlobals.serverUrl, NeonGlobals.authToken, "calcScript", oWorksheetUI, null); 
                 }; 
 
                 oSetCurrentSchedule = (oNewSchedule) => { 
-                    NeonGlobals.modelObject = ModelCalculationDesigner.SetSchedulerMetadata(NeonGlobals.serverUrl, NeonGlobals.authToken, "calcScript", oWorksheetUI, oNewSchedule); 
+                    NeonGlobals.modelObject = ModelCalculationDesigner.SetSchedulerMetadata(NeonGlobals.serverUrl, NeonGlobals.authToken, "calcScript", oWorksheetUI, oNewSchedule, null); 
                     NeonGlobals.modelExcelRanges = RangeProcessorUi.UiRangesToExcelRanges(NeonGlobals.modelObject); 
                     RangeProcessorExcel.populateGridRangeAndSetWorksheetUIBinding(NeonGlobals.modelExcelRanges); 
                 }; 
@@ -280,7 +280,7 @@ namespace ZenroRa {
                                 } 
 
                                 ProgressScope.UpdateSummary(string.Format(Properties.Resources.Progress_Summary_RefreshAll_Sheet, oSheet.Name)); 
-                                ProgressScope.SetDetailStatus(oSheet, WorksheetStatus.StatusEnum.Processing); 
+                                ProgressScope.SetDetailStatus(oSheet, WorksheetStatus.StatusEnum.BeginCompleted); 
 
                                 ActivateSheetAndRestoreContext(oSheet); 
 
@@ -324,7 +324,7 @@ namespace ZenroRa {
                                 if (errors.NotNull() && (errors.Count > 0) ) { 
                                     ProgressScope.SetDetailErrorStatus(oSheet, errors); 
                                 } else { 
-                                    ProgressScope.SetDetailStatus(oSheet, (bRefreshContent ? WorksheetStatus.StatusEnum.Refreshed : WorksheetStatus.StatusEnum.Skipped)); 
+                                    ProgressScope.SetDetailStatus(oSheet, (bRefreshContent ? WorksheetStatus.StatusEnum.Completed : WorksheetStatus.StatusEnum.NotApplicable)); 
                                 } 
 
                                 oSheet.Visible = eSheetVisibility; 
@@ -453,7 +453,7 @@ namespace ZenroRa {
             // outside properties mode. A blank value falls back to the default for new report
             // designs.
             if ((NeonGlobals.currentSubMenuSelection == RibbonIdDesignFormattedReport) && (NeonGlobals.bReportDesignPropertiesMode == false) && NeonGlobals.designExcelRanges.NotNull()) { 
-                sDisplayOption = NeonGlobals.designExcelRanges.m_Options.GetOption<string>("display"); 
+                sDisplayOption = NeonGlobals.designExcelRanges.m_Options.GetOption<string>("display", ""); 
             } 
 
             if (string.IsNullOrWhiteSpace(sDisplayOption)) { 

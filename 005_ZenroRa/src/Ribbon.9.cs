@@ -14,6 +14,7 @@ using NorvoNor;
 using NorvoNor.UiApi;
 using UiObject = ZenroRa.UiApi.UiObject;
 using ReportObject = NorvoNor.UiApi.ReportObject;
+using AdhocAnalysisApi = ZenroRa.UiApi.AdhocAnalysisApi;
 using static ExcelShared.RangeProcessor.ExcelRangeHelper;
 using static ExcelShared.NeonExtensions;
 
@@ -61,7 +62,7 @@ namespace ZenroRa
             // otherwise the report is saved in place under its current id and name.
             if (bSaveAs || oReport.IsNew())
             {
-                RepositoryBrowserDlg.DisplayModal(ModelType.FormattedReports, true
+                RepositoryBrowserDlg.DisplayModal(ModelType.Reports, true
                     , oReport.name
                     , ""
                     , NeonGlobals.currentModel

@@ -17,6 +17,8 @@ using NorvoNor.UI.Substitution_Variables.Run;
 using NorvoNor.UiApi;
 
 using Exception = System.Exception;
+using UiDataPoint = ZenroRa.UiApi.UiDataPoint;
+using AdhocAnalysisApi = ZenroRa.UiApi.AdhocAnalysisApi;
 
 #pragma warning disable CS0108 // Member hides inherited member; missing new keyword
 
@@ -71,7 +73,7 @@ namespace ZenroRa
                             // disabled.
                             if (NorvoNorCF.Get.IsNeonExcelFormulasMode() &&
                                 NorvoNorCF.Get.Comments.ServerEBREnabled &&
-                                SharedDocumentContent.GetCommentSetting() == SharedDocumentContent.CommentSetting.ON)
+                                SharedDocumentContent.GetCommentSetting() == SharedDocumentContent.CommentSetting.On)
                             {
                                 bEnabled = true;
                             }
@@ -186,7 +188,7 @@ namespace ZenroRa
         {
             get
             {
-                NeonFormulaDataStorage.NeonFormulasData oNeonFormulasData = NeonFormulaDataStorage.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet);
+                NeonFormulaDataStorage.NeonFormulasData oNeonFormulasData = NeonFormulaDataStorage.NeonFormulasData.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet);
                 // Without formula storage or its options map on the active sheet, this returns
                 // false instead of throwing.
                 return oNeonFormulasData.NotNull() &&
@@ -201,7 +203,7 @@ namespace ZenroRa
             {
                 long lCount = 0;
 
-                NeonFormulaDataStorage.NeonFormulasData oNeonFormulasData = NeonFormulaDataStorage.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet);
+                NeonFormulaDataStorage.NeonFormulasData oNeonFormulasData = NeonFormulaDataStorage.NeonFormulasData.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet);
                 if (oNeonFormulasData.NotNull() &&
                     oNeonFormulasData.m_mapOptions.NotNull())
                 {
@@ -278,12 +280,12 @@ namespace ZenroRa
                                 {
                                     oExcelRanges.Attachments.RemoveAt(i);
 
-                                    // Clearing the binding marks the content as changed, so the
-                                    // shortened attachment list is written back when saved.
-                                    oWorksheetContent.SetBinding(null); // force save
+                                    // Saving the content writes the shortened attachment list
+                                    // back to the sheet.
+                                    oWorksheetContent.Save(); // force save
                                     // The removed range is passed so that only this cell's marker
                                     // is hidden.
-                                    RangeProcessorExcel.ShowAttachments(NeonGlobals.excelApplication.ActiveSheet, false, oRange);
+                                    RangeProcessorExcel.ShowAttachments(false, NeonGlobals.excelApplication.ActiveSheet, oRange);
 
                                     break;
                                 }
@@ -304,8 +306,8 @@ namespace ZenroRa
                                 {
                                     oExcelRanges.Attachments.RemoveAt(i);
 
-                                    oWorksheetContent.SetBinding(null); // force save
-                                    RangeProcessorExcel.ShowAttachments(NeonGlobals.excelApplication.ActiveSheet, false, oRange);
+                                    oWorksheetContent.Save(); // force save
+                                    RangeProcessorExcel.ShowAttachments(false, NeonGlobals.excelApplication.ActiveSheet, oRange);
 
                                     break;
                                 }
@@ -325,7 +327,7 @@ namespace ZenroRa
                                 // nothing is cleared.
                                 NeonFormulaDataStorage.NeonFormulaData neonFormulaData = new NeonFormulaDataStorage.NeonFormulaData();
 
-                                NeonFormulaDataStorage.NeonFormulasData neonFormulasData = NeonFormulaDataStorage.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet);
+                                NeonFormulaDataStorage.NeonFormulasData neonFormulasData = NeonFormulaDataStorage.NeonFormulasData.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet);
                                 if (neonFormulasData.NotNull() &&
                                     neonFormulasData.TryGetValue(oCellDataPoint, out neonFormulaData))
                                 {
@@ -633,9 +635,9 @@ namespace ZenroRa
 
                                 // Clearing the binding forces the new attachment to be saved with
                                 // the content.
-                                oWorksheetContent.SetBinding(null); // force save
+                                oWorksheetContent.Save(); // force save
 
-                                RangeProcessorExcel.ShowAttachments(NeonGlobals.excelApplication.ActiveSheet, true, oRange);
+                                RangeProcessorExcel.ShowAttachments(true, NeonGlobals.excelApplication.ActiveSheet, oRange);
 
                                 return oComment;
                             }
@@ -660,9 +662,9 @@ namespace ZenroRa
                                 oRange.SetComments(oComment.Data.ContextId, oComment.Data.CommentSummary + NorvoNor.Properties.Resources.Comment_Summary);
                                 oExcelRanges.Attachments.Add(oRange);
 
-                                oWorksheetContent.SetBinding(null); // force save
+                                oWorksheetContent.Save(); // force save
 
-                                RangeProcessorExcel.ShowAttachments(NeonGlobals.excelApplication.ActiveSheet, true, oRange);
+                                RangeProcessorExcel.ShowAttachments(true, NeonGlobals.excelApplication.ActiveSheet, oRange);
 
                                 return oComment;
                             }
@@ -673,7 +675,7 @@ namespace ZenroRa
                     {
                         if (NorvoNorCF.Get.IsNeonExcelFormulasMode())
                         {
-                            NeonFormulaDataStorage.NeonFormulasData neonFormulasData = NeonFormulaDataStorage.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet);
+                            NeonFormulaDataStorage.NeonFormulasData neonFormulasData = NeonFormulaDataStorage.NeonFormulasData.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet);
 
                             NeonFormulaDataStorage.NeonFormulaData neonFormulaData = new NeonFormulaDataStorage.NeonFormulaData();
                             List<SubVarRun.SubVarRunInfo> lstRunInfoObjects = null;
@@ -683,7 +685,7 @@ namespace ZenroRa
                             // null check.
                             if (neonFormulasData.m_mapOptions.ContainsKey(SubVarRun.GetOptionsKey()))
                             {
-                                lstRunInfoObjects = neonFormulasData.m_mapOptions[SubVarRun.GetOptionsKey()].ToObject<List<SubVarRun.SubVarRunInfo>>();
+                                lstRunInfoObjects = ((Newtonsoft.Json.Linq.JToken)neonFormulasData.m_mapOptions[SubVarRun.GetOptionsKey()]).ToObject<List<SubVarRun.SubVarRunInfo>>();
                             }
 
                             if (lstRunInfoObjects.IsNull())

@@ -31,7 +31,7 @@ namespace ZenroRa
                 {
                     return;
                 }
-                using (new PauseExcelWindowRedrawsAndEvents(PreserveActiveWindow: false, bCutBackOnExcelCalculations: true))
+                using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: false, bDisableAutoCalculation: true))
                 {
                     if (NeonGlobals.currentSubMenuSelection == RibbonIdDesignFormattedReport)
                     {
@@ -91,7 +91,7 @@ namespace ZenroRa
                 // New, unsaved reports are not remembered, so returning to Run Report does not try
                 // to select one.
                 if (!NeonGlobals.currentReport!.IsNew()) NeonGlobals.sLastDesignedReport = NeonGlobals.currentReport!.name;
-                ExcelRanges oExcelRanges = GetReport(NeonGlobals.serverUrl, NeonGlobals.authToken, NeonGlobals.currentReport!.id, NeonGlobals.currentReport!.name, NeonGlobals.bReportDesignPropertiesMode);
+                ExcelRanges oExcelRanges = ReportDesignProcessor.GetReport(NeonGlobals.serverUrl, NeonGlobals.authToken, NeonGlobals.currentReport!.id, NeonGlobals.currentReport!.name, NeonGlobals.bReportDesignPropertiesMode);
                 populateGridRange(oExcelRanges);
                 UiApi.UiObject? uiObject = null;
                 // Properties mode and normal design keep separate range sets. Only properties mode
@@ -108,9 +108,10 @@ namespace ZenroRa
                 invalidateControls();
                 SetReportingBinding(NeonGlobals.bReportDesignPropertiesMode ? NeonGlobals.reportPropertiesObject.id : NeonGlobals.reportObject.id,
                                     NeonGlobals.currentReport!.name,
-                                    NeonGlobals.bReportDesignPropertiesMode ? WorksheetContentTypes.ReportDesignProperties : WorksheetContentTypes.ReportDesign,
+                                    NeonGlobals.bReportDesignPropertiesMode ? WorksheetContentTypes.FormattedReportDesignProperties : WorksheetContentTypes.FormattedReportDesign,
                                     oExcelRanges,
-                                    uiObject);
+                                    uiObject,
+                                    false);
             }
         }
 
@@ -206,7 +207,7 @@ namespace ZenroRa
             // Design mode shows the view layout instead of fetching data, and returns early.
             if (NeonGlobals.currentSubMenuSelection == RibbonIdDesignAdhocView)
             {
-                RefreshViewDesign(RefreshDesignViewModes.GetDefaultViewLayout);
+                RefreshViewDesign(RefreshDesignViewModes.GetDefaultViewLayout, true);
                 return;
             }
 
@@ -332,7 +333,7 @@ namespace ZenroRa
                     if (NeonGlobals.currentReport!.IsSelect())
                     {
                         // handle select report
-                        ClearSheet(typeof(RangeProcessorExcel), NeonGlobals.excelApplication.ActiveWorkbook.ActiveSheet, true);
+                        RangeProcessorExcel.ClearSheet(NeonGlobals.excelApplication.ActiveWorkbook.ActiveSheet, true);
                         // The last argument is true only when the active sheet is not the report
                         // sheet and this is a new run, not a refresh. The same rule is used for
                         // the snapshot and formatted bindings.
@@ -355,7 +356,7 @@ namespace ZenroRa
                         {
                             EXCELLIB.Worksheet oWorkSheet = (EXCELLIB.Worksheet)NeonGlobals.excelApplication.ActiveWorkbook.ActiveSheet;
                             // if refresh, get current report grids from worksheet
-                            HidePredictSignalCells(typeof(Ribbon), NeonGlobals.reportExcelRanges, NeonGlobals.reportObject, NeonGlobals.excelApplication.ActiveWorkbook.ActiveSheet);
+                            HidePredictSignalCells(NeonGlobals.reportExcelRanges, NeonGlobals.reportObject, NeonGlobals.excelApplication.ActiveWorkbook.ActiveSheet);
                             // On refresh, the values the user typed into FIXED ranges are read
                             // back from the sheet into the range objects. They then go back into
                             // reportObject, so the server run below gets the edited inputs.
@@ -363,7 +364,7 @@ namespace ZenroRa
                             {
                                 if (excelRangeObject.Type == "FIXED")
                                 {
-                                    excelRangeObject.Values = getGridValues(oWorkSheet, excelRangeObject.StartRow, excelRangeObject.StartColumn, excelRangeObject.RowCount, excelRangeObject.ColumnCount, bDiscardUnits: false);
+                                    excelRangeObject.Values = getGridValues(oWorkSheet, excelRangeObject.StartRow, excelRangeObject.StartColumn, excelRangeObject.RowCount, excelRangeObject.ColumnCount);
                                 }
                             }
 
@@ -371,10 +372,10 @@ namespace ZenroRa
 
                             // This is a test to try and determine reportObject's used range once it has been refreshed. Send this information along to the next Run Report.
                             Rectangle usedRange = Rectangle.Empty;
-                            EXCELLIB.Range? excelUsedRange = oWorkSheet.GetTrueUsedRange(bIgnoreComments: false);
+                            EXCELLIB.Range? excelUsedRange = ExcelRangeHelper.GetTrueUsedRange(oWorkSheet);
                             if (excelUsedRange.NotNull())
                             {
-                                usedRange = excelUsedRange!.Range2Rectangle();
+                                usedRange = ExcelRangeHelper.Range2Rectangle(excelUsedRange!);
                             }
 
                             // The sheet's used area goes to the server as x, y, width and height.
@@ -505,7 +506,7 @@ namespace ZenroRa
                     {
                         // For a snapshot design, the ad-hoc used range is copied to A1 of the
                         // design sheet, after that sheet has been cleared.
-                        EXCELLIB.Range oUsedRange = oSheet.GetTrueUsedRange(bIgnoreComments: true);
+                        EXCELLIB.Range oUsedRange = ExcelRangeHelper.GetTrueUsedRange(oSheet);
                         oReportDesignSheet.Cells.Clear();
                         oUsedRange.Copy(oReportDesignSheet.Cells[1, 1]);
                     }
@@ -559,7 +560,7 @@ namespace ZenroRa
                     return;
                 }
 
-                using (new PauseExcelWindowRedrawsAndEvents(PreserveActiveWindow: false, bCutBackOnExcelCalculations: true))
+                using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: false, bDisableAutoCalculation: true))
                 {
                     // Note: change server and model menus.
                     UiApi.UserManager.ChangeUserTenant(val);

@@ -334,6 +334,10 @@ namespace ZenroRa
         public const string RibbonIdPressDisableInCellDropDownDataCellWorkbook = "PressDisableInCellDropDownDataCellWorkbook";
         public const string RibbonIdPressDisableInCellDropDownDataCellWorksheet = "PressDisableInCellDropDownDataCellWorksheet";
         public const string RibbonIdPressDisableInCellDropDownDataCellSelection = "PressDisableInCellDropDownDataCellSelection";
+        public const string RibbonIdPressAssignmentsFilter = "PressAssignmentsFilter";
+        public const string RibbonIdPressAllFilter = "PressAllFilter";
+        public const string RibbonIdPressUnassignedFilter = "PressUnassignedFilter";
+        public const string RibbonIdPressManageCommentsHighlightColour = "PressManageCommentsHighlightColour";
 
         //Information Warning group 
         public const string RibbonIdInfoMsg1 = "InfoMsg1";
@@ -388,7 +392,7 @@ namespace ZenroRa
             }
             // Only report content carries UI-range options, so every other content type falls
             // through and null is returned.
-            if (oContent.m_eType == WorksheetContentTypes.neonReport && oContent.GetReportingContent().m_oUIRanges.NotNull())
+            if (oContent.m_eType == WorksheetContentTypes.FormattedReport && oContent.GetReportingContent().m_oUIRanges.NotNull())
             {
                 dicOptions = oContent.GetReportingContent().m_oUIRanges.options;
             }
@@ -408,7 +412,7 @@ namespace ZenroRa
 
             // The menu is shown only for a live report sheet. Select-type and snapshot reports
             // never get it, whatever their options say.
-            if (eSheetContentType == WorksheetContentTypes.neonReport &&
+            if (eSheetContentType == WorksheetContentTypes.FormattedReport &&
             !NeonGlobals.currentReport.IsNull() && !NeonGlobals.currentReport.IsSelect() && !NeonGlobals.currentReport.IsSnapshot())
             {
                 // Only the predict flag decides visibility here. The all-lines flag is read
@@ -429,7 +433,7 @@ namespace ZenroRa
             // This uses the same report gate as the ribbon menu, but the context entries depend on
             // signals already being present in the report ranges rather than on the predict
             // option.
-            if (eSheetContentType == WorksheetContentTypes.neonReport &&
+            if (eSheetContentType == WorksheetContentTypes.FormattedReport &&
            !NeonGlobals.currentReport.IsNull() && !NeonGlobals.currentReport.IsSelect()
            && !NeonGlobals.currentReport.IsSnapshot())
             {

@@ -67,11 +67,11 @@ namespace ZenroRa
                     case RibbonIdPressEBRAutorefreshOff:
                     case RibbonIdPressEBRAutorefreshSheet:
                     case RibbonIdPressEBRAutorefreshDocument:
-                        // "Off" maps to the Undefined autorefresh mode, so a document with no
-                        // stored mode shows Off as pressed.
+                        // "Off" maps to the Off autorefresh mode, which is also what a document with no
+                        // stored mode reads, so such a document shows Off as pressed.
                         var sharedDocumentContentMode = SharedDocumentContent.GetPOVAutorefresh();
 
-                        if ((control.Id == RibbonIdPressEBRAutorefreshOff && sharedDocumentContentMode == SharedDocumentContent.POVAutoRefresh.Undefined) ||
+                        if ((control.Id == RibbonIdPressEBRAutorefreshOff && sharedDocumentContentMode == SharedDocumentContent.POVAutoRefresh.Off) ||
                             (control.Id == RibbonIdPressEBRAutorefreshSheet && sharedDocumentContentMode == SharedDocumentContent.POVAutoRefresh.Sheet) ||
                             (control.Id == RibbonIdPressEBRAutorefreshDocument && sharedDocumentContentMode == SharedDocumentContent.POVAutoRefresh.Document))
                         {

@@ -85,7 +85,7 @@ namespace ZenroRa
                     return new Bitmap(NorvoNor.Properties.Resources.Model_Icon_32);
 
 			    case RibbonIdDesignModelSetup:
-			    	return new Bitmap(ZenroRa.Properties.Resources.settingsIcon2);
+			    	return new Bitmap(NorvoNor.Properties.Resources.settingsIcon2);
 
 			    case RibbonIdDesignModelMap:
 			    	return new Bitmap(ZenroRa.Properties.Resources.mapIcon3);
@@ -400,7 +400,7 @@ namespace ZenroRa
                     return new Bitmap(ZenroRa.Properties.Resources.zoomInIcon);
 
                 case RibbonIdComprehensiveZoomOutDropdown:
-                    return new Bitmap(ZenroRa.Properties.Resources.zoomOutIcon);
+                    return new Bitmap(NorvoNor.Properties.Resources.zoomOutIcon);
 
                 case RibbonIdPressAdhocFormattingSplitMain:
                     // The split button's icon mirrors the current retention mode by calling itself
@@ -447,10 +447,10 @@ namespace ZenroRa
                     return new Bitmap(NorvoNor.Properties.Resources.Capture_Data_XL_16);
 
                 case RibbonIdPressDocumentUpload:
-                    return new Bitmap(ZenroRa.Properties.Resources.publishIcon);
+                    return new Bitmap(NorvoNor.Properties.Resources.publishIcon);
 
                 case RibbonIdPressDocumentUploadAs:
-                    return new Bitmap(ZenroRa.Properties.Resources.publishAsIcon);
+                    return new Bitmap(NorvoNor.Properties.Resources.publishAsIcon);
 
                 case RibbonIdPressModelLockUnlock:
                     // The icon shows the action the press will take, so a locked model shows the

@@ -26,7 +26,7 @@ namespace ZenroRa
                             oSheet2Activate = getWorkSheet(NeonSheetIDs.SheetIdDrillThrough, true);
                             break;
                         case RibbonIdDesignAdhocView:
-                            oSheet2Activate = getWorkSheet(NeonGlobals.bViewDesignPropertiesMode ? NeonSheetIDs.SheetIdAdhocViewDesignProperties : NeonSheetIDs.SheetIdAdhocInsertViewMode, true);
+                            oSheet2Activate = getWorkSheet(NeonGlobals.bViewDesignPropertiesMode ? NeonSheetIDs.SheetIdViewProperties : NeonSheetIDs.SheetIdAdhoc, true);
                             break;
                         case RibbonIdRunAdhocView:
                             // On a regular Excel sheet, Run Adhoc View leaves the user where they
@@ -45,7 +45,7 @@ namespace ZenroRa
                 case RibbonIdFormattedReport:
                     if (NeonGlobals.currentSubMenuSelection == RibbonIdDesignFormattedReport)
                     {
-                        oSheet2Activate = getWorkSheet(NeonGlobals.bReportDesignPropertiesMode ? NeonSheetIDs.SheetIdReportDesignMode : NeonSheetIDs.SheetIdReportInsertViewMode, true);
+                        oSheet2Activate = getWorkSheet(NeonGlobals.bReportDesignPropertiesMode ? NeonSheetIDs.SheetIdReportProperties : NeonSheetIDs.SheetIdReport, true);
                     }
                     else
                     {
@@ -98,11 +98,11 @@ namespace ZenroRa
             //Excel 2013 appears to have a VBA issue wherein activating a sheet in a workbook that does not have any sheets active can cause Excel to crash 
             // (if you repeatedly activate a sheet in the same workbook Excel will not crash, only if you switch to a different workbook).  This will safeguard against
             // that by always leaving at least one workbook open. We will close it on exit.
-            if (NeonGlobals.excelApplication.Version == NorvoNor.ExcelVersion.Excel_2013 && !RepositoryBrowserDlg.IsOpen())
+            if (NeonGlobals.excelApplication.Version == "15.0" && !RepositoryBrowserDlg.IsOpen())
             {
-                // Screen updating is off so the temporary workbook never shows. Events stay
-                // enabled while it is added and closed.
-                using (new PauseExcelWindowRedrawsAndEvents(allowScreenUpdating: false, allowEvents: true))
+                // Screen updating and events are off while the temporary workbook is added and
+                // closed, so it never shows.
+                using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: false, bDisableAutoCalculation: false))
                 {
                     Excel.Window oWin = NeonGlobals.excelApplication.ActiveWindow;
                     Excel._Workbook oWorkbook = NeonGlobals.excelApplication.Workbooks.Add();
@@ -137,15 +137,14 @@ namespace ZenroRa
 				
                 bool bCheckForNeonFormulas = false;
 
-                // Only the EBR task skips the formula check. It then also runs with Excel events
-                // paused, because allowEvents follows this flag.
+                // Only the EBR task skips the formula check.
                 if (control.Id != RibbonIdEBRTask)
                 {
                    CheckForNeonFormulas();
                     
                     bCheckForNeonFormulas = true;
                 }
-                using (new PauseExcelWindowRedrawsAndEvents(allowScreenUpdating: false, allowEvents: bCheckForNeonFormulas))
+                using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: false, bDisableAutoCalculation: true))
                 {
                     // This must be read before the switch below, which changes the menu selection.
                     bool bRegularSheet = GetNeonSheetId() == NeonSheetIDs.SheetIdRegularExcel;

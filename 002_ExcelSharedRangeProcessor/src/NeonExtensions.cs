@@ -161,5 +161,11 @@ namespace ExcelShared
 			SendMessage(oControl.Handle, WM_SETREDRAW, new IntPtr(1), IntPtr.Zero);
 			oControl.Refresh();
 		}
+
+		/// <summary>Two values that print the same (invariant culture), e.g. 1000.0 and 1000L.</summary>
+		public static bool CompareAsStrings(this object oObject, object oOther)
+		{
+			return Convert.ToString(oObject, CultureInfo.InvariantCulture) == Convert.ToString(oOther, CultureInfo.InvariantCulture);
+		}
 	}
 }

@@ -281,7 +281,7 @@ namespace ZenroRa
             }
             catch (Exception exc)
             {
-                exc.Log();
+                Logger.Log(exc, LogLevel.Error);
             }
         }
         /// <summary>
@@ -314,7 +314,7 @@ namespace ZenroRa
             }
             catch (Exception exc)
             {
-                exc.Log();
+                Logger.Log(exc, LogLevel.Error);
             }
         }
 
@@ -337,7 +337,7 @@ namespace ZenroRa
             }
             catch (Exception exc)
             {
-                exc.Log();
+                Logger.Log(exc, LogLevel.Error);
             }
         }
 

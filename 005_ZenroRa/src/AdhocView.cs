@@ -212,7 +212,7 @@ namespace ZenroRa
             {
                 Common.CheckConnection();
 
-                arrResults = ModelSetupDesign.GetModels(NeonGlobals.serverUrl, NeonGlobals.authToken, true).Select(oModelInfo => { return (oModelInfo.m_sName); }).ToArray();
+                arrResults = UiApi.ModelSetupDesign.GetModels(NeonGlobals.serverUrl, NeonGlobals.authToken, true).Select(oModelInfo => { return (oModelInfo.m_sName); }).ToArray();
             }
             catch (Exception ex)
             {
@@ -235,7 +235,7 @@ namespace ZenroRa
 
                 // Get the list of view
 
-                List<ReportObject> oReportObjects = AdhocAnalysisApi.GetViews(NeonGlobals.serverUrl, NeonGlobals.authToken, sModel, false, false);
+                List<ReportObject> oReportObjects = UiApi.AdhocAnalysisApi.GetViews(NeonGlobals.serverUrl, NeonGlobals.authToken, sModel, false, false);
                 List<String> oViews = new List<String>();
 
                 foreach (ReportObject oView in oReportObjects)

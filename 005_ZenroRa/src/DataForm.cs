@@ -70,13 +70,13 @@ namespace ZenroRa
                         NeonGlobals.currentSubMenuSelection = "RunAdhocView";
                         NeonGlobals.interactiveAnalysisSubMenu = "RunAdhocView";
                         Ribbon.RefreshModels(sObjectName);
-                        Ribbon.GetDefaultView();
+                        Ribbon.GetDefaultView(true);
                         break;
 
                     case "RunAdhocFormula":
                         // The current sheet ranges are read from Excel and copied into the
                         // analysis object, so the saved formula reflects the sheet.
-                        RangeProcessor.RangeProcessorExcel.getGridRangeEx(NeonGlobals.analysisExcelRanges);
+                        RangeProcessor.RangeProcessorExcel.getGridRangeEx(NeonGlobals.analysisExcelRanges, false);
                         RangeProcessor.RangeProcessorUi.ExcelRangesToUiRanges(NeonGlobals.analysisObject, NeonGlobals.analysisExcelRanges);
                         NeonGlobals.analysisObject = AdhocModelingApi.SaveFormula(NeonGlobals.serverUrl, NeonGlobals.authToken, NeonGlobals.analysisObject, sObjectName);
                         NeonGlobals.currentSubMenuSelection = "RunAdhocView";
@@ -107,7 +107,7 @@ namespace ZenroRa
                             if (NeonGlobals.currentReports[i].name == sObjectName)
                             {
                                 NeonGlobals.currentReportIndex = i;
-                                Ribbon.RefreshReportDesign();
+                                Ribbon.RefreshReportDesign(true);
                                 break;
                             }
                         }

@@ -212,7 +212,7 @@ namespace ZenroRa
                             NeonFormulasData neonFormulasData = NeonFormulaDataStorage.NeonFormulasData.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet);
                             // Substitution variables are optional; a missing key, or missing
                             // storage, leads to an empty list below rather than null.
-                            List<SubVarRunInfo> subVarInfos = neonFormulasData.NotNull() && neonFormulasData.m_mapOptions.ContainsKey(GetOptionsKey()) ? neonFormulasData.m_mapOptions[GetOptionsKey()].ToObject<List<SubVarRunInfo>>() : null;
+                            List<SubVarRunInfo> subVarInfos = neonFormulasData.NotNull() && neonFormulasData.m_mapOptions.ContainsKey(GetOptionsKey()) ? ((JToken)neonFormulasData.m_mapOptions[GetOptionsKey()]).ToObject<List<SubVarRunInfo>>() : null;
                             if (subVarInfos.IsNull())
                             {
                                 subVarInfos = new List<SubVarRunInfo>();

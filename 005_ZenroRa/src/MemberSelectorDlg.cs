@@ -159,7 +159,7 @@ namespace ZenroRa
 
                 // Selected Member
                 m_sSelectedMember = Convert.ToString(m_oLastDropdownRange.FormulaLocal);
-                m_rcRange = HooksImpl.GetCellPosition(m_oLastDropdownRange);
+                m_rcRange = Hooks.HooksImpl.GetCellPosition(m_oLastDropdownRange);
 
 
                 if((!NeonExtensions.IsNull(m_oLastDropdownEnum)) &&

@@ -138,7 +138,7 @@ namespace ZenroRa
                 return;
             }
 
-            Microsoft.Office.Interop.Excel.Range oSelection = Ribbon.GetSelectedRange();
+            Microsoft.Office.Interop.Excel.Range oSelection = Ribbon.GetSelectedRange(false);
             if (oSelection.IsNull())
             {
                 UserNotification.ShowMessage(Properties.Resources.Current_selection_doesnt_contain_NEON_formulas);
@@ -148,7 +148,7 @@ namespace ZenroRa
             // dialog are discarded.
             SetupAttributes();
 
-            foreach (NeonFormulaInfo oNeonFormula in CommonImplHelper.FindNeonFormulasInFormattedReportDesign(oSelection))
+            foreach (NeonFormulaInfo oNeonFormula in CommonImplHelper.FindNeonFormulasInFormattedReportDesign(oSelection, UiDataPoint.Type.DataPoint))
             {
                 m_arAttributes.AddExcelCell(oNeonFormula.Range, oNeonFormula.NeonFormula);
             }
@@ -470,7 +470,7 @@ namespace ZenroRa
                 {
                     return false; // do not allow commit if range is empty
                 }
-                if (CommonImplHelper.FindNeonFormulasInFormattedReportDesign(m_oEditRefRange).Count == 0)
+                if (CommonImplHelper.FindNeonFormulasInFormattedReportDesign(m_oEditRefRange, UiDataPoint.Type.DataPoint).Count == 0)
                 {
                     UserNotification.ShowMessage(Properties.Resources.Current_selection_doesnt_contain_NEON_formulas, null, false);
                     return false;
@@ -560,9 +560,9 @@ namespace ZenroRa
             m_textRefEdit.ReadOnly = true;
             m_textRefEdit.BackColor = oFaceColor;
 
-            MemberSelectorTreeDlg.AddTextBoxButton(ref m_btnRefEditCommit, m_textRefEdit, ZenroRa.Properties.Resources.EditRefCommit, ZenroRa.Properties.Resources.Attribute_Manager_EditRef_Commit_Tooltip, OnRefEditCommitClick, OnRefEditBoxButtonsVisibleChanged);
+            MemberSelectorTreeDlg.AddTextBoxButton(out m_btnRefEditCommit, m_textRefEdit, ZenroRa.Properties.Resources.EditRefCommit, ZenroRa.Properties.Resources.Attribute_Manager_EditRef_Commit_Tooltip, OnRefEditCommitClick, OnRefEditBoxButtonsVisibleChanged);
             m_btnRefEditCommit.Visible = true;
-            MemberSelectorTreeDlg.AddTextBoxButton(ref m_btnRefEditCancel, m_textRefEdit, ZenroRa.Properties.Resources.ClearSearchButton, ZenroRa.Properties.Resources.Attribute_Manager_EditRef_Cancel_Tooltip, OnRefEditCancelClick, OnRefEditBoxButtonsVisibleChanged);
+            MemberSelectorTreeDlg.AddTextBoxButton(out m_btnRefEditCancel, m_textRefEdit, ZenroRa.Properties.Resources.ClearSearchButton, ZenroRa.Properties.Resources.Attribute_Manager_EditRef_Cancel_Tooltip, OnRefEditCancelClick, OnRefEditBoxButtonsVisibleChanged);
             m_btnRefEditCancel.Visible = true;
         }
 
@@ -585,7 +585,7 @@ namespace ZenroRa
 
         public static void EnableExcel(bool bEnable, bool bSetFocus = false)
         {
-            if (NeonGlobals.IsExcelSDI2013AndAbove())
+            if (NorvoNor.NeonGlobals.IsExcelSDI2013AndAbove())
             {
                 // Excel 2013 and later give each workbook its own top-level window, so every
                 // window is disabled or enabled, not just the application window.
@@ -1104,14 +1104,14 @@ namespace ZenroRa
                     Microsoft.Office.Interop.Excel.Range oCell = ExcelRangeHelper.Rectangle2Range(NeonGlobals.excelApplication.ActiveSheet, oCellRange);
 
                     // get comment from rectangle
-                    UiDataPoint oDataPoint = UiDataPoint.FromNeonFormula(oCell.GetRangeComment());
+                    UiDataPoint oDataPoint = UiDataPoint.FromNeonFormula(RangeCommentProcessorExcel.GetRangeComment(oCell));
                     // Cells whose comment gives no data point are skipped; the others get the
                     // attribute set and their comment rewritten.
                     if (!oDataPoint.IsNull())
                     {
                         oDataPoint.SetAttributeValue(sAttribute, oNewValue);
                         // store comment from range
-                        oCell.SetRangeComment(oDataPoint.ToNeonFormula(), true);
+                        RangeCommentProcessorExcel.SetRangeComment(oCell, oDataPoint.ToNeonFormula(), true);
                     }
                 }
             }
@@ -1136,7 +1136,7 @@ namespace ZenroRa
                 m_arCells.Clear();
                 // Only DataPoint formula cells found in the new range join the group. A range with
                 // no such cells leaves the group empty, and it would then apply to zero cells.
-                foreach (NeonFormulaInfo oNeonFormula in CommonImplHelper.FindNeonFormulasInFormattedReportDesign(oEditRefRange))
+                foreach (NeonFormulaInfo oNeonFormula in CommonImplHelper.FindNeonFormulasInFormattedReportDesign(oEditRefRange, UiDataPoint.Type.DataPoint))
                 {
                     AddNewEditRefCell(oNeonFormula.Range);
                 }
@@ -1158,7 +1158,7 @@ namespace ZenroRa
 
             internal bool CheckRange4Intersection(Microsoft.Office.Interop.Excel.Range oEditRefRange)
             {
-                foreach (NeonFormulaInfo oNeonFormula in CommonImplHelper.FindNeonFormulasInFormattedReportDesign(oEditRefRange))
+                foreach (NeonFormulaInfo oNeonFormula in CommonImplHelper.FindNeonFormulasInFormattedReportDesign(oEditRefRange, UiDataPoint.Type.DataPoint))
                 {
                     if (CheckCell4Intersection(oNeonFormula.Range))
                     {

@@ -111,7 +111,7 @@ namespace ZenroRa.UI.Comments
 
 			Bounds = new Rectangle(rcNBAScreen.Left, rcNBAScreen.Top, Width, Height);
 
-			NeonGlobals.GetControlScaling(this, allowEmbedding: true);
+			NorvoNor.NeonGlobals.GetControlScaling(this, bAdjustHeight: true);
 
 			Show(new AppWndWrapper());
 			ResizeControls();
@@ -133,7 +133,7 @@ namespace ZenroRa.UI.Comments
 
 			InitForm();
 
-			NeonGlobals.GetControlScaling(this, allowEmbedding: true, isDialog: true);
+			NorvoNor.NeonGlobals.GetControlScaling(this, bAdjustHeight: true, bAdjustWidth: true);
 
 			this.Show(new AppWndWrapper());
 			NorvoNorCF.Get.EnableMainWnd(false);
@@ -444,7 +444,7 @@ namespace ZenroRa.UI.Comments
 				oHelper.AddRange(new ExcelShared.RangeProcessor.RangeRect(ExcelShared.RangeProcessor.ExcelRangeHelper.Range2Rectangle(rangeRef)));
 				oHelper.AddRange(new ExcelShared.RangeProcessor.RangeRect(ExcelShared.RangeProcessor.ExcelRangeHelper.Range2Rectangle(m_rangeSelection)));
 
-				using (new PauseExcelWindowRedrawsAndEvents(redrawWindow: false))
+				using (new PauseExcelWindowRedrawsAndEvents(bOnSelectionChangedExcelEvent: false))
 				{
 					oHelper.GetEntireRange(m_rangeSelection.Parent).Select();
 					m_rangeSelection.Activate();

@@ -329,7 +329,7 @@ namespace ZenroRa.UI.Comments {
             bool bColumnOrRowEmpty = true;
             foreach (Range ceCell in rangeCells) {
                 // Value2 is cast to string, so a cell holding a number or date throws here.
-                if (((string)ceCell.Value2).NotEmptyOrNull()) {
+                if (!string.IsNullOrEmpty((string)ceCell.Value2)) {
                     helper.AddRange(ceCell.Row, ceCell.Column);
                     bColumnOrRowEmpty = false;
                 }

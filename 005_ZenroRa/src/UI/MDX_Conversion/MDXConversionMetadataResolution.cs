@@ -434,6 +434,22 @@ namespace ZenroRa.UI.MDX_Conversion
       m_bFillMissingDimensions = m_checkFillMissingDimensions.Checked;
     }
 
+    /// <summary>
+    /// Grid event handlers run through here, so a failure is logged instead of escaping into the
+    /// message loop.
+    /// </summary>
+    void TRY_CATCH(Action fnAction)
+    {
+      try
+      {
+        fnAction();
+      }
+      catch(Exception ex)
+      {
+        Logger.Log(ex, LogLevel.Error);
+      }
+    }
+
     protected override void Dispose(bool disposing)
     {
       if(disposing && components != null) components.Dispose();

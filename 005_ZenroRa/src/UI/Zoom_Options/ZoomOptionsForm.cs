@@ -221,15 +221,15 @@ namespace ZenroRa.UI.Zoom_Options
             if (eZoomInOption == AdhocAnalysisApi.ZoomInOptions.ZoomInCustom)
             {
                 // Each combo's choice is used only while that combo is visible. Otherwise
-                // TYPE_CHILDREN, PARENT_TOP and SYMMETRIC are sent.
+                // TYPE_CHILDREN, PARENT_TOP and SYMMETRIC_TRUE are sent.
                 AdhocAnalysisApi.ZoomView(NeonGlobals.serverUrl,
                                             NeonGlobals.authToken,
                                             NeonGlobals.selectCellRow,
                                             NeonGlobals.selectCellColumn,
-                                            m_bZoomIn ? ZoomAttributes.Attributes.TYPE_ZOOM_IN : ZoomAttributes.Attributes.TYPE_ZOOM_OUT,
+                                            m_bZoomIn ? ZoomAttributes.Attributes.DIRECTION_ZOOMIN : ZoomAttributes.Attributes.DIRECTION_ZOOMOUT,
                                             m_comboZoomType.Visible ? ((ComboItem)m_comboZoomType.SelectedItem).ZoomAttribute : ZoomAttributes.Attributes.TYPE_CHILDREN,
                                             m_comboZoomParentRetention.Visible ? ((ComboItem)m_comboZoomParentRetention.SelectedItem).ZoomAttribute : ZoomAttributes.Attributes.PARENT_TOP,
-                                            m_comboZoomSymmetric.Visible ? ((ComboItem)m_comboZoomSymmetric.SelectedItem).ZoomAttribute : ZoomAttributes.Attributes.SYMMETRIC,
+                                            m_comboZoomSymmetric.Visible ? ((ComboItem)m_comboZoomSymmetric.SelectedItem).ZoomAttribute : ZoomAttributes.Attributes.SYMMETRIC_TRUE,
                                             NeonGlobals.IsViewDesignerMode);
             } else
             {

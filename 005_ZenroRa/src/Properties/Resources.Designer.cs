@@ -85,6 +85,10 @@ namespace ZenroRa.Properties
 		public static string Attribute_Scaling_Value_Trillion => Get("Attribute_Scaling_Value_Trillion");
 		public static string BackupModelProgressTitle => Get("BackupModelProgressTitle");
 		public static string BackupModelProgressUpdateBackingUp => Get("BackupModelProgressUpdateBackingUp");
+		public static string Breakback_Caption => Get("Breakback_Caption");
+		public static string Breakback_No_Breakback_In_Selection => Get("Breakback_No_Breakback_In_Selection");
+		public static string Breakback_Select_Data_Cell => Get("Breakback_Select_Data_Cell");
+		public static string Breakback_Value_Not_A_Number => Get("Breakback_Value_Not_A_Number");
 		public static string Capture_Chart_Not_Supported => Get("Capture_Chart_Not_Supported");
 		public static string Cascade_Name_Cannot_Be_Modified => Get("Cascade_Name_Cannot_Be_Modified");
 		public static string Chart_Data_Range_Is_Invalid => Get("Chart_Data_Range_Is_Invalid");
@@ -115,6 +119,9 @@ namespace ZenroRa.Properties
 		public static string Export_Model_Data_All => Get("Export_Model_Data_All");
 		public static string Export_Model_Data_Leaf => Get("Export_Model_Data_Leaf");
 		public static string Export_Model_Data_None => Get("Export_Model_Data_None");
+		public static string ExternalDataLoad_File_Filter => Get("ExternalDataLoad_File_Filter");
+		public static string ExternalDataLoad_Select_File => Get("ExternalDataLoad_Select_File");
+		public static string ExternalDataLoad_Upload_Done => Get("ExternalDataLoad_Upload_Done");
 		public static string FindEBRFormulas_Extracting_Excel_Formulas => Get("FindEBRFormulas_Extracting_Excel_Formulas");
 		public static string FindEBRFormulas_Locating_EBR_Formulas => Get("FindEBRFormulas_Locating_EBR_Formulas");
 		public static string FindEBRFormulas_Locating_POV_Formulas => Get("FindEBRFormulas_Locating_POV_Formulas");
@@ -145,6 +152,7 @@ namespace ZenroRa.Properties
 		public static string NeonFormulaManager_ShowFormulaManager_Current_selection_is_invalid => Get("NeonFormulaManager_ShowFormulaManager_Current_selection_is_invalid");
 		public static string No_Data_Writeback_Without_Refresh_First => Get("No_Data_Writeback_Without_Refresh_First");
 		public static string No_Signal_Found_Msg => Get("No_Signal_Found_Msg");
+		public static string ParametersManager_No_Parameters => Get("ParametersManager_No_Parameters");
 		public static string PredictSignalsMenuTxt => Get("PredictSignalsMenuTxt");
 		public static string Product_Name => Get("Product_Name");
 		public static string Progress_Summary_AdhocFormatting_Capture_Counter => Get("Progress_Summary_AdhocFormatting_Capture_Counter");
@@ -476,8 +484,11 @@ namespace ZenroRa.Properties
 		public static string UnableToFindOriginalSourceReport => Get("UnableToFindOriginalSourceReport");
 		public static string Upload_Document => Get("Upload_Document");
 		public static string Upload_Document_As => Get("Upload_Document_As");
+		public static string VariableUpdate_Done => Get("VariableUpdate_Done");
+		public static string VariableUpdate_Incomplete => Get("VariableUpdate_Incomplete");
 		public static string View_Was_Renamed => Get("View_Was_Renamed");
 		public static string Warn_On_Report_Design_Change => Get("Warn_On_Report_Design_Change");
+		public static string WhatsNew_Message => Get("WhatsNew_Message");
 		public static string WorksheetUI_Blank_Lines_Validation_Failed => Get("WorksheetUI_Blank_Lines_Validation_Failed");
 		public static string ZoominDataLeaf_Confirm => Get("ZoominDataLeaf_Confirm");
 

@@ -111,9 +111,6 @@ namespace ZenroRa
                 m_checkedMembers = new CheckedListBox() { Dock = DockStyle.Fill, CheckOnClick = true, IntegralHeight = false };
                 m_checkedMembers.ItemCheck += OnItemCheck;
                 panelList.Controls.Add(m_checkedMembers);
-                m_btnOK = new Button() { Text = "OK", Dock = DockStyle.Bottom };
-                m_btnOK.Click += (sender, e) => OnSelectMembers();
-                Controls.Add(m_btnOK);
             }
             else
             {
@@ -121,8 +118,16 @@ namespace ZenroRa
                 m_listMembers.DoubleClick += (sender, e) => OnSelectMember();
                 panelList.Controls.Add(m_listMembers);
             }
+            // The filling list is added first so that it is docked last, into the space the
+            // search box and the OK button leave.
             Controls.Add(panelList);
             Controls.Add(m_textSearch);
+            if (m_bMultiselect)
+            {
+                m_btnOK = new Button() { Text = "OK", Dock = DockStyle.Bottom };
+                m_btnOK.Click += (sender, e) => OnSelectMembers();
+                Controls.Add(m_btnOK);
+            }
             Padding = new Padding(ciMargin);
 
             KeyDown += OnKeyDown;

@@ -49,7 +49,7 @@ namespace ExcelShared
 			return JsonConvert.SerializeObject(oObject) == JsonConvert.SerializeObject(oOther);
 		}
 
-		public static T GetJsonValue<T>(JToken oJson, string sPath)
+		public static T GetJsonValue<T>(this JToken oJson, string sPath)
 		{
 			JToken oToken = oJson?.SelectToken(sPath);
 			return oToken == null || oToken.Type == JTokenType.Null ? default(T) : oToken.ToObject<T>();
@@ -160,6 +160,31 @@ namespace ExcelShared
 		{
 			SendMessage(oControl.Handle, WM_SETREDRAW, new IntPtr(1), IntPtr.Zero);
 			oControl.Refresh();
+		}
+
+		/// <summary>Replaces the value under sPath; a path the object does not have stays unset.</summary>
+		public static void SetJsonValue<T>(this JToken oJson, string sPath, T oValue)
+		{
+			JToken oToken = oJson?.SelectToken(sPath);
+			oToken?.Replace(oValue == null ? JValue.CreateNull() : JToken.FromObject(oValue));
+		}
+
+		/// <summary>The text without leading and trailing white space, line breaks included.</summary>
+		public static string TrimAll(this string sText)
+		{
+			return sText.Trim();
+		}
+
+		/// <summary>The first iMaxLength characters, or the whole text when it is not longer.</summary>
+		public static string Truncate(this string sText, int iMaxLength)
+		{
+			return sText.Length <= iMaxLength ? sText : sText.Substring(0, iMaxLength);
+		}
+
+		/// <summary>True for null, for the type's default value and for an empty string.</summary>
+		public static bool IsNullOrDefault<T>(this T oValue)
+		{
+			return oValue == null || EqualityComparer<T>.Default.Equals(oValue, default(T)) || (oValue as string) == "";
 		}
 	}
 }

@@ -165,7 +165,7 @@ namespace ZenroRa.RangeProcessor
                                 {
                                     // It validated the formula is in the correct format
                                     var dpType = dpObject.GetFormulaType();
-                                    if (dpType == NorvoNor.UiApi.UiDataPoint.Type.NEON_INDIRECT_FORMULA || dpType == NorvoNor.UiApi.UiDataPoint.Type.NEON_DYNAMIC_ARRAY_FORMULA)
+                                    if (dpType == NorvoNor.UiApi.UiDataPoint.Type.FormulaReference || dpType == NorvoNor.UiApi.UiDataPoint.Type.CascadeMember)
                                     {
                                         // >> CASE 1: Mark that the comment is formula and comment exists
                                         bIncludeAsNeonFormula = true;
@@ -196,7 +196,7 @@ namespace ZenroRa.RangeProcessor
                         }
 
                         // A cell that is only a value becomes a label. A cell validated as a NEON
-                        // indirect or dynamic-array formula is also kept as a label, so its
+                        // formula-reference or cascade-member formula is also kept as a label, so its
                         // displayed text is recorded next to the formula.
                         if (bIncludeAsFormulaComment == false || bIncludeAsNeonFormula)
                         {

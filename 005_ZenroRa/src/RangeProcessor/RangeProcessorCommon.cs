@@ -820,7 +820,7 @@ namespace ZenroRa.RangeProcessor
         private static void SetHyperLink(string formatValue, Range oRange, object anchor, string cellData)
         {
             // An empty or default cell value gets no hyperlink.
-            if (cellData.IsNullOrDeafult())
+            if (cellData.IsNullOrDefault())
                 return;
             string address = string.Empty;
             string textToDisplay = string.Empty;

@@ -165,7 +165,7 @@ namespace ZenroRa.RangeProcessor
 
             oUiDataPoint.model = sModel;
 
-            oUiDataPoint.SetType(this.m_bCubeValue ? UiDataPoint.Type.Value : UiDataPoint.Type.Member);
+            oUiDataPoint.SetType(this.m_bCubeValue ? UiDataPoint.Type.DataPoint : UiDataPoint.Type.Member);
 
             oUiDataPoint.display = UiDataPoint.GetDisplayString(true);
             oUiDataPoint.targetDisplay = UiDataPoint.GetDisplayString(false);
@@ -193,7 +193,7 @@ namespace ZenroRa.RangeProcessor
                 {
                     string sDimName = oneDimInfo.m_sName;
 
-                    string sDimContext = oneDimInfo.m_arMembers[0].GetCurrentValue(NorvoNor.UiApi.MemberFilter.MemberDisplayOptions.MemberName);
+                    string sDimContext = oneDimInfo.m_arMembers[0].GetCurrentValue(NorvoNor.UiApi.MemberFilter.MemberDisplayOptions.MemberOnly);
 
                     if (!oUiDataPoint.members.ContainsKey(sDimName))
                     {

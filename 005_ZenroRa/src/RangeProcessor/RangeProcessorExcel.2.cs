@@ -149,7 +149,7 @@ namespace ZenroRa.RangeProcessor
 
         private static void UpdateCalculationFormulaAttachment(ExcelRanges excelRanges, ExcelWorksheet excelSheet)
         {
-            if (excelRanges.FormulaAttachment.IsNullOrDeafult() || excelRanges.FormulaAttachment.Count <= 0)
+            if (excelRanges.FormulaAttachment.IsNullOrDefault() || excelRanges.FormulaAttachment.Count <= 0)
                 return;
 
             // The map is replaced on every call, so attachments from an earlier run are dropped

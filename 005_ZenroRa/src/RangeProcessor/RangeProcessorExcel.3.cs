@@ -342,11 +342,11 @@ namespace ZenroRa.RangeProcessor
             // SetCellDropdown first deletes any validation.
             switch (oNeonFormula.GetFormulaType())
             {
-                case NorvoNor.UiApi.UiDataPoint.Type.DataGridPOVProperties:
+                case NorvoNor.UiApi.UiDataPoint.Type.POV:
                     SetCellDropdown(oRange, DisplayMemberDialog.m_sNeonPOVFormulaID);
                     break;
                 case NorvoNor.UiApi.UiDataPoint.Type.DataPoint:
-                case NorvoNor.UiApi.UiDataPoint.Type.RepeatingDataPointRow:
+                case NorvoNor.UiApi.UiDataPoint.Type.CascadeMember:
                     // Issue 1316, will still keep using NeonDataFormulaID as its doc ID for option 
                     // XL_RANGE_COMMENT_OPTION_EXCEL_DATA_VALIDATION_DEFAULT.
                     SetCellDropdown(oRange, DisplayMemberDialog.m_sNeonDataFormulaID);
@@ -407,8 +407,8 @@ namespace ZenroRa.RangeProcessor
                             sFullNeonExcelFormula, out bIsCompoundExcelFormula);
                     }
                     break;
-                case NorvoNor.UiApi.UiDataPoint.Type.RepeatingDataPointRow:
-                case NorvoNor.UiApi.UiDataPoint.Type.DataGridPOVProperties:
+                case NorvoNor.UiApi.UiDataPoint.Type.CascadeMember:
+                case NorvoNor.UiApi.UiDataPoint.Type.POV:
                     // Metadata cell types carry only the definition and already include the
                     // leading "=".
                     sFullNeonExcelFormula = string.Format("={0}(\"{1}\")", m_sNeonExcelMetadataFormula, sNeonFormula);

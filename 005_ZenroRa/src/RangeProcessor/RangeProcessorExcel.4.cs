@@ -209,5 +209,15 @@ namespace ZenroRa.RangeProcessor
                 sNeonFormula = "";
             return sNeonFormula;
         }
+
+
+        /// <summary>
+        /// Writes the cell's own definition back with sSetData as its SetData expression; a blank
+        /// sSetData keeps the expression the cell already has.
+        /// </summary>
+        public static void SetRangeNeonFormulaSetDataExpression(Range oRange, string sSetData)
+        {
+            SetRangeNeonFormula(oRange, NorvoNor.UiApi.UiDataPoint.FromNeonFormula(GetRangeNeonFormulaDefinition(oRange)), sSetData);
+        }
     }
 }

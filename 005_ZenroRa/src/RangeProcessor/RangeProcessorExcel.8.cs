@@ -174,27 +174,27 @@ namespace ZenroRa.RangeProcessor
                     // with an error status instead of its result.
                     using (new ErrorSuppressor())
                     {
-                        WorksheetStatus.StatusEnum enResult = WorksheetStatus.StatusEnum.NotProcessed;
+                        WorksheetStatus.StatusEnum enResult = WorksheetStatus.StatusEnum.NotCompeleted;
                         try
                         {
                             if (ProgressScope.IsCancelled)
                             {
                                 // After a cancel, sheets that were not reached keep their
-                                // NotProcessed status because the finally block still runs for the
+                                // NotCompeleted status because the finally block still runs for the
                                 // current sheet.
                                 break;
                             }
 
-                            ProgressScope.SetDetailStatus(sheet as Worksheet, WorksheetStatus.StatusEnum.Processing);
+                            ProgressScope.SetDetailStatus(sheet as Worksheet, WorksheetStatus.StatusEnum.BeginCompleted);
                             ZenroRa.Ribbon.ActivateSheetAndRestoreContext(sheet as Worksheet);
                             enResult = RepairEBRFormulasSheet(sheet as Worksheet)
-                                ? WorksheetStatus.StatusEnum.Processed
-                                : WorksheetStatus.StatusEnum.Skipped;
+                                ? WorksheetStatus.StatusEnum.Completed
+                                : WorksheetStatus.StatusEnum.NotApplicable;
                         }
                         catch (Exception e)
                         {
                             // An exception on one sheet is shown to the user, the sheet stays
-                            // NotProcessed, and the loop goes on to the next sheet.
+                            // NotCompeleted, and the loop goes on to the next sheet.
                             UserNotification.ShowMessage(e);
                         }
                         finally
@@ -252,7 +252,7 @@ namespace ZenroRa.RangeProcessor
             arOldFormulas.ForEach(oOldCellInfo =>
             {
                 // Remove old formula properties
-                oOldCellInfo.Range.SetRangeNeonFormula(UiDataPoint.FromNeonFormula(oOldCellInfo.NeonFormula.ToNeonFormula()));
+                oOldCellInfo.Range.SetRangeNeonFormula(UiDataPoint.FromNeonFormula(oOldCellInfo.NeonFormula.ToNeonFormula()), "");
 
                 // Apply new formula properties
                 oOldCellInfo.Range.SetRangeNeonFormulaSetDataExpression(oOldCellInfo.Range.GetRangeNeonFormulaSetDataExpression());

@@ -84,7 +84,7 @@ namespace ZenroRa.RangeProcessor
             {
                 // Every dimension is filled with defaults for the model, with numeric data points.
                 var mapDimensionsResolver = new NeonFormulaManager.DistinctDimensionMembersMap(null);
-                mapDimensionsResolver.FillAllDimensionsWithDefaults(model.m_sName, string.Empty, NorvoNor.UiApi.UiDataPoint.Type.NUMERIC, null);
+                mapDimensionsResolver.FillAllDimensionsWithDefaults(model.m_sName, string.Empty, NorvoNor.UiApi.UiDataPoint.Type.DataPoint, null);
                 // Dictionary.Add throws ArgumentException on a duplicate key. Two connections
                 // mapped to the same model name would fail here before any sheet is converted.
                 mapModelDimensionsResolver.Add(model.m_sName, mapDimensionsResolver);
@@ -199,15 +199,15 @@ namespace ZenroRa.RangeProcessor
                     // finally block to set that sheet's error status.
                     using (new ErrorSuppressor())
                     {
-                        WorksheetStatus.StatusEnum wsStatus = WorksheetStatus.StatusEnum.ok;
+                        WorksheetStatus.StatusEnum wsStatus = WorksheetStatus.StatusEnum.Completed;
                         try
                         {
                             // Breaking inside the try still runs the finally block. The sheet
-                            // being checked is therefore marked with its initial ok status, or
+                            // being checked is therefore marked with its initial Completed status, or
                             // with its errors, and later sheets keep their pending entries.
                             if (ProgressScope.IsCancelled)
                                 break;
-                            ProgressScope.SetDetailStatus(oWorksheet, WorksheetStatus.StatusEnum.inspect);
+                            ProgressScope.SetDetailStatus(oWorksheet, WorksheetStatus.StatusEnum.BeginCompleted);
                             Ribbon.ActivateSheetAndRestoreContext(oWorksheet); // scroll to show what is being analyzed
                             List<MDXFormula> listMDXFormulasPerSheet = new List<MDXFormula>();
                             // Formulas are collected again per sheet rather than reusing the
@@ -217,18 +217,18 @@ namespace ZenroRa.RangeProcessor
                             {
                                 // If-then-else simplification is always requested from this path.
                                 RangeProcessorExcel.ConvertSheetMDXFormulas(oWorksheet, listMDXFormulasPerSheet, mapConnModel, mapModelDimensionsResolver, bFillMissingDimensions, true);
-                                wsStatus = WorksheetStatus.StatusEnum.converted;
+                                wsStatus = WorksheetStatus.StatusEnum.Completed;
                             }
                             else
                             {
-                                wsStatus = WorksheetStatus.StatusEnum.empty_no_change;
+                                wsStatus = WorksheetStatus.StatusEnum.NotApplicable;
                             }
                         }
                         catch (Exception oException)
                         {
                             UserNotification.ShowMessage(oException);
                             // The finally block still runs after continue. It records the
-                            // suppressed errors or the status last assigned, which is ok if the
+                            // suppressed errors or the status last assigned, which is Completed if the
                             // failure came before conversion finished.
                             continue;
                         }

@@ -120,7 +120,7 @@ namespace ZenroRa.UiApi
             List<NorvoNor.UiApi.UiDataPoint> listDP = new List<NorvoNor.UiApi.UiDataPoint> { oDP };
             // Normalisation rewrites the list in place and may return a new instance. That is why
             // the data point is reloaded from the list afterwards.
-            NorvoNor.UiApi.AdhocAnalysisApi.NormalizeMembers( ref listDP, NorvoNor.UiApi.AdhocAnalysisApi.NormalizationOptions.InsertIntoHierarchy );
+            NorvoNor.UiApi.AdhocAnalysisApi.NormalizeMembers( ref listDP, NorvoNor.UiApi.AdhocAnalysisApi.NormalizationOptions.UseTarget );
 
             oDP                      = listDP.First();
 
@@ -1214,9 +1214,9 @@ namespace ZenroRa.UiApi
             
             if( bOutputExcelFormulas )
             {
-                // Members are moved into the members dictionary form only when Excel formulas are
+                // Members are normalized to their codes only when Excel formulas are
                 // output.
-                NorvoNor.UiApi.AdhocAnalysisApi.NormalizeMembers( ref oExcelResult.m_arFormulas, NorvoNor.UiApi.AdhocAnalysisApi.NormalizationOptions.ReturnToMembersDictionary );
+                NorvoNor.UiApi.AdhocAnalysisApi.NormalizeMembers( ref oExcelResult.m_arFormulas, NorvoNor.UiApi.AdhocAnalysisApi.NormalizationOptions.Code );
             }
 
             ZenroRa.ReportDesignApi.ReportDesignProcessor.PasteCellFormulas( NeonGlobals.excelApplication, oReportDesignSheet, oSourceRange.startRow, oSourceRange.startColumn, oExcelResult, bOutputExcelFormulas );
@@ -1307,12 +1307,12 @@ namespace ZenroRa.UiApi
                                     // For a multiselect dropdown only the first selected member is
                                     // used. GetMultiselectMembers must return at least one entry
                                     // or indexing throws.
-                                    if( oDimRange.m_oDropdownRange.NotNull() && oDimRange.m_oDropdownRange.maps.IsMultiselectDropdown())
+                                    if( oDimRange.m_oDropdownRange.NotNull() && ExcelRangeObject.IsMultiselectDropdown(oDimRange.m_oDropdownRange.maps))
                                     {
                                         // In the case of Multiselection just take the first member from the composite.
                                         // Algorithm/component consumers are expexted to be passedd individual members
                                         //
-                                        sMember = oDimRange.m_oDropdownRange.maps.GetMultiselectMembers()[0].Member;
+                                        sMember = ExcelRangeObject.GetMultiselectMembers(oDimRange.m_oDropdownRange.maps)[0].Member;
                                     }
                                     else
                                     {
@@ -1376,14 +1376,14 @@ namespace ZenroRa.UiApi
                         // Prepare query param
                         //
                         oDataPoint.model         = modelName;
-                        oDataPoint.SetType( UiDataPoint.Type.MemberList );
+                        oDataPoint.SetType( UiDataPoint.Type.Member );
                         oDataPoint.display       = sDisplay;
 
-                        if( oDropdownRange.NotNull() && oDropdownRange.maps.IsMultiselectDropdown())
+                        if( oDropdownRange.NotNull() && ExcelRangeObject.IsMultiselectDropdown(oDropdownRange.maps))
                         {
                             // multiselect mode presents member selection as a dictionary
                             //
-                            List<NorvoNor.MemberSelectorTreeDlg.SelectedMember> listSelectedMembers = oDropdownRange.maps.GetMultiselectMembers();
+                            List<NorvoNor.MemberSelectorTreeDlg.SelectedMember> listSelectedMembers = ExcelRangeObject.GetMultiselectMembers(oDropdownRange.maps);
                             oDataPoint.selection = listSelectedMembers;
                             // The first selected member is also stored as the plain member so
                             // consumers that read members still get a single value.

@@ -60,7 +60,7 @@ namespace ZenroRa.UiApi {
       ExcelStorage.Write(m_oStorage.GetAdhocSheet(), GetCustomPropName(), records);
     }
 
-    public CellLocation AllocateCellFormats(System.Tuple<NorvoNor.UiApi.UiDataPoint, CellLocation> oCell) {
+    public CellLocation AllocateCellFormats(System.Tuple<UiDataPoint, CellLocation> oCell) {
       AdhocCell oCellKey = new AdhocCell(oCell.Item1);
       if(!m_mapFormatLocations.ContainsKey(oCellKey)) {
         CellLocation oFormatCell = AllocateNewFormatStorageCell();
@@ -69,7 +69,7 @@ namespace ZenroRa.UiApi {
       return m_mapFormatLocations[oCellKey];
     }
 
-    internal CellLocation LocateCellFormats(System.Tuple<NorvoNor.UiApi.UiDataPoint, CellLocation> oCellFormula, AdhocFormatting.AdhocOps eAdhocOp, System.Collections.Generic.List<System.Tuple<NorvoNor.UiApi.UiDataPoint, CellLocation>> listDimensionContext) {
+    internal CellLocation LocateCellFormats(System.Tuple<UiDataPoint, CellLocation> oCellFormula, AdhocFormatting.AdhocOps eAdhocOp, System.Collections.Generic.List<System.Tuple<UiDataPoint, CellLocation>> listDimensionContext) {
       AdhocCell oCellKey = new AdhocCell(oCellFormula.Item1);
       if(!m_mapFormatLocations.ContainsKey(oCellKey)) {
         switch(eAdhocOp) {
@@ -92,11 +92,11 @@ namespace ZenroRa.UiApi {
       }
     }
 
-    private void FillOut(System.Collections.Generic.List<System.Tuple<NorvoNor.UiApi.UiDataPoint, CellLocation>> listDimensionContext, ref AdhocCell oCellKey) {
+    private void FillOut(System.Collections.Generic.List<System.Tuple<UiDataPoint, CellLocation>> listDimensionContext, ref AdhocCell oCellKey) {
       if(m_oStorage.GetFillFormatsOnZoomIn() && listDimensionContext.Count > 0) {
         NorvoNor.UiApi.UiDataPoint oParent = listDimensionContext.First().Item1;
-        if(oParent.GetFormulaType() == NorvoNor.UiApi.UiDataPoint.Type.aggregate ||
-          oParent.GetFormulaType() == NorvoNor.UiApi.UiDataPoint.Type.generalHierarchy) {
+        if(oParent.GetFormulaType() == NorvoNor.UiApi.UiDataPoint.Type.CascadeSubtotal ||
+          oParent.GetFormulaType() == NorvoNor.UiApi.UiDataPoint.Type.CascadeMember) {
           //aggregate and hierarchies formulas are accepted on zoom if only one suggestion is available to "keep-only"
           string sKeepOnlyDimension = oParent.members.Keys.First();
           AdhocCell oCellKeyTemp = oCellKey;
@@ -110,11 +110,11 @@ namespace ZenroRa.UiApi {
       }
     }
 
-    private void FillIn(System.Collections.Generic.List<System.Tuple<NorvoNor.UiApi.UiDataPoint, CellLocation>> listDimensionContext, ref AdhocCell oCellKey) {
+    private void FillIn(System.Collections.Generic.List<System.Tuple<UiDataPoint, CellLocation>> listDimensionContext, ref AdhocCell oCellKey) {
       if(m_oStorage.GetFillFormatsOnZoomIn() && listDimensionContext.Count > 0) {
         NorvoNor.UiApi.UiDataPoint oParent = listDimensionContext.First().Item1;
-        if(oParent.GetFormulaType() == NorvoNor.UiApi.UiDataPoint.Type.aggregate || 
-          oParent.GetFormulaType() == NorvoNor.UiApi.UiDataPoint.Type.generalHierarchy) {
+        if(oParent.GetFormulaType() == NorvoNor.UiApi.UiDataPoint.Type.CascadeSubtotal || 
+          oParent.GetFormulaType() == NorvoNor.UiApi.UiDataPoint.Type.CascadeMember) {
           //aggregate and hiearchies formulas are accepted on zoom
           string sZoomDimension = oParent.members.Keys.First();
           oCellKey.ReplaceMember(new System.Tuple<string, string>(sZoomDimension, oParent.members[sZoomDimension]));

@@ -140,7 +140,7 @@ namespace ZenroRa.UiApi
         }
         else
         {
-          if(NeonGlobals.excelReportingDisplayBlankCellsWithZeros==true)
+          if(NorvoNor.NeonGlobals.excelReportingDisplayBlankCellsWithZeros==true)
             return 0;
           else
             return "";
@@ -706,7 +706,7 @@ namespace ZenroRa.UiApi
               && ( oNeonFormula.selection.Count == 0 )
               && oNeonFormula.members.NotNull() )
             {
-              UiDataPoint oPreviouslyParsed = null;
+              NorvoNor.UiApi.UiDataPoint oPreviouslyParsed = null;
               if ( NorvoNorCF.Get.IsFormulaCell( oCallerCell, out oPreviouslyParsed ) == true )
               {
                 if ( MemberSelectionApi.GetDimensionProperties( oPreviouslyParsed.model
@@ -1075,7 +1075,7 @@ namespace ZenroRa.UiApi
         } //for
         
         //clean up document storage after
-        Helpers.Document2ContentBinding.DeleteBinding<Helpers.Document2ContentBinding.SharedDocumentContent>(oWorkbook);
+        NorvoNor.Helpers.Document2ContentBinding.DeleteBinding<NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent>(oWorkbook);
       }
       finally 
       {
@@ -1090,7 +1090,7 @@ namespace ZenroRa.UiApi
 
       try
       {
-        if (NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NeonGlobals.EBRAccess.Disabled)
+        if (NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() == NorvoNor.NeonGlobals.EBRAccess.Disabled)
         {
           return;
         }
@@ -1269,6 +1269,10 @@ namespace ZenroRa.UiApi
     private static NeonFormulasData m_mapRequestData = new NeonFormulasData();
     static NeonFormulasData m_mapResponseData = new NeonFormulasData();
     private static ExecutionError m_oError = new ExecutionError();
+    // Cells of each distinct value found by a Locate pass, keyed by that value.
+    private static Dictionary<object, ExcelRangeHelper> m_mapValues2Locations = null;
+    // Wrapped-text commentary cells met during the Get pass of the last Execute.
+    private static ExcelRangeHelper m_oDynCommentaryCells = null;
 
     //new decorated data structures...
     //----------------------------------------------------------------------------
@@ -1283,10 +1287,10 @@ namespace ZenroRa.UiApi
       {
         throw new Exception( "QueryServerData() - m_mapRequestCache is NULL" );
       }
-      List<UiDataPoint> apiPOVList = NorvoNor.ChartDataPOV.GetChartDataPOV();
+      List<NorvoNor.UiApi.UiDataPoint> apiPOVList = NorvoNor.ChartDataPOV.GetChartDataPOV();
       if (apiPOVList.NotNull())
       {
-        foreach(UiDataPoint item in apiPOVList) {
+        foreach(NorvoNor.UiApi.UiDataPoint item in apiPOVList) {
           UiDataPoint oDataPoint = UiDataPoint.FromNeonFormula(item.ToNeonFormula(true));  
           if (!m_mapRequestData.ContainsKey(oDataPoint))
           {
@@ -1562,7 +1566,7 @@ namespace ZenroRa.UiApi
                   bool boolValue = false;
                   bool reestablishConnection = false;
                   string errorMessage = "";
-                  ServerConnectivity.ParseWebException( oWebEx, out details, out errorMessage, out boolValue, out reestablishConnection );
+                  ServerConnectivity.ParseWebException( oWebEx, ref details, ref errorMessage, ref boolValue, ref reestablishConnection );
                   if ( boolValue )
                   {
                     ServerConnectivity.ResetConnectionState( true );
@@ -1964,7 +1968,7 @@ namespace ZenroRa.UiApi
                       bool boolValue = false;
                       bool reestablishConnection = false;
                       string errorMessage = "";
-                      ServerConnectivity.ParseWebException( oWebEx, out details, out errorMessage, out boolValue, out reestablishConnection );
+                      ServerConnectivity.ParseWebException( oWebEx, ref details, ref errorMessage, ref boolValue, ref reestablishConnection );
                       if( boolValue )
                       {
                         ServerConnectivity.ResetConnectionState( true );

@@ -547,6 +547,26 @@ namespace ZenroRa.UiApi
 				ranges.Add(uiRange);
 			}
 		}
+
+		/// <summary>Adds or replaces one entry of params, keeping the others.</summary>
+		public void AddParam(string sName, object oValue)
+		{
+			if (@params == null)
+			{
+				@params = new Dictionary<string, object>();
+			}
+			@params[sName] = oValue;
+		}
+
+		/// <summary>Adds or replaces one entry of options, keeping the others.</summary>
+		public void AddOption(string sName, object oValue)
+		{
+			if (options == null)
+			{
+				options = new Dictionary<string, object>();
+			}
+			options[sName] = oValue;
+		}
 	}
 
 	public class UiRange

@@ -5,12 +5,12 @@ namespace ZenroRa.UiApi
     class UserManager
     {
         /// <summary>
-        /// Marked as a login request, so ApiHelper can treat this call differently from ordinary
-        /// calls.
+        /// Sent with the client version headers, which ApiHelper adds only when the caller asks for
+        /// them.
         /// </summary>
         public static UiUser GetUserInfo(string applicationUrl, string authToken)
         {
-            return ApiHelper.Execute<UiUser>(applicationUrl + @"/api/security/user", "GET", authToken, isLoginRequest: true); 
+            return ApiHelper.Execute<UiUser>(applicationUrl + @"/api/security/user", "GET", authToken, bSendClientVersion: true); 
         }
 
         /// <summary>

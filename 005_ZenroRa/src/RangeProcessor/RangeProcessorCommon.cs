@@ -294,7 +294,7 @@ namespace ZenroRa.RangeProcessor
                     // The cell opens a merge when its A1 address equals the address of the merge
                     // area's top-left cell; only that cell records the merge rectangle, so each
                     // merge is saved once.
-                    if (!rangeStart.IsNull() && rangeStart[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing] == EachCell[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing])
+                    if (!rangeStart.IsNull() && rangeStart.get_Address(Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing) == EachCell.get_Address(Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing))
                     {
                         bMergeStart = true;
                     }

@@ -267,7 +267,7 @@ namespace ZenroRa.RangeProcessor
 
                 string MemberRef = "";
 
-                if (oCellRefResolver.Get(sMDXMetadata, ref MemberRef))
+                if (oCellRefResolver.Get(sMDXMetadata, out MemberRef))
                 {
                     bCellRef = true;
 

@@ -325,7 +325,7 @@ namespace ZenroRa.RangeProcessor
                     {
                         for (int k = 0; k < rangeObject.ColumnCount; k++)
                         {
-                            Range range = excelSheet.Range[RangeProcessorCommon.getRange(rangeObject.StartRow + j, rangeObject.StartColumn + k)];
+                            Range range = excelSheet.Range[RangeProcessorCommon.getRange(rangeObject.StartRow + j, rangeObject.StartColumn + k, 1, 1)];
                             if (range.Comment != null)
                             {
                                 ExcelRangeObject rangeObject1 = new ExcelRangeObject();

@@ -143,7 +143,7 @@ namespace ZenroRa.RangeProcessor
                     {
                         // ChartColor is checked for first because the property is absent in some
                         // Excel versions.
-                        if (realChart.COMPropertyExists("ChartColor"))
+                        if (NeonExtensions.COMPropertyExists(realChart, "ChartColor", true))
                             realChart.ChartColor = iChartColor;
                     }
                     catch (Exception e)

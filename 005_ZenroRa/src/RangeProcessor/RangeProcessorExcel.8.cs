@@ -238,7 +238,7 @@ namespace ZenroRa.RangeProcessor
 
             // Range and Formula metadata onbject, filter to only old format formulas
             List<NeonFormulaInfo> arOldFormulas =
-                CommonImplHelper.FindNeonFormulasInEBR(oSheet.GetTrueUsedRange(true))
+                CommonImplHelper.FindNeonFormulasInEBR(oSheet.GetTrueUsedRange(true), NorvoNor.UiApi.UiDataPoint.Type.Any)
                 .Where(oFormula => oFormula.NeonFormula.oldFormatFound).ToList();
 
             if (arOldFormulas.Count == 0)
@@ -364,12 +364,12 @@ namespace ZenroRa.RangeProcessor
 
             // Sheet is converted in-place (oSheet overwritten with conversion result)
             ConvertSheetMDXFormulas(
-                oSheetToSave:               oSheet,
-                unresolvedMDXFormulas:      unresolvedMDXFormulas,
-                connectionModelMapping:     mdxConversionMetadataResolution.ConnectionModelMapping,
-                dimensionsResolver:         GetModelDimensionResolver(mdxConversionMetadataResolution.ConnectionModelMapping),
-                fillMissingDimensions:      mdxConversionMetadataResolution.FillMissingDimensions,
-                calculateMDXSuggestionData: true);
+                oSheet:                         oSheet,
+                listCubeValues:                 unresolvedMDXFormulas,
+                mapConnModel:                   mdxConversionMetadataResolution.ConnectionModelMapping,
+                mapModelDimensionsResolver:     GetModelDimensionResolver(mdxConversionMetadataResolution.ConnectionModelMapping),
+                bFillMissingDimensions:         mdxConversionMetadataResolution.FillMissingDimensions,
+                bSimplify_IF_THEN_ELSE_Formula: true);
 
             return true;
         }

@@ -82,9 +82,9 @@ namespace ZenroRa.RangeProcessor
             var mapModelDimensionsResolver = new Dictionary<string, NeonFormulaManager.DistinctDimensionMembersMap>();
             foreach (var model in mapConnModel.Values)
             {
-                // Every dimension is filled with defaults for the model, with numeric data points.
+                // Every dimension is filled with defaults for the model, with data points and without attribute dimensions.
                 var mapDimensionsResolver = new NeonFormulaManager.DistinctDimensionMembersMap(null);
-                mapDimensionsResolver.FillAllDimensionsWithDefaults(model.m_sName, string.Empty, NorvoNor.UiApi.UiDataPoint.Type.DataPoint, null);
+                mapDimensionsResolver.FillAllDimensionsWithDefaults(model.m_sName, string.Empty, NorvoNor.UiApi.UiDataPoint.Type.DataPoint, null, NeonFormulaManager.DistinctDimensionMembersMap.AttributesUsage.ExcludeAttributes);
                 // Dictionary.Add throws ArgumentException on a duplicate key. Two connections
                 // mapped to the same model name would fail here before any sheet is converted.
                 mapModelDimensionsResolver.Add(model.m_sName, mapDimensionsResolver);
@@ -151,7 +151,7 @@ namespace ZenroRa.RangeProcessor
                 }
 
                 MDXFormula oMDXFormulaInfo = null;
-                if (MDXFormula.IsMDXFormula(oMDXFormula, out oMDXFormulaInfo, bCubeValue))
+                if (MDXFormula.IsMDXFormula(oMDXFormula, out oMDXFormulaInfo, bCubeValue, true))
                 {
                     listMDXFormulas.Add(oMDXFormulaInfo);
                 }

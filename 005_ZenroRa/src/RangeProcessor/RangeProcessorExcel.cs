@@ -10,7 +10,7 @@ using RestSharp;
 using ZenroRa.Properties;
 using ExcelShared.RangeProcessor;
 using ZenroRa.UiApi;
-using static NorvoNor.NeonGlobals;
+using static ZenroRa.NeonGlobals;
 using static ExcelShared.NeonExtensions;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
@@ -52,7 +52,7 @@ namespace ZenroRa.RangeProcessor
             }
             else
             {
-                Worksheet2ContentBinding.ResetBinding();
+                Worksheet2ContentBinding.ResetBinding(false);
             }
         }
 
@@ -98,7 +98,7 @@ namespace ZenroRa.RangeProcessor
                         }
                         else
                         {
-                            enumWorksheetContentType = Worksheet2ContentBinding.WorksheetContentTypes.AdhocDesignView;
+                            enumWorksheetContentType = Worksheet2ContentBinding.WorksheetContentTypes.AdhocDesign;
                         }
 
                         break;
@@ -230,7 +230,7 @@ namespace ZenroRa.RangeProcessor
 
                 // Server formatting is applied when no adhoc retention mode is active, or when the
                 // retention mode is Static and user customizations are being cleared.
-                bool bApplyFormattingsIfViewHasControl = AdhocFormatting.RetentionModes.None == AdhocFormatting.GetRetentionMode() ||
+                bool bApplyFormattingsIfViewHasControl = AdhocFormatting.RetentionModes.Disabled == AdhocFormatting.GetRetentionMode() ||
                    (AdhocFormatting.GetRetentionMode() == AdhocFormatting.RetentionModes.Static && bClearUserCustomizations);
 
                 //If apply formattings even if view has the control isn't selected,
@@ -601,10 +601,10 @@ namespace ZenroRa.RangeProcessor
                 {
                     Excel.Worksheet oWorkSheet = excelApplication.ActiveSheet;
 
-                    if (NorvoNor.NeonGlobals.currentSubMenuSelection == "DesignFormattedReport"
-                        && !NorvoNor.NeonGlobals.bReportDesignPropertiesMode)
+                    if (NeonGlobals.currentSubMenuSelection == "DesignFormattedReport"
+                        && !NeonGlobals.bReportDesignPropertiesMode)
                     {
-                        foreach (var item in NorvoNor.NeonGlobals.cascadeRangeValues)
+                        foreach (var item in NeonGlobals.cascadeRangeValues)
                         {
                             string name = item.Key;
                             var coordinates = item.Value.ToString().Split(',');

@@ -199,10 +199,10 @@ namespace ZenroRa.RangeProcessor
 
             if( eReportContentType == WorksheetContentTypes.FormattedReport )
             {
-                RangeProcessorExcel.SetSheetTabColor( Globals.ThisAddIn.Application.ActiveSheet, NeonGlobals.reportTabColor );
+                RangeProcessorExcel.SetSheetTabColor( Globals.ThisAddIn.Application.ActiveSheet, NorvoNor.NeonGlobals.reportTabColor );
             }
 
-            Ribbon.UpdateCommentsDisplay();
+            NorvoNor.Ribbon.UpdateCommentsDisplay();
             NorvoNorCF.Get.Comments.ShowComments( NorvoNorCF.Get.Comments.Enabled );
         }
 
@@ -230,7 +230,7 @@ namespace ZenroRa.RangeProcessor
                 m_oResolvedContent = oBindingContent,
             } );
 
-            RangeProcessorExcel.SetSheetTabColor( NeonGlobals.excelApplication.ActiveSheet, NeonGlobals.reportTabColor );
+            RangeProcessorExcel.SetSheetTabColor( NeonGlobals.excelApplication.ActiveSheet, NorvoNor.NeonGlobals.reportTabColor );
         }
 
         /// <summary>
@@ -285,10 +285,10 @@ namespace ZenroRa.RangeProcessor
 
             if (eContentType == WorksheetContentTypes.Adhoc)
             {
-                RangeProcessorExcel.SetSheetTabColor(Globals.ThisAddIn.Application.ActiveSheet, NeonGlobals.adhocTabColor);
+                RangeProcessorExcel.SetSheetTabColor(Globals.ThisAddIn.Application.ActiveSheet, NorvoNor.NeonGlobals.adhocTabColor);
             }
 
-            Ribbon.UpdateCommentsDisplay();
+            NorvoNor.Ribbon.UpdateCommentsDisplay();
             NorvoNorCF.Get.Comments.ShowComments( NorvoNorCF.Get.Comments.Enabled );
         }
 
@@ -310,7 +310,7 @@ namespace ZenroRa.RangeProcessor
 
             if (NeonGlobals.currentMenuSelection == "DesignModel")
             {
-                RangeProcessorExcel.SetSheetTabColor(NeonGlobals.excelApplication.ActiveSheet, NeonGlobals.modelTabColor);
+                RangeProcessorExcel.SetSheetTabColor(NeonGlobals.excelApplication.ActiveSheet, NorvoNor.NeonGlobals.modelTabColor);
             }
         }
 

@@ -1816,7 +1816,7 @@ namespace ZenroRa.ReportDesignApi
 				}
 				else
 				{
-					RangeProcessorExcel.SetRangeComment (range, dataPoint.ToNeonFormula(true), true);
+					RangeProcessorExcel.SetRangeComment (range, dataPoint.ToNeonFormula(), true);
 				}
 
 				iCol++;

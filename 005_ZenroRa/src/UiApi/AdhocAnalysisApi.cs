@@ -1216,7 +1216,9 @@ namespace ZenroRa.UiApi
             {
                 // Members are normalized to their codes only when Excel formulas are
                 // output.
-                NorvoNor.UiApi.AdhocAnalysisApi.NormalizeMembers( ref oExcelResult.m_arFormulas, NorvoNor.UiApi.AdhocAnalysisApi.NormalizationOptions.Code );
+                List<NorvoNor.UiApi.UiDataPoint> listDP = oExcelResult.m_arFormulas.ConvertAll<NorvoNor.UiApi.UiDataPoint>( oDP => oDP );
+                NorvoNor.UiApi.AdhocAnalysisApi.NormalizeMembers( ref listDP, NorvoNor.UiApi.AdhocAnalysisApi.NormalizationOptions.Code );
+                oExcelResult.m_arFormulas = listDP.ConvertAll( oDP => UiDataPoint.FromNeonFormula( oDP.ToNeonFormula( true ) ) );
             }
 
             ZenroRa.ReportDesignApi.ReportDesignProcessor.PasteCellFormulas( NeonGlobals.excelApplication, oReportDesignSheet, oSourceRange.startRow, oSourceRange.startColumn, oExcelResult, bOutputExcelFormulas );

@@ -1514,7 +1514,7 @@ namespace ZenroRa.ReportDesignApi
 			catch (Exception ex)
 			{
 				Chart chart = chart1.Chart;
-				UserNotification.ShowMessage (string.Format(Properties.Resources.Capture_Chart_Not_Supported, chart.ChartType.ConvertToString()));
+				UserNotification.ShowMessage (string.Format(Properties.Resources.Capture_Chart_Not_Supported, chart.ChartType.ToString()));
 				chart.ChartArea.Select();
 				Logger.Log(ex, LogLevel.Error);
 				throw new Exception ("");

@@ -82,7 +82,8 @@ namespace ZenroRa.RangeProcessor
             var mapModelDimensionsResolver = new Dictionary<string, NeonFormulaManager.DistinctDimensionMembersMap>();
             foreach (var model in mapConnModel.Values)
             {
-                // Every dimension is filled with defaults for the model, with data points and without attribute dimensions.
+                // Every dimension is filled with defaults for the model, with data points and
+                // without attribute dimensions.
                 var mapDimensionsResolver = new NeonFormulaManager.DistinctDimensionMembersMap(null);
                 mapDimensionsResolver.FillAllDimensionsWithDefaults(model.m_sName, string.Empty, NorvoNor.UiApi.UiDataPoint.Type.DataPoint, null, NeonFormulaManager.DistinctDimensionMembersMap.AttributesUsage.ExcludeAttributes);
                 // Dictionary.Add throws ArgumentException on a duplicate key. Two connections

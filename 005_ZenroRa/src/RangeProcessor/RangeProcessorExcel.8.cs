@@ -174,27 +174,27 @@ namespace ZenroRa.RangeProcessor
                     // with an error status instead of its result.
                     using (new ErrorSuppressor())
                     {
-                        WorksheetStatus.StatusEnum enResult = WorksheetStatus.StatusEnum.NotProcessed;
+                        WorksheetStatus.StatusEnum enResult = WorksheetStatus.StatusEnum.NotCompeleted;
                         try
                         {
                             if (ProgressScope.IsCancelled)
                             {
                                 // After a cancel, sheets that were not reached keep their
-                                // NotProcessed status because the finally block still runs for the
+                                // NotCompeleted status because the finally block still runs for the
                                 // current sheet.
                                 break;
                             }
 
-                            ProgressScope.SetDetailStatus(sheet as Worksheet, WorksheetStatus.StatusEnum.Processing);
+                            ProgressScope.SetDetailStatus(sheet as Worksheet, WorksheetStatus.StatusEnum.BeginCompleted);
                             ZenroRa.Ribbon.ActivateSheetAndRestoreContext(sheet as Worksheet);
                             enResult = RepairEBRFormulasSheet(sheet as Worksheet)
-                                ? WorksheetStatus.StatusEnum.Processed
-                                : WorksheetStatus.StatusEnum.Skipped;
+                                ? WorksheetStatus.StatusEnum.Completed
+                                : WorksheetStatus.StatusEnum.NotApplicable;
                         }
                         catch (Exception e)
                         {
                             // An exception on one sheet is shown to the user, the sheet stays
-                            // NotProcessed, and the loop goes on to the next sheet.
+                            // NotCompeleted, and the loop goes on to the next sheet.
                             UserNotification.ShowMessage(e);
                         }
                         finally
@@ -238,7 +238,7 @@ namespace ZenroRa.RangeProcessor
 
             // Range and Formula metadata onbject, filter to only old format formulas
             List<NeonFormulaInfo> arOldFormulas =
-                CommonImplHelper.FindNeonFormulasInEBR(oSheet.GetTrueUsedRange(true))
+                CommonImplHelper.FindNeonFormulasInEBR(oSheet.GetTrueUsedRange(true), NorvoNor.UiApi.UiDataPoint.Type.Any)
                 .Where(oFormula => oFormula.NeonFormula.oldFormatFound).ToList();
 
             if (arOldFormulas.Count == 0)
@@ -252,7 +252,7 @@ namespace ZenroRa.RangeProcessor
             arOldFormulas.ForEach(oOldCellInfo =>
             {
                 // Remove old formula properties
-                oOldCellInfo.Range.SetRangeNeonFormula(UiDataPoint.FromNeonFormula(oOldCellInfo.NeonFormula.ToNeonFormula()));
+                oOldCellInfo.Range.SetRangeNeonFormula(UiDataPoint.FromNeonFormula(oOldCellInfo.NeonFormula.ToNeonFormula()), "");
 
                 // Apply new formula properties
                 oOldCellInfo.Range.SetRangeNeonFormulaSetDataExpression(oOldCellInfo.Range.GetRangeNeonFormulaSetDataExpression());
@@ -364,12 +364,12 @@ namespace ZenroRa.RangeProcessor
 
             // Sheet is converted in-place (oSheet overwritten with conversion result)
             ConvertSheetMDXFormulas(
-                oSheetToSave:               oSheet,
-                unresolvedMDXFormulas:      unresolvedMDXFormulas,
-                connectionModelMapping:     mdxConversionMetadataResolution.ConnectionModelMapping,
-                dimensionsResolver:         GetModelDimensionResolver(mdxConversionMetadataResolution.ConnectionModelMapping),
-                fillMissingDimensions:      mdxConversionMetadataResolution.FillMissingDimensions,
-                calculateMDXSuggestionData: true);
+                oSheet:                         oSheet,
+                listCubeValues:                 unresolvedMDXFormulas,
+                mapConnModel:                   mdxConversionMetadataResolution.ConnectionModelMapping,
+                mapModelDimensionsResolver:     GetModelDimensionResolver(mdxConversionMetadataResolution.ConnectionModelMapping),
+                bFillMissingDimensions:         mdxConversionMetadataResolution.FillMissingDimensions,
+                bSimplify_IF_THEN_ELSE_Formula: true);
 
             return true;
         }

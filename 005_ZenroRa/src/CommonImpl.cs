@@ -76,7 +76,7 @@ namespace ZenroRa
             UpgradeHandler.HandleApplicationEnvironmentSwitch(ThisAddIn.OnClickonceCleanup);
 
             // Is this the first time the user has logged on after installing / upgrading? Yes:  display "what's new"
-            NorvoNor.UI.WhatsNew.WhatsNew.Display();
+            WhatsNew.Display();
         }
 
         bool INorvoNor.IsNeonExcelFormulasMode()

@@ -10,8 +10,8 @@ namespace Microsoft.Office.Core
 {
 	public enum MsoTriState { msoTrue = -1, msoCTrue = 1 }
 	public enum MsoScaleFrom { msoScaleFromTopLeft = 0 }
-	public enum MsoShapeType { msoPicture = 13 }
-	public enum MsoColorType { msoColorTypeRGB = 1 }
+	public enum MsoShapeType { msoChart = 3, msoPicture = 13 }
+	public enum MsoColorType { msoColorTypeRGB = 1, msoColorTypeScheme = 2 }
 	public enum MsoDocProperties { msoPropertyTypeString = 4 }
 	public enum MsoChartElementType { msoElementChartTitleNone = 0 }
 

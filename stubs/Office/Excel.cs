@@ -89,7 +89,7 @@ namespace Microsoft.Office.Interop.Excel
 		public WorksheetFunction WorksheetFunction => new WorksheetFunction();
 		public Dialogs Dialogs { get; } = new Dialogs();
 		public Microsoft.Office.Core.COMAddIns COMAddIns { get; } = new Microsoft.Office.Core.COMAddIns();
-		public List<AddIn> AddIns => AddIn.ReadRegistered();
+		public AddIns AddIns => new AddIns(AddIn.ReadRegistered());
 
 		/// <summary>The host shows the InputBox dialog; without a host the default answer is returned.</summary>
 		public Func<string, string, object, int, object> InputBoxHandler { get; set; }
@@ -216,7 +216,7 @@ namespace Microsoft.Office.Interop.Excel
 	{
 		private const string OfficeKey = @"Software\Microsoft\Office";
 
-		public string ProgID { get; private set; }
+		public string ProgID { get; internal set; }
 		public string Name => ProgID;
 		public string CLSID { get; private set; }
 
@@ -284,6 +284,8 @@ namespace Microsoft.Office.Interop.Excel
 
 	public partial class WorksheetFunction
 	{
+		public double CountA(object Arg1, object Arg2 = null) => new[] { Arg1, Arg2 }.Sum(o => o is Range r ? r.ExistingCells().Count(kv => !kv.Value.IsEmpty) : o == null || o == Type.Missing ? 0 : 1);
+
 		/// <summary>The value formatted by a number format; the plain number when the format is General.</summary>
 		public string Text(object Arg1, string Arg2)
 		{
@@ -322,7 +324,8 @@ namespace Microsoft.Office.Interop.Excel
 		public int Count => m_arNames.Count;
 		public Name Item(object oIndex) => oIndex is string s ? m_arNames.First(n => n.NameLocal == s) : m_arNames[Convert.ToInt32(oIndex) - 1];
 
-		public Name Add(object Name, object RefersTo = null)
+		public Name Add(object Name, object RefersTo = null, object Visible = null, object MacroType = null, object ShortcutKey = null, object Category = null,
+			object NameLocal = null, object RefersToLocal = null, object CategoryLocal = null, object RefersToR1C1 = null, object RefersToR1C1Local = null)
 		{
 			m_arNames.RemoveAll(n => n.NameLocal == (string)Name);
 			Name oName = new Name { NameLocal = (string)Name, RefersToRange = RefersTo as Range, m_oNames = this };
@@ -360,6 +363,10 @@ namespace Microsoft.Office.Interop.Excel
 
 		public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
 		{
+			if (SaveChanges is bool bSave && bSave)
+			{
+				Save();
+			}
 			Application.Workbooks.Remove(this);
 		}
 	}
@@ -394,12 +401,13 @@ namespace Microsoft.Office.Interop.Excel
 
 		public Worksheet(Workbook oBook, string sName)
 		{
-			Parent = oBook;
+			Book = oBook;
 			Name = sName;
 		}
 
-		public Workbook Parent { get; }
-		public Application Application => Parent?.Application;
+		internal Workbook Book { get; }
+		public dynamic Parent => Book;
+		public Application Application => Book?.Application;
 		public string Name { get; set; }
 
 		/// <summary>The cell at a column (X) and row (Y); null when nothing was ever written there.</summary>
@@ -534,7 +542,7 @@ namespace Microsoft.Office.Interop.Excel
 		public Worksheet Parent => Worksheet;
 		public Application Application => Worksheet.Application;
 
-		private Rectangle First => m_arAreas[0];
+		internal Rectangle First => m_arAreas[0];
 
 		public int Row => First.Y;
 		public int Column => First.X;
@@ -564,9 +572,9 @@ namespace Microsoft.Office.Interop.Excel
 
 		public void Clear()
 		{
-			foreach (System.Drawing.Point p in CellPoints().ToList())
+			foreach (var kv in ExistingCells())
 			{
-				Worksheet.m_mapCells.Remove(p);
+				Worksheet.m_mapCells.Remove(kv.Key);
 			}
 		}
 
@@ -577,13 +585,9 @@ namespace Microsoft.Office.Interop.Excel
 
 		public void ClearComments()
 		{
-			foreach (System.Drawing.Point p in CellPoints())
+			foreach (var kv in ExistingCells())
 			{
-				Cell oCell = Worksheet.GetCell(p.Y, p.X);
-				if (oCell != null)
-				{
-					oCell.Comment = null;
-				}
+				kv.Value.Comment = null;
 			}
 		}
 
@@ -637,10 +641,14 @@ namespace Microsoft.Office.Interop.Excel
 		{
 			get
 			{
+				if (oRowIndex is string sAddress && (oColumnIndex == null || oColumnIndex == Type.Missing))
+				{
+					return Parse(Worksheet, sAddress);
+				}
 				int i = Convert.ToInt32(oRowIndex);
 				if (oColumnIndex != null && oColumnIndex != Type.Missing)
 				{
-					int c = Convert.ToInt32(oColumnIndex);
+					int c = oColumnIndex is string sColumn ? ColumnNumber(sColumn) : Convert.ToInt32(oColumnIndex);
 					return new Range(Worksheet, new Rectangle(First.X + c - 1, First.Y + i - 1, 1, 1));
 				}
 				switch (m_eKind)
@@ -652,6 +660,11 @@ namespace Microsoft.Office.Interop.Excel
 				}
 			}
 		}
+
+		internal List<KeyValuePair<System.Drawing.Point, Cell>> ExistingCells() => Worksheet.m_mapCells.Where(kv => m_arAreas.Any(rc => rc.Contains(kv.Key))).ToList();
+
+		internal List<KeyValuePair<System.Drawing.Point, Cell>> WritableCells() => m_arAreas.Sum(rc => (long)rc.Width * rc.Height) > 65536 ? ExistingCells()
+			: CellPoints().Select(p => new KeyValuePair<System.Drawing.Point, Cell>(p, Worksheet.GetCell(p.Y, p.X, true))).ToList();
 
 		internal IEnumerable<System.Drawing.Point> CellPoints()
 		{
@@ -680,12 +693,14 @@ namespace Microsoft.Office.Interop.Excel
 			}
 		}
 
-		private object GetCellValues(Func<Cell, object> fnGet)
+		private object GetCellValues(Func<Cell, object> fnGet) => GetCellValues((c, p) => fnGet(c));
+
+		private object GetCellValues(Func<Cell, System.Drawing.Point, object> fnGet)
 		{
 			if (First.Width == 1 && First.Height == 1)
 			{
 				Cell oCell = Worksheet.GetCell(First.Y, First.X);
-				return oCell == null ? null : fnGet(oCell);
+				return oCell == null ? null : fnGet(oCell, First.Location);
 			}
 			object[,] aoValues = (object[,])Array.CreateInstance(typeof(object), new[] { First.Height, First.Width }, new[] { 1, 1 });
 			for (int r = 0; r < First.Height; r++)
@@ -693,13 +708,15 @@ namespace Microsoft.Office.Interop.Excel
 				for (int c = 0; c < First.Width; c++)
 				{
 					Cell oCell = Worksheet.GetCell(First.Y + r, First.X + c);
-					aoValues[r + 1, c + 1] = oCell == null ? null : fnGet(oCell);
+					aoValues[r + 1, c + 1] = oCell == null ? null : fnGet(oCell, new System.Drawing.Point(First.X + c, First.Y + r));
 				}
 			}
 			return aoValues;
 		}
 
-		private void SetCellValues(object oValue, Action<Cell, object> fnSet)
+		private void SetCellValues(object oValue, Action<Cell, object> fnSet) => SetCellValues(oValue, (c, v, p) => fnSet(c, v));
+
+		private void SetCellValues(object oValue, Action<Cell, object, System.Drawing.Point> fnSet)
 		{
 			if (oValue is object[,] aoValues)
 			{
@@ -708,14 +725,14 @@ namespace Microsoft.Office.Interop.Excel
 				{
 					for (int c = 0; c < First.Width && c < aoValues.GetLength(1); c++)
 					{
-						fnSet(Worksheet.GetCell(First.Y + r, First.X + c, true), aoValues[iRowBase + r, iColBase + c]);
+						fnSet(Worksheet.GetCell(First.Y + r, First.X + c, true), aoValues[iRowBase + r, iColBase + c], new System.Drawing.Point(First.X + c, First.Y + r));
 					}
 				}
 				return;
 			}
-			foreach (System.Drawing.Point p in CellPoints())
+			foreach (var kv in WritableCells())
 			{
-				fnSet(Worksheet.GetCell(p.Y, p.X, true), oValue);
+				fnSet(kv.Value, oValue, kv.Key);
 			}
 		}
 
@@ -769,7 +786,7 @@ namespace Microsoft.Office.Interop.Excel
 			string sAddress = string.Join(",", m_arAreas.Select(rc => AreaAddress(rc, bRowAbs, bColAbs)));
 			if (oExternal is bool bExternal && bExternal)
 			{
-				sAddress = $"[{Worksheet.Parent?.Name}]{Worksheet.Name}!{sAddress}";
+				sAddress = $"[{Worksheet.Book?.Name}]{Worksheet.Name}!{sAddress}";
 			}
 			return sAddress;
 		}
@@ -794,6 +811,8 @@ namespace Microsoft.Office.Interop.Excel
 			}
 			return s;
 		}
+
+		public static int ColumnNumber(string sColumn) => sColumn.ToUpperInvariant().Aggregate(0, (n, ch) => n * 26 + ch - 'A' + 1);
 
 		private static readonly Regex s_rxCell = new Regex(@"^\$?([A-Za-z]{1,3})?\$?(\d+)?$");
 
@@ -826,7 +845,7 @@ namespace Microsoft.Office.Interop.Excel
 			int iCol = bStart ? 1 : Worksheet.MaxColumns, iRow = bStart ? 1 : Worksheet.MaxRows;
 			if (m.Groups[1].Success)
 			{
-				iCol = m.Groups[1].Value.ToUpperInvariant().Aggregate(0, (n, ch) => n * 26 + ch - 'A' + 1);
+				iCol = ColumnNumber(m.Groups[1].Value);
 			}
 			if (m.Groups[2].Success)
 			{
@@ -839,34 +858,27 @@ namespace Microsoft.Office.Interop.Excel
 		///		Finds the first cell after oAfter whose formula (or value) matches sWhat, '*' and '?' as wildcards,
 		///		going by rows or by columns, forwards or backwards, wrapping around; null when none matches.
 		/// </summary>
-		public Range Find(object oWhat, object oAfter = null, object oLookIn = null, object oLookAt = null, object oSearchOrder = null,
-			XlSearchDirection eSearchDirection = XlSearchDirection.xlNext, object oMatchCase = null, object oMatchByte = null, object oSearchFormat = null)
+		public Range Find(object What, object After = null, object LookIn = null, object LookAt = null, object SearchOrder = null,
+			XlSearchDirection SearchDirection = XlSearchDirection.xlNext, object MatchCase = null, object MatchByte = null, object SearchFormat = null)
 		{
-			bool bByColumns = oSearchOrder is XlSearchOrder e && e == XlSearchOrder.xlByColumns;
-			bool bWhole = oLookAt is XlLookAt eLook && eLook == XlLookAt.xlWhole;
-			bool bMatchCase = oMatchCase is bool bCase && bCase;
-			bool bValues = oLookIn is XlFindLookIn eIn && eIn == XlFindLookIn.xlValues;
-			string sPattern = Regex.Escape(Convert.ToString(oWhat)).Replace(@"\*", ".*").Replace(@"\?", ".");
+			bool bByColumns = SearchOrder is XlSearchOrder e && e == XlSearchOrder.xlByColumns;
+			bool bWhole = LookAt is XlLookAt eLook && eLook == XlLookAt.xlWhole;
+			bool bMatchCase = MatchCase is bool bCase && bCase;
+			bool bValues = LookIn is XlFindLookIn eIn && eIn == XlFindLookIn.xlValues;
+			XlSearchDirection eSearchDirection = SearchDirection;
+			string sPattern = Regex.Escape(Convert.ToString(What)).Replace(@"\*", ".*").Replace(@"\?", ".");
 			sPattern = bWhole ? "^" + sPattern + "$" : sPattern;
 			Regex rx = new Regex(sPattern, bMatchCase ? RegexOptions.None : RegexOptions.IgnoreCase);
 
-			List<System.Drawing.Point> arPoints = CellPoints().Where(p =>
-			{
-				Cell oCell = Worksheet.GetCell(p.Y, p.X);
-				if (oCell == null || oCell.IsEmpty)
-				{
-					return false;
-				}
-				string sText = !bValues && oCell.Formula != null ? oCell.Formula : Convert.ToString(oCell.Value);
-				return rx.IsMatch(sText);
-			}).ToList();
+			List<System.Drawing.Point> arPoints = ExistingCells().Where(kv => !kv.Value.IsEmpty
+				&& rx.IsMatch(!bValues && kv.Value.Formula != null ? kv.Value.Formula : Convert.ToString(kv.Value.Value))).Select(kv => kv.Key).ToList();
 			if (arPoints.Count == 0)
 			{
 				return null;
 			}
 			Func<System.Drawing.Point, long> fnOrder = bByColumns ? (Func<System.Drawing.Point, long>)(p => (long)p.X * Worksheet.MaxRows + p.Y) : (p => (long)p.Y * Worksheet.MaxColumns + p.X);
 			arPoints = arPoints.OrderBy(fnOrder).ToList();
-			long lAfter = oAfter is Range oAfterRange ? fnOrder(new System.Drawing.Point(oAfterRange.Column, oAfterRange.Row)) : (eSearchDirection == XlSearchDirection.xlNext ? -1 : long.MaxValue);
+			long lAfter = After is Range oAfterRange ? fnOrder(new System.Drawing.Point(oAfterRange.Column, oAfterRange.Row)) : (eSearchDirection == XlSearchDirection.xlNext ? -1 : long.MaxValue);
 			List<System.Drawing.Point> arCandidates = eSearchDirection == XlSearchDirection.xlPrevious
 				? arPoints.Where(p => fnOrder(p) < lAfter).ToList()
 				: arPoints.Where(p => fnOrder(p) > lAfter).ToList();

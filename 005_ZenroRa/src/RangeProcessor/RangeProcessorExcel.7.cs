@@ -323,7 +323,7 @@ namespace ZenroRa.RangeProcessor
                 {
                     // Every entry in the map adds a new series, so a duplicate entry yields a
                     // duplicate series.
-                    Excel.Series isc = chart1.SeriesCollection(Type.Missing).NewSeries;
+                    Excel.Series isc = chart1.SeriesCollection(Type.Missing).NewSeries();
                     UpdateSeriesRanges(csp, isc, excelSheet);
                     UpdateSeriesPoints(csp, isc);
 

@@ -975,7 +975,7 @@ namespace ZenroRa.ReportDesignApi
 
 		private static string CaptureFreezePanes (Microsoft.Office.Interop.Excel.Worksheet excelSheet)
 		{
-			Window oWindow = excelSheet.Parent.Windows(1);
+			Window oWindow = excelSheet.Parent.Windows[1];
 
 			if (oWindow.FreezePanes)
 			{

@@ -125,7 +125,7 @@ namespace ZenroRa.UiApi
 
                     // The XML spreadsheet value holds the cell's formatting as well as its
                     // content, which is why it is used instead of Value2.
-                    oCellPair.m_sFormatsXML = oFormulaRange.Value[XlRangeValueDataType.xlRangeValueXMLSpreadsheet];
+                    oCellPair.m_sFormatsXML = oFormulaRange.get_Value(XlRangeValueDataType.xlRangeValueXMLSpreadsheet);
                 });
 
                 // Saves once after the loop, so cells captured before an exception are never
@@ -271,7 +271,7 @@ namespace ZenroRa.UiApi
                     // include formats
                     Range oFormulaRange = oAdhocSheet.Range[RangeProcessorExcel.getCellLabel(oCellFormula.Item2.Row, oCellFormula.Item2.Col)];
 
-                    oFormulaRange.Value[XlRangeValueDataType.xlRangeValueXMLSpreadsheet] = oCellPair.m_sFormatsXML;
+                    oFormulaRange.set_Value(XlRangeValueDataType.xlRangeValueXMLSpreadsheet, oCellPair.m_sFormatsXML);
                 });
             }
         }

@@ -598,7 +598,7 @@ namespace ZenroRa.UiApi
           if (string.IsNullOrWhiteSpace(m_sCellAddress) == false)
           {
             NeonGlobals.excelApplication.ScreenUpdating = true;
-            NeonGlobals.excelApplication.Cells.Range[m_sCellAddress].Select();
+            NeonGlobals.excelApplication.Range[m_sCellAddress].Select();
           }
 
           UserNotification.ShowMessage(m_sErrorMessage);

@@ -42,10 +42,10 @@ namespace Microsoft.Office.Interop.Excel
 		public event AppEvents_WorkbookActivateEventHandler WorkbookActivate;
 		public event AppEvents_WorkbookBeforeCloseEventHandler WorkbookBeforeClose;
 
-		public void RaiseSheetChange(Worksheet oSheet, Range oTarget) => SheetChange?.Invoke(oSheet, oTarget);
-		public void RaiseSheetActivate(Worksheet oSheet) => SheetActivate?.Invoke(oSheet);
-		public void RaiseSheetSelectionChange(Worksheet oSheet, Range oTarget) => SheetSelectionChange?.Invoke(oSheet, oTarget);
-		public void RaiseWorkbookActivate(Workbook oBook) => WorkbookActivate?.Invoke(oBook);
+		public void RaiseSheetChange(Worksheet oSheet, Range oTarget) { if (EnableEvents) SheetChange?.Invoke(oSheet, oTarget); }
+		public void RaiseSheetActivate(Worksheet oSheet) { if (EnableEvents) SheetActivate?.Invoke(oSheet); }
+		public void RaiseSheetSelectionChange(Worksheet oSheet, Range oTarget) { if (EnableEvents) SheetSelectionChange?.Invoke(oSheet, oTarget); }
+		public void RaiseWorkbookActivate(Workbook oBook) { if (EnableEvents) WorkbookActivate?.Invoke(oBook); }
 
 		public bool RaiseWorkbookBeforeClose(Workbook oBook)
 		{

@@ -34,6 +34,9 @@ namespace Microsoft.Office.Interop.Excel
 		public string Comment;
 
 		public bool IsEmpty => Value == null && string.IsNullOrEmpty(Formula);
+
+		/// <summary>A leading apostrophe only marks text, as in Excel: it is not part of the value.</summary>
+		internal static object WithoutPrefix(object oValue) => oValue is string s && s.StartsWith("'") ? s.Substring(1) : oValue;
 	}
 
 	/// <summary>The note on one cell.</summary>
@@ -739,7 +742,7 @@ namespace Microsoft.Office.Interop.Excel
 		public dynamic Value2
 		{
 			get { return GetCellValues(c => c.Value); }
-			set { SetCellValues((object)value, (c, v) => { c.Value = v; c.Formula = null; }); }
+			set { SetCellValues((object)value, (c, v) => { c.Value = Cell.WithoutPrefix(v); c.Formula = null; }); }
 		}
 
 		public dynamic Value
@@ -763,7 +766,7 @@ namespace Microsoft.Office.Interop.Excel
 					else
 					{
 						c.Formula = null;
-						c.Value = string.IsNullOrEmpty(s) ? null : v;
+						c.Value = string.IsNullOrEmpty(s) ? null : Cell.WithoutPrefix(v);
 					}
 				});
 			}

@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.Excel;
+using NorvoNor;
+using Xunit;
+using ZenroRa;
+using Ribbon = ZenroRa.Ribbon;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+	/// <summary>
+	///		The add-in started as the host example starts it: an Excel stand-in with a workbook, ThisAddIn,
+	///		its ribbon and its automation object; the API server stand-in runs at ZENRORA_API_URL.
+	/// </summary>
+	public sealed class AddinSession
+	{
+		public static readonly string ApiUrl = Environment.GetEnvironmentVariable("ZENRORA_API_URL") ?? "http://127.0.0.1:5123";
+
+		private static AddinSession s_oSession;
+
+		public Application Excel { get; }
+		public Ribbon Ribbon { get; }
+		public dynamic Automation { get; }
+		public XDocument RibbonXml { get; }
+
+		private AddinSession()
+		{
+			Excel = new Application();
+			Excel.Workbooks.Add();
+			ThisAddIn oAddIn = new ThisAddIn(Excel, null);
+			oAddIn.OnStartup();
+			Ribbon = (Ribbon)oAddIn.GetRibbonExtensibility();
+			Automation = oAddIn.GetAutomationObject();
+			Excel.COMAddIns.Add("SpotlightXL").Object = Automation;
+			RibbonXml = XDocument.Parse(Ribbon.GetCustomUI("Microsoft.Excel.Workbook"));
+			Ribbon.Ribbon_Load(new RibbonUI());
+		}
+
+		public static AddinSession Get() => s_oSession ?? (s_oSession = new AddinSession());
+
+		/// <summary>Signs in as the stand-in's user (or keeps the session), with dialogs turned into collected errors.</summary>
+		public static AddinSession SignedIn()
+		{
+			AddinSession oSession = Get();
+			using (new ErrorSuppressor())
+			{
+				oSession.Automation.Connect(ApiUrl, "demo", "demo123", "ACME");
+			}
+			Assert.True(ServerConnectivity.IsConnected(false));
+			return oSession;
+		}
+
+		/// <summary>Clicks a ribbon control: calls its onAction callback by name, as Office does.</summary>
+		public void Click(string sControlId, params object[] aoArgs)
+		{
+			XElement oControl = RibbonXml.Descendants().First(e => (string)e.Attribute("id") == sControlId);
+			MethodInfo oMethod = typeof(Ribbon).GetMethods().First(m => m.Name == (string)oControl.Attribute("onAction") && m.GetParameters().Length == aoArgs.Length + 1);
+			oMethod.Invoke(oMethod.IsStatic ? null : Ribbon, new object[] { new RibbonControl(sControlId) }.Concat(aoArgs).ToArray());
+		}
+
+		public Worksheet ActiveSheet => (Worksheet)Excel.ActiveSheet;
+
+		private sealed class RibbonUI : IRibbonUI
+		{
+			public void InvalidateControl(string ControlID) { }
+			public void ActivateTab(string ControlID) { }
+		}
+
+		public sealed class RibbonControl : IRibbonControl
+		{
+			public RibbonControl(string sId) { Id = sId; }
+			public string Id { get; }
+		}
+	}
+}

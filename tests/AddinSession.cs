@@ -65,6 +65,25 @@ namespace Tests
 
 		public Worksheet ActiveSheet => (Worksheet)Excel.ActiveSheet;
 
+		/// <summary>Selects cells as the user does: the selection moves and Excel raises SelectionChange.</summary>
+		public Range Select(string sAddress)
+		{
+			Range oRange = ActiveSheet.Range[sAddress];
+			oRange.Select();
+			Excel.RaiseSheetSelectionChange(ActiveSheet, oRange);
+			return oRange;
+		}
+
+		/// <summary>Types a value into a cell as the user does: the cell changes and Excel raises SheetChange.</summary>
+		public void Type(string sAddress, object oValue)
+		{
+			Range oRange = ActiveSheet.Range[sAddress];
+			oRange.Formula = oValue;
+			Excel.RaiseSheetChange(ActiveSheet, oRange);
+		}
+
+		public object Value(string sAddress) => ActiveSheet.Range[sAddress].Value2;
+
 		private sealed class RibbonUI : IRibbonUI
 		{
 			public void InvalidateControl(string ControlID) { }

@@ -703,7 +703,7 @@ namespace Microsoft.Office.Interop.Excel
 			if (First.Width == 1 && First.Height == 1)
 			{
 				Cell oCell = Worksheet.GetCell(First.Y, First.X);
-				return oCell == null ? null : fnGet(oCell, First.Location);
+				return fnGet(oCell ?? new Cell(), First.Location);
 			}
 			object[,] aoValues = (object[,])Array.CreateInstance(typeof(object), new[] { First.Height, First.Width }, new[] { 1, 1 });
 			for (int r = 0; r < First.Height; r++)
@@ -711,7 +711,7 @@ namespace Microsoft.Office.Interop.Excel
 				for (int c = 0; c < First.Width; c++)
 				{
 					Cell oCell = Worksheet.GetCell(First.Y + r, First.X + c);
-					aoValues[r + 1, c + 1] = oCell == null ? null : fnGet(oCell, new System.Drawing.Point(First.X + c, First.Y + r));
+					aoValues[r + 1, c + 1] = fnGet(oCell ?? new Cell(), new System.Drawing.Point(First.X + c, First.Y + r));
 				}
 			}
 			return aoValues;

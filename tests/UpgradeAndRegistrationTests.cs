@@ -34,6 +34,9 @@ namespace Tests
 			// An installed Excel 16 has these keys.
 			Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\16.0\Excel\Add-in Manager").Close();
 			Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\16.0\Excel\Options").Close();
+			// Mono's registry deletes only direct subkeys, so an earlier run's class keys are removed level by level.
+			Registry.CurrentUser.CreateSubKey(@"Software\Classes\CLSID").DeleteSubKeyTree("{" + typeof(ExcelFormulas).GUID.ToString().ToUpper() + "}", false);
+			Registry.CurrentUser.CreateSubKey(@"Software\Classes").DeleteSubKeyTree("SpotlightXL.ExcelFormulas", false);
 			ExcelFormulas oFormulas = new ExcelFormulas();
 			Application oExcel = new Application();
 

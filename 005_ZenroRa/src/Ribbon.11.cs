@@ -152,9 +152,6 @@ namespace ZenroRa
             }
             else
             {
-                // Check for and handle any unapplied EBR data
-                ProcessSheetChangedStateOnAdhocAction(NeonGlobals.analysisObject);
-
                 // Determine our retention state, as this is critical to how the formatting will be applied to the resulting grid
                 var bReapplyFormatting = AdhocFormatting.GetRetentionMode() switch
                 {
@@ -163,14 +160,17 @@ namespace ZenroRa
                     _ => true
                 };
 
+                // Check for and handle any unapplied EBR data
+                ProcessSheetChangedStateOnAdhocAction(NeonGlobals.analysisObject);
+
                 // Retrieve the grid / pov from the workbook
                 RangeProcessorExcel.getGridRangeEx(NeonGlobals.analysisExcelRanges, isSkipDataGrid: true);
 
                 // Clone the existing UiObject and populate it with the grid / pov from the workbook
                 oUIGrid = NeonGlobals.analysisObject.Clone();
                 // The retention mode must be read before this point.
-                // ProcessSheetChangedStateOnAdhocAction has already reset the changed state, so in
-                // Dynamic mode bReapplyFormatting picks up MetadataChanged after that reset.
+                // ProcessSheetChangedStateOnAdhocAction resets the changed state, so in Dynamic
+                // mode bReapplyFormatting reads MetadataChanged before that reset.
                 RangeProcessorUi.ExcelRangesToUiRanges(oUIGrid, NeonGlobals.analysisExcelRanges);
 
                 // Issue the Refresh to the server

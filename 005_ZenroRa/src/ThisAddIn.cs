@@ -114,7 +114,7 @@ namespace ZenroRa
                 foreach (Excel.Range oCell in oTarget.Cells)
                 {
                     List<ExcelRangeObject> arRanges = oRanges.Members.Where(r => r.Contains(oCell.Row, oCell.Column)).ToList();
-                    if (arRanges.Any(r => r.IsDataCellRange))
+                    if (arRanges.Any(r => r.Type == "DYNAMIC_GRID"))
                     {
                         arDirtyCells.Add(new GridCell { R = oCell.Row, C = oCell.Column, Value = Convert.ToString(oCell.Value2) });
                     }

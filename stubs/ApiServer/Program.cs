@@ -442,7 +442,8 @@ sealed class Server
     }
     JsonObject Breakback(JsonNode? b)
     {
-        var m = Mod(b.S("modelName"))!; var t = Tuple(m, b.G("cell"));
+        var m = Mod(b.S("modelName"))!; var per = b.G("cell").S("perspective"); // a view's cell comes as its dataCellInfo perspective
+        var t = per != null ? per.Trim('[', ']').Split(',').Select((x, i) => m.Dims[i].Member(x)).ToArray() : Tuple(m, b.G("cell"));
         double x = J.Num(b.G("value")) ?? throw new ApiEx(412, "The breakback value is not a number"), cur = m.Value(t) ?? 0;
         double target = b.S("type") switch { "PERCENTAGE_UP" => cur * (1 + x / 100), "PERCENTAGE_DOWN" => cur * (1 - x / 100), _ => x };
         var holds = (b.G("hold") as JsonObject ?? new()).Select(kv => (i: m.Dims.IndexOf(m.D(kv.Key)!), ms: (kv.Value as JsonArray ?? new()).Select(J.Str).ToList())).Where(h => h.i >= 0).ToList();
@@ -547,7 +548,9 @@ sealed class Server
             case "keepOnly": case "removeOnly": Keep(g, p, op == "keepOnly"); break;
             case "pivot": Pivot(g, p); break;
             case "drillThrough": return Drill(g, p);
-            case "dataCellInfo": { var l = DataCell(g, p.G("{SELECTED_CELL}")); var t = g.V.Tuple(g.M, l.D, l.Idx); return new JsonObject { ["perspective"] = $"[{string.Join(",", t)}]", ["model"] = g.M.Name, ["value"] = J.Fmt(g.M.Value(t)), ["comments"] = comments.Count(c => c.Key == g.M.Name + "|" + Model.Key(t)) }; }
+            case "dataCellInfo": { var l = DataCell(g, p.G("{SELECTED_CELL}")); var t = g.V.Tuple(g.M, l.D, l.Idx); var info = new JsonObject { ["perspective"] = $"[{string.Join(",", t)}]", ["model"] = g.M.Name, ["value"] = J.Fmt(g.M.Value(t)), ["comments"] = comments.Count(c => c.Key == g.M.Name + "|" + Model.Key(t)) };
+                if (family == "report") info["cell"] = new JsonObject(g.M.Dims.Select((d, i) => KeyValuePair.Create(d.Name, (JsonNode?)t[i]))); // a report's cell: one member per dimension
+                return info; }
             case "comments": { var l = DataCell(g, p.G("{SELECTED_CELL}")); return AddComment(g.M, g.V.Tuple(g.M, l.D, l.Idx), p.S("{COMMENT}") ?? ""); }
             default: if (op.StartsWith("zoom")) Zoom(g, op, p); break;
         }
@@ -766,6 +769,7 @@ sealed class Server
     {
         var v = g.V; var src = p.G("{DRAGGED_CELL}") ?? p.G("{SELECTED_CELL}"); var dst = p.G("{DROPPED_CELL}");
         var a = src == null ? new Loc("none") : Locate(g, src.I("R"), src.I("C")); var to = dst == null ? null : Locate(g, dst.I("R"), dst.I("C"));
+        string? ax = p.S("{AXIS}"); bool toPage = J.Eq(ax, "Page"), across = a.Kind == "row" ? J.Eq(ax, "Column") : a.Kind == "col" && J.Eq(ax, "Row"); // ribbon Pivot Page/Row/Column
         if (a.Kind == "pov")
         {
             bool toCols = to?.Kind == "col" || (p.S("{AXIS}")?.StartsWith("col", StringComparison.OrdinalIgnoreCase) ?? false);
@@ -773,12 +777,19 @@ sealed class Server
             v.Pov.Remove(a.Dim!); dims.Add(a.Dim!);
             for (int i = 0; i < T.Count; i++) T[i] = T[i].Append(mem).ToArray();
         }
-        else if (to?.Kind == "pov" && a.Kind is "row" or "col")
+        else if ((to?.Kind == "pov" || toPage) && a.Kind is "row" or "col")
         {
             var (dims, T) = a.Kind == "row" ? (v.RowDims, v.Rows) : (v.ColDims, v.Cols);
             if (dims.Count < 2) throw new ApiEx(412, "An axis keeps at least one dimension");
             v.Pov[dims[a.D]] = T[a.Idx][a.D]; dims.RemoveAt(a.D);
             var res = T.Select(t => t.Where((_, i) => i != a.D).ToArray()).DistinctBy(Model.Key).ToList(); T.Clear(); T.AddRange(res);
+        }
+        else if (across && (a.Kind == "row" ? v.RowDims : v.ColDims).Count > 1)
+        {
+            var (dims, T, odims, OT) = a.Kind == "row" ? (v.RowDims, v.Rows, v.ColDims, v.Cols) : (v.ColDims, v.Cols, v.RowDims, v.Rows);
+            var mems = T.Select(t => t[a.D]).Distinct(J.CI).ToList(); odims.Add(dims[a.D]); dims.RemoveAt(a.D);
+            var res = T.Select(t => t.Where((_, i) => i != a.D).ToArray()).DistinctBy(Model.Key).ToList(); T.Clear(); T.AddRange(res);
+            var cross = OT.SelectMany(t => mems.Select(x => t.Append(x).ToArray())).ToList(); OT.Clear(); OT.AddRange(cross);
         }
         else { (v.RowDims, v.ColDims) = (v.ColDims, v.RowDims); (v.Rows, v.Cols) = (v.Cols, v.Rows); }
     }

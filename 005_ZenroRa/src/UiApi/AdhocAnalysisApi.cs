@@ -696,9 +696,9 @@ namespace ZenroRa.UiApi
                     // which formats lie in the column area.
                     UiRange oChunkColumnHeader = oChunk.ranges.First( oRange => oRange.type == "DYNAMIC_COLUMN" );
                     var listChunkFormats = oChunk.ranges.Where( oRange => oRange.type == "DROPDOWN" || oRange.type == "FORMAT" ).Where( oRange => oRange.startColumn >= oChunkColumnHeader.startColumn ).ToList();
-                    // Formats are shifted by the chunk index, not by the number of columns before
-                    // the chunk. Example: chunk 2 moves its formats right by 2 columns.
-                    ShiftColumns( listChunkFormats, iChunk);
+                    // Formats are shifted by the number of columns before the chunk. Example: chunk
+                    // 2 of 10-column chunks moves its formats right by 20 columns.
+                    ShiftColumns( listChunkFormats, iChunk * iChunkColCount );
 
                     oCompositeGrid.ranges.AddRange( listChunkFormats );
                 }

@@ -73,12 +73,17 @@ namespace ZenroRa.UI.Breakback
             bool bAdhoc = NeonGlobals.currentSubMenuSelection == Ribbon.RibbonIdRunAdhocView;
             UiObject oUIRanges;
             Dictionary<string, string> mapCell;
+            IEnumerable<string> listDimensions;
             if (bAdhoc)
             {
                 ViewContent oView = oContent.GetViewContent();
                 Dictionary<string, object> mapCellInfo = ReportDesignMethodApi.GetCellInfo(oView.m_sViewName, oView.m_oUIRanges, oSelection.Row, oSelection.Column, true);
                 mapCell = mapCellInfo.ToDictionary(oEntry => oEntry.Key, oEntry => oEntry.Value.ToString());
                 sModel = oView.m_sModelName;
+                // A view's cell info is its perspective, not one member per dimension, so the
+                // dimensions come from the model.
+                listDimensions = ModelApi.getDimensions(NeonGlobals.serverUrl, NeonGlobals.authToken, sModel, true)
+                                         .Where(oDimension => !oDimension.attribute).Select(oDimension => oDimension.dimension);
                 sName = oView.m_sViewName;
                 sId = oView.m_sId;
                 oUIRanges = oView.m_oUIRanges;
@@ -89,6 +94,7 @@ namespace ZenroRa.UI.Breakback
                 Dictionary<string, object> mapCellInfo = ReportDesignMethodApi.GetCellInfo(oReport.m_sReportName, oReport.m_oUIRanges, oSelection.Row, oSelection.Column, false);
                 mapCell = mapCellInfo.GetOption("cell", new JObject()).ToObject<Dictionary<string, string>>();
                 sModel = mapCellInfo.GetOption("model", "");
+                listDimensions = mapCell.Keys;
                 sName = oReport.m_sReportName;
                 sId = oReport.m_sReportId;
                 oUIRanges = oReport.m_oUIRanges;
@@ -99,7 +105,7 @@ namespace ZenroRa.UI.Breakback
                 return;
             }
 
-            using (BreakbackManager oDlg = new BreakbackManager(mapCell.Keys, true))
+            using (BreakbackManager oDlg = new BreakbackManager(listDimensions, true))
             {
                 oDlg.Text = string.Format(Properties.Resources.Breakback_Caption, string.Join(", ", mapCell.Values));
                 if (oDlg.ShowDialog(new ExcelWndWrapper()) != DialogResult.OK)

@@ -129,9 +129,9 @@ namespace ClickonceUpgradeInfra
                         return;
                     }
 
-                    Logger.Log($"AppUpdate: ServerPublishedVersion: {clickoncePublshedVersion}, S3 Available Version: {updateInfo.AvailableVersion.ToString()}");
                     if (updateInfo.UpdateAvailable)
                     {
+                        Logger.Log($"AppUpdate: ServerPublishedVersion: {clickoncePublshedVersion}, S3 Available Version: {updateInfo.AvailableVersion.ToString()}");
                         var bUpdate = UpdateByVersion(clickoncePublshedVersion, updateInfo.AvailableVersion);
                         Logger.Log($"AppUpdate: UpdateByVersion returned {bUpdate}");
                         if (bUpdate)

@@ -59,12 +59,14 @@ sealed class Dim
     public string Name = "", Type = "Standard";
     public List<string> Order = new();
     public Dictionary<string, List<string>> Kids = new(J.CI);
-    public Dictionary<string, string> Parent = new(J.CI), Canon = new(J.CI);
+    public Dictionary<string, string> Parent = new(J.CI), Canon = new(J.CI), Labels = new(J.CI);
     public static Dim From(JsonNode n)
     {
         var d = new Dim { Name = n.S("dimension")!, Type = n.S("type") ?? "Standard" };
         foreach (var (p, kids) in n.G("members") as JsonObject ?? new()) { d.Add(p, null); foreach (var k in (JsonArray)kids!) d.Add(J.Str(k)!, p); }
         if (d.Order.Count == 0) d.Add(d.Name, null);
+        // a member's label (its name) is shown instead of its code on request and is read back as the member
+        foreach (var (c, l) in n.G("labels") as JsonObject ?? new()) { d.Labels[d.Member(c)] = J.Str(l)!; d.Canon.TryAdd(J.Str(l)!, d.Member(c)); }
         return d;
     }
     public void Add(string m, string? parent)
@@ -664,6 +666,7 @@ sealed class Server
 
     JsonObject BuildGrid(Model m, View v, string? id, string? name, JsonNode? req)
     {
+        var ro = req.G("options").G("runtimeDisplayOptions"); v = Suppress(m, v, ro);
         var ranges = new JsonArray(); int col = 1;
         foreach (var (dn, mem) in v.Pov) { ranges.Add(J.Range("FIXED", 1, col, 1, col, dn, m.Name, new[] { mem })); col++; }
         int hr = v.Pov.Count > 0 ? 3 : 1, nr = v.RowDims.Count, nc = v.ColDims.Count, top = hr + nc, rows = v.Rows.Count, cols = v.Cols.Count;
@@ -685,10 +688,33 @@ sealed class Server
         ranges.Add(J.Range("DYNAMIC_GRID", top, nr + 1, top + rows - 1, nr + cols, null, m.Name, vals));
         ranges.Add(J.Range("FORMAT", hr, nr + 1, top - 1, nr + cols, null, m.Name, Array.Empty<string>(), new JsonObject { ["bold"] = "true" }));
         foreach (var (r, c, text) in notes) ranges.Add(J.Range("COMMENT", r, c, r, c, null, m.Name, new[] { text }));
+        Display(m, ranges, ro, top + rows - 1, nr + cols);
         var opts = req.G("options")?.DeepClone() as JsonObject ?? new JsonObject();
         opts["model"] = m.Name; opts["display"] ??= "code";
         var state = new JsonObject { ["source"] = new JsonObject { ["viewId"] = id ?? "", ["model"] = m.Name, ["options"] = new JsonObject { ["suppressRows"] = "1" }, ["properties"] = new JsonObject { ["name"] = name ?? "" } } };
         return J.Ui(id ?? "", m.Name, name, ranges, $"{rows} rows x {cols} columns", opts, state);
+    }
+    // the display options a refresh sends (options.runtimeDisplayOptions): suppressRows/suppressColumns "2" zeros, "3" blanks, "4" both;
+    // displayOption "2" labels instead of codes; indent "False" no indent; width a column width (-1 autofit)
+    static View Suppress(Model m, View v, JsonNode? ro)
+    {
+        static bool Drop(string? o, IEnumerable<double?> xs) => o switch { "2" => xs.All(x => x == 0), "3" => xs.All(x => x == null), "4" => xs.All(x => x is null or 0), _ => false };
+        var s = v.Copy();
+        var rows = Enumerable.Range(0, v.Rows.Count).Where(r => !Drop(ro.S("suppressRows"), Enumerable.Range(0, v.Cols.Count).Select(c => m.Value(v.Tuple(m, r, c))))).ToList();
+        var cols = Enumerable.Range(0, v.Cols.Count).Where(c => !Drop(ro.S("suppressColumns"), Enumerable.Range(0, v.Rows.Count).Select(r => m.Value(v.Tuple(m, r, c))))).ToList();
+        if (rows.Count > 0) s.Rows = rows.Select(r => v.Rows[r]).ToList();
+        if (cols.Count > 0) s.Cols = cols.Select(c => v.Cols[c]).ToList();
+        return s;
+    }
+    static void Display(Model m, JsonArray ranges, JsonNode? ro, int lastRow, int lastCol)
+    {
+        foreach (var r in ranges.OfType<JsonObject>().ToList())
+        {
+            bool format = r.S("type") == "FORMAT";
+            if (J.Eq(ro.S("displayOption"), "2") && !format && m.D(r.S("dimension")) is Dim d) r["values"] = J.Arr(r.L("values").Select(J.Str).Select(x => x != null && d.Labels.TryGetValue(x, out var l) ? l : x));
+            if (J.Eq(ro.S("indent"), "False") && format && r.G("maps").G("indent") is JsonArray a) r["maps"]!["indent"] = new JsonArray(a.Select(_ => (JsonNode?)0).ToArray());
+        }
+        if (ro.S("width") is string w) ranges.Add(J.Range("FORMAT", 1, 1, lastRow, lastCol, null, m.Name, Array.Empty<string>(), new JsonObject { ["width"] = w }));
     }
     static JsonObject Table(Model? m, string? id, string title, IList<string> head, List<string[]> rows)
     {

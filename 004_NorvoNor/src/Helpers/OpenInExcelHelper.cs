@@ -99,7 +99,7 @@ namespace NorvoNor.Helpers
 
             dynamic oExcel = InterprocHelper.GetSpotlightInExcel();
             // The payload is a one-element JSON array holding the target formula.
-            oExcel.OpenAdhocFromCells(sModel, JsonConvert.SerializeObject(lFormulaList));
+            oExcel.OpenAdhocFromCells(JsonConvert.SerializeObject(lFormulaList));
         }
     }
 }

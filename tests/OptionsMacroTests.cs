@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ClickonceUpgradeInfra;
+using Workbook = Microsoft.Office.Interop.Excel.Workbook;
+using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;
 using NorvoNor;
 using Xunit;
 using ZenroRa;
@@ -62,8 +65,39 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ModelatorRunsATestCaseWorkbookUnattended()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			Workbook oFirst = oSession.Excel.ActiveWorkbook, oCases = oSession.Excel.Workbooks.Add();
+			Worksheet oTest = (Worksheet)oCases.Worksheets[1];
+			oTest.Name = "Test";
+			// B6:B9 server, user, password, application; B12 FALSE: no credentials file; cases from row 24.
+			new Dictionary<string, string> { { "B6", AddinSession.ApiUrl }, { "B7", "demo" }, { "B8", "demo123" }, { "B9", "ACME" }, { "B12", "FALSE" },
+				{ "A24", "open" }, { "B24", "Analyze" }, { "C24", "Data" }, { "E24", "Sales" }, { "F24", "Revenue by Quarter" }, { "G24", "open run" } }
+				.ToList().ForEach(kv => oTest.Range[kv.Key].Value2 = kv.Value);
+			string sFolder = Path.Combine(Path.GetTempPath(), "modelator-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(sFolder);
+			try
+			{
+				IModelator oModelator = oSession.Automation.GetModelator();
+				oModelator.RunTestCases(Path.Combine(sFolder, "passed.xlsx"), Path.Combine(sFolder, "failed.xlsx"));
+
+				string sResult = File.ReadAllText(Path.Combine(sFolder, "passed.json"));
+				Assert.Contains("\"passedTestCases\": \"1\"", sResult);
+				Assert.Contains("\"result\": \"SUCCESS\"", sResult);
+			}
+			finally
+			{
+				Directory.Delete(sFolder, true);
+				oCases.Close(false);
+				oFirst.Activate();
+			}
+		}
+
+		[Fact]
 		public void UpdateCheckNoticesOnlyANewerRelease()
 		{
+			AddinSession.Get().Automation.Disconnect();
 			AddinSession.SignedIn();
 			// The profile of the sign-in carries the stand-in's release, the same as /api/addinRelease/config.
 			NorvoNor.Models.AddinReleaseConfig oRelease = NeonGlobals.addinReleaseConfig;

@@ -1,5 +1,5 @@
 // Stand-in for System.Deployment.Application (ClickOnce), which Mono ships as an empty assembly: the members
-// 001_ClickonceUpgradeInfra names, answering as Windows does for a program that ClickOnce did not install.
+// 001 and 005 name, answering as Windows does for a program that ClickOnce did not install.
 using System.Reflection;
 
 [assembly: AssemblyVersion("4.0.0.0")]
@@ -15,6 +15,8 @@ namespace System.Deployment.Application
 
 		/// <summary>Throws, as Windows does when the program was not installed by ClickOnce.</summary>
 		public static ApplicationDeployment CurrentDeployment => throw new InvalidDeploymentException("Application identity is not set.");
+
+		public Version CurrentVersion => throw new InvalidDeploymentException("Application identity is not set.");
 
 		public string UpdatedApplicationFullName => throw new InvalidDeploymentException("Application identity is not set.");
 

@@ -197,7 +197,7 @@ namespace Microsoft.Office.Interop.Excel
 		{
 			Worksheet oAt = Before as Worksheet ?? After as Worksheet;
 			Workbook oBook = oAt?.Book ?? Application.Workbooks.Add();
-			Worksheet oCopy = new Worksheet(oBook, Name + (oAt == null ? "" : " (2)"));
+			Worksheet oCopy = new Worksheet(oBook, Name + (oAt != null && oBook.Worksheets.Cast<Worksheet>().Any(w => w.Name == Name) ? " (2)" : ""));
 			m_mapCells.ToList().ForEach(kv => oCopy.m_mapCells[kv.Key] = kv.Value.Clone());
 			Enumerable.Range(0, 2).SelectMany(i => m_aLines[i].Select(kv => (i, kv))).ToList().ForEach(t => oCopy.m_aLines[t.i][t.kv.Key] = t.kv.Value.Clone());
 			if (oAt == null)

@@ -458,14 +458,26 @@ sealed class Server
     JsonObject FormulaValues(JsonNode? b, bool set)
     {
         var rows = new List<(JsonNode? cell, Model? m, string[]? t, JsonNode? data, string status)>();
+        // Substitution variables: a value chosen for the sheet (options.subVarInfo currentValue) stands for
+        // the stored one; the answer lists the variables the cells use, with the stored value as default.
+        var chosen = b.G("options").L("subVarInfo"); var used = new JsonArray();
+        JsonNode? Subst(Model m, JsonNode? mem) => mem is JsonObject o ? new JsonObject(o.Select(kv =>
+        {
+            string? x = J.Str(kv.Value); if (x == null || !x.StartsWith('&') || m.D(kv.Key) is not Dim d) return KeyValuePair.Create(kv.Key, kv.Value?.DeepClone());
+            var v = Vars(m.Name, d.Name).FirstOrDefault(v => J.Eq(v.S("variable"), x[1..]));
+            string? cur = chosen.FirstOrDefault(c => J.Eq(c.S("model"), m.Name) && J.Eq(c.S("variable"), x[1..])).S("currentValue");
+            if (v != null && !used.Any(u => J.Eq(u.S("variable"), x[1..]) && J.Eq(u.S("model"), m.Name)))
+                used.Add(new JsonObject { ["model"] = m.Name, ["dimension"] = d.Name, ["variable"] = v.S("variable"), ["defaultValue"] = v.S("value"), ["currentValue"] = cur ?? "", ["defaultValueStatus"] = "" });
+            return KeyValuePair.Create(kv.Key, (JsonNode?)JsonValue.Create(string.IsNullOrEmpty(cur) ? x : cur));
+        })) : mem;
         foreach (var e in b.L("values"))
         {
             var cell = e.G("cell");
             try
             {
                 var m = Mod(cell.S("model"))!;
-                if ((cell.S("type") ?? "@Data") is "@Data" or "@FormulaReference") { rows.Add((cell, m, Tuple(m, cell.G("members")), e.G("value").G("data"), "")); continue; }
-                string? x = (cell.G("members") as JsonObject ?? new()).Select(kv => m.D(kv.Key) is Dim d ? Resolve(m, d, J.Str(kv.Value)) : J.Str(kv.Value)).FirstOrDefault() ?? cell.L("selection").FirstOrDefault().S("Member");
+                if ((cell.S("type") ?? "@Data") is "@Data" or "@FormulaReference") { rows.Add((cell, m, Tuple(m, Subst(m, cell.G("members"))), e.G("value").G("data"), "")); continue; }
+                string? x = (Subst(m, cell.G("members")) as JsonObject ?? new()).Select(kv => m.D(kv.Key) is Dim d ? Resolve(m, d, J.Str(kv.Value)) : J.Str(kv.Value)).FirstOrDefault() ?? cell.L("selection").FirstOrDefault().S("Member");
                 rows.Add((cell, null, null, (JsonNode?)x, ""));
             }
             catch (ApiEx ex) { rows.Add((cell, null, null, null, ex.Message)); }
@@ -483,7 +495,8 @@ sealed class Server
             var props = last == null ? null : new JsonObject { ["commentsInfo"] = new JsonObject { ["id"] = last.Id, ["summary"] = last.Text } };
             res.Add(new JsonObject { ["cell"] = cell?.DeepClone(), ["value"] = new JsonObject { ["data"] = value, ["status"] = status, ["properties"] = props } });
         }
-        return new JsonObject { ["values"] = res, ["options"] = b.G("options")?.DeepClone() ?? new JsonObject() };
+        var opts = b.G("options")?.DeepClone() as JsonObject ?? new JsonObject(); opts["subVarInfo"] = used;
+        return new JsonObject { ["values"] = res, ["options"] = opts };
     }
     JsonObject AddComment(Model m, string[] t, string text)
     {
@@ -672,7 +685,7 @@ sealed class Server
         {
             int k = i; var d = m.D(v.RowDims[i])!;
             ranges.Add(J.Range("DYNAMIC_ROW", top, i + 1, top + rows - 1, i + 1, d.Name, m.Name, v.Rows.Select(t => t[k]), null, "grid"));
-            ranges.Add(J.Range("FORMAT", top, i + 1, top + rows - 1, i + 1, d.Name, m.Name, Array.Empty<string>(), new JsonObject { ["indent"] = new JsonArray(v.Rows.Select(t => (JsonNode?)(d.Ancestors(t[k]).Count + 1)).ToArray()) }));
+            ranges.Add(J.Range("FORMAT", top, i + 1, top + rows - 1, i + 1, null, m.Name, Array.Empty<string>(), new JsonObject { ["indent"] = new JsonArray(v.Rows.Select(t => (JsonNode?)(d.Ancestors(t[k]).Count + 1)).ToArray()) }));
         }
         var vals = new List<string>(); var notes = new List<(int, int, string)>();
         for (int r = 0; r < rows; r++)

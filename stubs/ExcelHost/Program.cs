@@ -468,7 +468,7 @@ namespace ExcelHost
 	{
 		private static readonly Regex s_rxSpotlight = new Regex(@"^=\s*(SpotlightData|SpotlightMetadata|SpotlightComments|SpotlightFormula)\s*\((.*)\)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 		private const string RefPattern = @"(?:(?:'[^']+'|[A-Za-z_][\w.]*)!)?\$?[A-Za-z]{1,3}\$?\d+(?::\$?[A-Za-z]{1,3}\$?\d+)?";
-		private static readonly Regex s_rxTerm = new Regex(@"\G(?:(?<num>-?\d+(?:\.\d+)?(?:[eE][-+]?\d+)?)|(?<bool>(?i:TRUE|FALSE))(?![\w(!])|(?<ref>" + RefPattern + "))");
+		private static readonly Regex s_rxTerm = new Regex(@"\G(?:(?<char>(?i:CHAR)\((?<code>\d+)\))|(?<num>-?\d+(?:\.\d+)?(?:[eE][-+]?\d+)?)|(?<bool>(?i:TRUE|FALSE))(?![\w(!])|(?<ref>" + RefPattern + "))");
 		private static readonly Regex s_rxRef = new Regex(RefPattern), s_rxString = new Regex("\"(?:[^\"]|\"\")*\"");
 
 		private readonly string m_sAddInPath, m_sScript;
@@ -498,6 +498,7 @@ namespace ExcelHost
 			Size = new Size(1200, 760);
 			m_oApp.Workbooks.Add();
 			m_oApp.InputBoxHandler = InputBox;
+			m_oApp.CalculateHandler = oSheet => Recalc(null, true, oSheet);
 			m_oBody.Controls.Add(m_oGrid);
 			Controls.Add(m_oBody);
 			Controls.Add(m_oSheetTabs);
@@ -712,10 +713,10 @@ namespace ExcelHost
 				pi.SetValue(m_oApp, oValue);
 		}
 
-		/// <summary>Computes the workbook's =Spotlight…(…) cells: all, or those whose formula is new, that were edited, or that refer to the edited range.</summary>
-		private void Recalc(Excel.Range oEdited, bool bAll)
+		/// <summary>Computes the workbook's (or one sheet's) =Spotlight…(…) cells: all, or those whose formula is new, that were edited, or that refer to the edited range.</summary>
+		private void Recalc(Excel.Range oEdited, bool bAll, Excel.Worksheet oOnly = null)
 		{
-			foreach (Excel.Worksheet oSheet in m_oFormulas == null ? new List<Excel.Worksheet>() : Book.Worksheets.Cast<Excel.Worksheet>().ToList())
+			foreach (Excel.Worksheet oSheet in m_oFormulas == null ? new List<Excel.Worksheet>() : Book.Worksheets.Cast<Excel.Worksheet>().Where(w => oOnly == null || w == oOnly).ToList())
 			{
 				Excel.Range oUsed = oSheet.UsedRange;
 				for (int r = oUsed.Row; r < oUsed.Row + oUsed.Rows.Count; r++)
@@ -773,7 +774,7 @@ namespace ExcelHost
 			}
 		}
 
-		/// <summary>The argument list: "strings", numbers, TRUE/FALSE, references (a cell's value, a range's object[,]), joined by &amp;.</summary>
+		/// <summary>The argument list: "strings", numbers, TRUE/FALSE, CHAR(n), references (a cell's value, a range's object[,]), joined by &amp;.</summary>
 		private List<object> ParseArgs(string s, Excel.Worksheet oSheet)
 		{
 			List<object> arArgs = new List<object>();
@@ -825,6 +826,8 @@ namespace ExcelHost
 			if (!m.Success)
 				throw new FormatException("#NAME? at " + s.Substring(i));
 			i += m.Length;
+			if (m.Groups["char"].Success)
+				return ((char)int.Parse(m.Groups["code"].Value)).ToString();
 			if (m.Groups["num"].Success)
 				return double.Parse(m.Value, CultureInfo.InvariantCulture);
 			if (m.Groups["bool"].Success)

@@ -142,7 +142,20 @@ namespace Microsoft.Office.Interop.Excel
 		public bool EnableAutoFilter { get; set; }
 		public bool EnablePivotTable { get; set; }
 		public bool EnableOutlining { get; set; }
-		public bool EnableCalculation { get; set; } = true;
+		private bool m_bEnableCalculation = true;
+
+		/// <summary>Turning calculation back on recalculates the sheet, as Excel does.</summary>
+		public bool EnableCalculation
+		{
+			get { return m_bEnableCalculation; }
+			set
+			{
+				bool bRecalc = value && !m_bEnableCalculation;
+				m_bEnableCalculation = value;
+				if (bRecalc)
+					Application?.CalculateHandler?.Invoke(this);
+			}
+		}
 		public bool DisplayPageBreaks { get; set; }
 		public Hyperlinks Hyperlinks { get; } = new Hyperlinks();
 		public ListObjects ListObjects { get; } = new ListObjects();

@@ -94,6 +94,9 @@ namespace Microsoft.Office.Interop.Excel
 		public Microsoft.Office.Core.COMAddIns COMAddIns { get; } = new Microsoft.Office.Core.COMAddIns();
 		public AddIns AddIns => new AddIns(AddIn.ReadRegistered());
 
+		/// <summary>The host computes a sheet's worksheet functions (the add-in's UDFs) when Excel recalculates it.</summary>
+		public Action<Worksheet> CalculateHandler { get; set; }
+
 		/// <summary>The host shows the InputBox dialog; without a host the default answer is returned.</summary>
 		public Func<string, string, object, int, object> InputBoxHandler { get; set; }
 

@@ -407,15 +407,16 @@ namespace ZenroRa.RangeProcessor
                             sFullNeonExcelFormula, out bIsCompoundExcelFormula);
                     }
                     break;
+                case NorvoNor.UiApi.UiDataPoint.Type.Member:
                 case NorvoNor.UiApi.UiDataPoint.Type.CascadeMember:
                 case NorvoNor.UiApi.UiDataPoint.Type.POV:
-                    // Metadata cell types carry only the definition and already include the
-                    // leading "=".
+                    // Metadata cell types (member, cascade member, POV) carry only the definition
+                    // and already include the leading "=".
                     sFullNeonExcelFormula = string.Format("={0}(\"{1}\")", m_sNeonExcelMetadataFormula, sNeonFormula);
                     break;
                 default:
-                    // Only DataPoint, RepeatingDataPointRow and DataGridPOVProperties can be
-                    // encoded; any other type throws.
+                    // Only DataPoint, Member, RepeatingDataPointRow and DataGridPOVProperties can
+                    // be encoded; any other type throws.
                     throw new System.Exception("SetRangeNeonFormula() - wrong formula type");
             };
 

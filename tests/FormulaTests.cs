@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Microsoft.Office.Interop.Excel;
+using NorvoNor;
+using SpotlightXL;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>Worksheet functions, member picking, the Formula Manager and substitution variables, driven as a user.</summary>
+	public class FormulaTests
+	{
+		private static readonly Regex s_rxUdf = new Regex(@"^=\s*(SpotlightData|SpotlightMetadata)\s*\((.*)\)\s*$", RegexOptions.Singleline);
+		private static readonly Regex s_rxToken = new Regex("\"(?<s>(?:[^\"]|\"\")*)\"|CHAR\\((?<c>\\d+)\\)|(?<n>-?\\d+(?:\\.\\d+)?)|(?<r>\\$?[A-Z]{1,3}\\$?\\d+)|(?<op>[&,])|\\s+");
+		private static ExcelFormulas s_oFormulas;
+
+		[Fact]
+		public void AdhocGridBecomesFormulasThatComputeRefreshAndSave()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			Worksheet oAdhoc = (Worksheet)oSession.Excel.ActiveWorkbook.Worksheets["Analyze"];
+			Assert.StartsWith("=SpotlightData(", (string)oSession.ActiveSheet.Range["C5"].Formula);
+			foreach (string sCell in new[] { "A5", "B3", "B4", "C5", "D6" })
+			{
+				Assert.Equal(Convert.ToString(oAdhoc.Range[sCell].Value2), Convert.ToString(oSession.Value(sCell)));
+			}
+
+			// A save value typed as the formula's first argument goes to the server; the refresh shows what it holds.
+			double dRevenue = Convert.ToDouble(oSession.Value("B5")), dNetIncome = Convert.ToDouble(oSession.Value("B4"));
+			string sFormula = (string)oSession.ActiveSheet.Range["B5"].Formula;
+			oSession.Type("B5", sFormula.Replace("SpotlightData(\"\"", "SpotlightData(" + (dRevenue + 100)));
+			oSession.Click("PressSave");
+			oSession.Type("B5", sFormula);
+			oSession.Click("PressRefreshDropdown");
+			Assert.Equal(dRevenue + 100, Convert.ToDouble(oSession.Value("B5")));
+			Assert.Equal(dNetIncome + 100, Convert.ToDouble(oSession.Value("B4")));
+		}
+
+		/// <summary>Opens the model's default ad hoc view, turns it into a formula sheet (RunAdhocEBR) and refreshes it in the EBR task.</summary>
+		private static AddinSession OpenFormulaSheet()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			if (s_oFormulas == null)
+			{
+				s_oFormulas = new ExcelFormulas();
+				Array aCustom = new object[0];
+				((Extensibility.IDTExtensibility2)s_oFormulas).OnConnection(oSession.Excel, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref aCustom);
+				oSession.Excel.CalculateHandler = Calculate;
+			}
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("AdhocAnalysis", true);
+				oSession.Click("RunAdhocView", true);
+				oSession.Click("SelectModel", "", 0);
+				oSession.Click("RunAdhocEBR", true);
+				oSession.Click("EBRTask", true);
+				oSession.Click("PressRefreshDropdown");
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			return oSession;
+		}
+
+		/// <summary>Excel's part: computes the sheet's =Spotlight…(…) cells through the automation add-in, with the cell as Caller.</summary>
+		private static void Calculate(Worksheet oSheet)
+		{
+			ISpotlightXLFormulas oUdf = s_oFormulas;
+			Range oUsed = oSheet.UsedRange;
+			foreach (Range oCell in oUsed.Cells)
+			{
+				Match m = s_rxUdf.Match(Convert.ToString((object)oCell.Formula));
+				if (!m.Success)
+				{
+					continue;
+				}
+				List<object> arArgs = new List<object> { null };
+				foreach (Match t in s_rxToken.Matches(m.Groups[2].Value))
+				{
+					object oTerm = t.Groups["s"].Success ? t.Groups["s"].Value.Replace("\"\"", "\"") : t.Groups["c"].Success ? ((char)int.Parse(t.Groups["c"].Value)).ToString()
+						: t.Groups["n"].Success ? double.Parse(t.Groups["n"].Value, System.Globalization.CultureInfo.InvariantCulture) : t.Groups["r"].Success ? oSheet.Range[t.Value].Value2 : null;
+					if (t.Value == ",")
+						arArgs.Add(null);
+					else if (oTerm != null)
+						arArgs[arArgs.Count - 1] = arArgs[arArgs.Count - 1] == null ? oTerm : Convert.ToString(arArgs[arArgs.Count - 1]) + oTerm;
+				}
+				oSheet.Application.Caller = oCell;
+				object oValue = m.Groups[1].Value == "SpotlightData" ? oUdf.SpotlightData(arArgs[0], Convert.ToString(arArgs.Last())) : oUdf.SpotlightMetadata(Convert.ToString(arArgs[0]));
+				oSheet.Application.Caller = null;
+				oSheet.GetCell(oCell.Row, oCell.Column).Value = oValue;
+			}
+		}
+	}
+}

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Microsoft.Office.Interop.Excel;
 using NorvoNor;
+using NorvoNor.Helpers;
 using SpotlightXL;
 using Xunit;
 
@@ -36,6 +37,57 @@ namespace Tests
 			oSession.Click("PressRefreshDropdown");
 			Assert.Equal(dRevenue + 100, Convert.ToDouble(oSession.Value("B5")));
 			Assert.Equal(dNetIncome + 100, Convert.ToDouble(oSession.Value("B4")));
+		}
+
+		[Fact]
+		public void RepairRewritesFormulasKeepingTheirSaveValues()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			string sFormula = (string)oSession.ActiveSheet.Range["C6"].Formula;
+			oSession.Type("C6", sFormula.Replace("SpotlightData(\"\"", "SpotlightData(E1"));
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("PressRepairEBRFormulas");
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Assert.StartsWith("=SpotlightData(E1,", (string)oSession.ActiveSheet.Range["C6"].Formula);
+			oSession.Type("C6", sFormula);
+		}
+
+		[Fact]
+		public void CopiedFormulasPasteAtTheirOffsets()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			oSession.Select("B5:C6");
+			oSession.Click("PressCopyFormulas");
+			oSession.Select("F10");
+			oSession.Click("PressPasteFormulas");
+			oSession.Click("PressRefreshDropdown");
+			Assert.StartsWith("=SpotlightData(", (string)oSession.ActiveSheet.Range["G11"].Formula);
+			Assert.Equal(oSession.Value("B5"), oSession.Value("F10"));
+			Assert.Equal(oSession.Value("C6"), oSession.Value("G11"));
+			Assert.Null(oSession.Value("H12"));
+		}
+
+		[Fact]
+		public void FormulasFromAnotherOfficeAppPasteWithoutTheirGaps()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			Worksheet oSheet = oSession.Excel.ActiveWorkbook.Worksheets.Add();
+			oSheet.Activate();
+			CopyPaste.FormulasInfo oInfo = new CopyPaste.FormulasInfo { m_eSourceOfficeApp = OfficeApp.PPT };
+			foreach (System.Drawing.Point pt in new[] { new System.Drawing.Point(0, 0), new System.Drawing.Point(2, 0), new System.Drawing.Point(4, 3) })
+			{
+				NorvoNor.UiApi.UiDataPoint oPoint = new NorvoNor.UiApi.UiDataPoint { model = "Sales" };
+				oPoint.members["Account"] = "Revenue";
+				oInfo.m_listFormulas.Add(new NeonFormula { m_oNeonFormula = oPoint, m_rcCellRange = new System.Drawing.Rectangle(pt.X + 10, pt.Y + 5, 1, 1) });
+			}
+			string sRange = oSession.Automation.PasteChartData(Newtonsoft.Json.JsonConvert.SerializeObject(oInfo));
+			Assert.Equal("'" + oSheet.Name + "'!$A$1:$C$2", sRange);
+			foreach (string sCell in new[] { "A1", "B1", "C2" })
+			{
+				Assert.StartsWith("=SpotlightData(", (string)oSheet.Range[sCell].Formula);
+			}
 		}
 
 		/// <summary>Opens the model's default ad hoc view, turns it into a formula sheet (RunAdhocEBR) and refreshes it in the EBR task.</summary>

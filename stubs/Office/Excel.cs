@@ -756,7 +756,7 @@ namespace Microsoft.Office.Interop.Excel
 
 		public dynamic Formula
 		{
-			get { return GetCellValues(c => c.Formula ?? (c.Value == null ? "" : Convert.ToString(c.Value))); }
+			get { return GetCellValues(c => c.Formula ?? (c.Value == null ? "" : Convert.ToString(c.Value))) ?? ""; }	// an empty cell's formula is "", as in Excel
 			set
 			{
 				SetCellValues((object)value, (c, v) =>

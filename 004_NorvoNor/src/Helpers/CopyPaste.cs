@@ -238,6 +238,8 @@ namespace NorvoNor.Helpers
             }
             if (listBlankOffsets.Count > 0)
             {
+                // Entries run from the highest index down and each offset already counts every
+                // blank below it, so a position moves by the first entry at or below it only.
                 listFormulas.ForEach((oFormula) =>
                 {
                     foreach (var oBlankOffset in listBlankOffsets)
@@ -245,6 +247,7 @@ namespace NorvoNor.Helpers
                         if (oFormula.GetXY(bColumns) >= oBlankOffset.m_iCol)
                         {
                             oFormula.SetXY(oFormula.GetXY(bColumns) - oBlankOffset.m_iOffset, bColumns);
+                            break;
                         }
                     }
                 });

@@ -252,10 +252,10 @@ namespace ZenroRa.RangeProcessor
             arOldFormulas.ForEach(oOldCellInfo =>
             {
                 // Remove old formula properties
-                oOldCellInfo.Range.SetRangeNeonFormula(UiDataPoint.FromNeonFormula(oOldCellInfo.NeonFormula.ToNeonFormula()), "");
+                ((Range)oOldCellInfo.Range).SetRangeNeonFormula(UiDataPoint.FromNeonFormula(oOldCellInfo.NeonFormula.ToNeonFormula()), "");
 
                 // Apply new formula properties
-                oOldCellInfo.Range.SetRangeNeonFormulaSetDataExpression(oOldCellInfo.Range.GetRangeNeonFormulaSetDataExpression());
+                ((Range)oOldCellInfo.Range).SetRangeNeonFormulaSetDataExpression(((Range)oOldCellInfo.Range).GetRangeNeonFormulaSetDataExpression());
 
                 // The counter starts at -1 and is pre-incremented, so the first formula reports 0
                 // and then every 100th formula (0, 100, 200...) updates the summary; a sheet of

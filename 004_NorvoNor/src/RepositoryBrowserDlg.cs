@@ -571,7 +571,7 @@ namespace NorvoNor
             arMembers = null;
             MemberSearchRequest oMemberRequest = new MemberSearchRequest(sParentId, "");
 
-            AsyncState<List<RepositoryTreeItem>> oResultState = m_oFoldersCache.GetChildren(oMemberRequest, new CancellationToken(), bBypassCache);
+            AsyncState<List<RepositoryTreeItem>> oResultState = m_oFoldersCache.GetChildren(oMemberRequest, new CancellationToken(), bBypassCache: bBypassCache);
 
             // A request that has already completed is read directly, without yielding.
             if (oResultState.Task.Status == TaskStatus.RanToCompletion)
@@ -724,7 +724,7 @@ namespace NorvoNor
             }
             else
             {
-                var oResultState = m_oFoldersCache.GetChildren(oMemberRequest, new CancellationToken(), bBypassCache);
+                var oResultState = m_oFoldersCache.GetChildren(oMemberRequest, new CancellationToken(), bBypassCache: bBypassCache);
 
                 if (oResultState.Task.Status == TaskStatus.RanToCompletion)
                 {
@@ -1514,7 +1514,7 @@ namespace NorvoNor
             foreach (SearchRepositoryTreeItemsResult result in lineageReversed)
             {
                 MemberSearchRequest oMemberRequest = new MemberSearchRequest(result.id, "");
-                AsyncState<List<RepositoryTreeItem>> oResultState = m_oFoldersCache.GetChildren(oMemberRequest, new CancellationToken(), bBypassCache);
+                AsyncState<List<RepositoryTreeItem>> oResultState = m_oFoldersCache.GetChildren(oMemberRequest, new CancellationToken(), bBypassCache: bBypassCache);
 
                 m_arLocateSearchResults.Add(oResultState);
                 m_arLocateSearchResultTasks.Add(oResultState.Task);

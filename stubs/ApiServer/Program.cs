@@ -188,6 +188,7 @@ sealed class Item
     public string? Model, Script;
     public View? Layout;
     public byte[]? Bytes;
+    public JsonArray? Design;
 }
 
 sealed record Head(int Fixed, int Start, int Count);
@@ -301,6 +302,9 @@ sealed class Server
             case "ui/ebr/comments": { var dp = b.G("{DATA_POINT}"); var m = Mod(dp.S("model"))!; return AddComment(m, Tuple(m, dp.G("members")), b.S("{COMMENT}") ?? ""); }
             case "ui/ebr/getFormulaManagementCommentary": return Commentary(b);
             case "breakback": return Breakback(b);
+            case "ui/snapshot/save": case "ui/snapshot/saveTemp": return SaveSnapshot(b, s, p.EndsWith("Temp"));
+            case "ui/snapshot/get": { var it = Get(b.G("params").S("snapshotId")); return J.Ui(it.Id, it.Model, it.Name, (JsonArray?)it.Design?.DeepClone()); }
+            case "ui/predict/getSignals": return Signals(b);
             case "ui/report/getSettings": return new JsonObject { ["maxAttributesPerDataCell"] = models.Max(m => m.Dims.Count) };
             case "ui/calcScript/open": return OpenScript(b);
             case "ui/calcScript/run": return RunScript(b, s);
@@ -528,6 +532,7 @@ sealed class Server
     JsonNode GridOp(string family, string op, JsonNode? b)
     {
         string kind = family.StartsWith("esm") ? "esmView" : family == "report" ? "executive" : "adhoc";
+        if (kind == "executive" && Report(op, b) is JsonNode rep) return rep;
         switch (op)
         {
             case "rename": return Rename(b, kind);
@@ -552,6 +557,112 @@ sealed class Server
             default: if (op.StartsWith("zoom")) Zoom(g, op, p); break;
         }
         return BuildGrid(g.M, g.V, b.S("id"), b.S("view") ?? b.G("state").G("source").G("properties").S("name"), b);
+    }
+
+    // formatted reports: a design is the add-in's own ranges (LABEL, NEON_FORMULA, FORMAT, GLOBAL, CHART, IMAGE, ...);
+    // a run answers the NEON_FORMULA cells with their values, marked as data cells
+    JsonNode? Report(string op, JsonNode? b)
+    {
+        if (op is "saveReportAndProperties" or "saveAsReportAndProperties") return SaveReport(b.G("layout"), op.StartsWith("saveAs")).Also(o => o["properties"] = b.G("properties")?.DeepClone());
+        if (op is not ("designReport" or "run" or "refresh" or "refreshAttachments" or "saveData")) return null;
+        var (id, name, model) = Ref(b);
+        var it = FindItem(id, name, "executive", model);
+        if (it == null) return op == "designReport" ? J.Ui("", model, name, new JsonArray()) : throw new ApiEx(404, $"No report '{name}'");
+        var design = Design(it);
+        if (op == "saveData") WriteBack(design, b);
+        return J.Ui(it.Id, it.Model, it.Name, op == "designReport" ? design : Computed(design));
+    }
+    JsonArray Design(Item it)
+    {
+        if (it.Design != null) return (JsonArray)it.Design.DeepClone();
+        var a = new JsonArray(); var m = Mod(it.Model, false); var v = it.Layout;
+        if (m == null || v == null) return a;
+        int nr = v.RowDims.Count, nc = v.ColDims.Count, top = 3 + nc;
+        JsonObject R(string type, int r1, int c1, int r2, int c2, IEnumerable<string?> vals, JsonObject? maps = null) => J.Range(type, r1, c1, r2, c2, null, null, vals, maps);
+        a.Add(R("LABEL", 1, 1, 1, 1, new[] { it.Name }));
+        a.Add(R("FORMAT", 1, 1, 1, 1, Array.Empty<string>(), new JsonObject { ["bold"] = "true" }));
+        if (v.Pov.Count > 0) a.Add(R("LABEL", 2, 1, 2, v.Pov.Count, v.Pov.Values));
+        for (int j = 0; j < nc; j++) { int k = j; a.Add(R("LABEL", 3 + j, nr + 1, 3 + j, nr + v.Cols.Count, v.Cols.Select(t => t[k]))); }
+        a.Add(R("FORMAT", 3, nr + 1, top - 1, nr + v.Cols.Count, Array.Empty<string>(), new JsonObject { ["bold"] = "true" }));
+        for (int i = 0; i < nr; i++) { int k = i; a.Add(R("LABEL", top, i + 1, top + v.Rows.Count - 1, i + 1, v.Rows.Select(t => t[k]))); }
+        for (int c = 0; c < v.Cols.Count; c++)
+        {
+            var r = R("NEON_FORMULA", top, nr + 1 + c, top + v.Rows.Count - 1, nr + 1 + c, Array.Empty<string>());
+            r["cells"] = new JsonArray(Enumerable.Range(0, v.Rows.Count).Select(ri => (JsonNode?)new JsonObject
+            {
+                ["type"] = "@Data", ["model"] = m.Name, ["members"] = new JsonObject(m.Dims.Select((d, di) => KeyValuePair.Create(d.Name, (JsonNode?)v.Tuple(m, ri, c)[di]))),
+            }).ToArray());
+            a.Add(r);
+        }
+        return (JsonArray)J.Parse(a.ToJsonString())!;
+    }
+    IEnumerable<(int R, int C, Model M, string[] T)> DataCells(JsonArray design) =>
+        design.Where(r => r.S("type") == "NEON_FORMULA").SelectMany(r => r.L("cells").Select((c, k) => (r, c, k))).Where(x => (x.c.S("type") ?? "@Data") == "@Data" && Mod(x.c.S("model"), false) != null)
+            .Select(x => { int w = x.r.I("endColumn") - x.r.I("startColumn") + 1; var m = Mod(x.c.S("model"))!; return (x.r.I("startRow") + x.k / w, x.r.I("startColumn") + x.k % w, m, Tuple(m, x.c.G("members"))); });
+    JsonArray Computed(JsonArray design)
+    {
+        var a = new JsonArray(design.Where(r => r.S("type") != "NEON_FORMULA").Select(r => r!.DeepClone()).ToArray());
+        foreach (var (r, c, m, t) in DataCells(design)) a.Add(J.Range("FIXED", r, c, r, c, null, m.Name, new[] { J.Fmt(m.Value(t)) }, new JsonObject { ["data"] = true }));
+        return a;
+    }
+    void WriteBack(JsonArray design, JsonNode? b)
+    {
+        var sent = b.L("ranges").Where(r => r.S("type") is "FIXED" or "DYNAMIC_ROW").ToList();
+        foreach (var (r, c, m, t) in DataCells(design))
+        {
+            var sr = sent.FirstOrDefault(x => x.I("startRow") <= r && r <= x.I("endRow") && x.I("startColumn") <= c && c <= x.I("endColumn"));
+            if (sr == null) continue;
+            int w = sr.I("endColumn") - sr.I("startColumn") + 1, k = (r - sr.I("startRow")) * w + c - sr.I("startColumn");
+            if (J.Num(sr.L("values").ElementAtOrDefault(k)) is double x && J.Fmt(m.Value(t)) != J.Fmt(x)) Write(m, t, x);
+        }
+    }
+    // predict signals: a data cell's last leaf period against the mean of the earlier ones below its period
+    JsonObject Signals(JsonNode? b)
+    {
+        var (id, name, model) = Ref(b);
+        var it = FindItem(id, name, "executive", model) ?? throw new ApiEx(404, $"No report '{name}'");
+        var design = Design(it); var ranges = Computed(design); var o = b.G("options");
+        var rows = J.True(o.G("signalSelectedLines")) ? o.L("rangeSelection").Select(x => (int)(J.Num(x) ?? 0)).ToHashSet() : null;
+        foreach (var (r, c, m, t) in DataCells(design).Where(x => rows == null || rows.Contains(x.R)))
+        {
+            int ti = m.Dims.FindIndex(d => d.Type == "Time");
+            var hist = ti < 0 ? new List<double>() : m.Dims[ti].Leaves(t[ti]).Select(l => m.Value(J.With(t, ti, l))).OfType<double>().ToList();
+            var info = new JsonObject { ["IsSignal"] = "false" };
+            if (hist.Count < 3) info["CellIgnoredReason"] = "InSufficient_History";
+            else
+            {
+                double exp = hist.SkipLast(1).Average(), dev = exp == 0 ? 0 : Math.Abs(hist[^1] - exp) / Math.Abs(exp);
+                info["IsSignal"] = (dev > 0.05).ToString(); info["RiskSeverity"] = dev > 0.2 ? "HIGH" : dev > 0.1 ? "MEDIUM" : "LOW"; info["Deviation"] = J.Fmt(dev);
+            }
+            ranges.Add(J.Range("SIGNAL", r, c, r, c, null, m.Name, Array.Empty<string>(), new JsonObject { ["SignalInfo"] = info }));
+        }
+        return J.Ui(it.Id, it.Model, it.Name, (JsonArray)J.Parse(ranges.ToJsonString())!);
+    }
+    JsonObject SaveSnapshot(JsonNode? b, Session s, bool email)
+    {
+        string? name = b.G("params").S("name"), report = b.G("params").S("reportName");
+        if (string.IsNullOrWhiteSpace(name)) throw new ApiEx(412, "Give the snapshot a name");
+        var it = new Item { Id = NewId("s"), Name = name, Type = "snapshot", Model = FindItem(b.S("id"), report, "executive", null)?.Model, Design = (JsonArray)J.Parse(b.G("ranges")?.ToJsonString() ?? "[]")! };
+        if (email) s.Notes.Add($"Snapshot '{name}' of '{report}' sent to {user.S("email")}"); else items.Add(it);
+        return J.Ui(it.Id, it.Model, it.Name, null, email ? "Snapshot sent" : "Snapshot saved");
+    }
+    JsonObject SaveReport(JsonNode? layout, bool saveAs)
+    {
+        var ps = layout.G("params"); string? name = saveAs ? ps.S("{NEW_NAME}") : ps.S("{NAME}");
+        if (string.IsNullOrWhiteSpace(name)) throw new ApiEx(412, "Give the report a name to save it");
+        var ranges = (JsonArray?)layout.G("ranges")?.DeepClone() ?? new JsonArray();
+        var it = saveAs ? null : FindItem(layout.S("id"), name, "executive", null);
+        if (it == null)
+        {
+            if (FindItem(null, name, "executive", null) != null) throw new ApiEx(412, $"'{name}' already exists");
+            string? model = ranges.SelectMany(r => r.L("cells")).Select(c => c.S("model")).FirstOrDefault(x => Mod(x, false) != null) ?? models[0].Name;
+            items.Add(it = new Item { Id = NewId("r"), ParentId = items.FirstOrDefault(i => i.Type == "folder")?.Id ?? "", Name = name, Type = "executive", Model = Mod(model)!.Name });
+        }
+        foreach (var r in ranges.Where(r => r.S("type") == "FORMAT"))
+            foreach (var k in new[] { "background", "color" })
+                if (r.G("maps").G(k) is JsonArray rgb && rgb.Count == 3) r["maps"]![k + "_long"] = rgb.Select((x, i) => (int)(J.Num(x) ?? 0) << (8 * i)).Sum();
+        it.Design = (JsonArray)J.Parse(ranges.ToJsonString())!;
+        return new JsonObject { ["layout"] = J.Ui(it.Id, it.Model, it.Name, Design(it)) };
     }
 
     Item? FindItem(string? id, string? name, string kind, string? model) =>
@@ -805,6 +916,11 @@ sealed class Server
         var list = items.Where(i => i.Type == kind && (model == null || J.Eq(i.Model, model))).OrderBy(i => i.Name).Select(i => RO(i.Id, i.Name, i.Model, null)).ToList();
         if (design) list.Insert(0, RO("", kind == "executive" ? "New Report" : "New View", model, "isNew"));
         else if (J.True(b.G("{DEFAULT}"))) list.Insert(0, RO("", "Default", model, "isDefault"));
+        else if (kind == "executive")
+        {
+            list.Insert(0, RO("", "Select Report", model, "isSelect"));
+            list.AddRange(items.Where(i => i.Type == "snapshot").Select(i => RO(i.Id, i.Name, i.Model, null).Also(o => o["type"] = "Snapshot")));
+        }
         return new JsonArray(list.Select(x => (JsonNode?)x).ToArray());
     }
     bool Visible(Item i, string? rt) => i.Type == "folder" || (J.Eq(rt, "adhoc") ? i.Type is "adhoc" or "esmView" : string.IsNullOrEmpty(rt) || J.Eq(i.Type, rt));

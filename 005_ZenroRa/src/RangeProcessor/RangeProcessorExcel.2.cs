@@ -94,10 +94,10 @@ namespace ZenroRa.RangeProcessor
                                 // Value is then null. The outer catch shows the message and
                                 // rethrows.
                                 series.Name = oRangeOfYs.Cells[1, 1].Value.ToString();
-                                // This takes ColumnCount - 2 values after the label, one fewer
-                                // than the X range has. For a 13-column row that is 11 values
+                                // This takes ColumnCount - 1 values after the label, as many
+                                // as the X range has. For a 13-column row that is 12 values
                                 // against 12 X categories.
-                                series.Values = oRangeOfYs.Offset[0, 1].Resize[1, oRangeOfYs.Columns.Count - 1 - 1].Value;
+                                series.Values = oRangeOfYs.Offset[0, 1].Resize[1, oRangeOfYs.Columns.Count - 1].Value;
                                 series.XValues = oRangeOfX;
                                 // Rows 10 and 11 are drawn as grey areas. They do not advance i,
                                 // so the line colours are not shifted by them.

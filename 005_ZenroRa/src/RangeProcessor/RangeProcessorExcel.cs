@@ -607,7 +607,7 @@ namespace ZenroRa.RangeProcessor
                         foreach (var item in NeonGlobals.cascadeRangeValues)
                         {
                             string name = item.Key;
-                            var coordinates = item.Value.ToString().Split(',');
+                            var coordinates = item.Value.ToString().Split(',').Select(s => s.Trim()).ToArray();
 
                             if (coordinates.Count() == 4)
                             {

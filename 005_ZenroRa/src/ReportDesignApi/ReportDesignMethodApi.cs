@@ -291,8 +291,7 @@ namespace ZenroRa.ReportDesignApi
             return ApiHelper.Execute<Dictionary<string, object>>(NeonGlobals.serverUrl + (bAdhoc == true ? "/api/ui/adhoc/dataCellInfo" : "/api/ui/report/dataCellInfo"), "POST", NeonGlobals.authToken, oReport);
         }
         /// <summary>
-        /// Same request shape as GetCellInfo, except that the cell key here is written without
-        /// braces.
+        /// Same request shape as GetCellInfo.
         /// </summary>
         internal static object GetDataHistory(UiObject oRanges, string sName, int row, int column, bool bAdhoc)
         {
@@ -308,13 +307,13 @@ namespace ZenroRa.ReportDesignApi
 
             // Adding an existing key to a Dictionary throws, so an existing entry is overwritten
             // instead.
-            if (oRanges.@params.ContainsKey("SELECTED_CELL"))
+            if (oRanges.@params.ContainsKey("{SELECTED_CELL}"))
             {
-                oRanges.@params["SELECTED_CELL"] = selectCell;
+                oRanges.@params["{SELECTED_CELL}"] = selectCell;
             }
             else
             {
-                oRanges.@params.Add("SELECTED_CELL", selectCell);
+                oRanges.@params.Add("{SELECTED_CELL}", selectCell);
             }
 
             Dictionary<string, string> @params = new Dictionary<string, string>();

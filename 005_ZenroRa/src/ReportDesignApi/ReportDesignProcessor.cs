@@ -1616,9 +1616,7 @@ namespace ZenroRa.ReportDesignApi
 				for (int i = 0; i < 3; i++)
 				{
 					string sR1C1 = match.Groups[i + 1].Value;
-					// Trim returns a new string and the result is discarded, so sR1C1 stays as it
-					// was.
-					sR1C1.Trim();
+					sR1C1 = sR1C1.Trim();
 
 					if (sR1C1.Length > 0)
 					{
@@ -1676,7 +1674,7 @@ namespace ZenroRa.ReportDesignApi
 				{
 					List <RectJS> arRanges = new List<RectJS>();
 					string sR1C1 = match.Groups[i + 1].Value;
-					sR1C1.Trim();
+					sR1C1 = sR1C1.Trim();
 
 					if (sR1C1.Length > 0)
 					{

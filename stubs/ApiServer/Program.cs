@@ -304,6 +304,9 @@ sealed class Server
             case "ui/report/getSettings": return new JsonObject { ["maxAttributesPerDataCell"] = models.Max(m => m.Dims.Count) };
             case "ui/calcScript/open": return OpenScript(b);
             case "ui/calcScript/run": return RunScript(b, s);
+            case "ui/download/metadata": case "ui/download/data": case "ui/executor/get": case "ui/executor/cancel": case "ui/lrprequest/all": return Task(p, b, s);
+            case "ui/calcScript/getschedmetadata": case "ui/calcScript/updateschedmetadata": case "ui/scheduleManager/getschedmetadata": case "ui/scheduleManager/updateschedmetadata":
+            case "ui/scheduleManager/get": case "ui/scheduleManager/refresh": case "ui/scheduleManager/save": case "ui/scheduleManager/delete": return Schedule(p, b);
             case "ui/calcScript/rename": return Rename(b, "calcscript");
             case "ui/calcScript/delete": return DeleteItem(b, "calcscript");
             case "file/upload": case "sourceDataLoad/upload": return Upload(p, form);
@@ -319,6 +322,10 @@ sealed class Server
         if (Regex.Match(p, @"^ui/(adhoc|adhocDesigner|esmView|esmViewDesigner|report)/(\w+)$") is { Success: true } gm && GridOps.Contains(gm.Groups[2].Value)) return GridOp(gm.Groups[1].Value, gm.Groups[2].Value, b);
         if (J.Eq(p, "ui/item/open")) return Open(b, b.S("type") is string t && t.StartsWith("esm", StringComparison.OrdinalIgnoreCase) ? "esmView" : "adhoc");
         if (p.StartsWith("ui/fileCabinet/")) return Cabinet(p[15..], b);
+        if (Regex.Match(p, @"^ui/user/(accessKey|refreshAccessKey|saveAccessKey|deleteAccessKey)$") is { Success: true } ak)
+            return Screen("ui/user/accessKey", ak.Groups[1].Value switch { "saveAccessKey" => "save", "deleteAccessKey" => "delete", _ => "get" }, b);
+        if (p.LastIndexOf('/') is int sl and > 0 && Screens.ContainsKey(p[..sl]) && p[(sl + 1)..] is var sv && (ReadVerbs.Contains(sv) || DropVerbs.Contains(sv) || sv is "save" or "createModel"))
+            return Screen(p[..sl], sv, b);
         return Generic(method, p, b);
     }
 
@@ -865,9 +872,58 @@ sealed class Server
     {
         var (id, name, model) = Ref(b);
         var it = FindItem(id, name, "calcscript", model) ?? throw new ApiEx(404, $"No calculation '{name}'");
-        var ui = Table(Mod(it.Model, false), it.Id, it.Name, new[] { "Script" }, (it.Script ?? "").Split('\n').Select(x => new[] { x.TrimEnd() }).ToList());
+        var lines = (it.Script ?? "").Split('\n').Select(x => new[] { x.TrimEnd() }).ToList();
+        var ui = J.Ui(it.Id, Mod(it.Model, false)?.Name, it.Name, FloatingRanges(new[] { "Script" }, lines, it.Id), $"{lines.Count} rows");
         ui["params"] = new JsonObject { ["name"] = it.Name, ["model"] = it.Model, ["script"] = it.Script };
         return ui;
+    }
+    // schedules of calc scripts: read and written from the script's own sheet or from the schedule management sheet,
+    // whose lines (sheet rows from 2) are the scheduled scripts; a new schedule alerts the signed-in user's e-mail
+    readonly Dictionary<string, JsonNode> schedules = new();
+    List<Item> Scheduled() => items.Where(i => schedules.ContainsKey(i.Id)).OrderBy(i => i.Name).ToList();
+    List<Item> SelectedSchedules(JsonNode? b) => b.G("params").L("selection").Select(r => Scheduled().ElementAtOrDefault((int)(J.Num(r) ?? 0) - 2)).OfType<Item>().ToList();
+    JsonNode Schedule(string op, JsonNode? b)
+    {
+        bool manager = op.StartsWith("ui/scheduleManager/");
+        var its = manager ? SelectedSchedules(b) : new List<Item> { FindItem(Ref(b).id, Ref(b).name, "calcscript", Ref(b).model) ?? throw new ApiEx(404, "Open a calculation to schedule it") };
+        if (manager && its.Count == 0 && !op.EndsWith("/get") && !op.EndsWith("/refresh") && !op.EndsWith("/save")) throw new ApiEx(412, "Select the lines of the schedules");
+        if (op.EndsWith("/getschedmetadata"))
+            return schedules.TryGetValue(its[0].Id, out var sc) ? sc.DeepClone() : new JsonObject
+            {
+                ["frequency"] = "Daily", ["every"] = 1, ["daysOfWeek"] = new JsonArray(), ["dates"] = new JsonArray(),
+                ["notifications"] = new JsonArray(new JsonObject { ["email"] = user.S("email"), ["name"] = user.S("username"), ["success"] = false, ["failure"] = false }),
+            };
+        if (op.EndsWith("/updateschedmetadata"))
+        {
+            var sc = b.G("params").G("schedule") ?? throw new ApiEx(412, "No schedule in the request");
+            foreach (var it in its) schedules[it.Id] = sc.DeepClone();
+            if (!manager) return OpenScript(b).Also(o => o["status"]!["message"] = $"Schedule of '{its[0].Name}' saved");
+        }
+        if (op.EndsWith("/delete")) foreach (var it in its) schedules.Remove(it.Id);
+        var head = new[] { "Calculation", "Model", "Frequency", "Days", "Time", "Start", "End", "Alerts" };
+        var rows = Scheduled().Select(i => (i, sc: schedules[i.Id])).Select(x => new[]
+        {
+            x.i.Name, x.i.Model ?? "", x.sc.S("frequency") ?? "", string.Join(",", x.sc.L("daysOfWeek").Concat(x.sc.L("dates")).Select(J.Str)), x.sc.S("scheduleTime") ?? "",
+            x.sc.S("startDate") ?? "", x.sc.S("endDate") ?? "", string.Join(",", x.sc.L("notifications").Where(n => J.True(n.G("success")) || J.True(n.G("failure"))).Select(n => n.S("email"))),
+        }).ToList();
+        return Table(null, "scheduleManager", "Schedules", head, rows);
+    }
+    // tasks: download requests wait in the queue until cancelled, calculation runs finish at once; the task sheet and the
+    // request status sheet list them, and a cancel takes the selected lines (sheet rows from 2)
+    readonly List<string[]> tasks = new();
+    JsonNode Task(string op, JsonNode? b, Session s)
+    {
+        if (op.StartsWith("ui/download/"))
+        {
+            string what = op[12..] == "data" ? "Data download" : op[12..] == "formulas" ? "Formulas download" : "Metadata download";
+            tasks.Add(new[] { NewId("task"), what, s.User, "Queued", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm") });
+            s.Notes.Add($"{what} request queued");
+            return J.Ui(tasks[^1][0], null, what, null, $"{what} request queued");
+        }
+        if (op == "ui/executor/cancel")
+            foreach (var t in b.G("params").L("selection").Select(r => tasks.ElementAtOrDefault((int)(J.Num(r) ?? 0) - 2)).OfType<string[]>())
+                t[3] = t[3] == "Queued" ? "Cancelled" : throw new ApiEx(412, $"Task {t[0]} is {t[3]} and cannot be cancelled");
+        return Table(null, "tasks", "Tasks", new[] { "Task", "Request", "User", "Status", "Submitted" }, tasks.Select(t => (string[])t.Clone()).ToList());
     }
     JsonObject RunScript(JsonNode? b, Session s)
     {
@@ -883,6 +939,7 @@ sealed class Server
             foreach (var c in m.Cells.Where(c => J.Eq(c.Key.Split('|')[di], from)).ToList()) { Put(m, J.With(c.Key.Split('|'), di, to), c.Value); n++; }
         }
         s.Notes.Add($"Calculation '{it.Name}' finished: {n} cells written");
+        tasks.Add(new[] { NewId("task"), $"Calculation {it.Name}", s.User, "Completed", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm") });
         return J.Ui(it.Id, m.Name, it.Name, null, $"{n} cells written");
     }
     JsonNode Upload(string p, IFormCollection? form)
@@ -918,7 +975,10 @@ sealed class Server
         bool data = !(opt is "" or "none" or "no_data" or "false");
         using var ms = new MemoryStream();
         using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
-        using (var w = new StreamWriter(zip.CreateEntry("model.json").Open())) w.Write(m.ToJson(data).ToJsonString(new JsonSerializerOptions(J.Out) { WriteIndented = true }));
+        {
+            using (var w = new StreamWriter(zip.CreateEntry("model.json").Open())) w.Write(m.ToJson(data).ToJsonString(new JsonSerializerOptions(J.Out) { WriteIndented = true }));
+            using (var c = new StreamWriter(zip.CreateEntry(m.Type == "ESMSource" ? "_esmConfig" : "_config").Open())) c.Write(new JsonObject { ["modelName"] = m.Name, ["type"] = m.Type }.ToJsonString());
+        }
         s.Notes.Add($"Model '{m.Name}' exported");
         return ms.ToArray();
     }
@@ -933,6 +993,92 @@ sealed class Server
         var m = Model.From(node);
         models.RemoveAll(x => J.Eq(x.Name, m.Name)); models.Add(m);
         return JsonValue.Create($"Model '{m.Name}' imported with {m.Dims.Count} dimensions and {m.Cells.Count} cells");
+    }
+
+    // design and admin screens: one table each, a header row over one FLOATING_ROW column per field. Model setup and
+    // dimension setup are read from and written to the models; the other screens keep their rows, seeded from data.json.
+    // A save refuses a row with an empty field up to its key; a delete (or a model clear, or a token removal) takes the
+    // rows whose key (the token) the user cleared; saving the access keys generates one for each user that has none.
+    static readonly Dictionary<string, (string[] Head, int Key)> Screens = new(J.CI)
+    {
+        ["ui/modelSetup"] = (new[] { "Model", "Type", "Dimensions" }, 0), ["ui/dimensionSetup"] = (new[] { "Model", "Dimension", "Type" }, 1),
+        ["ui/user"] = (new[] { "User", "Email", "Role", "Groups" }, 0), ["ui/group"] = (new[] { "Group", "Description" }, 0), ["ui/userGroup"] = (new[] { "User", "Group" }, 1),
+        ["ui/user/accessKey"] = (new[] { "User", "Access Token" }, 0),
+    };
+    readonly Dictionary<string, string> accessKeys = new(J.CI);
+    readonly Dictionary<string, List<string[]>> screenRows = new(J.CI);
+    List<string[]> ScreenRows(string key)
+    {
+        var groups = user.L("groups").Select(J.Str).OfType<string>().ToList();
+        if (J.Eq(key, "ui/modelSetup")) return models.Select(m => new[] { m.Name, m.Type, string.Join(", ", m.Dims.Select(d => d.Name)) }).ToList();
+        if (J.Eq(key, "ui/dimensionSetup")) return models.SelectMany(m => m.Dims.Select(d => new[] { m.Name, d.Name, d.Type })).ToList();
+        if (J.Eq(key, "ui/user/accessKey")) return ScreenRows("ui/user").Select(r => new[] { r[0], accessKeys.GetValueOrDefault(r[0]) ?? "" }).ToList();
+        if (screenRows.TryGetValue(key, out var rows)) return rows;
+        return screenRows[key] = key switch
+        {
+            "ui/user" => new() { new[] { user.S("username")!, user.S("email") ?? "", user.S("role") ?? "", string.Join(",", groups) } },
+            "ui/group" => groups.Select(g => new[] { g, "" }).ToList(),
+            _ => groups.Select(g => new[] { user.S("username")!, g }).ToList(),
+        };
+    }
+    JsonObject ScreenUi(string key, string msg = "")
+    {
+        var (head, _) = Screens[key]; var rows = ScreenRows(key);
+        var state = J.Eq(key, "ui/user/accessKey") ? new JsonObject { ["generate"] = rows.Any(r => r[1] == "") ? 1 : 0, ["remove"] = rows.Any(r => r[1] != "") ? 1 : 0 } : null;
+        return J.Ui(key, null, key, FloatingRanges(head, rows, key), msg == "" ? $"{rows.Count} rows" : msg, null, state);
+    }
+    static JsonArray FloatingRanges(string[] head, List<string[]> rows, string tableId)
+    {
+        var ranges = new JsonArray { J.Range("FIXED", 1, 1, 1, head.Length, null, null, head), J.Range("FORMAT", 1, 1, 1, head.Length, null, null, Array.Empty<string>(), new JsonObject { ["bold"] = "true" }) };
+        for (int c = 0; c < head.Length; c++) { int k = c; ranges.Add(J.Range("FLOATING_ROW", 2, c + 1, Math.Max(rows.Count, 1) + 1, c + 1, head[c], null, rows.Select(r => r[k]), null, tableId)); }
+        return ranges;
+    }
+    List<string[]> PostedRows(string key, JsonNode? b)
+    {
+        var head = Screens[key].Head;
+        var cols = head.Select(h => b.L("ranges").FirstOrDefault(r => r.S("type") == "FLOATING_ROW" && J.Eq(r.S("dimension"), h)).L("values").Select(v => J.Str(v)?.Trim() ?? "").ToList()).ToList();
+        int n = cols.Max(c => c.Count);
+        return Enumerable.Range(0, n).Select(i => cols.Select(c => i < c.Count ? c[i] : "").ToArray()).Where(r => r.Any(x => x != "")).ToList();
+    }
+    JsonNode Screen(string key, string verb, JsonNode? b)
+    {
+        var (head, keyCol) = Screens[key];
+        if (ReadVerbs.Contains(verb)) return ScreenUi(key);
+        var posted = PostedRows(key, b); var old = ScreenRows(key);
+        if (DropVerbs.Contains(verb))
+        {
+            int mark = J.Eq(key, "ui/user/accessKey") ? 1 : keyCol;
+            var gone = posted.Select((r, i) => (r, i)).Where(x => x.r[mark] == "" && x.i < old.Count).Select(x => old[x.i]).ToList();
+            if (gone.Count == 0) throw new ApiEx(412, $"Clear the {head[mark]} of the rows to {verb}");
+            foreach (var r in gone)
+                if (J.Eq(key, "ui/user/accessKey")) accessKeys.Remove(r[0]);
+                else if (J.Eq(key, "ui/modelSetup") && J.Eq(verb, "clear")) Mod(r[0])!.Cells.Clear();
+                else if (J.Eq(key, "ui/modelSetup")) models.RemoveAll(m => J.Eq(m.Name, r[0]));
+                else if (J.Eq(key, "ui/dimensionSetup")) EditDimension("deleteDimension", new JsonObject { ["model"] = r[0], ["dimension"] = r[1] });
+                else old.Remove(r);
+            return ScreenUi(key, $"{gone.Count} rows: {verb} done");
+        }
+        if (posted.FirstOrDefault(r => r.Take(keyCol + 1).Contains("")) is not null) throw new ApiEx(412, $"Fill in {string.Join(" and ", head.Take(keyCol + 1))} on every row");
+        if (J.Eq(key, "ui/user/accessKey"))
+            foreach (var r in posted.Where(r => r[1] == "" && ScreenRows("ui/user").Any(u => J.Eq(u[0], r[0])))) accessKeys[r[0]] = Guid.NewGuid().ToString("N");
+        if (J.Eq(key, "ui/modelSetup"))
+        {
+            foreach (var r in posted.Where(r => Mod(r[0], false) == null))
+            {
+                var dims = r[2].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                if (dims.Length == 0) throw new ApiEx(412, $"Model '{r[0]}' needs at least one dimension");
+                models.Add(new Model { Name = r[0], Type = r[1] == "" ? "Standard" : r[1] }.Also(m => m.Dims.AddRange(dims.Select(d => new Dim { Name = d }.Also(x => x.Add(d, null))))));
+            }
+        }
+        else if (J.Eq(key, "ui/dimensionSetup"))
+            foreach (var r in posted)
+            {
+                var d = Mod(r[0])!.D(r[1]); var type = r[2] == "" ? "Standard" : r[2];
+                if (d == null) EditDimension("addDimension", new JsonObject { ["model"] = r[0], ["dimension"] = r[1], ["type"] = type });
+                else d.Type = type;
+            }
+        else if (!J.Eq(key, "ui/user/accessKey")) { old.Clear(); old.AddRange(posted); }
+        return ScreenUi(key, "Saved");
     }
 
     // everything else: tables kept by path

@@ -123,7 +123,9 @@ namespace NorvoNor.UiApi
         {
             var client = GetHttpClient();
 
-            request.AddHeader ("Content-Type", "application/json");
+            // A file upload keeps the multipart content type RestSharp writes with its boundary.
+            if (request.Files.Count == 0)
+                request.AddHeader ("Content-Type", "application/json");
             request.AddHeader ("Accept", "application/json");
 
             // One hour, in milliseconds, for long-running raw calls; the other overloads keep the

@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using NorvoNor;
+using Xunit;
+using ZenroRa;
+using NeonGlobals = ZenroRa.NeonGlobals;
+using Ribbon = ZenroRa.Ribbon;
+
+namespace Tests
+{
+	/// <summary>The design model, administration, schedule and backup jobs, through the ribbon and the add-in's own dialogs.</summary>
+	public class DesignAdminTests
+	{
+		[Fact]
+		public void DimensionRowIsKeptAndACreatedModelIsListed()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("DesignModel", true);
+				oSession.Click("DesignModelDimension", true);
+				AddRow(oSession, "Sales", "Channel", "Standard");
+				oSession.Click("PressSave");
+				oSession.Click("PressRefresh");
+				Assert.True(FindRow(oSession, "Sales", "Channel") > 1, string.Join(" | ", ErrorSuppressor.GetErrors()));
+
+				oSession.Click("DesignModelSetup", true);
+				AddRow(oSession, "Forecast", "Standard", "Account, Period");
+				oSession.Click("PressCreateModel");
+				Assert.Contains("Forecast", NeonGlobals.currentModels.Select(m => m.m_sName));
+			}
+		}
+
+		[Fact]
+		public void UserAddedOnTheUsersScreenComesBackAndAnAccessTokenCanBeRemoved()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("AdminApplication", true);
+				oSession.Click("AdminUser", true);
+				AddRow(oSession, "ann", "ann@example.test", "Planner");
+				oSession.Click("PressSave");
+				oSession.Click("PressRefresh");
+				int iAnn = FindRow(oSession, "ann", "ann@example.test");
+				Assert.True(iAnn > 1, string.Join(" | ", ErrorSuppressor.GetErrors()));
+
+				oSession.Click("AdminAccessTokenGenerateRemove", true);
+				oSession.Click("PressSave");
+				Assert.NotEmpty(Text(oSession, iAnn, 2));
+				oSession.Type("B" + iAnn, "");
+				oSession.Click("PressDeleteSetupItem");
+				Assert.Empty(Text(oSession, iAnn, 2));
+				Assert.NotEmpty(Text(oSession, 2, 2));
+			}
+		}
+
+		[Fact]
+		public void WeeklyScheduleIsSavedAndShownAgain()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("DesignModel", true);
+				oSession.Click("DesignModelCalculation", true);
+				Ribbon.OpenModelCalculation("Copy Actual to Budget", "Sales");	// as the repository browser opens it
+				ClickWithDialog(oSession, "PressScheduler", f => f is SchedulerManager, oDlg =>
+				{
+					((ComboBox)All(oDlg).First(c => c.Name == "comboFrequency")).SelectedIndex = 1;
+					foreach (CheckBox oDay in All(oDlg).OfType<CheckBox>().Where(c => c.Text == "Monday" || c.Text == "Thursday"))
+					{
+						oDay.Checked = true;
+					}
+					All(oDlg).OfType<DataGridView>().First().Rows[0].Cells[1].Value = true;
+					((Button)All(oDlg).First(c => c.Name == "buttonSave")).PerformClick();
+				});
+				string sShown = "";
+				ClickWithDialog(oSession, "PressScheduler", f => f is SchedulerManager, oDlg =>
+				{
+					sShown = All(oDlg).First(c => c.Name == "comboFrequency").Text + ":" + string.Join(",", All(oDlg).OfType<CheckBox>().Where(c => c.Checked).Select(c => c.Text))
+						+ ":" + All(oDlg).OfType<DataGridView>().First().Rows[0].Cells[1].Value;
+					oDlg.Close();
+				});
+				Assert.Equal("Weekly:Monday,Thursday:True", sShown);
+
+				oSession.Click("AdminApplication", true);
+				oSession.Click("ScheduleManagement", true);
+				int iRow = FindRow(oSession, "Copy Actual to Budget", "Sales");
+				Assert.Equal("Weekly", Text(oSession, iRow, 3));
+			}
+		}
+
+		[Fact]
+		public void BackedUpModelIsRestoredAfterItWasDeleted()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			string sFile = Path.Combine(Path.GetTempPath(), "design-backup-" + Guid.NewGuid().ToString("N") + ".zip");
+			using (new ErrorSuppressor())
+			{
+				ClickWithDialog(oSession, "ModelImportExport", f => f is ImportExport, oDlg =>
+				{
+					ComboBox oModels = (ComboBox)All(oDlg).First(c => c.Name == "comboModels");
+					oModels.SelectedIndex = oModels.Items.Cast<object>().ToList().FindIndex(o => o.ToString() == "Headcount");
+					ComboBox oData = (ComboBox)All(oDlg).First(c => c.Name == "comboDataOptions");
+					oData.SelectedIndex = oData.Items.Count - 1;
+					ClickInFileDialog(oDlg, "buttonOK", sFile, "Save");
+					oDlg.Close();
+				});
+				Assert.True(File.Exists(sFile));
+
+				oSession.Click("DesignModel", true);
+				oSession.Click("DesignModelSetup", true);
+				oSession.Type("A" + FindRow(oSession, "Headcount", "ESMSource"), "");
+				oSession.Click("PressDeleteSetupItem");
+				Assert.DoesNotContain("Headcount", NeonGlobals.currentModels.Select(m => m.m_sName));
+
+				string sRestoreAs = "";
+				ClickWithDialog(oSession, "ModelImportExport", f => f is ImportExport, oDlg =>
+				{
+					((RadioButton)All(oDlg).First(c => c.Name == "radioImport")).PerformClick();
+					ClickInFileDialog(oDlg, "buttonFileBrowse", sFile, "Open");
+					sRestoreAs = All(oDlg).First(c => c.Name == "textModelRestore").Text;
+					((Button)All(oDlg).First(c => c.Name == "buttonOK")).PerformClick();
+					oDlg.Close();
+				});
+				Assert.True("Headcount" == sRestoreAs, string.Join(" | ", ErrorSuppressor.GetErrors()));
+				Assert.Contains("Headcount", NeonGlobals.currentModels.Select(m => m.m_sName));
+			}
+			File.Delete(sFile);
+		}
+
+		private static string Text(AddinSession oSession, int iRow, int iColumn) => Convert.ToString((object)oSession.ActiveSheet.Cells[iRow, iColumn].Value2) ?? "";
+
+		/// <summary>The sheet row whose first cells hold these values, or -1.</summary>
+		private static int FindRow(AddinSession oSession, params string[] asValues)
+		{
+			for (int iRow = 1; iRow < 100; iRow++)
+			{
+				if (asValues.Select((s, i) => s == Text(oSession, iRow, i + 1)).All(b => b))
+				{
+					return iRow;
+				}
+			}
+			return -1;
+		}
+
+		/// <summary>Types a new row below the table, as a user adds one.</summary>
+		private static void AddRow(AddinSession oSession, params string[] asValues)
+		{
+			int iRow = 2;
+			while (!string.IsNullOrEmpty(Text(oSession, iRow, 1)))
+			{
+				iRow++;
+			}
+			for (int i = 0; i < asValues.Length; i++)
+			{
+				oSession.Type(((char)('A' + i)).ToString() + iRow, asValues[i]);
+			}
+		}
+
+		/// <summary>Runs fnDrive on the first shown form that fnMatch picks, while the action that shows it modally runs.</summary>
+		private static void WhenShown(Func<Form, bool> fnMatch, Action<Form> fnDrive, Action fnShow)
+		{
+			Timer oTimer = new Timer { Interval = 100 };
+			oTimer.Tick += (s, e) =>
+			{
+				Form oForm = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && fnMatch(f));
+				if (oForm != null)
+				{
+					oTimer.Stop();
+					fnDrive(oForm);
+				}
+			};
+			oTimer.Start();
+			fnShow();
+			oTimer.Stop();
+		}
+
+		private static void ClickWithDialog(AddinSession oSession, string sControlId, Func<Form, bool> fnMatch, Action<Form> fnDrive) =>
+			WhenShown(fnMatch, fnDrive, () => oSession.Click(sControlId));
+
+		/// <summary>Presses a button of the dialog that opens a file dialog, and there types the path and presses sAccept.</summary>
+		private static void ClickInFileDialog(Form oDlg, string sButton, string sPath, string sAccept) =>
+			WhenShown(f => f.GetType().Name == "DialogForm", oFileDlg =>
+			{
+				All(oFileDlg).OfType<ComboBox>().First(c => !c.Text.Contains("*")).Text = sPath;
+				All(oFileDlg).OfType<Button>().First(b => b.Text == sAccept).PerformClick();
+			}, () => ((Button)All(oDlg).First(c => c.Name == sButton)).PerformClick());
+
+		private static IEnumerable<Control> All(Control oParent) => oParent.Controls.Cast<Control>().SelectMany(c => All(c).Prepend(c));
+	}
+}

@@ -30,6 +30,8 @@ namespace Tests
 
 		private AddinSession()
 		{
+			// A new user: no session kept from an earlier run.
+			Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software").DeleteSubKeyTree("ObnoNia", false);
 			Excel = new Application();
 			Excel.Workbooks.Add();
 			ThisAddIn oAddIn = new ThisAddIn(Excel, null);

@@ -21,7 +21,7 @@ namespace Tests
 			Assert.Equal("Budget", oSession.Value("C3"));
 			Assert.True(double.TryParse(Convert.ToString(oSession.Value("B4")), out double _));
 
-			oSession.Click("DesignFormattedReport", true);
+			Suppressed(() => oSession.Click("DesignFormattedReport", true));
 			SelectReport("P&L Summary");
 			Assert.Contains("\"Net Income\"", oSession.ActiveSheet.Range["B4"].Comment.Text());
 			oSession.ActiveSheet.Range["A5"].Font.Bold = true;
@@ -52,8 +52,8 @@ namespace Tests
 			OnDialog<EnterName>(oDlg => { All(oDlg).OfType<TextBox>().First().Text = sName; All(oDlg).OfType<Button>().First(b => b.Text == "OK").PerformClick(); });
 			Suppressed(() => oSession.Click("PressTakeSnapshotPersistent"));
 
-			oSession.Click("DesignFormattedReport", true);
-			oSession.Click("RunFormattedReport", true);
+			Suppressed(() => oSession.Click("DesignFormattedReport", true));
+			Suppressed(() => oSession.Click("RunFormattedReport", true));
 			oSession.ActiveSheet.Cells.Clear();
 			SelectReport(sName);
 			Assert.True(ZenroRa.NeonGlobals.currentReport.IsSnapshot());
@@ -84,7 +84,7 @@ namespace Tests
 		public void SavingADesignUnderAnExistingNameIsRefused()
 		{
 			AddinSession oSession = RunReport("P&L Summary");
-			oSession.Click("DesignFormattedReport", true);
+			Suppressed(() => oSession.Click("DesignFormattedReport", true));
 			SelectReport("New Report");
 			using (new ErrorSuppressor())
 			{
@@ -120,12 +120,46 @@ namespace Tests
 			RepositoryBrowserDlg.OnClick(new System.Drawing.Point(-5000, -5000));
 		}
 
+		[Fact]
+		public void CommentAddedInThePaneIsSentShownAndDeleted()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			Suppressed(() => oSession.Click("AdhocAnalysis", true));
+			Suppressed(() => oSession.Click("RunAdhocView", true));
+			int iView = ZenroRa.NeonGlobals.currentViews.FindIndex(v => v.name == "Expenses by Region");
+			Suppressed(() => oSession.Ribbon.OnReportSelection(new AddinSession.RibbonControl("SelectReport"), "", iView));
+			oSession.Select("C5");
+			Suppressed(() => oSession.Click("PressAddComment"));
+			UserControl oPane = NorvoNor.UI.CTP.CTPHandler.GetCTP(NorvoNor.UI.CTP.CTPHandler.ContentTypes.COMMENTS).GetContent();
+			TextBox oText = oPane.Controls.OfType<TextBox>().First();
+			ListBox oList = oPane.Controls.OfType<ListBox>().First();
+			Button oAdd = All(oPane).OfType<Button>().First();
+
+			string sBefore = oSession.ActiveSheet.Range["C5"].Comment?.Text();
+			oText.Text = "   ";
+			Suppressed(() => oAdd.PerformClick());
+			Assert.Equal(sBefore, oSession.ActiveSheet.Range["C5"].Comment?.Text());
+
+			string sText = "Rent review " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			oText.Text = sText;
+			Suppressed(() => oAdd.PerformClick());
+			Assert.StartsWith(sText, oSession.ActiveSheet.Range["C5"].Comment.Text());
+			Assert.StartsWith(sText, (string)oList.SelectedItem);
+
+			Suppressed(() => oSession.Click("PressDeleteComment"));
+			Assert.Null(oSession.ActiveSheet.Range["C5"].Comment);
+			Assert.Equal(0, oList.Items.Count);
+
+			Suppressed(() => oSession.Click("PressRefresh"));
+			Assert.StartsWith(sText, oSession.ActiveSheet.Range["C5"].Comment.Text());
+		}
+
 		private static AddinSession RunReport(string sReport)
 		{
 			AddinSession oSession = AddinSession.SignedIn();
-			oSession.Click("FormattedReport", true);
-			oSession.Click("DesignFormattedReport", true);
-			oSession.Click("RunFormattedReport", true);
+			Suppressed(() => oSession.Click("FormattedReport", true));
+			Suppressed(() => oSession.Click("DesignFormattedReport", true));
+			Suppressed(() => oSession.Click("RunFormattedReport", true));
 			SelectReport(sReport);
 			return oSession;
 		}
@@ -141,7 +175,24 @@ namespace Tests
 		private static void Suppressed(Action fnAction)
 		{
 			string sDialog = null;
-			Timer oTimer = OnDialog<GridErrorDlg>(oDlg => { sDialog = oDlg.Details; oDlg.Close(); });
+			Timer oTimer = new Timer { Interval = 100 };
+			oTimer.Tick += (s, e) =>
+			{
+				// An error dialog fails the action; a confirmation (Excel's message box) is answered Yes.
+				foreach (Form oForm in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+				{
+					if (oForm is GridErrorDlg oError)
+					{
+						sDialog = oError.Details;
+						oError.Close();
+					}
+					else if (oForm.GetType().Name == "MessageBoxForm")
+					{
+						Click(oForm, "Yes");
+					}
+				}
+			};
+			oTimer.Start();
 			using (new ErrorSuppressor())
 			{
 				fnAction();

@@ -297,7 +297,7 @@ sealed class Server
             case "ui/member/search": return SearchMembers(b);
             case "ui/member/povProperties": { var d = Dimension(b.S("model"), b.S("dimension")); return new JsonObject { ["allowMultiselect"] = d.Type is not ("Account" or "Scenario"), ["maxMultiselectCount"] = d.All.Count() }; }
             case "variableLookup/get": return new JsonObject { ["model"] = b.S("model"), ["dimension"] = b.S("dimension"), ["members"] = new JsonArray(Vars(b.S("model"), b.S("dimension")).Select(v => v.DeepClone()).ToArray()) };
-            case "ui/ebr/getFormulaValues": return FormulaValues(b, false);
+            case "ui/ebr/getFormulaValues": return FormulaValues(b, false).Also(o => o["options"]!["enableComments"] = J.True(user.G("settings").G("enableComments")));
             case "ui/ebr/setFormulaValues": return FormulaValues(b, true);
             case "ui/ebr/comments": { var dp = b.G("{DATA_POINT}"); var m = Mod(dp.S("model"))!; return AddComment(m, Tuple(m, dp.G("members")), b.S("{COMMENT}") ?? ""); }
             case "ui/ebr/getFormulaManagementCommentary": return Commentary(b);
@@ -305,6 +305,7 @@ sealed class Server
             case "ui/snapshot/save": case "ui/snapshot/saveTemp": return SaveSnapshot(b, s, p.EndsWith("Temp"));
             case "ui/snapshot/get": { var it = Get(b.G("params").S("snapshotId")); return J.Ui(it.Id, it.Model, it.Name, (JsonArray?)it.Design?.DeepClone()); }
             case "ui/predict/getSignals": return Signals(b);
+            case "ui/report/getMetadata": return Report("designReport", b);
             case "ui/report/getSettings": return new JsonObject { ["maxAttributesPerDataCell"] = models.Max(m => m.Dims.Count) };
             case "ui/calcScript/open": return OpenScript(b);
             case "ui/calcScript/run": return RunScript(b, s);
@@ -797,7 +798,7 @@ sealed class Server
         ranges.Add(J.Range("FORMAT", hr, nr + 1, top - 1, nr + cols, null, m.Name, Array.Empty<string>(), new JsonObject { ["bold"] = "true" }));
         foreach (var (r, c, text) in notes) ranges.Add(J.Range("COMMENT", r, c, r, c, null, m.Name, new[] { text }));
         var opts = req.G("options")?.DeepClone() as JsonObject ?? new JsonObject();
-        opts["model"] = m.Name; opts["display"] ??= "code";
+        opts["model"] = m.Name; opts["display"] ??= "code"; opts["enableComments"] ??= J.True(user.G("settings").G("enableComments"));
         var state = new JsonObject { ["source"] = new JsonObject { ["viewId"] = id ?? "", ["model"] = m.Name, ["options"] = new JsonObject { ["suppressRows"] = "1" }, ["properties"] = new JsonObject { ["name"] = name ?? "" } } };
         return J.Ui(id ?? "", m.Name, name, ranges, $"{rows} rows x {cols} columns", opts, state);
     }

@@ -606,7 +606,7 @@ namespace ZenroRa.UI.Comments
 				pos = PointToClient(pos);
 				if (pos.X >= ClientSize.Width - cGrip && pos.Y >= ClientSize.Height - cGrip)
 				{
-					m.Result = (System.IntPtr)11;   // HTRIGHT
+					m.Result = (System.IntPtr)17;   // HTBOTTOMRIGHT
 					return;
 				}
 

@@ -52,7 +52,7 @@ namespace ZenroRa.UI.Comments
             // 
             this.btnCancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
             this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.btnCancel.Location = new System.Drawing.Point(91, 187);
+            this.btnCancel.Location = new System.Drawing.Point(91, 209);
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new System.Drawing.Size(63, 23);
             this.btnCancel.TabIndex = 5;
@@ -64,7 +64,7 @@ namespace ZenroRa.UI.Comments
             // 
             this.m_btnOK.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
             this.m_btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.m_btnOK.Location = new System.Drawing.Point(160, 187);
+            this.m_btnOK.Location = new System.Drawing.Point(160, 209);
             this.m_btnOK.Name = "m_btnOK";
             this.m_btnOK.Size = new System.Drawing.Size(65, 23);
             this.m_btnOK.TabIndex = 4;
@@ -79,6 +79,7 @@ namespace ZenroRa.UI.Comments
             this.m_groupOptions.Controls.Add(this.m_checkUserNameAndDate);
             this.m_groupOptions.Controls.Add(this.m_checkHightlightedCommentsOnly);
             this.m_groupOptions.Controls.Add(this.m_checkWrapText);
+            this.m_groupOptions.Controls.Add(this.m_checkBreakLines);
             this.m_groupOptions.Location = new System.Drawing.Point(13, 13);
             this.m_groupOptions.Name = "m_groupOptions";
             this.m_groupOptions.Size = new System.Drawing.Size(212, 93);
@@ -122,7 +123,7 @@ namespace ZenroRa.UI.Comments
             // m_checkBreakLines
             // 
             this.m_checkBreakLines.AutoSize = true;
-            this.m_checkBreakLines.Location = new System.Drawing.Point(6, 65);
+            this.m_checkBreakLines.Location = new System.Drawing.Point(96, 65);
             this.m_checkBreakLines.Name = "m_checkBreakLines";
             this.m_checkBreakLines.Size = new System.Drawing.Size(82, 17);
             this.m_checkBreakLines.TabIndex = 1;
@@ -136,9 +137,10 @@ namespace ZenroRa.UI.Comments
             | System.Windows.Forms.AnchorStyles.Right)));
             this.m_groupRange.Controls.Add(this.m_labelRefRanges);
             this.m_groupRange.Controls.Add(this.m_btnSelect);
+            this.m_groupRange.Controls.Add(this.m_comboSelectionType);
             this.m_groupRange.Location = new System.Drawing.Point(13, 112);
             this.m_groupRange.Name = "m_groupRange";
-            this.m_groupRange.Size = new System.Drawing.Size(212, 58);
+            this.m_groupRange.Size = new System.Drawing.Size(212, 80);
             this.m_groupRange.TabIndex = 7;
             this.m_groupRange.TabStop = false;
             this.m_groupRange.Text = "Select";
@@ -149,7 +151,7 @@ namespace ZenroRa.UI.Comments
             | System.Windows.Forms.AnchorStyles.Right)));
             this.m_labelRefRanges.BackColor = System.Drawing.SystemColors.ControlLight;
             this.m_labelRefRanges.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.m_labelRefRanges.Location = new System.Drawing.Point(7, 22);
+            this.m_labelRefRanges.Location = new System.Drawing.Point(7, 44);
             this.m_labelRefRanges.Name = "m_labelRefRanges";
             this.m_labelRefRanges.Size = new System.Drawing.Size(163, 22);
             this.m_labelRefRanges.TabIndex = 5;
@@ -160,7 +162,7 @@ namespace ZenroRa.UI.Comments
             this.m_btnSelect.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
             this.m_btnSelect.FlatAppearance.BorderColor = System.Drawing.SystemColors.ControlDarkDark;
             this.m_btnSelect.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.m_btnSelect.Location = new System.Drawing.Point(176, 22);
+            this.m_btnSelect.Location = new System.Drawing.Point(176, 44);
             this.m_btnSelect.Name = "m_btnSelect";
             this.m_btnSelect.Size = new System.Drawing.Size(24, 23);
             this.m_btnSelect.TabIndex = 4;
@@ -184,7 +186,7 @@ namespace ZenroRa.UI.Comments
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(237, 222);
+            this.ClientSize = new System.Drawing.Size(237, 244);
             this.Controls.Add(this.m_groupRange);
             this.Controls.Add(this.m_groupOptions);
             this.Controls.Add(this.btnCancel);

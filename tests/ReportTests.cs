@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using NorvoNor;
 using Xunit;
 using ZenroRa.UiApi;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Tests
 {
@@ -49,7 +48,7 @@ namespace Tests
 			object oValue = oSession.Value("B4");
 
 			string sName = "P&L snapshot " + Guid.NewGuid().ToString("N").Substring(0, 6);
-			OnDialog<EnterName>(oDlg => { All(oDlg).OfType<TextBox>().First().Text = sName; All(oDlg).OfType<Button>().First(b => b.Text == "OK").PerformClick(); });
+			OnDialog<EnterName>(oDlg => { All(oDlg).OfType<TextBox>().First().Text = sName; Click(oDlg, "OK"); });
 			Suppressed(() => oSession.Click("PressTakeSnapshotPersistent"));
 
 			Suppressed(() => oSession.Click("DesignFormattedReport", true));
@@ -100,7 +99,7 @@ namespace Tests
 			string sName = "Budgets " + Guid.NewGuid().ToString("N").Substring(0, 6);
 			TreeView oTree = OpenRepository();
 			oTree.SelectedNode = Nodes(oTree.Nodes).First(n => n.Text == "Shared");
-			OnDialog<EnterName>(oDlg => { All(oDlg).OfType<TextBox>().First().Text = sName; All(oDlg).OfType<Button>().First(b => b.Text == "OK").PerformClick(); });
+			OnDialog<EnterName>(oDlg => { All(oDlg).OfType<TextBox>().First().Text = sName; Click(oDlg, "OK"); });
 			All(oTree.FindForm()).OfType<Button>().First(b => b.Name == "buttonAddFolder").PerformClick();
 
 			// An empty name keeps the rename dialog open; Cancel leaves the folder as it is.

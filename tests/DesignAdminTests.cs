@@ -171,7 +171,14 @@ namespace Tests
 				if (oForm != null)
 				{
 					oTimer.Stop();
-					fnDrive(oForm);
+					try
+					{
+						fnDrive(oForm);
+					}
+					catch (Exception)
+					{
+						oTimer.Start();	// the dialog was not ready yet: try again on the next tick
+					}
 				}
 			};
 			oTimer.Start();

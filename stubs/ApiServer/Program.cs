@@ -322,6 +322,10 @@ sealed class Server
         if (Regex.Match(p, @"^ui/(adhoc|adhocDesigner|esmView|esmViewDesigner|report)/(\w+)$") is { Success: true } gm && GridOps.Contains(gm.Groups[2].Value)) return GridOp(gm.Groups[1].Value, gm.Groups[2].Value, b);
         if (J.Eq(p, "ui/item/open")) return Open(b, b.S("type") is string t && t.StartsWith("esm", StringComparison.OrdinalIgnoreCase) ? "esmView" : "adhoc");
         if (p.StartsWith("ui/fileCabinet/")) return Cabinet(p[15..], b);
+        if (p is "ui/dataExport/export" or "ui/dataExport/import") return DataExport(ctx, p, b, form);
+        if (p is "audit/ui" or "audit/ui/refresh" or "stats/dbStats")
+            return J.Ui(p, null, p, p.StartsWith("audit") ? FloatingRanges(new[] { "Date", "User", "Model", "Cell", "Old Value", "New Value" }, history.SelectMany(h => h.Value.Select(e => new[] { e.S("date")!, e.S("user")!, h.Key.Split('|')[0], string.Join(",", h.Key.Split('|').Skip(1)), e.S("oldValue")!, e.S("newValue")! })).OrderByDescending(r => r[0]).ToList(), "audit")
+                : FloatingRanges(new[] { "Model", "Dimensions", "Members", "Cells" }, models.Select(m => new[] { m.Name, $"{m.Dims.Count}", $"{m.Dims.Sum(d => d.All.Count())}", $"{m.Cells.Count}" }).ToList(), "dbStats"));
         if (Regex.Match(p, @"^ui/user/(accessKey|refreshAccessKey|saveAccessKey|deleteAccessKey)$") is { Success: true } ak)
             return Screen("ui/user/accessKey", ak.Groups[1].Value switch { "saveAccessKey" => "save", "deleteAccessKey" => "delete", _ => "get" }, b);
         if (p.LastIndexOf('/') is int sl and > 0 && Screens.ContainsKey(p[..sl]) && p[(sl + 1)..] is var sv && (ReadVerbs.Contains(sv) || DropVerbs.Contains(sv) || sv is "save" or "createModel"))
@@ -906,7 +910,7 @@ sealed class Server
             x.i.Name, x.i.Model ?? "", x.sc.S("frequency") ?? "", string.Join(",", x.sc.L("daysOfWeek").Concat(x.sc.L("dates")).Select(J.Str)), x.sc.S("scheduleTime") ?? "",
             x.sc.S("startDate") ?? "", x.sc.S("endDate") ?? "", string.Join(",", x.sc.L("notifications").Where(n => J.True(n.G("success")) || J.True(n.G("failure"))).Select(n => n.S("email"))),
         }).ToList();
-        return Table(null, "scheduleManager", "Schedules", head, rows);
+        return J.Ui("scheduleManager", null, "Schedules", FloatingRanges(head, rows, "scheduleManager"), $"{rows.Count} rows");
     }
     // tasks: download requests wait in the queue until cancelled, calculation runs finish at once; the task sheet and the
     // request status sheet list them, and a cancel takes the selected lines (sheet rows from 2)
@@ -923,7 +927,7 @@ sealed class Server
         if (op == "ui/executor/cancel")
             foreach (var t in b.G("params").L("selection").Select(r => tasks.ElementAtOrDefault((int)(J.Num(r) ?? 0) - 2)).OfType<string[]>())
                 t[3] = t[3] == "Queued" ? "Cancelled" : throw new ApiEx(412, $"Task {t[0]} is {t[3]} and cannot be cancelled");
-        return Table(null, "tasks", "Tasks", new[] { "Task", "Request", "User", "Status", "Submitted" }, tasks.Select(t => (string[])t.Clone()).ToList());
+        return J.Ui("tasks", null, "Tasks", FloatingRanges(new[] { "Task", "Request", "User", "Status", "Submitted" }, tasks, "tasks"), $"{tasks.Count} tasks");
     }
     JsonObject RunScript(JsonNode? b, Session s)
     {
@@ -1003,7 +1007,11 @@ sealed class Server
     {
         ["ui/modelSetup"] = (new[] { "Model", "Type", "Dimensions" }, 0), ["ui/dimensionSetup"] = (new[] { "Model", "Dimension", "Type" }, 1),
         ["ui/user"] = (new[] { "User", "Email", "Role", "Groups" }, 0), ["ui/group"] = (new[] { "Group", "Description" }, 0), ["ui/userGroup"] = (new[] { "User", "Group" }, 1),
-        ["ui/user/accessKey"] = (new[] { "User", "Access Token" }, 0),
+        ["ui/user/accessKey"] = (new[] { "User", "Access Token" }, 0), ["ui/attributeSetup"] = (new[] { "Model", "Dimension", "Attribute", "Type" }, 2),
+        ["ui/lookupSetup"] = (new[] { "Model", "Lookup", "Dimension" }, 1), ["ui/scopes"] = (new[] { "Model", "Scope", "Dimension", "Filter" }, 1),
+        ["ui/modelSecurity"] = (new[] { "Model", "Group", "Access" }, 1), ["ui/dataLocking"] = (new[] { "Model", "Scenario", "Period", "Locked" }, 2),
+        ["ui/loadData"] = (new[] { "Model", "File", "Separator" }, 1), ["ui/dataExport"] = (new[] { "Model", "Name", "Format" }, 1),
+        ["ui/groupAccess"] = (new[] { "Group", "Task", "Access" }, 1), ["navigation/ui"] = (new[] { "Group", "Menu", "Visible" }, 1),
     };
     readonly Dictionary<string, string> accessKeys = new(J.CI);
     readonly Dictionary<string, List<string[]>> screenRows = new(J.CI);
@@ -1018,7 +1026,9 @@ sealed class Server
         {
             "ui/user" => new() { new[] { user.S("username")!, user.S("email") ?? "", user.S("role") ?? "", string.Join(",", groups) } },
             "ui/group" => groups.Select(g => new[] { g, "" }).ToList(),
-            _ => groups.Select(g => new[] { user.S("username")!, g }).ToList(),
+            "ui/userGroup" => groups.Select(g => new[] { user.S("username")!, g }).ToList(),
+            "ui/modelSecurity" => models.SelectMany(m => groups.Select(g => new[] { m.Name, g, "Write" })).ToList(),
+            _ => new(),
         };
     }
     JsonObject ScreenUi(string key, string msg = "")
@@ -1039,6 +1049,37 @@ sealed class Server
         var cols = head.Select(h => b.L("ranges").FirstOrDefault(r => r.S("type") == "FLOATING_ROW" && J.Eq(r.S("dimension"), h)).L("values").Select(v => J.Str(v)?.Trim() ?? "").ToList()).ToList();
         int n = cols.Max(c => c.Count);
         return Enumerable.Range(0, n).Select(i => cols.Select(c => i < c.Count ? c[i] : "").ToArray()).Where(r => r.Any(x => x != "")).ToList();
+    }
+    // data export: one CSV entry (the model's leaf cells, dimensions then value) per row of the export sheet, zipped under the
+    // first row's name; import loads such a zip (or one CSV) back, the model named by each entry
+    object DataExport(HttpContext ctx, string p, JsonNode? b, IFormCollection? form)
+    {
+        if (p.EndsWith("/export"))
+        {
+            var rows = PostedRows("ui/dataExport", b).Where(r => r[0] != "").ToList();
+            if (rows.Count == 0) throw new ApiEx(412, "Add a model to the export sheet");
+            using var ms = new MemoryStream();
+            using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
+                foreach (var m in rows.Select(r => Mod(r[0])!).Distinct())
+                {
+                    using var w = new StreamWriter(zip.CreateEntry(m.Name + ".csv").Open());
+                    foreach (var c in m.Cells) w.WriteLine(string.Join(",", c.Key.Split('|').Append(J.Fmt(c.Value))));
+                }
+            ctx.Response.Headers["Content-Disposition"] = $"attachment; filename=\"{(rows[0][1] == "" ? rows[0][0] : rows[0][1])}.zip\"";
+            return ms.ToArray();
+        }
+        var file = form?.Files.FirstOrDefault() ?? throw new ApiEx(412, "No file in the request");
+        using var fs = new MemoryStream(); file.CopyTo(fs); fs.Position = 0; int n = 0;
+        var entries = new List<(string Model, string Text)>();
+        try { using var zip = new ZipArchive(fs); foreach (var e in zip.Entries) using (var r = new StreamReader(e.Open())) entries.Add((Path.GetFileNameWithoutExtension(e.Name), r.ReadToEnd())); }
+        catch (InvalidDataException) { entries.Add((Path.GetFileNameWithoutExtension(file.FileName), Encoding.UTF8.GetString(fs.ToArray()))); }
+        foreach (var (model, text) in entries)
+        {
+            var m = Mod(model)!;
+            foreach (var f in text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(l => l.Split(',')))
+                if (f.Length == m.Dims.Count + 1 && double.TryParse(f[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out var v)) { Put(m, m.Dims.Select((d, i) => d.Member(f[i])).ToArray(), v); n++; }
+        }
+        return JsonValue.Create($"Imported {n} cells");
     }
     JsonNode Screen(string key, string verb, JsonNode? b)
     {

@@ -304,7 +304,7 @@ sealed class Server
             case "ui/report/getSettings": return new JsonObject { ["maxAttributesPerDataCell"] = models.Max(m => m.Dims.Count) };
             case "ui/calcScript/open": return OpenScript(b);
             case "ui/calcScript/run": return RunScript(b, s);
-            case "ui/download/metadata": case "ui/download/data": case "ui/executor/get": case "ui/executor/cancel": case "ui/lrprequest/all": return Task(p, b, s);
+            case "ui/download/metadata": case "ui/download/data": case "ui/executor/get": case "ui/executor/cancel": case "ui/lrprequest/all": return Tasks(p, b, s);
             case "ui/calcScript/getschedmetadata": case "ui/calcScript/updateschedmetadata": case "ui/scheduleManager/getschedmetadata": case "ui/scheduleManager/updateschedmetadata":
             case "ui/scheduleManager/get": case "ui/scheduleManager/refresh": case "ui/scheduleManager/save": case "ui/scheduleManager/delete": return Schedule(p, b);
             case "ui/calcScript/rename": return Rename(b, "calcscript");
@@ -915,11 +915,11 @@ sealed class Server
     // tasks: download requests wait in the queue until cancelled, calculation runs finish at once; the task sheet and the
     // request status sheet list them, and a cancel takes the selected lines (sheet rows from 2)
     readonly List<string[]> tasks = new();
-    JsonNode Task(string op, JsonNode? b, Session s)
+    JsonNode Tasks(string op, JsonNode? b, Session s)
     {
         if (op.StartsWith("ui/download/"))
         {
-            string what = op[12..] == "data" ? "Data download" : op[12..] == "formulas" ? "Formulas download" : "Metadata download";
+            string what = op.EndsWith("/data") ? "Data download" : "Metadata download";
             tasks.Add(new[] { NewId("task"), what, s.User, "Queued", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm") });
             s.Notes.Add($"{what} request queued");
             return J.Ui(tasks[^1][0], null, what, null, $"{what} request queued");
@@ -1048,7 +1048,7 @@ sealed class Server
         var head = Screens[key].Head;
         var cols = head.Select(h => b.L("ranges").FirstOrDefault(r => r.S("type") == "FLOATING_ROW" && J.Eq(r.S("dimension"), h)).L("values").Select(v => J.Str(v)?.Trim() ?? "").ToList()).ToList();
         int n = cols.Max(c => c.Count);
-        return Enumerable.Range(0, n).Select(i => cols.Select(c => i < c.Count ? c[i] : "").ToArray()).Where(r => r.Any(x => x != "")).ToList();
+        return Enumerable.Range(0, n).Select(i => cols.Select(c => i < c.Count ? c[i] : "").ToArray()).ToList();
     }
     // data export: one CSV entry (the model's leaf cells, dimensions then value) per row of the export sheet, zipped under the
     // first row's name; import loads such a zip (or one CSV) back, the model named by each entry
@@ -1085,11 +1085,11 @@ sealed class Server
     {
         var (head, keyCol) = Screens[key];
         if (ReadVerbs.Contains(verb)) return ScreenUi(key);
-        var posted = PostedRows(key, b); var old = ScreenRows(key);
+        var all = PostedRows(key, b); var posted = all.Where(r => r.Any(x => x != "")).ToList(); var old = ScreenRows(key);
         if (DropVerbs.Contains(verb))
         {
             int mark = J.Eq(key, "ui/user/accessKey") ? 1 : keyCol;
-            var gone = posted.Select((r, i) => (r, i)).Where(x => x.r[mark] == "" && x.i < old.Count).Select(x => old[x.i]).ToList();
+            var gone = all.Select((r, i) => (r, i)).Where(x => x.r[mark] == "" && x.i < old.Count).Select(x => old[x.i]).ToList();
             if (gone.Count == 0) throw new ApiEx(412, $"Clear the {head[mark]} of the rows to {verb}");
             foreach (var r in gone)
                 if (J.Eq(key, "ui/user/accessKey")) accessKeys.Remove(r[0]);

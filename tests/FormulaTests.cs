@@ -90,6 +90,61 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void PovCellDropdownPicksAMemberForTheGrid()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("AdhocAnalysis", true);
+				oSession.Click("RunAdhocView", true);
+				oSession.Click("SelectModel", "", 0);
+				double dWorld = Convert.ToDouble(oSession.Value("B4"));
+				double dNorth = PickMember(oSession, "B1", "North"), dSouth = PickMember(oSession, "B1", "South");
+				Assert.Equal("South", oSession.Value("B1"));
+				Assert.Equal(dWorld, dNorth + dSouth);
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+		}
+
+		/// <summary>
+		///		Opens the cell's member selector as the ribbon's Show Members does once Office has opened its menu
+		///		(the Windows hook calls ShowRibbonDropdown), picks the member in the tree, then gets the data.
+		/// </summary>
+		private static double PickMember(AddinSession oSession, string sCell, string sMember)
+		{
+			if (oSession.Excel.Hwnd == 0)
+			{
+				oSession.Excel.Hwnd = (int)new System.Windows.Forms.Form().Handle;	// Excel's main window, owner of the dropdowns
+			}
+			oSession.Select(sCell);
+			NorvoNorCF.Get.ShowRibbonDropdown("PressShowMembers", new System.Drawing.Rectangle(0, 0, 80, 20));
+			Pump();
+			MemberSelectorTreeDlg oDlg = System.Windows.Forms.Application.OpenForms.OfType<MemberSelectorTreeDlg>().Single();
+			System.Windows.Forms.TreeView oTree = All(oDlg).OfType<System.Windows.Forms.TreeView>().First();
+			oTree.Nodes[0].Expand();
+			Pump();
+			oTree.SelectedNode = oTree.Nodes[0].Nodes.Cast<System.Windows.Forms.TreeNode>().First(n => n.Text == sMember);
+			All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Select").PerformClick();
+			Pump();
+			oSession.Click("PressRefresh");
+			return Convert.ToDouble(oSession.Value("B4"));
+		}
+
+		private static System.Collections.Generic.IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control p)
+		{
+			foreach (System.Windows.Forms.Control c in p.Controls) { yield return c; foreach (var d in All(c)) yield return d; }
+		}
+
+		/// <summary>Runs what the add-in queued on the dispatcher, as Excel's message loop does.</summary>
+		private static void Pump()
+		{
+			System.Windows.Threading.DispatcherFrame oFrame = new System.Windows.Threading.DispatcherFrame();
+			System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => oFrame.Continue = false));
+			System.Windows.Threading.Dispatcher.PushFrame(oFrame);
+			System.Windows.Forms.Application.DoEvents();
+		}
+
 		/// <summary>Opens the model's default ad hoc view, turns it into a formula sheet (RunAdhocEBR) and refreshes it in the EBR task.</summary>
 		private static AddinSession OpenFormulaSheet()
 		{

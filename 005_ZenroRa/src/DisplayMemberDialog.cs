@@ -151,7 +151,7 @@ namespace ZenroRa
                     NeonGlobals.m_oLastDropdownRange = range;
                     NorvoNor.Logger.Log("POSTING UI THREAD", LogLevel.Application);
                     //Posting on the current dispatcher queue that it has to be execute after the current one has completed
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync((Action)(() => { ShowInSheetDropdownOrBeginDragDrop(); }));
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { ShowInSheetDropdownOrBeginDragDrop(); }));
                 }
             }
         }
@@ -495,7 +495,7 @@ namespace ZenroRa
                         else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Sheet)
                             sRefreshOp = "PressRefreshDropdown";
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync((Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
                     }
                 }
             }
@@ -584,7 +584,7 @@ namespace ZenroRa
                         else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Sheet)
                             sRefreshOp = "PressRefreshDropdown";
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync((Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
                     }
                 }
             }
@@ -743,7 +743,7 @@ namespace ZenroRa
                         else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Sheet)
                             sRefreshOp = "PressRefreshDropdown";
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync((Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
                     }
                 }
             }

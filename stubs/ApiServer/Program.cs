@@ -678,7 +678,13 @@ sealed class Server
     JsonObject BuildGrid(Model m, View v, string? id, string? name, JsonNode? req)
     {
         var ranges = new JsonArray(); int col = 1;
-        foreach (var (dn, mem) in v.Pov) { ranges.Add(J.Range("FIXED", 1, col, 1, col, dn, m.Name, new[] { mem })); col++; }
+        foreach (var (dn, mem) in v.Pov)
+        {
+            ranges.Add(J.Range("FIXED", 1, col, 1, col, dn, m.Name, new[] { mem }));
+            // the POV cell's in-cell dropdown: the member selector of its dimension, the member as its selection
+            ranges.Add(J.Range("DROPDOWN", 1, col, 1, col, null, m.Name, new[] { mem }, new JsonObject { ["type"] = "member", ["model"] = m.Name, ["dimension"] = dn, ["display"] = "code", ["selection"] = new JsonArray(new JsonObject { ["member"] = mem, ["rootId"] = m.D(dn)?.RootOf(mem), ["isMember"] = true }) }));
+            col++;
+        }
         int hr = v.Pov.Count > 0 ? 3 : 1, nr = v.RowDims.Count, nc = v.ColDims.Count, top = hr + nc, rows = v.Rows.Count, cols = v.Cols.Count;
         for (int j = 0; j < nc; j++) { int k = j; ranges.Add(J.Range("DYNAMIC_COLUMN", hr + j, nr + 1, hr + j, nr + cols, v.ColDims[j], m.Name, v.Cols.Select(t => t[k]))); }
         for (int i = 0; i < nr; i++)

@@ -643,9 +643,18 @@ namespace ExcelHost
 
 		private void AfterAction()
 		{
+			PumpDispatcher();
 			m_oRibbon?.RefreshIfDirty();
 			Recalc(null, false);
 			RefreshGrid();
+		}
+
+		/// <summary>Runs what the add-in queued on the WPF dispatcher, as Excel's Windows message loop does (Mono's WinForms loop does not).</summary>
+		private static void PumpDispatcher()
+		{
+			System.Windows.Threading.DispatcherFrame oFrame = new System.Windows.Threading.DispatcherFrame();
+			System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => oFrame.Continue = false));
+			System.Windows.Threading.Dispatcher.PushFrame(oFrame);
 		}
 
 		/// <summary>An A1 reference: on the named sheet when it has a sheet prefix, else on oSheet (by default the active sheet).</summary>

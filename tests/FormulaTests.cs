@@ -93,7 +93,7 @@ namespace Tests
 		[Fact]
 		public void PovCellDropdownPicksAMemberForTheGrid()
 		{
-			AddinSession oSession = AddinSession.SignedIn();
+			AddinSession oSession = Session();
 			using (new ErrorSuppressor())
 			{
 				oSession.Click("AdhocAnalysis", true);
@@ -113,22 +113,24 @@ namespace Tests
 		/// </summary>
 		private static double PickMember(AddinSession oSession, string sCell, string sMember)
 		{
-			if (oSession.Excel.Hwnd == 0)
-			{
-				oSession.Excel.Hwnd = (int)new System.Windows.Forms.Form().Handle;	// Excel's main window, owner of the dropdowns
-			}
 			oSession.Select(sCell);
 			NorvoNorCF.Get.ShowRibbonDropdown("PressShowMembers", new System.Drawing.Rectangle(0, 0, 80, 20));
-			Pump();
-			MemberSelectorTreeDlg oDlg = System.Windows.Forms.Application.OpenForms.OfType<MemberSelectorTreeDlg>().Single();
-			System.Windows.Forms.TreeView oTree = All(oDlg).OfType<System.Windows.Forms.TreeView>().First();
-			oTree.Nodes[0].Expand();
-			Pump();
-			oTree.SelectedNode = oTree.Nodes[0].Nodes.Cast<System.Windows.Forms.TreeNode>().First(n => n.Text == sMember);
-			All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Select").PerformClick();
-			Pump();
+			Choose(oSession, sMember);
 			oSession.Click("PressRefresh");
 			return Convert.ToDouble(oSession.Value("B4"));
+		}
+
+		/// <summary>Picks a member in the open member selector as a user does: expands the last root, selects the member, presses Select.</summary>
+		private static void Choose(AddinSession oSession, string sMember)
+		{
+			Pump();
+			MemberSelectorTreeDlg oDlg = System.Windows.Forms.Application.OpenForms.OfType<MemberSelectorTreeDlg>().Single();
+			System.Windows.Forms.TreeNode oRoot = All(oDlg).OfType<System.Windows.Forms.TreeView>().First().Nodes.Cast<System.Windows.Forms.TreeNode>().Last();
+			oRoot.Expand();
+			Pump();
+			oRoot.TreeView.SelectedNode = oRoot.Nodes.Cast<System.Windows.Forms.TreeNode>().First(n => n.Text == sMember);
+			All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Select").PerformClick();
+			Pump();
 		}
 
 		private static System.Collections.Generic.IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control p)
@@ -145,17 +147,35 @@ namespace Tests
 			System.Windows.Forms.Application.DoEvents();
 		}
 
+		[Fact]
+		public void FormulaManagerChangesAMemberOfAFormula()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			using (new ErrorSuppressor())
+			{
+				oSession.Select("C5");
+				oSession.Click("PressMetadataManager");
+				NeonFormulaManager oDlg = System.Windows.Forms.Application.OpenForms.OfType<NeonFormulaManager>().Single();
+				System.Windows.Forms.DataGridView oGrid = All(oDlg).OfType<System.Windows.Forms.DataGridView>().Single();
+				System.Windows.Forms.DataGridViewRow oRow = oGrid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Period");
+				Assert.Equal("Q2", oRow.Cells[1].Value);
+
+				// A double click on the row's new value opens the member selector.
+				oGrid.CurrentCell = oRow.Cells[2];
+				typeof(System.Windows.Forms.DataGridView).GetMethod("OnCellMouseDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+					.Invoke(oGrid, new object[] { new System.Windows.Forms.DataGridViewCellMouseEventArgs(2, oRow.Index, 1, 1, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 2, 1, 1, 0)) });
+				Choose(oSession, "Q1");
+				All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Update").PerformClick();
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Calculate(oSession.ActiveSheet);
+			Assert.Equal(oSession.Value("B5"), oSession.Value("C5"));
+		}
+
 		/// <summary>Opens the model's default ad hoc view, turns it into a formula sheet (RunAdhocEBR) and refreshes it in the EBR task.</summary>
 		private static AddinSession OpenFormulaSheet()
 		{
-			AddinSession oSession = AddinSession.SignedIn();
-			if (s_oFormulas == null)
-			{
-				s_oFormulas = new ExcelFormulas();
-				Array aCustom = new object[0];
-				((Extensibility.IDTExtensibility2)s_oFormulas).OnConnection(oSession.Excel, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref aCustom);
-				oSession.Excel.CalculateHandler = Calculate;
-			}
+			AddinSession oSession = Session();
 			using (new ErrorSuppressor())
 			{
 				oSession.Click("AdhocAnalysis", true);
@@ -165,6 +185,21 @@ namespace Tests
 				oSession.Click("EBRTask", true);
 				oSession.Click("PressRefreshDropdown");
 				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			return oSession;
+		}
+
+		/// <summary>The signed-in session with Excel's parts these jobs need: its main window (owner of the dropdowns) and the UDF calculation.</summary>
+		private static AddinSession Session()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			if (s_oFormulas == null)
+			{
+				s_oFormulas = new ExcelFormulas();
+				Array aCustom = new object[0];
+				((Extensibility.IDTExtensibility2)s_oFormulas).OnConnection(oSession.Excel, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref aCustom);
+				oSession.Excel.CalculateHandler = Calculate;
+				oSession.Excel.Hwnd = (int)new System.Windows.Forms.Form().Handle;
 			}
 			return oSession;
 		}

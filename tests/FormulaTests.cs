@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Microsoft.Office.Interop.Excel;
 using NorvoNor;
 using NorvoNor.Helpers;
+using NorvoNor.UI.Substitution_Variables.Run;
 using SpotlightXL;
 using Xunit;
 
@@ -120,15 +121,47 @@ namespace Tests
 			return Convert.ToDouble(oSession.Value("B4"));
 		}
 
+		/// <summary>Acts in a modal dialog as a user does, once fnOpen has shown it.</summary>
+		private static void WhileModal<T>(Action<T> fnAct, Action fnOpen) where T : System.Windows.Forms.Form
+		{
+			Exception oFailure = null;
+			System.Windows.Forms.Timer oTimer = new System.Windows.Forms.Timer { Interval = 100 };
+			oTimer.Tick += (s, e) =>
+			{
+				T oDlg = System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+				if (oDlg != null)
+				{
+					oTimer.Stop();
+					try { fnAct(oDlg); } catch (Exception ex) { oFailure = ex; oDlg.Close(); }
+				}
+			};
+			oTimer.Start();
+			fnOpen();
+			oTimer.Dispose();
+			if (oFailure != null)
+				throw oFailure;
+		}
+
+		private static void DoubleClick(System.Windows.Forms.DataGridView oGrid, int iColumn, int iRow)
+		{
+			oGrid.CurrentCell = oGrid.Rows[iRow].Cells[iColumn];
+			typeof(System.Windows.Forms.DataGridView).GetMethod("OnCellMouseDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.Invoke(oGrid, new object[] { new System.Windows.Forms.DataGridViewCellMouseEventArgs(iColumn, iRow, 1, 1, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 2, 1, 1, 0)) });
+		}
+
 		/// <summary>Picks a member in the open member selector as a user does: expands the last root, selects the member, presses Select.</summary>
-		private static void Choose(AddinSession oSession, string sMember)
+		private static void Choose(AddinSession oSession, params string[] asPath)
 		{
 			Pump();
 			MemberSelectorTreeDlg oDlg = System.Windows.Forms.Application.OpenForms.OfType<MemberSelectorTreeDlg>().Single();
-			System.Windows.Forms.TreeNode oRoot = All(oDlg).OfType<System.Windows.Forms.TreeView>().First().Nodes.Cast<System.Windows.Forms.TreeNode>().Last();
-			oRoot.Expand();
-			Pump();
-			oRoot.TreeView.SelectedNode = oRoot.Nodes.Cast<System.Windows.Forms.TreeNode>().First(n => n.Text == sMember);
+			System.Windows.Forms.TreeNode oNode = All(oDlg).OfType<System.Windows.Forms.TreeView>().First().Nodes.Cast<System.Windows.Forms.TreeNode>().Last();
+			foreach (string sMember in asPath)
+			{
+				oNode.Expand();
+				Pump();
+				oNode = oNode.Nodes.Cast<System.Windows.Forms.TreeNode>().First(n => n.Text == sMember);
+			}
+			oNode.TreeView.SelectedNode = oNode;
 			All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Select").PerformClick();
 			Pump();
 		}
@@ -154,22 +187,52 @@ namespace Tests
 			using (new ErrorSuppressor())
 			{
 				oSession.Select("C5");
-				oSession.Click("PressMetadataManager");
+				oSession.Click("PressVariables");
 				NeonFormulaManager oDlg = System.Windows.Forms.Application.OpenForms.OfType<NeonFormulaManager>().Single();
 				System.Windows.Forms.DataGridView oGrid = All(oDlg).OfType<System.Windows.Forms.DataGridView>().Single();
 				System.Windows.Forms.DataGridViewRow oRow = oGrid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Period");
 				Assert.Equal("Q2", oRow.Cells[1].Value);
 
 				// A double click on the row's new value opens the member selector.
-				oGrid.CurrentCell = oRow.Cells[2];
-				typeof(System.Windows.Forms.DataGridView).GetMethod("OnCellMouseDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-					.Invoke(oGrid, new object[] { new System.Windows.Forms.DataGridViewCellMouseEventArgs(2, oRow.Index, 1, 1, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 2, 1, 1, 0)) });
+				DoubleClick(oGrid, 2, oRow.Index);
 				Choose(oSession, "Q1");
 				All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Update").PerformClick();
 				Assert.Empty(ErrorSuppressor.GetErrors());
 			}
 			Calculate(oSession.ActiveSheet);
 			Assert.Equal(oSession.Value("B5"), oSession.Value("C5"));
+		}
+
+		[Fact]
+		public void SubstitutionVariableRunRefreshesTheFormulas()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			string sQuote = "\"&CHAR(34)&\"", sFormula = (string)oSession.ActiveSheet.Range["C5"].Formula;
+			oSession.Type("C5", sFormula.Replace(sQuote + "Q2" + sQuote, sQuote + "&CurrentMonth" + sQuote));
+			oSession.Type("C8", sFormula.Replace(sQuote + "Q2" + sQuote, sQuote + "Feb" + sQuote));
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("PressRefreshDropdown");
+				Assert.NotEqual(oSession.Value("C8"), oSession.Value("C5"));
+
+				// The dialog lists the sheet's variable; a double click on its value opens the member selector.
+				WhileModal<SubVarRun>(oDlg =>
+				{
+					System.Windows.Forms.DataGridView oGrid = All(oDlg).OfType<System.Windows.Forms.DataGridView>().Single();
+					Assert.Equal(1, oGrid.Rows.Count);
+					oGrid.Rows[0].Selected = true;
+					DoubleClick(oGrid, oGrid.Columns.Count - 2, 0);
+					Choose(oSession, "Q1", "Feb");
+					All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Refresh").PerformClick();
+				}, () => oSession.Click("PressSubVarsRun"));
+				Pump();
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Assert.Equal(oSession.Value("C8"), oSession.Value("C5"));
+			System.Collections.Generic.List<SubVarRun.SubVarRunInfo> listVars = null;
+			string sDisplay = "";
+			Assert.True(SubVarRun.IsSubstVarsRun(ref listVars, ref sDisplay));
+			Assert.Equal("Feb", listVars.Single(v => v.variable == "CurrentMonth").currentValue);
 		}
 
 		/// <summary>Opens the model's default ad hoc view, turns it into a formula sheet (RunAdhocEBR) and refreshes it in the EBR task.</summary>

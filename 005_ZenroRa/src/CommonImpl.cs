@@ -508,13 +508,13 @@ namespace ZenroRa
             }
 
             // Execute a full run with the new subsitution variable selections.
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync(() => 
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => 
             {
                 using (new SubVarRunFlag())
                 { 
                     Ribbon.OnButtonActionEx("PressRefreshDropdown");
                 }
-            }); 
+            })); 
         }
 
         dynamic INorvoNor.GetRange(List<MetadataLocation> arCells)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Threading;
 using System.Text.RegularExpressions;
 using Microsoft.Office.Interop.Excel;
 using NorvoNor;
@@ -8,6 +9,7 @@ using NorvoNor.Helpers;
 using NorvoNor.UI.Substitution_Variables.Run;
 using SpotlightXL;
 using Xunit;
+using WinForms = System.Windows.Forms;
 
 namespace Tests
 {
@@ -52,7 +54,6 @@ namespace Tests
 				Assert.Empty(ErrorSuppressor.GetErrors());
 			}
 			Assert.StartsWith("=SpotlightData(E1,", (string)oSession.ActiveSheet.Range["C6"].Formula);
-			oSession.Type("C6", sFormula);
 		}
 
 		[Fact]
@@ -77,11 +78,11 @@ namespace Tests
 			Worksheet oSheet = oSession.Excel.ActiveWorkbook.Worksheets.Add();
 			oSheet.Activate();
 			CopyPaste.FormulasInfo oInfo = new CopyPaste.FormulasInfo { m_eSourceOfficeApp = OfficeApp.PPT };
-			foreach (System.Drawing.Point pt in new[] { new System.Drawing.Point(0, 0), new System.Drawing.Point(2, 0), new System.Drawing.Point(4, 3) })
+			foreach (int[] aiXY in new[] { new[] { 0, 0 }, new[] { 2, 0 }, new[] { 4, 3 } })
 			{
 				NorvoNor.UiApi.UiDataPoint oPoint = new NorvoNor.UiApi.UiDataPoint { model = "Sales" };
 				oPoint.members["Account"] = "Revenue";
-				oInfo.m_listFormulas.Add(new NeonFormula { m_oNeonFormula = oPoint, m_rcCellRange = new System.Drawing.Rectangle(pt.X + 10, pt.Y + 5, 1, 1) });
+				oInfo.m_listFormulas.Add(new NeonFormula { m_oNeonFormula = oPoint, m_rcCellRange = new System.Drawing.Rectangle(aiXY[0] + 10, aiXY[1] + 5, 1, 1) });
 			}
 			string sRange = oSession.Automation.PasteChartData(Newtonsoft.Json.JsonConvert.SerializeObject(oInfo));
 			Assert.Equal("'" + oSheet.Name + "'!$A$1:$C$2", sRange);
@@ -108,78 +109,6 @@ namespace Tests
 			}
 		}
 
-		/// <summary>
-		///		Opens the cell's member selector as the ribbon's Show Members does once Office has opened its menu
-		///		(the Windows hook calls ShowRibbonDropdown), picks the member in the tree, then gets the data.
-		/// </summary>
-		private static double PickMember(AddinSession oSession, string sCell, string sMember)
-		{
-			oSession.Select(sCell);
-			NorvoNorCF.Get.ShowRibbonDropdown("PressShowMembers", new System.Drawing.Rectangle(0, 0, 80, 20));
-			Choose(oSession, sMember);
-			oSession.Click("PressRefresh");
-			return Convert.ToDouble(oSession.Value("B4"));
-		}
-
-		/// <summary>Acts in a modal dialog as a user does, once fnOpen has shown it.</summary>
-		private static void WhileModal<T>(Action<T> fnAct, Action fnOpen) where T : System.Windows.Forms.Form
-		{
-			Exception oFailure = null;
-			System.Windows.Forms.Timer oTimer = new System.Windows.Forms.Timer { Interval = 100 };
-			oTimer.Tick += (s, e) =>
-			{
-				T oDlg = System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-				if (oDlg != null)
-				{
-					oTimer.Stop();
-					try { fnAct(oDlg); } catch (Exception ex) { oFailure = ex; oDlg.Close(); }
-				}
-			};
-			oTimer.Start();
-			fnOpen();
-			oTimer.Dispose();
-			if (oFailure != null)
-				throw oFailure;
-		}
-
-		private static void DoubleClick(System.Windows.Forms.DataGridView oGrid, int iColumn, int iRow)
-		{
-			oGrid.CurrentCell = oGrid.Rows[iRow].Cells[iColumn];
-			typeof(System.Windows.Forms.DataGridView).GetMethod("OnCellMouseDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-				.Invoke(oGrid, new object[] { new System.Windows.Forms.DataGridViewCellMouseEventArgs(iColumn, iRow, 1, 1, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 2, 1, 1, 0)) });
-		}
-
-		/// <summary>Picks a member in the open member selector as a user does: expands the last root, selects the member, presses Select.</summary>
-		private static void Choose(AddinSession oSession, params string[] asPath)
-		{
-			Pump();
-			MemberSelectorTreeDlg oDlg = System.Windows.Forms.Application.OpenForms.OfType<MemberSelectorTreeDlg>().Single();
-			System.Windows.Forms.TreeNode oNode = All(oDlg).OfType<System.Windows.Forms.TreeView>().First().Nodes.Cast<System.Windows.Forms.TreeNode>().Last();
-			foreach (string sMember in asPath)
-			{
-				oNode.Expand();
-				Pump();
-				oNode = oNode.Nodes.Cast<System.Windows.Forms.TreeNode>().First(n => n.Text == sMember);
-			}
-			oNode.TreeView.SelectedNode = oNode;
-			All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Select").PerformClick();
-			Pump();
-		}
-
-		private static System.Collections.Generic.IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control p)
-		{
-			foreach (System.Windows.Forms.Control c in p.Controls) { yield return c; foreach (var d in All(c)) yield return d; }
-		}
-
-		/// <summary>Runs what the add-in queued on the dispatcher, as Excel's message loop does.</summary>
-		private static void Pump()
-		{
-			System.Windows.Threading.DispatcherFrame oFrame = new System.Windows.Threading.DispatcherFrame();
-			System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => oFrame.Continue = false));
-			System.Windows.Threading.Dispatcher.PushFrame(oFrame);
-			System.Windows.Forms.Application.DoEvents();
-		}
-
 		[Fact]
 		public void FormulaManagerChangesAMemberOfAFormula()
 		{
@@ -188,15 +117,15 @@ namespace Tests
 			{
 				oSession.Select("C5");
 				oSession.Click("PressVariables");
-				NeonFormulaManager oDlg = System.Windows.Forms.Application.OpenForms.OfType<NeonFormulaManager>().Single();
-				System.Windows.Forms.DataGridView oGrid = All(oDlg).OfType<System.Windows.Forms.DataGridView>().Single();
-				System.Windows.Forms.DataGridViewRow oRow = oGrid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Period");
+				NeonFormulaManager oDlg = Forms<NeonFormulaManager>().Single();
+				WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
+				WinForms.DataGridViewRow oRow = oGrid.Rows.Cast<WinForms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Period");
 				Assert.Equal("Q2", oRow.Cells[1].Value);
 
 				// A double click on the row's new value opens the member selector.
 				DoubleClick(oGrid, 2, oRow.Index);
 				Choose(oSession, "Q1");
-				All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Update").PerformClick();
+				Press(oDlg, "Update");
 				Assert.Empty(ErrorSuppressor.GetErrors());
 			}
 			Calculate(oSession.ActiveSheet);
@@ -218,21 +147,107 @@ namespace Tests
 				// The dialog lists the sheet's variable; a double click on its value opens the member selector.
 				WhileModal<SubVarRun>(oDlg =>
 				{
-					System.Windows.Forms.DataGridView oGrid = All(oDlg).OfType<System.Windows.Forms.DataGridView>().Single();
+					WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
 					Assert.Equal(1, oGrid.Rows.Count);
 					oGrid.Rows[0].Selected = true;
 					DoubleClick(oGrid, oGrid.Columns.Count - 2, 0);
 					Choose(oSession, "Q1", "Feb");
-					All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Refresh").PerformClick();
+					Press(oDlg, "Refresh");
 				}, () => oSession.Click("PressSubVarsRun"));
 				Pump();
 				Assert.Empty(ErrorSuppressor.GetErrors());
 			}
 			Assert.Equal(oSession.Value("C8"), oSession.Value("C5"));
-			System.Collections.Generic.List<SubVarRun.SubVarRunInfo> listVars = null;
+			List<SubVarRun.SubVarRunInfo> listVars = null;
 			string sDisplay = "";
 			Assert.True(SubVarRun.IsSubstVarsRun(ref listVars, ref sDisplay));
 			Assert.Equal("Feb", listVars.Single(v => v.variable == "CurrentMonth").currentValue);
+		}
+
+		[Fact]
+		public void DataCellDropdownsTurnOffAndOnForTheSheet()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			Assert.True(oSession.ActiveSheet.Range["C5"].Validation.InCellDropdown);
+			oSession.Click("PressDisableInCellDropDownDataCellWorksheet");
+			Pump();
+			Assert.False(oSession.ActiveSheet.Range["C5"].Validation.InCellDropdown);
+			oSession.Click("PressEnableInCellDropDownDataCellWorksheet");
+			Pump();
+			Assert.True(oSession.ActiveSheet.Range["C5"].Validation.InCellDropdown);
+		}
+
+		/// <summary>Show Members on the cell (what the Windows hook calls once Office opened the menu), picks the member, gets the data.</summary>
+		private static double PickMember(AddinSession oSession, string sCell, string sMember)
+		{
+			oSession.Select(sCell);
+			NorvoNorCF.Get.ShowRibbonDropdown("PressShowMembers", new System.Drawing.Rectangle(0, 0, 80, 20));
+			Choose(oSession, sMember);
+			oSession.Click("PressRefresh");
+			return Convert.ToDouble(oSession.Value("B4"));
+		}
+
+		/// <summary>Acts in a modal dialog as a user does, once fnOpen has shown it.</summary>
+		private static void WhileModal<T>(Action<T> fnAct, Action fnOpen) where T : WinForms.Form
+		{
+			Exception oFailure = null;
+			WinForms.Timer oTimer = new WinForms.Timer { Interval = 100 };
+			oTimer.Tick += (s, e) =>
+			{
+				T oDlg = Forms<T>().FirstOrDefault(f => f.Visible);
+				if (oDlg != null)
+				{
+					oTimer.Stop();
+					try { fnAct(oDlg); } catch (Exception ex) { oFailure = ex; oDlg.Close(); }
+				}
+			};
+			oTimer.Start();
+			fnOpen();
+			oTimer.Dispose();
+			if (oFailure != null)
+				throw oFailure;
+		}
+
+		private static void DoubleClick(WinForms.DataGridView oGrid, int iColumn, int iRow)
+		{
+			oGrid.CurrentCell = oGrid.Rows[iRow].Cells[iColumn];
+			typeof(WinForms.DataGridView).GetMethod("OnCellMouseDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.Invoke(oGrid, new object[] { new WinForms.DataGridViewCellMouseEventArgs(iColumn, iRow, 1, 1, new WinForms.MouseEventArgs(WinForms.MouseButtons.Left, 2, 1, 1, 0)) });
+		}
+
+		/// <summary>Picks a member in the open member selector: expands the path from the last root, selects, presses Select.</summary>
+		private static void Choose(AddinSession oSession, params string[] asPath)
+		{
+			Pump();
+			MemberSelectorTreeDlg oDlg = Forms<MemberSelectorTreeDlg>().Single();
+			WinForms.TreeNode oNode = All(oDlg).OfType<WinForms.TreeView>().First().Nodes.Cast<WinForms.TreeNode>().Last();
+			foreach (string sMember in asPath)
+			{
+				oNode.Expand();
+				Pump();
+				oNode = oNode.Nodes.Cast<WinForms.TreeNode>().First(n => n.Text == sMember);
+			}
+			oNode.TreeView.SelectedNode = oNode;
+			Press(oDlg, "Select");
+			Pump();
+		}
+
+		private static IEnumerable<T> Forms<T>() => WinForms.Application.OpenForms.OfType<T>();
+
+		private static void Press(WinForms.Control oDlg, string sButton) => All(oDlg).OfType<WinForms.Button>().First(b => b.Text == sButton).PerformClick();
+
+		private static IEnumerable<WinForms.Control> All(WinForms.Control p)
+		{
+			foreach (WinForms.Control c in p.Controls) { yield return c; foreach (var d in All(c)) yield return d; }
+		}
+
+		/// <summary>Runs what the add-in queued on the dispatcher, as Excel's message loop does.</summary>
+		private static void Pump()
+		{
+			DispatcherFrame oFrame = new DispatcherFrame();
+			Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => oFrame.Continue = false));
+			Dispatcher.PushFrame(oFrame);
+			WinForms.Application.DoEvents();
 		}
 
 		/// <summary>Opens the model's default ad hoc view, turns it into a formula sheet (RunAdhocEBR) and refreshes it in the EBR task.</summary>
@@ -262,7 +277,7 @@ namespace Tests
 				Array aCustom = new object[0];
 				((Extensibility.IDTExtensibility2)s_oFormulas).OnConnection(oSession.Excel, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref aCustom);
 				oSession.Excel.CalculateHandler = Calculate;
-				oSession.Excel.Hwnd = (int)new System.Windows.Forms.Form().Handle;
+				oSession.Excel.Hwnd = (int)new WinForms.Form().Handle;
 			}
 			return oSession;
 		}
@@ -290,9 +305,8 @@ namespace Tests
 						arArgs[arArgs.Count - 1] = arArgs[arArgs.Count - 1] == null ? oTerm : Convert.ToString(arArgs[arArgs.Count - 1]) + oTerm;
 				}
 				oSheet.Application.Caller = oCell;
-				object oValue = m.Groups[1].Value == "SpotlightData" ? oUdf.SpotlightData(arArgs[0], Convert.ToString(arArgs.Last())) : oUdf.SpotlightMetadata(Convert.ToString(arArgs[0]));
+				oSheet.GetCell(oCell.Row, oCell.Column).Value = m.Groups[1].Value == "SpotlightData" ? oUdf.SpotlightData(arArgs[0], Convert.ToString(arArgs.Last())) : oUdf.SpotlightMetadata(Convert.ToString(arArgs[0]));
 				oSheet.Application.Caller = null;
-				oSheet.GetCell(oCell.Row, oCell.Column).Value = oValue;
 			}
 		}
 	}

@@ -15,6 +15,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -152,6 +153,10 @@ namespace ExcelHost
 		internal readonly ToolStrip m_oBar = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden, LayoutStyle = ToolStripLayoutStyle.Flow };
 		private string m_sActiveTab;
 		private bool m_bDirty, m_bBuilding;
+
+		/// <summary>The Windows stand-in (stubs/NativeWin) activates a window as Windows does: the CBT hooks are called.</summary>
+		[DllImport("winstub", EntryPoint = "winstub_activate", CharSet = CharSet.Unicode)]
+		private static extern void ActivateWindow(IntPtr hWnd, string sClass);
 
 		internal RibbonHost(HostForm oForm, object oRibbon, string sXml)
 		{
@@ -395,6 +400,15 @@ namespace ExcelHost
 					// Filled when opened: Office asks for a menu's content and its items' state then.
 					oDrop.DropDownItems.Add("…");
 					oDrop.DropDownOpening += (s, e) => FillMenu(oDrop, xMenu, bInMenu ? xMain : null);
+					// Office shows a dynamic menu in a popup window of its class, which Windows activates (CBT hooks see it);
+					// a menu left empty is closed again, as the add-in's Escape to it does.
+					if (N(x) == "dynamicMenu")
+						oDrop.DropDown.Opened += (s, e) => m_oForm.UserAction(() =>
+						{
+							ActivateWindow(oDrop.DropDown.Handle, "Net UI Tool Window");
+							for (ToolStrip o = oDrop.DropDown; oDrop.DropDownItems.Count == 1 && !oDrop.DropDownItems[0].Enabled && o is ToolStripDropDown oOpen; o = oOpen.OwnerItem?.Owner)
+								oOpen.Close();
+						});
 					oItem = oDrop;
 					break;
 				case string _ when IsList(x):

@@ -22,5 +22,6 @@ uxtheme.dll SetWindowTheme
 comctl32.dll ImageList_BeginDrag ImageList_EndDrag ImageList_DragEnter ImageList_DragLeave ImageList_DragMove ImageList_DragShowNolock
 wininet.dll InternetSetCookieEx InternetGetCookieEx
 LIST
+	echo "	<dllmap dll=\"winstub\" target=\"$DIR/libwinstub.so\"/>"
 	echo "</configuration>"
 } > mono.config

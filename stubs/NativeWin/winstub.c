@@ -14,11 +14,43 @@ typedef int32_t BOOL;
 /* user32.dll */
 static intptr_t s_hNextHook = 0x1000;
 
+/* The WH_CBT hooks installed; winstub_activate calls them as Windows does when a window is activated
+   (the host example does so when it opens a popup of Office's), and GetClassName answers that window's class. */
+typedef intptr_t (*HOOKPROC)(int32_t nCode, intptr_t wParam, intptr_t lParam);
+static struct { HANDLE hHook; HOOKPROC fnProc; } s_aCbt[16];
+static HANDLE s_hActivated;
+static uint16_t s_szActivatedClass[100];
+
 HANDLE SetWindowsHookEx(int32_t idHook, void *lpfn, HANDLE hMod, int32_t dwThreadId)
 {
-	return (HANDLE)__atomic_add_fetch(&s_hNextHook, 1, __ATOMIC_SEQ_CST);
+	HANDLE hHook = (HANDLE)__atomic_add_fetch(&s_hNextHook, 1, __ATOMIC_SEQ_CST);
+	for (int i = 0; idHook == 5 && i < 16; i++)
+		if (!s_aCbt[i].hHook)
+		{
+			s_aCbt[i].hHook = hHook;
+			s_aCbt[i].fnProc = (HOOKPROC)lpfn;
+			break;
+		}
+	return hHook;
 }
-BOOL UnhookWindowsHookEx(HANDLE hhk) { return 1; }
+BOOL UnhookWindowsHookEx(HANDLE hhk)
+{
+	for (int i = 0; i < 16; i++)
+		if (s_aCbt[i].hHook == hhk)
+			s_aCbt[i].hHook = 0;
+	return 1;
+}
+void winstub_activate(HANDLE hWnd, const uint16_t *szClass)
+{
+	int n = 0;
+	for (; szClass && szClass[n] && n < 99; n++)
+		s_szActivatedClass[n] = szClass[n];
+	s_szActivatedClass[n] = 0;
+	s_hActivated = hWnd;
+	for (int i = 0; i < 16; i++)
+		if (s_aCbt[i].hHook)
+			s_aCbt[i].fnProc(5 /* HCBT_ACTIVATE */, (intptr_t)hWnd, 0);
+}
 intptr_t CallNextHookEx(HANDLE hhk, int32_t nCode, intptr_t wParam, intptr_t lParam) { return 0; }
 /* one entry serves every SendMessage overload: lParam is IntPtr, string or ref TVITEM, all pointers */
 intptr_t SendMessage(HANDLE hWnd, uint32_t msg, intptr_t wParam, intptr_t lParam) { return 0; }
@@ -43,9 +75,12 @@ uint32_t GetWindowThreadProcessId(HANDLE hWnd, uint32_t *lpdwProcessId)
 }
 int32_t GetClassName(HANDLE hWnd, uint16_t *lpClassName, int32_t nMaxCount)
 {
+	int32_t n = 0;
+	for (; hWnd && hWnd == s_hActivated && s_szActivatedClass[n] && n < nMaxCount - 1; n++)
+		lpClassName[n] = s_szActivatedClass[n];
 	if (lpClassName && nMaxCount > 0)
-		lpClassName[0] = 0;
-	return 0;
+		lpClassName[n] = 0;
+	return n;
 }
 BOOL GetKeyboardState(uint8_t *lpKeyState)
 {

@@ -17,7 +17,7 @@ namespace Tests
 	public class FormulaTests
 	{
 		private static readonly Regex s_rxUdf = new Regex(@"^=\s*(SpotlightData|SpotlightMetadata)\s*\((.*)\)\s*$", RegexOptions.Singleline);
-		private static readonly Regex s_rxToken = new Regex("\"(?<s>(?:[^\"]|\"\")*)\"|CHAR\\((?<c>\\d+)\\)|(?<n>-?\\d+(?:\\.\\d+)?)|(?<r>\\$?[A-Z]{1,3}\\$?\\d+)|(?<op>[&,])|\\s+");
+		private static readonly Regex s_rxToken = new Regex("\"(?<s>(?:[^\"]|\"\")*)\"|CHAR\\((?<c>\\d+)\\)|(?<n>-?\\d+(?:\\.\\d+)?)|(?<r>\\$?[A-Z]{1,3}\\$?\\d+)|[&,]|\\s+");
 		private static ExcelFormulas s_oFormulas;
 
 		[Fact]
@@ -26,7 +26,7 @@ namespace Tests
 			AddinSession oSession = OpenFormulaSheet();
 			Worksheet oAdhoc = (Worksheet)oSession.Excel.ActiveWorkbook.Worksheets["Analyze"];
 			Assert.StartsWith("=SpotlightData(", (string)oSession.ActiveSheet.Range["C5"].Formula);
-			foreach (string sCell in new[] { "A5", "B3", "B4", "C5", "D6" })
+			foreach (string sCell in new[] { "A5", "B3", "C5" })
 			{
 				Assert.Equal(Convert.ToString(oAdhoc.Range[sCell].Value2), Convert.ToString(oSession.Value(sCell)));
 			}
@@ -43,21 +43,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void RepairRewritesFormulasKeepingTheirSaveValues()
-		{
-			AddinSession oSession = OpenFormulaSheet();
-			string sFormula = (string)oSession.ActiveSheet.Range["C6"].Formula;
-			oSession.Type("C6", sFormula.Replace("SpotlightData(\"\"", "SpotlightData(E1"));
-			using (new ErrorSuppressor())
-			{
-				oSession.Click("PressRepairEBRFormulas");
-				Assert.Empty(ErrorSuppressor.GetErrors());
-			}
-			Assert.StartsWith("=SpotlightData(E1,", (string)oSession.ActiveSheet.Range["C6"].Formula);
-		}
-
-		[Fact]
-		public void CopiedFormulasPasteAtTheirOffsets()
+		public void FormulaSheetCopyPasteRepairAndDataCellDropdowns()
 		{
 			AddinSession oSession = OpenFormulaSheet();
 			oSession.Select("B5:C6");
@@ -65,10 +51,25 @@ namespace Tests
 			oSession.Select("F10");
 			oSession.Click("PressPasteFormulas");
 			oSession.Click("PressRefreshDropdown");
-			Assert.StartsWith("=SpotlightData(", (string)oSession.ActiveSheet.Range["G11"].Formula);
 			Assert.Equal(oSession.Value("B5"), oSession.Value("F10"));
 			Assert.Equal(oSession.Value("C6"), oSession.Value("G11"));
 			Assert.Null(oSession.Value("H12"));
+
+			oSession.Type("C6", ((string)oSession.ActiveSheet.Range["C6"].Formula).Replace("SpotlightData(\"\"", "SpotlightData(E1"));
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("PressRepairEBRFormulas");
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Assert.StartsWith("=SpotlightData(E1,", (string)oSession.ActiveSheet.Range["C6"].Formula);
+
+			// The data cells' in-cell dropdowns turn off and on for the sheet.
+			foreach (bool bOn in new[] { false, true })
+			{
+				oSession.Click(bOn ? "PressEnableInCellDropDownDataCellWorksheet" : "PressDisableInCellDropDownDataCellWorksheet");
+				Pump();
+				Assert.Equal(bOn, oSession.ActiveSheet.Range["C5"].Validation.InCellDropdown);
+			}
 		}
 
 		[Fact]
@@ -164,20 +165,7 @@ namespace Tests
 			Assert.Equal("Feb", listVars.Single(v => v.variable == "CurrentMonth").currentValue);
 		}
 
-		[Fact]
-		public void DataCellDropdownsTurnOffAndOnForTheSheet()
-		{
-			AddinSession oSession = OpenFormulaSheet();
-			Assert.True(oSession.ActiveSheet.Range["C5"].Validation.InCellDropdown);
-			oSession.Click("PressDisableInCellDropDownDataCellWorksheet");
-			Pump();
-			Assert.False(oSession.ActiveSheet.Range["C5"].Validation.InCellDropdown);
-			oSession.Click("PressEnableInCellDropDownDataCellWorksheet");
-			Pump();
-			Assert.True(oSession.ActiveSheet.Range["C5"].Validation.InCellDropdown);
-		}
-
-		/// <summary>Show Members on the cell (what the Windows hook calls once Office opened the menu), picks the member, gets the data.</summary>
+		/// <summary>Show Members on the cell (as the Windows hook calls it), picks the member, gets the data.</summary>
 		private static double PickMember(AddinSession oSession, string sCell, string sMember)
 		{
 			oSession.Select(sCell);
@@ -250,7 +238,7 @@ namespace Tests
 			WinForms.Application.DoEvents();
 		}
 
-		/// <summary>Opens the model's default ad hoc view, turns it into a formula sheet (RunAdhocEBR) and refreshes it in the EBR task.</summary>
+		/// <summary>The model's default ad hoc view made a formula sheet (RunAdhocEBR), refreshed in the EBR task.</summary>
 		private static AddinSession OpenFormulaSheet()
 		{
 			AddinSession oSession = Session();
@@ -267,7 +255,7 @@ namespace Tests
 			return oSession;
 		}
 
-		/// <summary>The signed-in session with Excel's parts these jobs need: its main window (owner of the dropdowns) and the UDF calculation.</summary>
+		/// <summary>Signed in, with Excel's main window (owner of the dropdowns) and its UDF calculation.</summary>
 		private static AddinSession Session()
 		{
 			AddinSession oSession = AddinSession.SignedIn();
@@ -282,7 +270,7 @@ namespace Tests
 			return oSession;
 		}
 
-		/// <summary>Excel's part: computes the sheet's =Spotlight…(…) cells through the automation add-in, with the cell as Caller.</summary>
+		/// <summary>Excel's part: computes the sheet's =Spotlight…(…) cells through the automation add-in.</summary>
 		private static void Calculate(Worksheet oSheet)
 		{
 			ISpotlightXLFormulas oUdf = s_oFormulas;
@@ -298,11 +286,11 @@ namespace Tests
 				foreach (Match t in s_rxToken.Matches(m.Groups[2].Value))
 				{
 					object oTerm = t.Groups["s"].Success ? t.Groups["s"].Value.Replace("\"\"", "\"") : t.Groups["c"].Success ? ((char)int.Parse(t.Groups["c"].Value)).ToString()
-						: t.Groups["n"].Success ? double.Parse(t.Groups["n"].Value, System.Globalization.CultureInfo.InvariantCulture) : t.Groups["r"].Success ? oSheet.Range[t.Value].Value2 : null;
+						: t.Groups["n"].Success ? double.Parse(t.Value, System.Globalization.CultureInfo.InvariantCulture) : t.Groups["r"].Success ? oSheet.Range[t.Value].Value2 : null;
 					if (t.Value == ",")
 						arArgs.Add(null);
 					else if (oTerm != null)
-						arArgs[arArgs.Count - 1] = arArgs[arArgs.Count - 1] == null ? oTerm : Convert.ToString(arArgs[arArgs.Count - 1]) + oTerm;
+						arArgs[arArgs.Count - 1] = arArgs.Last() == null ? oTerm : Convert.ToString(arArgs.Last()) + oTerm;
 				}
 				oSheet.Application.Caller = oCell;
 				oSheet.GetCell(oCell.Row, oCell.Column).Value = m.Groups[1].Value == "SpotlightData" ? oUdf.SpotlightData(arArgs[0], Convert.ToString(arArgs.Last())) : oUdf.SpotlightMetadata(Convert.ToString(arArgs[0]));

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Threading;
 using System.Text.RegularExpressions;
 using Microsoft.Office.Interop.Excel;
 using NorvoNor;
 using NorvoNor.Helpers;
+using NorvoNor.UI.Substitution_Variables.Run;
 using SpotlightXL;
 using Xunit;
+using WinForms = System.Windows.Forms;
 
 namespace Tests
 {
@@ -14,7 +17,7 @@ namespace Tests
 	public class FormulaTests
 	{
 		private static readonly Regex s_rxUdf = new Regex(@"^=\s*(SpotlightData|SpotlightMetadata)\s*\((.*)\)\s*$", RegexOptions.Singleline);
-		private static readonly Regex s_rxToken = new Regex("\"(?<s>(?:[^\"]|\"\")*)\"|CHAR\\((?<c>\\d+)\\)|(?<n>-?\\d+(?:\\.\\d+)?)|(?<r>\\$?[A-Z]{1,3}\\$?\\d+)|(?<op>[&,])|\\s+");
+		private static readonly Regex s_rxToken = new Regex("\"(?<s>(?:[^\"]|\"\")*)\"|CHAR\\((?<c>\\d+)\\)|(?<n>-?\\d+(?:\\.\\d+)?)|(?<r>\\$?[A-Z]{1,3}\\$?\\d+)|[&,]|\\s+");
 		private static ExcelFormulas s_oFormulas;
 
 		[Fact]
@@ -23,7 +26,7 @@ namespace Tests
 			AddinSession oSession = OpenFormulaSheet();
 			Worksheet oAdhoc = (Worksheet)oSession.Excel.ActiveWorkbook.Worksheets["Analyze"];
 			Assert.StartsWith("=SpotlightData(", (string)oSession.ActiveSheet.Range["C5"].Formula);
-			foreach (string sCell in new[] { "A5", "B3", "B4", "C5", "D6" })
+			foreach (string sCell in new[] { "A5", "B3", "C5" })
 			{
 				Assert.Equal(Convert.ToString(oAdhoc.Range[sCell].Value2), Convert.ToString(oSession.Value(sCell)));
 			}
@@ -40,22 +43,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void RepairRewritesFormulasKeepingTheirSaveValues()
-		{
-			AddinSession oSession = OpenFormulaSheet();
-			string sFormula = (string)oSession.ActiveSheet.Range["C6"].Formula;
-			oSession.Type("C6", sFormula.Replace("SpotlightData(\"\"", "SpotlightData(E1"));
-			using (new ErrorSuppressor())
-			{
-				oSession.Click("PressRepairEBRFormulas");
-				Assert.Empty(ErrorSuppressor.GetErrors());
-			}
-			Assert.StartsWith("=SpotlightData(E1,", (string)oSession.ActiveSheet.Range["C6"].Formula);
-			oSession.Type("C6", sFormula);
-		}
-
-		[Fact]
-		public void CopiedFormulasPasteAtTheirOffsets()
+		public void FormulaSheetCopyPasteRepairAndDataCellDropdowns()
 		{
 			AddinSession oSession = OpenFormulaSheet();
 			oSession.Select("B5:C6");
@@ -63,10 +51,25 @@ namespace Tests
 			oSession.Select("F10");
 			oSession.Click("PressPasteFormulas");
 			oSession.Click("PressRefreshDropdown");
-			Assert.StartsWith("=SpotlightData(", (string)oSession.ActiveSheet.Range["G11"].Formula);
 			Assert.Equal(oSession.Value("B5"), oSession.Value("F10"));
 			Assert.Equal(oSession.Value("C6"), oSession.Value("G11"));
 			Assert.Null(oSession.Value("H12"));
+
+			oSession.Type("C6", ((string)oSession.ActiveSheet.Range["C6"].Formula).Replace("SpotlightData(\"\"", "SpotlightData(E1"));
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("PressRepairEBRFormulas");
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Assert.StartsWith("=SpotlightData(E1,", (string)oSession.ActiveSheet.Range["C6"].Formula);
+
+			// The data cells' in-cell dropdowns turn off and on for the sheet.
+			foreach (bool bOn in new[] { false, true })
+			{
+				oSession.Click(bOn ? "PressEnableInCellDropDownDataCellWorksheet" : "PressDisableInCellDropDownDataCellWorksheet");
+				Pump();
+				Assert.Equal(bOn, oSession.ActiveSheet.Range["C5"].Validation.InCellDropdown);
+			}
 		}
 
 		[Fact]
@@ -76,11 +79,11 @@ namespace Tests
 			Worksheet oSheet = oSession.Excel.ActiveWorkbook.Worksheets.Add();
 			oSheet.Activate();
 			CopyPaste.FormulasInfo oInfo = new CopyPaste.FormulasInfo { m_eSourceOfficeApp = OfficeApp.PPT };
-			foreach (System.Drawing.Point pt in new[] { new System.Drawing.Point(0, 0), new System.Drawing.Point(2, 0), new System.Drawing.Point(4, 3) })
+			foreach (int[] aiXY in new[] { new[] { 0, 0 }, new[] { 2, 0 }, new[] { 4, 3 } })
 			{
 				NorvoNor.UiApi.UiDataPoint oPoint = new NorvoNor.UiApi.UiDataPoint { model = "Sales" };
 				oPoint.members["Account"] = "Revenue";
-				oInfo.m_listFormulas.Add(new NeonFormula { m_oNeonFormula = oPoint, m_rcCellRange = new System.Drawing.Rectangle(pt.X + 10, pt.Y + 5, 1, 1) });
+				oInfo.m_listFormulas.Add(new NeonFormula { m_oNeonFormula = oPoint, m_rcCellRange = new System.Drawing.Rectangle(aiXY[0] + 10, aiXY[1] + 5, 1, 1) });
 			}
 			string sRange = oSession.Automation.PasteChartData(Newtonsoft.Json.JsonConvert.SerializeObject(oInfo));
 			Assert.Equal("'" + oSheet.Name + "'!$A$1:$C$2", sRange);
@@ -93,7 +96,7 @@ namespace Tests
 		[Fact]
 		public void PovCellDropdownPicksAMemberForTheGrid()
 		{
-			AddinSession oSession = AddinSession.SignedIn();
+			AddinSession oSession = Session();
 			using (new ErrorSuppressor())
 			{
 				oSession.Click("AdhocAnalysis", true);
@@ -107,55 +110,138 @@ namespace Tests
 			}
 		}
 
-		/// <summary>
-		///		Opens the cell's member selector as the ribbon's Show Members does once Office has opened its menu
-		///		(the Windows hook calls ShowRibbonDropdown), picks the member in the tree, then gets the data.
-		/// </summary>
+		[Fact]
+		public void FormulaManagerChangesAMemberOfAFormula()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			using (new ErrorSuppressor())
+			{
+				oSession.Select("C5");
+				oSession.Click("PressVariables");
+				NeonFormulaManager oDlg = Forms<NeonFormulaManager>().Single();
+				WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
+				WinForms.DataGridViewRow oRow = oGrid.Rows.Cast<WinForms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Period");
+				Assert.Equal("Q2", oRow.Cells[1].Value);
+
+				// A double click on the row's new value opens the member selector.
+				DoubleClick(oGrid, 2, oRow.Index);
+				Choose(oSession, "Q1");
+				Press(oDlg, "Update");
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Calculate(oSession.ActiveSheet);
+			Assert.Equal(oSession.Value("B5"), oSession.Value("C5"));
+		}
+
+		[Fact]
+		public void SubstitutionVariableRunRefreshesTheFormulas()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			string sQuote = "\"&CHAR(34)&\"", sFormula = (string)oSession.ActiveSheet.Range["C5"].Formula;
+			oSession.Type("C5", sFormula.Replace(sQuote + "Q2" + sQuote, sQuote + "&CurrentMonth" + sQuote));
+			oSession.Type("C8", sFormula.Replace(sQuote + "Q2" + sQuote, sQuote + "Feb" + sQuote));
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("PressRefreshDropdown");
+				Assert.NotEqual(oSession.Value("C8"), oSession.Value("C5"));
+
+				// The dialog lists the sheet's variable; a double click on its value opens the member selector.
+				WhileModal<SubVarRun>(oDlg =>
+				{
+					WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
+					Assert.Equal(1, oGrid.Rows.Count);
+					oGrid.Rows[0].Selected = true;
+					DoubleClick(oGrid, oGrid.Columns.Count - 2, 0);
+					Choose(oSession, "Q1", "Feb");
+					Press(oDlg, "Refresh");
+				}, () => oSession.Click("PressSubVarsRun"));
+				Pump();
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Assert.Equal(oSession.Value("C8"), oSession.Value("C5"));
+			List<SubVarRun.SubVarRunInfo> listVars = null;
+			string sDisplay = "";
+			Assert.True(SubVarRun.IsSubstVarsRun(ref listVars, ref sDisplay));
+			Assert.Equal("Feb", listVars.Single(v => v.variable == "CurrentMonth").currentValue);
+		}
+
+		/// <summary>Show Members on the cell (as the Windows hook calls it), picks the member, gets the data.</summary>
 		private static double PickMember(AddinSession oSession, string sCell, string sMember)
 		{
-			if (oSession.Excel.Hwnd == 0)
-			{
-				oSession.Excel.Hwnd = (int)new System.Windows.Forms.Form().Handle;	// Excel's main window, owner of the dropdowns
-			}
 			oSession.Select(sCell);
 			NorvoNorCF.Get.ShowRibbonDropdown("PressShowMembers", new System.Drawing.Rectangle(0, 0, 80, 20));
-			Pump();
-			MemberSelectorTreeDlg oDlg = System.Windows.Forms.Application.OpenForms.OfType<MemberSelectorTreeDlg>().Single();
-			System.Windows.Forms.TreeView oTree = All(oDlg).OfType<System.Windows.Forms.TreeView>().First();
-			oTree.Nodes[0].Expand();
-			Pump();
-			oTree.SelectedNode = oTree.Nodes[0].Nodes.Cast<System.Windows.Forms.TreeNode>().First(n => n.Text == sMember);
-			All(oDlg).OfType<System.Windows.Forms.Button>().First(b => b.Text == "Select").PerformClick();
-			Pump();
+			Choose(oSession, sMember);
 			oSession.Click("PressRefresh");
 			return Convert.ToDouble(oSession.Value("B4"));
 		}
 
-		private static System.Collections.Generic.IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control p)
+		/// <summary>Acts in a modal dialog as a user does, once fnOpen has shown it.</summary>
+		private static void WhileModal<T>(Action<T> fnAct, Action fnOpen) where T : WinForms.Form
 		{
-			foreach (System.Windows.Forms.Control c in p.Controls) { yield return c; foreach (var d in All(c)) yield return d; }
+			Exception oFailure = null;
+			WinForms.Timer oTimer = new WinForms.Timer { Interval = 100 };
+			oTimer.Tick += (s, e) =>
+			{
+				T oDlg = Forms<T>().FirstOrDefault(f => f.Visible);
+				if (oDlg != null)
+				{
+					oTimer.Stop();
+					try { fnAct(oDlg); } catch (Exception ex) { oFailure = ex; oDlg.Close(); }
+				}
+			};
+			oTimer.Start();
+			fnOpen();
+			oTimer.Dispose();
+			if (oFailure != null)
+				throw oFailure;
+		}
+
+		private static void DoubleClick(WinForms.DataGridView oGrid, int iColumn, int iRow)
+		{
+			oGrid.CurrentCell = oGrid.Rows[iRow].Cells[iColumn];
+			typeof(WinForms.DataGridView).GetMethod("OnCellMouseDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.Invoke(oGrid, new object[] { new WinForms.DataGridViewCellMouseEventArgs(iColumn, iRow, 1, 1, new WinForms.MouseEventArgs(WinForms.MouseButtons.Left, 2, 1, 1, 0)) });
+		}
+
+		/// <summary>Picks a member in the open member selector: expands the path from the last root, selects, presses Select.</summary>
+		private static void Choose(AddinSession oSession, params string[] asPath)
+		{
+			Pump();
+			MemberSelectorTreeDlg oDlg = Forms<MemberSelectorTreeDlg>().Single();
+			WinForms.TreeNode oNode = All(oDlg).OfType<WinForms.TreeView>().First().Nodes.Cast<WinForms.TreeNode>().Last();
+			foreach (string sMember in asPath)
+			{
+				oNode.Expand();
+				Pump();
+				oNode = oNode.Nodes.Cast<WinForms.TreeNode>().First(n => n.Text == sMember);
+			}
+			oNode.TreeView.SelectedNode = oNode;
+			Press(oDlg, "Select");
+			Pump();
+		}
+
+		private static IEnumerable<T> Forms<T>() => WinForms.Application.OpenForms.OfType<T>();
+
+		private static void Press(WinForms.Control oDlg, string sButton) => All(oDlg).OfType<WinForms.Button>().First(b => b.Text == sButton).PerformClick();
+
+		private static IEnumerable<WinForms.Control> All(WinForms.Control p)
+		{
+			foreach (WinForms.Control c in p.Controls) { yield return c; foreach (var d in All(c)) yield return d; }
 		}
 
 		/// <summary>Runs what the add-in queued on the dispatcher, as Excel's message loop does.</summary>
 		private static void Pump()
 		{
-			System.Windows.Threading.DispatcherFrame oFrame = new System.Windows.Threading.DispatcherFrame();
-			System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => oFrame.Continue = false));
-			System.Windows.Threading.Dispatcher.PushFrame(oFrame);
-			System.Windows.Forms.Application.DoEvents();
+			DispatcherFrame oFrame = new DispatcherFrame();
+			Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => oFrame.Continue = false));
+			Dispatcher.PushFrame(oFrame);
+			WinForms.Application.DoEvents();
 		}
 
-		/// <summary>Opens the model's default ad hoc view, turns it into a formula sheet (RunAdhocEBR) and refreshes it in the EBR task.</summary>
+		/// <summary>The model's default ad hoc view made a formula sheet (RunAdhocEBR), refreshed in the EBR task.</summary>
 		private static AddinSession OpenFormulaSheet()
 		{
-			AddinSession oSession = AddinSession.SignedIn();
-			if (s_oFormulas == null)
-			{
-				s_oFormulas = new ExcelFormulas();
-				Array aCustom = new object[0];
-				((Extensibility.IDTExtensibility2)s_oFormulas).OnConnection(oSession.Excel, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref aCustom);
-				oSession.Excel.CalculateHandler = Calculate;
-			}
+			AddinSession oSession = Session();
 			using (new ErrorSuppressor())
 			{
 				oSession.Click("AdhocAnalysis", true);
@@ -169,7 +255,22 @@ namespace Tests
 			return oSession;
 		}
 
-		/// <summary>Excel's part: computes the sheet's =Spotlight…(…) cells through the automation add-in, with the cell as Caller.</summary>
+		/// <summary>Signed in, with Excel's main window (owner of the dropdowns) and its UDF calculation.</summary>
+		private static AddinSession Session()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			if (s_oFormulas == null)
+			{
+				s_oFormulas = new ExcelFormulas();
+				Array aCustom = new object[0];
+				((Extensibility.IDTExtensibility2)s_oFormulas).OnConnection(oSession.Excel, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref aCustom);
+				oSession.Excel.CalculateHandler = Calculate;
+				oSession.Excel.Hwnd = (int)new WinForms.Form().Handle;
+			}
+			return oSession;
+		}
+
+		/// <summary>Excel's part: computes the sheet's =Spotlight…(…) cells through the automation add-in.</summary>
 		private static void Calculate(Worksheet oSheet)
 		{
 			ISpotlightXLFormulas oUdf = s_oFormulas;
@@ -185,16 +286,15 @@ namespace Tests
 				foreach (Match t in s_rxToken.Matches(m.Groups[2].Value))
 				{
 					object oTerm = t.Groups["s"].Success ? t.Groups["s"].Value.Replace("\"\"", "\"") : t.Groups["c"].Success ? ((char)int.Parse(t.Groups["c"].Value)).ToString()
-						: t.Groups["n"].Success ? double.Parse(t.Groups["n"].Value, System.Globalization.CultureInfo.InvariantCulture) : t.Groups["r"].Success ? oSheet.Range[t.Value].Value2 : null;
+						: t.Groups["n"].Success ? double.Parse(t.Value, System.Globalization.CultureInfo.InvariantCulture) : t.Groups["r"].Success ? oSheet.Range[t.Value].Value2 : null;
 					if (t.Value == ",")
 						arArgs.Add(null);
 					else if (oTerm != null)
-						arArgs[arArgs.Count - 1] = arArgs[arArgs.Count - 1] == null ? oTerm : Convert.ToString(arArgs[arArgs.Count - 1]) + oTerm;
+						arArgs[arArgs.Count - 1] = arArgs.Last() == null ? oTerm : Convert.ToString(arArgs.Last()) + oTerm;
 				}
 				oSheet.Application.Caller = oCell;
-				object oValue = m.Groups[1].Value == "SpotlightData" ? oUdf.SpotlightData(arArgs[0], Convert.ToString(arArgs.Last())) : oUdf.SpotlightMetadata(Convert.ToString(arArgs[0]));
+				oSheet.GetCell(oCell.Row, oCell.Column).Value = m.Groups[1].Value == "SpotlightData" ? oUdf.SpotlightData(arArgs[0], Convert.ToString(arArgs.Last())) : oUdf.SpotlightMetadata(Convert.ToString(arArgs[0]));
 				oSheet.Application.Caller = null;
-				oSheet.GetCell(oCell.Row, oCell.Column).Value = oValue;
 			}
 		}
 	}

@@ -10,7 +10,7 @@ namespace ClickonceUpgradeInfra
     {
         public static void HandleApplicationEnvironmentSwitch(Action OnClickonceCleanup = null)
         {
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() =>
             {
 
                 try

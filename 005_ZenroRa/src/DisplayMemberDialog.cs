@@ -401,7 +401,7 @@ namespace ZenroRa
                         // The dropdown is captured in a local before queuing, because closing the
                         // picker clears the global before the queued refresh runs.
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync((Action)(() => { DropDownListDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { DropDownListDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
                     }
                 }
             }
@@ -454,7 +454,7 @@ namespace ZenroRa
 
                     string sRefreshOp = "PressRefresh";
                     ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync((Action)(() => { DropDownListDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { DropDownListDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
                 }
             }
         }

@@ -132,8 +132,9 @@ namespace ZenroRa.UI.Zoom_Options
             ZoomAttributes.Attributes eSymmetric = GetSelectedSymmetric();
 
             // Zoom
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke
             (
+                System.Windows.Threading.DispatcherPriority.Normal, new Action(
                 () => AdhocAnalysisApi.ZoomView(
                     NeonGlobals.serverUrl,
                     NeonGlobals.authToken,
@@ -145,9 +146,9 @@ namespace ZenroRa.UI.Zoom_Options
                     eSymmetric,
                     NeonGlobals.IsViewDesignerMode
                 )
-            );
+            ));
 
-            // InvokeAsync only queues the call, so the dialog closes before the zoom request runs.
+            // BeginInvoke only queues the call, so the dialog closes before the zoom request runs.
             Close();
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -130,6 +131,50 @@ namespace Tests
 				Assert.Contains("Headcount", NeonGlobals.currentModels.Select(m => m.m_sName));
 			}
 			File.Delete(sFile);
+		}
+
+		[Fact]
+		public void ServerNotificationReachesTheUserAndThePollStopsAtLogOff()
+		{
+			AddinSession oSession = AddinSession.Get();
+			oSession.Automation.Disconnect();
+			Stopwatch oSinceLogin = Stopwatch.StartNew();
+			using (new ErrorSuppressor())
+			{
+				ClickWithDialog(oSession, "Login", f => f is SSOLoginDlg, oDlg =>
+				{
+					All(oDlg).OfType<ComboBox>().First().Text = AddinSession.ApiUrl;
+					TextBox[] aoBoxes = All(oDlg).OfType<TextBox>().ToArray();
+					aoBoxes[0].Text = "demo";
+					aoBoxes[1].Text = "demo123";
+					All(oDlg).OfType<Button>().First(b => b.Text == "Login").PerformClick();
+				});
+				oSession.Click("AdminApplication", true);
+				oSession.Click("DownloadMetadata", true);
+				oSession.Click("PressRun");	// the server queues a notification for the request
+				// The poll asks the server every 30 seconds and shows a notification in the status bar.
+				const string sNotification = "Metadata download request queued";
+				while (oSession.Excel.StatusBar as string != sNotification && oSinceLogin.Elapsed.TotalSeconds < 45)
+				{
+					Pump();
+				}
+				Assert.Equal(sNotification, oSession.Excel.StatusBar as string);
+
+				oSession.Click("Login");	// logs off
+				AddinSession.SignedIn();	// a new session the old poll knows nothing of
+				// A poll still running at its next turn would ask with the old session: "Session expired", signed out.
+				while (oSinceLogin.Elapsed.TotalSeconds < 65)
+				{
+					Pump();
+				}
+				Assert.True(ServerConnectivity.IsConnected(false), string.Join(" | ", ErrorSuppressor.GetErrors()));
+			}
+		}
+
+		private static void Pump()
+		{
+			Application.DoEvents();
+			System.Threading.Thread.Sleep(100);
 		}
 
 		private static string Text(AddinSession oSession, int iRow, int iColumn) => Convert.ToString((object)oSession.ActiveSheet.Cells[iRow, iColumn].Value2) ?? "";

@@ -48,6 +48,7 @@ namespace NorvoNor
 
         void RibbonInvalidate();
         void OnLogin();
+        void OnLogoff();
         OfficeApp OfficeAppType { get; }
 
         bool IsNeonExcelFormulasMode();

@@ -269,6 +269,7 @@ namespace NorvoNor
             }
             m_bRegistryRead = false;
             CommentsHost.OnConnect(false);
+            NorvoNorCF.Get.OnLogoff();
         }
 
         public static void ResetRibbonMenus()

@@ -77,6 +77,12 @@ namespace ZenroRa
 
             // Is this the first time the user has logged on after installing / upgrading? Yes:  display "what's new"
             WhatsNew.Display();
+            UiApi.AsyncNotificationMonitor.Start(NeonGlobals.serverUrl, NeonGlobals.authToken);
+        }
+
+        void INorvoNor.OnLogoff()
+        {
+            UiApi.AsyncNotificationMonitor.Stop();
         }
 
         bool INorvoNor.IsNeonExcelFormulasMode()

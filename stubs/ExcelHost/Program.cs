@@ -498,6 +498,7 @@ namespace ExcelHost
 		};
 		private readonly Panel m_oBody = new Panel { Dock = DockStyle.Fill };
 		private readonly ToolStrip m_oSheetTabs = new ToolStrip { Dock = DockStyle.Bottom, GripStyle = ToolStripGripStyle.Hidden };
+		private readonly StatusStrip m_oStatusBar = new StatusStrip { SizingGrip = false };
 		private readonly ContextMenuStrip m_oCellMenu = new ContextMenuStrip();
 		private readonly Dictionary<Excel.Cell, string> m_mapComputed = new Dictionary<Excel.Cell, string>();
 		private readonly Queue<string> m_qAnswers = new Queue<string>();
@@ -516,6 +517,8 @@ namespace ExcelHost
 			m_oBody.Controls.Add(m_oGrid);
 			Controls.Add(m_oBody);
 			Controls.Add(m_oSheetTabs);
+			Controls.Add(m_oStatusBar);
+			m_oStatusBar.Items.Add("Ready");
 
 			// An edit shows the formula; what was typed is written when the edit ends.
 			m_oGrid.CellBeginEdit += (s, e) =>
@@ -550,7 +553,8 @@ namespace ExcelHost
 			};
 			// The add-in may also write to the workbook from timers: the grid follows what the workbook holds.
 			Timer oWatch = new Timer { Interval = 1000 };
-			oWatch.Tick += (s, e) => { m_oRibbon?.RefreshIfDirty(); RefreshGrid(); };
+			// Excel's status bar shows the add-in's message (Application.StatusBar), its own while that is false.
+			oWatch.Tick += (s, e) => { m_oRibbon?.RefreshIfDirty(); RefreshGrid(); m_oStatusBar.Items[0].Text = m_oApp.StatusBar is string sStatus ? sStatus : "Ready"; };
 			oWatch.Start();
 		}
 
@@ -1062,6 +1066,8 @@ namespace ExcelHost
 		{
 			Excel.Worksheet oSheet = Sheet;
 			Excel.Range oUsed = oSheet.UsedRange;
+			if (m_oApp.StatusBar is string sStatus)
+				Console.WriteLine("status: " + sStatus);
 			Console.WriteLine($"{oSheet.Name}!{Excel.Range.ColumnName(oUsed.Column)}{oUsed.Row}");
 			for (int r = oUsed.Row; r < oUsed.Row + oUsed.Rows.Count; r++)
 				Console.WriteLine(string.Join("\t", Enumerable.Range(oUsed.Column, oUsed.Columns.Count).Select(c => Program.Show(oSheet.GetCell(r, c)).Replace("\t", "\\t").Replace("\n", "\\n"))));

@@ -22,6 +22,8 @@ namespace Microsoft.Office.Interop.Excel
 		public XlCalculationInterruptKey CalculationInterruptKey { get; set; } = XlCalculationInterruptKey.xlAnyKey;
 		public bool Interactive { get; set; } = true;
 		public bool Ready { get; set; } = true;
+		/// <summary>The status bar's message; false while Excel shows its own.</summary>
+		public dynamic StatusBar { get; set; } = false;
 		public string Version { get; set; } = "16.0";
 
 		public dynamic Caller { get; set; }

@@ -1,11 +1,11 @@
 // The host example: stands in for Excel as the add-in's host (Excel is not on these machines). It makes the Excel
 // Application stand-in with a workbook, creates ZenroRa.ThisAddIn as VSTO would, shows its ribbon (each callback
-// called by name on the ribbon object), the active sheet as an editable grid with sheet tabs and task panes,
+// called by name on the ribbon object), the active sheet as an editable grid with sheet tabs, task panes and the status bar,
 // connects SpotlightXL.ExcelFormulas as the automation add-in that computes the =Spotlight…(…) cells, and answers
 // Application.InputBox with a dialog. Given a script file it plays user actions, one a line ('#' comments):
 //   ExcelHost.exe [--addin PATH] [SCRIPT]
 //   select A1[:B2] | type A1 TEXT | click ID | toggle ID true|false | choose ID INDEX | edit ID TEXT (editBox/comboBox)
-//   macro MEMBER ARGS… | answer [TEXT] (the next InputBox's reply; none: Cancel) | sheet NAME | calc | dump | wait MS | quit
+//   macro MEMBER ARGS… | answer [TEXT] (the next InputBox's reply; none: Cancel) | sheet NAME | calc | dump (status bar and sheet) | wait MS | quit
 using System;
 using System.Collections;
 using System.Collections.Generic;

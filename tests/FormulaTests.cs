@@ -230,7 +230,7 @@ namespace Tests
 		}
 
 		/// <summary>Runs what the add-in queued on the dispatcher, as Excel's message loop does.</summary>
-		private static void Pump()
+		internal static void Pump()
 		{
 			DispatcherFrame oFrame = new DispatcherFrame();
 			Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => oFrame.Continue = false));
@@ -239,7 +239,7 @@ namespace Tests
 		}
 
 		/// <summary>The model's default ad hoc view made a formula sheet (RunAdhocEBR), refreshed in the EBR task.</summary>
-		private static AddinSession OpenFormulaSheet()
+		internal static AddinSession OpenFormulaSheet()
 		{
 			AddinSession oSession = Session();
 			using (new ErrorSuppressor())

@@ -190,6 +190,7 @@ sealed class Item
     public string? Model, Script;
     public View? Layout;
     public byte[]? Bytes;
+    public string? Ext, ChangeId;
     public JsonArray? Design;
 }
 
@@ -316,8 +317,10 @@ sealed class Server
             case "ui/scheduleManager/get": case "ui/scheduleManager/refresh": case "ui/scheduleManager/save": case "ui/scheduleManager/delete": return Schedule(p, b);
             case "ui/calcScript/rename": return Rename(b, "calcscript");
             case "ui/calcScript/delete": return DeleteItem(b, "calcscript");
-            case "file/upload": case "sourceDataLoad/upload": return Upload(p, form);
-            case "file/download": return items.FirstOrDefault(i => i.Bytes != null && i.Id == b.G("params").S("documentId"))?.Bytes ?? throw new ApiEx(404, "No such document");
+            case "file/upload": case "sourceDataLoad/upload": return Upload(p, form, ctx);
+            case "file/download":
+                var doc = items.FirstOrDefault(i => i.Bytes != null && i.Id == b.G("params").S("documentId")) ?? throw new ApiEx(404, "No such document");
+                ctx.Response.Headers["X-IXBELOR-fileExtension"] = doc.Ext; ctx.Response.Headers["X-IXBELOR-changeId"] = doc.ChangeId; return doc.Bytes;
         }
         if (p.StartsWith("modeldesigner/modelLight/"))
         {
@@ -1119,7 +1122,7 @@ sealed class Server
         tasks.Add(new[] { NewId("task"), $"Calculation {it.Name}", s.User, "Completed", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm") });
         return J.Ui(it.Id, m.Name, it.Name, null, $"{n} cells written");
     }
-    JsonNode Upload(string p, IFormCollection? form)
+    JsonNode Upload(string p, IFormCollection? form, HttpContext ctx)
     {
         var file = form?.Files.FirstOrDefault() ?? throw new ApiEx(412, "No file in the request");
         using var ms = new MemoryStream(); file.CopyTo(ms); var bytes = ms.ToArray();
@@ -1128,7 +1131,9 @@ sealed class Server
             string id = form["documentId"].ToString() is { Length: > 0 } x ? x : NewId("doc");
             var it = items.FirstOrDefault(i => i.Id == id);
             if (it == null) items.Add(it = new Item { Id = id, Name = file.FileName, Type = form["repositoryType"].ToString() is { Length: > 0 } t ? t : "file" });
-            it.Bytes = bytes;
+            // a stored document keeps its file's extension and gets a new change id with each upload
+            it.Bytes = bytes; it.Ext = Path.GetExtension(file.FileName).TrimStart('.'); it.ChangeId = NewId("change");
+            ctx.Response.Headers["X-IXBELOR-changeId"] = it.ChangeId;
             return new JsonObject { ["id"] = it.Id, ["name"] = it.Name, ["size"] = bytes.Length, ["changeId"] = form["changeId"].ToString() };
         }
         var m = Mod(form!["model"].ToString())!; char sep = form["separator"].ToString() is { Length: > 0 } sp ? sp[0] : ',';

@@ -80,11 +80,11 @@ namespace Microsoft.Office.Core
 	{
 		private readonly CustomXMLParts m_oParts;
 
-		internal CustomXMLPart(CustomXMLParts oParts, string sXML)
+		internal CustomXMLPart(CustomXMLParts oParts, string sXML, string sId = null)
 		{
 			m_oParts = oParts;
 			XML = sXML;
-			Id = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
+			Id = sId ?? "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
 		}
 
 		public string Id { get; }

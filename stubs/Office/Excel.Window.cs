@@ -78,6 +78,19 @@ namespace Microsoft.Office.Interop.Excel
 				Worksheet oSheet = xSheet.ElementsBeforeSelf().Any() ? oBook.Worksheets.Add() : oFirst;
 				oSheet.Name = (string)xSheet.Attribute("Name");
 				oSheet.Range[(string)xSheet.Attribute("At")].set_Value(XlRangeValueDataType.xlRangeValueXMLSpreadsheet, xSheet.Elements().First().ToString());
+				foreach (XElement xProperty in xSheet.Elements("Property"))
+				{
+					oSheet.CustomProperties.Add((string)xProperty.Attribute("Name"), xProperty.Value);
+				}
+			}
+			// The workbook's document properties and custom XML parts come back with the ids they were saved with.
+			foreach (XElement xProperty in xBook.Elements("Property"))
+			{
+				oBook.CustomDocumentProperties.Add((string)xProperty.Attribute("Name"), false, null, xProperty.Value);
+			}
+			foreach (XElement xPart in xBook.Elements("Part"))
+			{
+				oBook.CustomXMLParts.m_arParts.Add(new Microsoft.Office.Core.CustomXMLPart(oBook.CustomXMLParts, xPart.Value, (string)xPart.Attribute("Id")));
 			}
 			oBook.ActiveSheet = oFirst;
 			return oBook;
@@ -114,7 +127,10 @@ namespace Microsoft.Office.Interop.Excel
 
 		public void SaveCopyAs(object Filename = null) => new XElement("Book", Worksheets.Cast<Worksheet>().Select(w => new XElement("Sheet",
 			new XAttribute("Name", w.Name), new XAttribute("At", w.UsedRange.get_Address(false, false)),
-			XElement.Parse((string)w.UsedRange.get_Value(XlRangeValueDataType.xlRangeValueXMLSpreadsheet))))).Save(Convert.ToString(Filename));
+			XElement.Parse((string)w.UsedRange.get_Value(XlRangeValueDataType.xlRangeValueXMLSpreadsheet)),
+			w.CustomProperties.Cast<CustomProperty>().Select(p => new XElement("Property", new XAttribute("Name", p.Name), Convert.ToString(p.Value))))),
+			((Microsoft.Office.Core.DocumentProperties)CustomDocumentProperties).Cast<Microsoft.Office.Core.DocumentProperty>().Select(p => new XElement("Property", new XAttribute("Name", p.Name), Convert.ToString(p.Value))),
+			CustomXMLParts.Cast<Microsoft.Office.Core.CustomXMLPart>().Select(p => new XElement("Part", new XAttribute("Id", p.Id), p.XML))).Save(Convert.ToString(Filename));
 	}
 
 	public partial class Sheets

@@ -1024,6 +1024,7 @@ sealed class Server
             case "getHierarchy": return Many(Sorted(Below(parent)).Select(i => Tree(i, rt)));
             case "searchItems":
                 string q = b.S("search") ?? ""; bool exact = J.Eq(b.S("filter"), "exact"), byId = J.True(b.G("searchById")) || J.True(b.G("searchByArtifactId"));
+                if (byId && q == "favorites") return Many(new[] { new JsonObject { ["id"] = q, ["lineage"] = new JsonArray() } });
                 return Many(Sorted(items).Where(i => byId ? i.Id == q : exact ? J.Eq(i.Name, q) : i.Name.Contains(q, StringComparison.OrdinalIgnoreCase)).Select(i => new JsonObject
                 {
                     ["id"] = i.Id, ["lineage"] = new JsonArray(Lineage(i).Select(a => (JsonNode?)new JsonObject { ["id"] = a, ["lineage"] = null }).ToArray()),
@@ -1041,7 +1042,8 @@ sealed class Server
                 var del = Get(b.S("sourceId")); var gone = Below(del.Id).Prepend(del).ToList();
                 items.RemoveAll(gone.Contains); favorites.ExceptWith(gone.Select(x => x.Id)); return Tree(del, rt);
             case "addFavorite": case "removeFavorite":
-                var fi = Get(b.S("sourceId")); if (op == "addFavorite") favorites.Add(fi.Id); else favorites.Remove(fi.Id); return Tree(fi, rt);
+                // an added favourite comes back as its shortcut in the Favorites container, a removed one from its own folder
+                var fi = Get(b.S("sourceId")); if (op == "addFavorite") favorites.Add(fi.Id); else favorites.Remove(fi.Id); return Tree(fi, rt, op == "addFavorite" ? "favorites" : null);
         }
         return Generic("POST", "ui/fileCabinet/" + op, b);
     }

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>The repository browser's document sharing: a workbook uploaded to the repository and downloaded again.</summary>
+	/// <summary>The repository browser: document upload and download, Save As into a folder, search, favourites and delete.</summary>
 	public class RepositoryTests
 	{
 		[Fact]

@@ -502,7 +502,7 @@ namespace ExcelHost
 		private readonly Dictionary<Excel.Cell, string> m_mapComputed = new Dictionary<Excel.Cell, string>();
 		private readonly Queue<string> m_qAnswers = new Queue<string>();
 		private string m_sEditOriginal, m_sShownSelection;
-		private bool m_bSyncing, m_bSelectionPending, m_bClosed, m_bStartFailed;
+		private bool m_bSyncing, m_bSelectionPending, m_bClosed, m_bStartFailed, m_bWatching;
 		public int ExitCode;
 
 		public HostForm(string sAddInPath, string sScript)
@@ -548,9 +548,10 @@ namespace ExcelHost
 				m_oRibbon?.FillContextMenu(m_oCellMenu);
 				e.Cancel = m_oCellMenu.Items.Count == 0;
 			};
-			// The add-in may also write to the workbook from timers: the grid follows what the workbook holds.
+			// The add-in may also write to the workbook from timers: the grid follows what the workbook holds. What it queues
+			// from its own windows (an item chosen in its dropdown) runs here too, as Excel's message loop runs it.
 			Timer oWatch = new Timer { Interval = 1000 };
-			oWatch.Tick += (s, e) => { m_oRibbon?.RefreshIfDirty(); RefreshGrid(); };
+			oWatch.Tick += (s, e) => { if (!m_bWatching) { m_bWatching = true; try { PumpDispatcher(); } finally { m_bWatching = false; } } m_oRibbon?.RefreshIfDirty(); RefreshGrid(); };
 			oWatch.Start();
 		}
 

@@ -92,7 +92,7 @@ namespace Microsoft.Office.Interop.Excel
 			{
 				oBook.CustomXMLParts.m_arParts.Add(new Microsoft.Office.Core.CustomXMLPart(oBook.CustomXMLParts, xPart.Value, (string)xPart.Attribute("Id")));
 			}
-			oBook.ActiveSheet = oFirst;
+			oBook.ActiveSheet = oBook.Worksheets.Cast<Worksheet>().FirstOrDefault(w => w.Name == (string)xBook.Attribute("Active")) ?? oFirst;
 			return oBook;
 		}
 	}
@@ -125,7 +125,7 @@ namespace Microsoft.Office.Interop.Excel
 			Save();
 		}
 
-		public void SaveCopyAs(object Filename = null) => new XElement("Book", Worksheets.Cast<Worksheet>().Select(w => new XElement("Sheet",
+		public void SaveCopyAs(object Filename = null) => new XElement("Book", new XAttribute("Active", ActiveSheet?.Name ?? ""), Worksheets.Cast<Worksheet>().Select(w => new XElement("Sheet",
 			new XAttribute("Name", w.Name), new XAttribute("At", w.UsedRange.get_Address(false, false)),
 			XElement.Parse((string)w.UsedRange.get_Value(XlRangeValueDataType.xlRangeValueXMLSpreadsheet)),
 			w.CustomProperties.Cast<CustomProperty>().Select(p => new XElement("Property", new XAttribute("Name", p.Name), Convert.ToString(p.Value))))),

@@ -190,6 +190,7 @@ sealed class Item
     public string? Model, Script;
     public View? Layout;
     public byte[]? Bytes;
+    public string? Ext, ChangeId;
     public JsonArray? Design;
 }
 
@@ -316,8 +317,10 @@ sealed class Server
             case "ui/scheduleManager/get": case "ui/scheduleManager/refresh": case "ui/scheduleManager/save": case "ui/scheduleManager/delete": return Schedule(p, b);
             case "ui/calcScript/rename": return Rename(b, "calcscript");
             case "ui/calcScript/delete": return DeleteItem(b, "calcscript");
-            case "file/upload": case "sourceDataLoad/upload": return Upload(p, form);
-            case "file/download": return items.FirstOrDefault(i => i.Bytes != null && i.Id == b.G("params").S("documentId"))?.Bytes ?? throw new ApiEx(404, "No such document");
+            case "file/upload": case "sourceDataLoad/upload": return Upload(p, form, ctx);
+            case "file/download":
+                var doc = items.FirstOrDefault(i => i.Bytes != null && i.Id == b.G("params").S("documentId")) ?? throw new ApiEx(404, "No such document");
+                ctx.Response.Headers["X-IXBELOR-fileExtension"] = doc.Ext; ctx.Response.Headers["X-IXBELOR-changeId"] = doc.ChangeId; return doc.Bytes;
         }
         if (p.StartsWith("modeldesigner/modelLight/"))
         {
@@ -1021,6 +1024,7 @@ sealed class Server
             case "getHierarchy": return Many(Sorted(Below(parent)).Select(i => Tree(i, rt)));
             case "searchItems":
                 string q = b.S("search") ?? ""; bool exact = J.Eq(b.S("filter"), "exact"), byId = J.True(b.G("searchById")) || J.True(b.G("searchByArtifactId"));
+                if (byId && q == "favorites") return Many(new[] { new JsonObject { ["id"] = q, ["lineage"] = new JsonArray() } });
                 return Many(Sorted(items).Where(i => byId ? i.Id == q : exact ? J.Eq(i.Name, q) : i.Name.Contains(q, StringComparison.OrdinalIgnoreCase)).Select(i => new JsonObject
                 {
                     ["id"] = i.Id, ["lineage"] = new JsonArray(Lineage(i).Select(a => (JsonNode?)new JsonObject { ["id"] = a, ["lineage"] = null }).ToArray()),
@@ -1038,7 +1042,8 @@ sealed class Server
                 var del = Get(b.S("sourceId")); var gone = Below(del.Id).Prepend(del).ToList();
                 items.RemoveAll(gone.Contains); favorites.ExceptWith(gone.Select(x => x.Id)); return Tree(del, rt);
             case "addFavorite": case "removeFavorite":
-                var fi = Get(b.S("sourceId")); if (op == "addFavorite") favorites.Add(fi.Id); else favorites.Remove(fi.Id); return Tree(fi, rt);
+                // an added favourite comes back as its shortcut in the Favorites container, a removed one from its own folder
+                var fi = Get(b.S("sourceId")); if (op == "addFavorite") favorites.Add(fi.Id); else favorites.Remove(fi.Id); return Tree(fi, rt, op == "addFavorite" ? "favorites" : null);
         }
         return Generic("POST", "ui/fileCabinet/" + op, b);
     }
@@ -1119,7 +1124,7 @@ sealed class Server
         tasks.Add(new[] { NewId("task"), $"Calculation {it.Name}", s.User, "Completed", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm") });
         return J.Ui(it.Id, m.Name, it.Name, null, $"{n} cells written");
     }
-    JsonNode Upload(string p, IFormCollection? form)
+    JsonNode Upload(string p, IFormCollection? form, HttpContext ctx)
     {
         var file = form?.Files.FirstOrDefault() ?? throw new ApiEx(412, "No file in the request");
         using var ms = new MemoryStream(); file.CopyTo(ms); var bytes = ms.ToArray();
@@ -1128,7 +1133,9 @@ sealed class Server
             string id = form["documentId"].ToString() is { Length: > 0 } x ? x : NewId("doc");
             var it = items.FirstOrDefault(i => i.Id == id);
             if (it == null) items.Add(it = new Item { Id = id, Name = file.FileName, Type = form["repositoryType"].ToString() is { Length: > 0 } t ? t : "file" });
-            it.Bytes = bytes;
+            // a stored document keeps its file's extension and gets a new change id with each upload
+            it.Bytes = bytes; it.Ext = Path.GetExtension(file.FileName).TrimStart('.'); it.ChangeId = NewId("change");
+            ctx.Response.Headers["X-IXBELOR-changeId"] = it.ChangeId;
             return new JsonObject { ["id"] = it.Id, ["name"] = it.Name, ["size"] = bytes.Length, ["changeId"] = form["changeId"].ToString() };
         }
         var m = Mod(form!["model"].ToString())!; char sep = form["separator"].ToString() is { Length: > 0 } sp ? sp[0] : ',';

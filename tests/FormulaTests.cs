@@ -165,6 +165,102 @@ namespace Tests
 			Assert.Equal("Feb", listVars.Single(v => v.variable == "CurrentMonth").currentValue);
 		}
 
+		[Fact]
+		public void FormulaReferenceIsWrittenIntoTheCellAndOpensAgain()
+		{
+			AddinSession oSession = Session();
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("DesignModel", true);
+				oSession.Click("DesignModelFormula", true);
+				oSession.Type("B2", "Sales");
+				for (int iPass = 0; iPass < 2; iPass++)
+				{
+					oSession.Select("C5");
+					oSession.Click("PressFormulaReferences");
+					NeonFormulaManager oDlg = Forms<NeonFormulaManager>().Single();
+					WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
+					WinForms.DataGridViewRow oRow = oGrid.Rows.Cast<WinForms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Region");
+					if (iPass == 0)
+					{
+						DoubleClick(oGrid, 1, oRow.Index);
+						Choose(oSession, "North");
+						Press(oDlg, "Update");
+						Assert.Equal("{\"Region\":\"North\"}", oSession.Value("C5"));
+					}
+					else
+					{
+						// The reference cell opens again with its member.
+						Assert.Equal("North", oRow.Cells[1].Value);
+						Press(oDlg, "Cancel");
+					}
+				}
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+		}
+
+		[Fact]
+		public void AttributesManagerWritesReadOnlyIntoTheSelectedCells()
+		{
+			AddinSession oSession = Session();
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("FormattedReport", true);
+				oSession.Click("DesignFormattedReport", true);
+				oSession.Ribbon.OnReportSelection(new AddinSession.RibbonControl("SelectReport"), "P&L Summary", ZenroRa.NeonGlobals.currentReports.FindIndex(r => r.name == "P&L Summary"));
+				oSession.Select("B4:B5");
+				oSession.Click("PressAttributes");
+				ZenroRa.NeonFormulaAttributes oDlg = Forms<ZenroRa.NeonFormulaAttributes>().Single();
+				WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
+				Assert.Equal("Locked", oGrid.Rows[0].Cells[0].Value);
+				PickItem(oGrid, 0, 1, "Yes");
+				Press(oDlg, "Update");
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			foreach (string sCell in new[] { "B4", "B5", "C5" })
+			{
+				object oReadOnly = NorvoNor.UiApi.UiDataPoint.FromNeonFormula(oSession.ActiveSheet.Range[sCell].Comment.Text()).GetAttributeValue("readOnly");
+				Assert.Equal(sCell != "C5", oReadOnly is bool b && b);
+			}
+		}
+
+		[Fact]
+		public void MacroOpensTheFormulaManagerOverTheSheetAndChangesItsFormulas()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			using (new ErrorSuppressor())
+			{
+				WhileModal<NeonFormulaManager>(oDlg =>
+				{
+					WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
+					WinForms.DataGridViewRow oRow = oGrid.Rows.Cast<WinForms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Region");
+					Assert.Equal("World", oRow.Cells[1].Value);
+					DoubleClick(oGrid, 2, oRow.Index);
+					Choose(oSession, "North");
+					Press(oDlg, "Update");
+				}, () => oSession.Automation.OpenFormulaManager("[]", "[]"));
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			foreach (string sCell in new[] { "B4", "C5" })
+			{
+				Assert.Contains("North", (string)oSession.ActiveSheet.Range[sCell].Formula);
+			}
+		}
+
+		[Fact]
+		public void FormulaManagerOnManyCellsWithoutFormulasShowsItsMessageOnly()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			using (new ErrorSuppressor())
+			{
+				oSession.Select("F10:G11");
+				oSession.Click("PressVariables");
+				Assert.Equal(new[] { NorvoNor.Properties.Resources.NeonFormulaManager_ShowFormulaManager_New_Spotlight_Cell_can_only_be_created_for_a_single_Excel_selection }, ErrorSuppressor.GetErrors());
+			}
+			Assert.Empty(Forms<NeonFormulaManager>());
+			Assert.Equal("", oSession.ActiveSheet.Range["F10"].Formula);
+		}
+
 		/// <summary>Show Members on the cell (as the Windows hook calls it), picks the member, gets the data.</summary>
 		private static double PickMember(AddinSession oSession, string sCell, string sMember)
 		{
@@ -201,6 +297,17 @@ namespace Tests
 			oGrid.CurrentCell = oGrid.Rows[iRow].Cells[iColumn];
 			typeof(WinForms.DataGridView).GetMethod("OnCellMouseDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
 				.Invoke(oGrid, new object[] { new WinForms.DataGridViewCellMouseEventArgs(iColumn, iRow, 1, 1, new WinForms.MouseEventArgs(WinForms.MouseButtons.Left, 2, 1, 1, 0)) });
+		}
+
+		/// <summary>Picks an item of a grid's dropdown cell: a click opens it (the dialog's code); Mono's grid marks no cell dirty, so this raises what .NET's does.</summary>
+		private static void PickItem(WinForms.DataGridView oGrid, int iRow, int iColumn, string sItem)
+		{
+			System.Reflection.BindingFlags eFlags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+			typeof(WinForms.DataGridView).GetMethod("OnCellClick", eFlags).Invoke(oGrid, new object[] { new WinForms.DataGridViewCellEventArgs(iColumn, iRow) });
+			WinForms.ComboBox oCombo = (WinForms.ComboBox)oGrid.EditingControl;
+			oCombo.SelectedIndex = oCombo.Items.Cast<object>().Select(Convert.ToString).ToList().IndexOf(sItem);
+			typeof(WinForms.DataGridView).GetField("isCurrentCellDirty", eFlags).SetValue(oGrid, true);
+			typeof(WinForms.DataGridView).GetMethod("OnCurrentCellDirtyStateChanged", eFlags).Invoke(oGrid, new object[] { EventArgs.Empty });
 		}
 
 		/// <summary>Picks a member in the open member selector: expands the path from the last root, selects, presses Select.</summary>

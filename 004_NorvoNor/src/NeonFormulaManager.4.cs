@@ -514,7 +514,7 @@ namespace NorvoNor
                 dynamic oSelection = NorvoNorCF.Get.Selection;
                 if (oSelection == null)
                 {
-                    UserNotification.ShowMessage(Properties.Resources.NeonFormulaManager_ShowFormulaManager_Current_selection_is_invalid);
+                    UserNotification.ShowMessage(Properties.Resources.NeonFormulaManager_ShowFormulaManager_Current_selection_is_invalid, null, true);
                 }
 
                 // Every field is reset so a reused form carries nothing over from a previous
@@ -539,7 +539,7 @@ namespace NorvoNor
                     Microsoft.Office.Interop.Excel.Range rng = oSelection as Microsoft.Office.Interop.Excel.Range;
                     if (rng.Cells.CountLarge > 1)
                     {
-                        UserNotification.ShowMessage(Properties.Resources.NeonFormulaManager_ShowFormulaManager_New_Spotlight_Cell_can_only_be_created_for_a_single_Excel_selection);
+                        UserNotification.ShowMessage(Properties.Resources.NeonFormulaManager_ShowFormulaManager_New_Spotlight_Cell_can_only_be_created_for_a_single_Excel_selection, null, true);
                     }
                 }
 

@@ -106,6 +106,7 @@ namespace ZenroRa
             m_iNewValueColumnIndex = AddColumn(Properties.Resources.Attribute_Manager_Column_Value, DataGridViewAutoSizeColumnMode.AllCells, false);
             // The value dropdown lives in the value column itself.
             m_iValueDropdownColumn = m_iNewValueColumnIndex;
+            m_listAttributes.Columns[m_iValueDropdownColumn].ReadOnly = false;
             m_iAppliesToRangeColumn = AddColumn(Properties.Resources.Attribute_Manager_Column_Range, DataGridViewAutoSizeColumnMode.Fill, false);
             m_iActionsColumn = AddColumn("", DataGridViewAutoSizeColumnMode.AllCellsExceptHeader, false);
             m_listAttributes.Columns[m_iActionsColumn].ToolTipText = "";

@@ -166,6 +166,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FormulaCellDropdownOpensTheManagerThatChangesTheFormula()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			using (new ErrorSuppressor())
+			{
+				oSession.Select("C5");
+				NorvoNorCF.Get.ShowRibbonDropdown("PressShowMembers", new System.Drawing.Rectangle(0, 0, 80, 20));
+				Pump();
+				NeonFormulaManager oDlg = Forms<NeonFormulaManager>().Single();
+				WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
+				DoubleClick(oGrid, 2, oGrid.Rows.Cast<WinForms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Period").Index);
+				Choose(oSession, "Q1");
+				Press(oDlg, "Update");
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Calculate(oSession.ActiveSheet);
+			Assert.Equal(oSession.Value("B5"), oSession.Value("C5"));
+		}
+
+		[Fact]
 		public void FormulaReferenceIsWrittenIntoTheCellAndOpensAgain()
 		{
 			AddinSession oSession = Session();

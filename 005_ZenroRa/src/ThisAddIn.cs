@@ -55,11 +55,17 @@ namespace ZenroRa
             Logger.SetApplication("ZenroRa", LogLevel.Warning);
             NorvoNorCF.Set(new CommonImpl());
             NorvoNorCF.OnStartup();
+            NorvoNor.UI.CTP.CTPHandler.InitContent(() => new UI.CTP.CTPContent(), NorvoNor.UI.CTP.CTPHandler.ContentTypes.TASK_LIST, Properties.Resources.Ribbon_GetLabelEx_Tasks);
 
             Application.WorkbookActivate += oBook => OnNeonSheetActivate(true);
             Application.SheetActivate += oSheet => OnNeonSheetActivate(true);
             Application.SheetChange += (oSheet, oTarget) => OnSheetChangeGrid(oTarget, oSheet);
-            Application.SheetSelectionChange += (oSheet, oTarget) => NeonFormulaAttributes.OnExcelSelectionChanged(oTarget);
+            Application.SheetSelectionChange += (oSheet, oTarget) =>
+            {
+                NeonFormulaAttributes.OnExcelSelectionChanged(oTarget);
+                NorvoNor.Ribbon.OnSelectionChange();
+                NorvoNor.Ribbon.OnDocumentSelectionChange();
+            };
         }
 
         private void ThisAddIn_Shutdown(object sender, EventArgs e)

@@ -299,7 +299,7 @@ sealed class Server
             case "ui/member/search": return SearchMembers(b);
             case "ui/member/povProperties": { var d = Dimension(b.S("model"), b.S("dimension")); return new JsonObject { ["allowMultiselect"] = d.Type is not ("Account" or "Scenario"), ["maxMultiselectCount"] = d.All.Count() }; }
             case "variableLookup/get": return new JsonObject { ["model"] = b.S("model"), ["dimension"] = b.S("dimension"), ["members"] = new JsonArray(Vars(b.S("model"), b.S("dimension")).Select(v => v.DeepClone()).ToArray()) };
-            case "ui/ebr/getFormulaValues": return FormulaValues(b, false).Also(o => o["options"]!["enableComments"] = J.True(user.G("settings").G("enableComments")));
+            case "ui/ebr/getFormulaValues": return FormulaValues(b, false).Also(o => { o["options"]!["enableComments"] = J.True(user.G("settings").G("enableComments")); o["options"]!["enableDataCellTracking"] = J.True(user.G("settings").G("enableDataCellTracking")); });
             case "ui/ebr/setFormulaValues": return FormulaValues(b, true);
             case "ui/ebr/comments": { var dp = b.G("{DATA_POINT}"); var m = Mod(dp.S("model"))!; return AddComment(m, Tuple(m, dp.G("members")), b.S("{COMMENT}") ?? ""); }
             case "ui/ebr/getFormulaManagementCommentary": return Commentary(b);
@@ -835,7 +835,7 @@ sealed class Server
         foreach (var (r, c, text) in notes) ranges.Add(J.Range("COMMENT", r, c, r, c, null, m.Name, new[] { text }));
         Display(m, ranges, ro, top + rows - 1, nr + cols);
         var opts = req.G("options")?.DeepClone() as JsonObject ?? new JsonObject();
-        opts["model"] = m.Name; opts["display"] ??= "code"; opts["enableComments"] ??= J.True(user.G("settings").G("enableComments"));
+        opts["model"] = m.Name; opts["display"] ??= "code"; opts["enableComments"] ??= J.True(user.G("settings").G("enableComments")); opts["enableDataCellTracking"] ??= J.True(user.G("settings").G("enableDataCellTracking"));
         var state = new JsonObject { ["source"] = new JsonObject { ["viewId"] = id ?? "", ["model"] = m.Name, ["options"] = new JsonObject { ["suppressRows"] = "1" }, ["properties"] = new JsonObject { ["name"] = name ?? "" } } };
         return J.Ui(id ?? "", m.Name, name, ranges, $"{rows} rows x {cols} columns", opts, state);
     }

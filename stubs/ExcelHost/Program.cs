@@ -482,7 +482,7 @@ namespace ExcelHost
 	{
 		private static readonly Regex s_rxSpotlight = new Regex(@"^=\s*(SpotlightData|SpotlightMetadata|SpotlightComments|SpotlightFormula)\s*\((.*)\)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 		private const string RefPattern = @"(?:(?:'[^']+'|[A-Za-z_][\w.]*)!)?\$?[A-Za-z]{1,3}\$?\d+(?::\$?[A-Za-z]{1,3}\$?\d+)?";
-		private static readonly Regex s_rxTerm = new Regex(@"\G(?:(?<char>(?i:CHAR)\((?<code>\d+)\))|(?<num>-?\d+(?:\.\d+)?(?:[eE][-+]?\d+)?)|(?<bool>(?i:TRUE|FALSE))(?![\w(!])|(?<ref>" + RefPattern + "))");
+		private static readonly Regex s_rxTerm = new Regex(@"\G(?:(?<char>(?i:CHAR)\((?<code>\d+)\))|(?<cell>(?i:CELL)\(\s*""address""\s*,\s*(?<addr>" + RefPattern + @")\s*\))|(?<num>-?\d+(?:\.\d+)?(?:[eE][-+]?\d+)?)|(?<bool>(?i:TRUE|FALSE))(?![\w(!])|(?<ref>" + RefPattern + "))");
 		private static readonly Regex s_rxRef = new Regex(RefPattern), s_rxString = new Regex("\"(?:[^\"]|\"\")*\"");
 
 		private readonly string m_sAddInPath, m_sScript;
@@ -851,6 +851,8 @@ namespace ExcelHost
 			i += m.Length;
 			if (m.Groups["char"].Success)
 				return ((char)int.Parse(m.Groups["code"].Value)).ToString();
+			if (m.Groups["cell"].Success)
+				return ParseRef(m.Groups["addr"].Value, oSheet).get_Address();
 			if (m.Groups["num"].Success)
 				return double.Parse(m.Value, CultureInfo.InvariantCulture);
 			if (m.Groups["bool"].Success)

@@ -20,7 +20,7 @@ namespace NorvoNor.UI.Comments
 
 		public CommentsHost()
 		{
-			m_listThreads = new ListBox() { Dock = DockStyle.Fill, IntegralHeight = false };
+			m_listThreads = new ListBox() { Dock = DockStyle.Fill };
 			m_textComment = new TextBox() { Dock = DockStyle.Top, Multiline = true, Height = 60 };
 			Button btnAdd = new Button() { Text = Properties.Resources.Ribbon_GetLabelEx_AddComment, AutoSize = true };
 			Button btnDelete = new Button() { Text = Properties.Resources.Ribbon_GetLabelEx_DeleteComment, AutoSize = true };

@@ -81,6 +81,14 @@ namespace Tests
 			// The history view is WebView2's (not on Linux): what the command hands it.
 			JObject oHistory = JObject.FromObject(NorvoNorCF.Get.DataHistory.GetCellInfo);
 			Assert.Contains(oHistory["history"], e => (string)e["oldValue"] == "120" && (string)e["cell"] == "Product Sales|Jan|Actual|North");
+
+			// The same cell in the ad hoc view the formulas came from.
+			((Worksheet)oSession.Excel.ActiveWorkbook.Worksheets["Analyze"]).Activate();
+			oSession.Select("B5");
+			using (new ErrorSuppressor())
+			{
+				Assert.Equal(oHistory["history"].ToString(), JObject.FromObject(NorvoNorCF.Get.DataHistory.GetCellInfo)["history"].ToString());
+			}
 		}
 
 		[Fact]

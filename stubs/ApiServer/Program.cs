@@ -543,7 +543,7 @@ sealed class Server
         else
         {
             var g = Parse(b) ?? throw new ApiEx(412, "The sheet holds no grid");
-            var c = b.G("params").G("SELECTED_CELL") ?? b.G("params").G("{SELECTED_CELL}");
+            var c = b.G("params").G("{SELECTED_CELL}");
             var l = Locate(g, c.I("R"), c.I("C"));
             if (l.Kind != "data") throw new ApiEx(412, "Select a data cell");
             m = g.M; t = g.V.Tuple(m, l.D, l.Idx);

@@ -339,8 +339,14 @@ namespace Tests
 			foreach (string sMember in asPath)
 			{
 				oNode.Expand();
-				Pump();
-				oNode = oNode.Nodes.Cast<WinForms.TreeNode>().First(n => n.Text == sMember);
+				// The children come from an asynchronous request: pumped until they are there.
+				WinForms.TreeNode oParent = oNode;
+				for (int i = 0; i < 100 && (oNode = oParent.Nodes.Cast<WinForms.TreeNode>().FirstOrDefault(n => n.Text == sMember)) == null; i++)
+				{
+					System.Threading.Thread.Sleep(20);
+					Pump();
+				}
+				Assert.NotNull(oNode);
 			}
 			oNode.TreeView.SelectedNode = oNode;
 			Press(oDlg, "Select");

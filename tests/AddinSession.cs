@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using NorvoNor;
 using Xunit;
 using ZenroRa;
+using WinForms = System.Windows.Forms;
 using Ribbon = ZenroRa.Ribbon;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -85,6 +88,48 @@ namespace Tests
 		}
 
 		public object Value(string sAddress) => ActiveSheet.Range[sAddress].Value2;
+
+		/// <summary>Runs what the add-in queued on the dispatcher, as Excel's message loop does.</summary>
+		public static void Pump()
+		{
+			DispatcherFrame oFrame = new DispatcherFrame();
+			Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => oFrame.Continue = false));
+			Dispatcher.PushFrame(oFrame);
+			WinForms.Application.DoEvents();
+		}
+
+		/// <summary>Runs fnDrive on the first shown form that fnMatch picks, while the action that shows it modally runs.</summary>
+		public static void WhenShown(Func<WinForms.Form, bool> fnMatch, Action<WinForms.Form> fnDrive, Action fnShow)
+		{
+			WinForms.Timer oTimer = new WinForms.Timer { Interval = 100 };
+			oTimer.Tick += (s, e) =>
+			{
+				WinForms.Form oForm = WinForms.Application.OpenForms.Cast<WinForms.Form>().FirstOrDefault(f => f.Visible && fnMatch(f));
+				if (oForm != null)
+				{
+					oTimer.Stop();
+					try
+					{
+						fnDrive(oForm);
+					}
+					catch (Exception)
+					{
+						oTimer.Start();	// the dialog was not ready yet: try again on the next tick
+					}
+				}
+			};
+			oTimer.Start();
+			fnShow();
+			oTimer.Stop();
+		}
+
+		/// <summary>Every control inside oParent, each before its own children.</summary>
+		public static IEnumerable<WinForms.Control> All(WinForms.Control oParent) =>
+			oParent.Controls.Cast<WinForms.Control>().SelectMany(c => All(c).Prepend(c));
+
+		/// <summary>Every node of a tree, each before its own children.</summary>
+		public static IEnumerable<WinForms.TreeNode> Nodes(WinForms.TreeNodeCollection aoNodes) =>
+			aoNodes.Cast<WinForms.TreeNode>().SelectMany(n => Nodes(n.Nodes).Prepend(n));
 
 		private sealed class RibbonUI : IRibbonUI
 		{

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using NorvoNor;
 using Xunit;
+using static Tests.AddinSession;
 
 namespace Tests
 {
@@ -150,18 +151,6 @@ namespace Tests
 				}
 			};
 			Application.Idle += fnIdle;
-		}
-
-		private static System.Collections.Generic.IEnumerable<Control> All(Control oParent)
-		{
-			foreach (Control oChild in oParent.Controls)
-			{
-				yield return oChild;
-				foreach (Control oGrandChild in All(oChild))
-				{
-					yield return oGrandChild;
-				}
-			}
 		}
 	}
 }

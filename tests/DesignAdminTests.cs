@@ -9,6 +9,7 @@ using Xunit;
 using ZenroRa;
 using NeonGlobals = ZenroRa.NeonGlobals;
 using Ribbon = ZenroRa.Ribbon;
+using static Tests.AddinSession;
 
 namespace Tests
 {
@@ -206,31 +207,6 @@ namespace Tests
 			}
 		}
 
-		/// <summary>Runs fnDrive on the first shown form that fnMatch picks, while the action that shows it modally runs.</summary>
-		private static void WhenShown(Func<Form, bool> fnMatch, Action<Form> fnDrive, Action fnShow)
-		{
-			Timer oTimer = new Timer { Interval = 100 };
-			oTimer.Tick += (s, e) =>
-			{
-				Form oForm = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && fnMatch(f));
-				if (oForm != null)
-				{
-					oTimer.Stop();
-					try
-					{
-						fnDrive(oForm);
-					}
-					catch (Exception)
-					{
-						oTimer.Start();	// the dialog was not ready yet: try again on the next tick
-					}
-				}
-			};
-			oTimer.Start();
-			fnShow();
-			oTimer.Stop();
-		}
-
 		private static void ClickWithDialog(AddinSession oSession, string sControlId, Func<Form, bool> fnMatch, Action<Form> fnDrive) =>
 			WhenShown(fnMatch, fnDrive, () => oSession.Click(sControlId));
 
@@ -241,7 +217,5 @@ namespace Tests
 				All(oFileDlg).OfType<ComboBox>().First(c => !c.Text.Contains("*")).Text = sPath;
 				All(oFileDlg).OfType<Button>().First(b => b.Text == sAccept).PerformClick();
 			}, () => ((Button)All(oDlg).First(c => c.Name == sButton)).PerformClick());
-
-		private static IEnumerable<Control> All(Control oParent) => oParent.Controls.Cast<Control>().SelectMany(c => All(c).Prepend(c));
 	}
 }

@@ -10,14 +10,15 @@ using NorvoNor.UI.Substitution_Variables.Run;
 using SpotlightXL;
 using Xunit;
 using WinForms = System.Windows.Forms;
+using static Tests.AddinSession;
 
 namespace Tests
 {
 	/// <summary>Worksheet functions, member picking, the Formula Manager and substitution variables, driven as a user.</summary>
 	public class FormulaTests
 	{
-		private static readonly Regex s_rxUdf = new Regex(@"^=\s*(SpotlightData|SpotlightMetadata)\s*\((.*)\)\s*$", RegexOptions.Singleline);
-		private static readonly Regex s_rxToken = new Regex("\"(?<s>(?:[^\"]|\"\")*)\"|CHAR\\((?<c>\\d+)\\)|(?<n>-?\\d+(?:\\.\\d+)?)|(?<r>\\$?[A-Z]{1,3}\\$?\\d+)|[&,]|\\s+");
+		private static readonly Regex s_rxUdf = new Regex(@"^=\s*(SpotlightData|SpotlightMetadata|SpotlightComments)\s*\((.*)\)\s*$", RegexOptions.Singleline);
+		private static readonly Regex s_rxToken = new Regex("\"(?<s>(?:[^\"]|\"\")*)\"|CHAR\\((?<c>\\d+)\\)|CELL\\(\"address\",(?<a>\\$?[A-Z]{1,3}\\$?\\d+)\\)|(?<n>-?\\d+(?:\\.\\d+)?)|(?<r>\\$?[A-Z]{1,3}\\$?\\d+)|[&,]|\\s+");
 		private static ExcelFormulas s_oFormulas;
 
 		[Fact]
@@ -114,23 +115,7 @@ namespace Tests
 		public void FormulaManagerChangesAMemberOfAFormula()
 		{
 			AddinSession oSession = OpenFormulaSheet();
-			using (new ErrorSuppressor())
-			{
-				oSession.Select("C5");
-				oSession.Click("PressVariables");
-				NeonFormulaManager oDlg = Forms<NeonFormulaManager>().Single();
-				WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
-				WinForms.DataGridViewRow oRow = oGrid.Rows.Cast<WinForms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Period");
-				Assert.Equal("Q2", oRow.Cells[1].Value);
-
-				// A double click on the row's new value opens the member selector.
-				DoubleClick(oGrid, 2, oRow.Index);
-				Choose(oSession, "Q1");
-				Press(oDlg, "Update");
-				Assert.Empty(ErrorSuppressor.GetErrors());
-			}
-			Calculate(oSession.ActiveSheet);
-			Assert.Equal(oSession.Value("B5"), oSession.Value("C5"));
+			ChangePeriodOfC5ToQ1(oSession, () => oSession.Click("PressVariables"));
 		}
 
 		[Fact]
@@ -169,20 +154,11 @@ namespace Tests
 		public void FormulaCellDropdownOpensTheManagerThatChangesTheFormula()
 		{
 			AddinSession oSession = OpenFormulaSheet();
-			using (new ErrorSuppressor())
+			ChangePeriodOfC5ToQ1(oSession, () =>
 			{
-				oSession.Select("C5");
 				NorvoNorCF.Get.ShowRibbonDropdown("PressShowMembers", new System.Drawing.Rectangle(0, 0, 80, 20));
 				Pump();
-				NeonFormulaManager oDlg = Forms<NeonFormulaManager>().Single();
-				WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
-				DoubleClick(oGrid, 2, oGrid.Rows.Cast<WinForms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Period").Index);
-				Choose(oSession, "Q1");
-				Press(oDlg, "Update");
-				Assert.Empty(ErrorSuppressor.GetErrors());
-			}
-			Calculate(oSession.ActiveSheet);
-			Assert.Equal(oSession.Value("B5"), oSession.Value("C5"));
+			});
 		}
 
 		[Fact]
@@ -281,6 +257,28 @@ namespace Tests
 			Assert.Equal("", oSession.ActiveSheet.Range["F10"].Formula);
 		}
 
+		/// <summary>Opens the Formula Manager on C5 with fnOpen, changes its period from Q2 to Q1, and finds it computing B5's value.</summary>
+		private static void ChangePeriodOfC5ToQ1(AddinSession oSession, Action fnOpen)
+		{
+			using (new ErrorSuppressor())
+			{
+				oSession.Select("C5");
+				fnOpen();
+				NeonFormulaManager oDlg = Forms<NeonFormulaManager>().Single();
+				WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
+				WinForms.DataGridViewRow oRow = oGrid.Rows.Cast<WinForms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Period");
+				Assert.Equal("Q2", oRow.Cells[1].Value);
+
+				// A double click on the row's new value opens the member selector.
+				DoubleClick(oGrid, 2, oRow.Index);
+				Choose(oSession, "Q1");
+				Press(oDlg, "Update");
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Calculate(oSession.ActiveSheet);
+			Assert.Equal(oSession.Value("B5"), oSession.Value("C5"));
+		}
+
 		/// <summary>Show Members on the cell (as the Windows hook calls it), picks the member, gets the data.</summary>
 		private static double PickMember(AddinSession oSession, string sCell, string sMember)
 		{
@@ -355,21 +353,7 @@ namespace Tests
 
 		private static IEnumerable<T> Forms<T>() => WinForms.Application.OpenForms.OfType<T>();
 
-		private static void Press(WinForms.Control oDlg, string sButton) => All(oDlg).OfType<WinForms.Button>().First(b => b.Text == sButton).PerformClick();
-
-		private static IEnumerable<WinForms.Control> All(WinForms.Control p)
-		{
-			foreach (WinForms.Control c in p.Controls) { yield return c; foreach (var d in All(c)) yield return d; }
-		}
-
-		/// <summary>Runs what the add-in queued on the dispatcher, as Excel's message loop does.</summary>
-		internal static void Pump()
-		{
-			DispatcherFrame oFrame = new DispatcherFrame();
-			Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => oFrame.Continue = false));
-			Dispatcher.PushFrame(oFrame);
-			WinForms.Application.DoEvents();
-		}
+		internal static void Press(WinForms.Control oDlg, string sButton) => All(oDlg).OfType<WinForms.Button>().First(b => b.Text == sButton).PerformClick();
 
 		/// <summary>The model's default ad hoc view made a formula sheet (RunAdhocEBR), refreshed in the EBR task.</summary>
 		internal static AddinSession OpenFormulaSheet()
@@ -407,8 +391,7 @@ namespace Tests
 		private static void Calculate(Worksheet oSheet)
 		{
 			ISpotlightXLFormulas oUdf = s_oFormulas;
-			Range oUsed = oSheet.UsedRange;
-			foreach (Range oCell in oUsed.Cells)
+			foreach (Range oCell in oSheet.UsedRange.Cells)
 			{
 				Match m = s_rxUdf.Match(Convert.ToString((object)oCell.Formula));
 				if (!m.Success)
@@ -419,6 +402,7 @@ namespace Tests
 				foreach (Match t in s_rxToken.Matches(m.Groups[2].Value))
 				{
 					object oTerm = t.Groups["s"].Success ? t.Groups["s"].Value.Replace("\"\"", "\"") : t.Groups["c"].Success ? ((char)int.Parse(t.Groups["c"].Value)).ToString()
+						: t.Groups["a"].Success ? oSheet.Range[t.Groups["a"].Value].get_Address()
 						: t.Groups["n"].Success ? double.Parse(t.Value, System.Globalization.CultureInfo.InvariantCulture) : t.Groups["r"].Success ? oSheet.Range[t.Value].Value2 : null;
 					if (t.Value == ",")
 						arArgs.Add(null);
@@ -426,7 +410,9 @@ namespace Tests
 						arArgs[arArgs.Count - 1] = arArgs.Last() == null ? oTerm : Convert.ToString(arArgs.Last()) + oTerm;
 				}
 				oSheet.Application.Caller = oCell;
-				oSheet.GetCell(oCell.Row, oCell.Column).Value = m.Groups[1].Value == "SpotlightData" ? oUdf.SpotlightData(arArgs[0], Convert.ToString(arArgs.Last())) : oUdf.SpotlightMetadata(Convert.ToString(arArgs[0]));
+				string sFunction = m.Groups[1].Value;
+				oSheet.GetCell(oCell.Row, oCell.Column).Value = sFunction == "SpotlightComments" ? oUdf.SpotlightComments(Convert.ToString(arArgs[0]))
+					: sFunction == "SpotlightData" ? oUdf.SpotlightData(arArgs[0], Convert.ToString(arArgs.Last())) : oUdf.SpotlightMetadata(Convert.ToString(arArgs[0]));
 				oSheet.Application.Caller = null;
 			}
 		}

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using NorvoNor;
 using Xunit;
 using ZenroRa.UiApi;
+using static Tests.AddinSession;
 
 namespace Tests
 {
@@ -243,16 +244,6 @@ namespace Tests
 		private static void Click(Form oForm, string sButton)
 		{
 			All(oForm).OfType<Button>().First(b => b.Text == sButton).PerformClick();
-		}
-
-		private static IEnumerable<Control> All(Control oParent)
-		{
-			return oParent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-		}
-
-		private static IEnumerable<TreeNode> Nodes(TreeNodeCollection aoNodes)
-		{
-			return aoNodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
 		}
 	}
 }

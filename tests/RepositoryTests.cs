@@ -8,6 +8,7 @@ using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;
 using NorvoNor;
 using NorvoNor.Helpers;
 using Xunit;
+using static Tests.AddinSession;
 
 namespace Tests
 {
@@ -26,7 +27,7 @@ namespace Tests
 			WhenShown(f => f is RepositoryBrowserDlg, oDlg => OpenItem(oDlg, "Board Pack"), () => oSession.Click("PressDocumentUpload"));
 			using (new ErrorSuppressor())
 			{
-				FormulaTests.Pump();
+				Pump();
 				Assert.Equal(new[] { NorvoNor.Properties.Resources.Document_Upload_Success }, ErrorSuppressor.GetErrors());
 			}
 			Assert.Same(oBook, oSession.Excel.ActiveWorkbook);
@@ -44,8 +45,8 @@ namespace Tests
 				{
 					All(oFileDlg).OfType<ComboBox>().First(c => !c.Text.Contains("*")).Text = sFile;
 					All(oFileDlg).OfType<Button>().First(b => b.Text == "Save").PerformClick();
-				}, () => { OpenItem(oBrowser, "Board Pack"); FormulaTests.Pump(); });
-				FormulaTests.Pump();
+				}, () => { OpenItem(oBrowser, "Board Pack"); Pump(); });
+				Pump();
 				Assert.Empty(ErrorSuppressor.GetErrors());
 			}
 			Workbook oDownloaded = oSession.Excel.ActiveWorkbook;
@@ -62,7 +63,7 @@ namespace Tests
 			using (new ErrorSuppressor())
 			{
 				oSession.Click("PressDocumentUpload");
-				FormulaTests.Pump();
+				Pump();
 				Assert.Equal(new[] { NorvoNor.Properties.Resources.Document_Upload_Success }, ErrorSuppressor.GetErrors());
 			}
 			Assert.NotEqual(sChangeId, Binding(oDownloaded).m_sChangeId);
@@ -169,27 +170,5 @@ namespace Tests
 			oTree.SelectedNode = WaitForNode(oTree, sItem, null);
 			All(oDlg).OfType<Button>().First(b => b.Name == "buttonOpen").PerformClick();
 		}
-
-		/// <summary>Runs fnDrive on the first shown form that fnMatch picks, while the action that shows it modally runs.</summary>
-		private static void WhenShown(Func<Form, bool> fnMatch, Action<Form> fnDrive, Action fnShow)
-		{
-			Timer oTimer = new Timer { Interval = 100 };
-			oTimer.Tick += (s, e) =>
-			{
-				Form oForm = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && fnMatch(f));
-				if (oForm != null)
-				{
-					oTimer.Stop();
-					fnDrive(oForm);
-				}
-			};
-			oTimer.Start();
-			fnShow();
-			oTimer.Stop();
-		}
-
-		private static IEnumerable<Control> All(Control oParent) => oParent.Controls.Cast<Control>().SelectMany(c => All(c).Prepend(c));
-
-		private static IEnumerable<TreeNode> Nodes(TreeNodeCollection aoNodes) => aoNodes.Cast<TreeNode>().SelectMany(n => Nodes(n.Nodes).Prepend(n));
 	}
 }

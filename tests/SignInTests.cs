@@ -3,6 +3,7 @@ using System.Net;
 using System.Windows.Forms;
 using NorvoNor;
 using Xunit;
+using static Tests.AddinSession;
 
 namespace Tests
 {
@@ -135,18 +136,6 @@ namespace Tests
 			aoBoxes[1].Text = sPassword;
 			aoControls.OfType<Button>().First(b => b.Text == "Login").PerformClick();
 			return oDlg.DialogResult == DialogResult.OK;
-		}
-
-		private static System.Collections.Generic.IEnumerable<Control> All(Control oParent)
-		{
-			foreach (Control oChild in oParent.Controls)
-			{
-				yield return oChild;
-				foreach (Control oGrandChild in All(oChild))
-				{
-					yield return oGrandChild;
-				}
-			}
 		}
 	}
 }

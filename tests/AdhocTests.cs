@@ -43,6 +43,22 @@ namespace Tests
 		public void ZoomKeepOnlyAndPivotReplaceTheGrid()
 		{
 			AddinSession oSession = OpenView("Revenue by Quarter");
+
+			// the leaf cells under a data cell open on their own sheet, refresh there and Go Back returns to the grid
+			oSession.Select("B5");
+			oSession.Click("PressDrillThrough");
+			Assert.Equal("DrillThrough", oSession.ActiveSheet.Name);
+			Assert.Equal(new object[] { "Product Sales", "Jan", "Actual", "North", "120" }, new[] { "A2", "B2", "C2", "D2", "E2" }.Select(oSession.Value));
+			oSession.Type("A3", "Service Sales");
+			Assert.True(oSession.Ribbon.GetButtonVisible(new AddinSession.RibbonControl("PressRefresh")));
+			oSession.Click("PressRefresh");
+			Assert.Equal(25d, Number(oSession, "E3"));
+			Assert.True(oSession.Ribbon.GetButtonVisible(new AddinSession.RibbonControl("PressGoBack")));
+			oSession.Click("PressGoBack");
+			Assert.Equal("Analyze", oSession.ActiveSheet.Name);
+			Assert.Equal("Product Sales", oSession.Value("A5"));
+			Assert.True(oSession.Ribbon.GetButtonVisible(new AddinSession.RibbonControl("PressDrillThrough")));
+
 			oSession.Select("B3");
 			oSession.Click("PressZoomIn");
 			Assert.Equal(new object[] { "Q1", "Jan", "Feb", "Mar", "Q2" }, new[] { "B3", "C3", "D3", "E3", "F3" }.Select(oSession.Value));

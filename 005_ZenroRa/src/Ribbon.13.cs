@@ -99,7 +99,8 @@ namespace ZenroRa
 							NeonGlobals.currentSubMenuSelection != RibbonIdAuditLog &&
 							NeonGlobals.currentSubMenuSelection != RibbonIdSourceDataLoad && // source tab
 							NeonGlobals.currentSubMenuSelection != RibbonIdSourceModelMap &&
-							NeonGlobals.currentSubMenuSelection != RibbonIdSourceModelSetup)
+							NeonGlobals.currentSubMenuSelection != RibbonIdSourceModelSetup &&
+							NeonGlobals.currentSubMenuSelection != RibbonIdRunAdhocDrillThrough)
 					{
 					}
 					else

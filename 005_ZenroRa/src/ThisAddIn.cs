@@ -22,6 +22,9 @@ namespace ZenroRa
 
         private Common m_oCommon;
 
+        /// <summary>The sub-task that was current when the drill-through sheet was activated.</summary>
+        private static string s_sSubtaskBeforeDrillThrough;
+
         public ThisAddIn(Excel.Application oApplication, CustomTaskPaneCollection oCustomTaskPanes)
         {
             Application = oApplication;
@@ -74,13 +77,25 @@ namespace ZenroRa
         }
 
         /// <summary>
-        /// Brings the add-in's state in line with the active sheet: with bReloadContent, the ad hoc
-        /// view bound to the sheet becomes the current view and analysis; the ribbon is redrawn.
+        /// Brings the add-in's state in line with the active sheet: the drill-through sheet has the
+        /// drill-through sub-task, which gives way to the sub-task it was opened from on leaving it;
+        /// with bReloadContent, the ad hoc view bound to the sheet becomes the current view and
+        /// analysis; the ribbon is redrawn.
         /// </summary>
         public static void OnNeonSheetActivate(bool bReloadContent = true)
         {
             try
             {
+                bool bDrillThroughSheet = !Ribbon.IsActiveWorkbookNull() && Ribbon.GetNeonSheetId() == Ribbon.NeonSheetIDs.SheetIdDrillThrough;
+                if (bDrillThroughSheet && NeonGlobals.currentSubMenuSelection != Ribbon.RibbonIdRunAdhocDrillThrough)
+                {
+                    s_sSubtaskBeforeDrillThrough = NeonGlobals.currentSubMenuSelection;
+                    NeonGlobals.currentSubMenuSelection = Ribbon.RibbonIdRunAdhocDrillThrough;
+                }
+                else if (!bDrillThroughSheet && NeonGlobals.currentSubMenuSelection == Ribbon.RibbonIdRunAdhocDrillThrough)
+                {
+                    NeonGlobals.currentSubMenuSelection = s_sSubtaskBeforeDrillThrough;
+                }
                 if (bReloadContent && Ribbon.GetNeonSheetContentType() == WorksheetContentTypes.Adhoc)
                 {
                     ViewContent oView = Ribbon.GetNeonSheetContent()?.GetViewContent();

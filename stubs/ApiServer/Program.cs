@@ -305,6 +305,7 @@ sealed class Server
             case "ui/ebr/comments": { var dp = b.G("{DATA_POINT}"); var m = Mod(dp.S("model"))!; return AddComment(m, Tuple(m, dp.G("members")), b.S("{COMMENT}") ?? ""); }
             case "ui/ebr/getFormulaManagementCommentary": return Commentary(b);
             case "breakback": return Breakback(b);
+            case "drillthrough/ui/refresh": return DrillRefresh(b);
             case "ui/snapshot/save": case "ui/snapshot/saveTemp": return SaveSnapshot(b, s, p.EndsWith("Temp"));
             case "ui/snapshot/get": { var it = Get(b.G("params").S("snapshotId")); return J.Ui(it.Id, it.Model, it.Name, (JsonArray?)it.Design?.DeepClone()); }
             case "ui/predict/getSignals": return Signals(b);
@@ -964,13 +965,28 @@ sealed class Server
         }
         else { (v.RowDims, v.ColDims) = (v.ColDims, v.RowDims); (v.Rows, v.Cols) = (v.Cols, v.Rows); }
     }
+    // a drill-through lists the leaf cells under the selected data cell as a grid with every dimension on the rows: a member
+    // column (DYNAMIC_ROW) per dimension beside the values; a refresh reads the members back and answers their values now
     JsonObject Drill(Grid g, JsonNode? p)
     {
         var l = p.L("{MULTIPLE_SELECTED_CELLS}").Append(p.G("{SELECTED_CELL}")).Where(c => c != null).Select(c => Locate(g, c.I("R"), c.I("C"))).FirstOrDefault(x => x.Kind == "data")
             ?? throw new ApiEx(412, "Select a data cell to drill through");
         var m = g.M; var t = g.V.Tuple(m, l.D, l.Idx);
-        var rows = m.LeafTuples(t).Select(x => (x, v: m.Value(x))).Where(x => x.v != null).Take(500).Select(x => x.x.Append(J.Fmt(x.v)).ToArray()).ToList();
-        return Table(m, NewId("dt"), "Drill Through", m.Dims.Select(d => d.Name).Append("Value").ToList(), rows);
+        return DrillTable(m, NewId("dt"), m.LeafTuples(t).Where(x => m.Value(x) != null).Take(500).ToList());
+    }
+    JsonObject DrillRefresh(JsonNode? b)
+    {
+        var m = Mod(b.S("model"))!;
+        var cols = m.Dims.Select(d => b.L("ranges").First(r => r.S("type") == "DYNAMIC_ROW" && J.Eq(r.S("dimension"), d.Name)).L("values").Select(v => d.Member(J.Str(v))).ToList()).ToList();
+        return DrillTable(m, b.S("id"), Enumerable.Range(0, cols[0].Count).Select(i => cols.Select(c => c[i]).ToArray()).ToList());
+    }
+    static JsonObject DrillTable(Model m, string? id, List<string[]> rows)
+    {
+        int n = m.Dims.Count;
+        var ranges = new JsonArray { J.Range("FIXED", 1, 1, 1, n, null, m.Name, m.Dims.Select(d => d.Name)), J.Range("DYNAMIC_COLUMN", 1, n + 1, 1, n + 1, "Value", m.Name, new[] { "Value" }) };
+        for (int i = 0; i < n && rows.Count > 0; i++) { int k = i; ranges.Add(J.Range("DYNAMIC_ROW", 2, i + 1, rows.Count + 1, i + 1, m.Dims[i].Name, m.Name, rows.Select(r => r[k]))); }
+        if (rows.Count > 0) ranges.Add(J.Range("DYNAMIC_GRID", 2, n + 1, rows.Count + 1, n + 1, null, m.Name, rows.Select(r => J.Fmt(m.Value(r)))));
+        return J.Ui(id, m.Name, "Drill Through", ranges, $"{rows.Count} rows");
     }
 
     // repository

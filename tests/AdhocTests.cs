@@ -59,6 +59,16 @@ namespace Tests
 			Assert.Equal("Product Sales", oSession.Value("A5"));
 			Assert.True(oSession.Ribbon.GetButtonVisible(new AddinSession.RibbonControl("PressDrillThrough")));
 
+			// Zoom In Options off the grid: the server's message, the sheet as it was, nothing thrown on the message loop
+			oSession.Select("F12");
+			using (new ErrorSuppressor())
+			{
+				WhenShown(f => f is ZenroRa.UI.Zoom_Options.ZoomOptionsModal, f => All(f).OfType<Button>().First(b => b.Name == "m_btnZoom").PerformClick(), () => oSession.Click("PressZoomInOptions"));
+				Pump();
+				Assert.Single(ErrorSuppressor.GetErrors());
+			}
+			Assert.Equal(new object[] { "Q1", "Q2", "FY2024" }, new[] { "B3", "C3", "D3" }.Select(oSession.Value));
+
 			oSession.Select("B3");
 			oSession.Click("PressZoomIn");
 			Assert.Equal(new object[] { "Q1", "Jan", "Feb", "Mar", "Q2" }, new[] { "B3", "C3", "D3", "E3", "F3" }.Select(oSession.Value));

@@ -10,7 +10,7 @@ namespace ClickonceUpgradeInfra
     {
         public static void HandleApplicationEnvironmentSwitch(Action OnClickonceCleanup = null)
         {
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() =>
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() =>
             {
 
                 try
@@ -30,7 +30,7 @@ namespace ClickonceUpgradeInfra
                 {
                     Logger.Log(ex.ToString(), LogLevel.Error);
                 }
-            }));
+            }, System.Windows.Threading.DispatcherPriority.Send);
         }
     }
 }

@@ -406,10 +406,10 @@ namespace NorvoNor
                     _parent.treeMembers.EndUpdate();
                     _parent.ShowHideMenuButton();
                     // When updates are enabled again, will one control become the target of selection
-                    Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                    Dispatcher.CurrentDispatcher.InvokeQueued(() =>
                     {
                         NativeMethods.SetForegroundWindow(_parent.Handle);
-                    }));
+                    });
 
                     _instance = null;
                 });

@@ -374,11 +374,11 @@ namespace NorvoNor
                 // is copied first because it is read inside the queued call.
                 Close();
                 string sDisplayOption = m_sDisplayOption;
-                Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                Dispatcher.CurrentDispatcher.InvokeQueued(() =>
                 {
                     NorvoNorCF.Get.SelectRange(oCells2SelectRange);
                     ShowFormulaManager(sDisplayOption);
-                }));
+                });
             }
         }
 
@@ -500,7 +500,7 @@ namespace NorvoNor
                     // Delete in the grid undoes the selected member. It is queued so the key is
                     // handled first.
                     if (m.WParam == (IntPtr)Keys.Delete && Control.FromHandle(m.HWnd) == m_listMembers)
-                        Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { UndoMember(); }));
+                        Dispatcher.CurrentDispatcher.InvokeQueued(() => { UndoMember(); });
                     break;
                 case 0x201: // WM_LBUTTONDOWN:
                     // A click during editing validates only when it lands on the grid itself. A

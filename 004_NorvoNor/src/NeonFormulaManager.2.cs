@@ -591,10 +591,10 @@ namespace NorvoNor
                     // reopen is queued on the dispatcher, so it runs after this handler and the
                     // close have finished.
                     string sDisplayOption = m_sDisplayOption;
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() =>
                     {
                         ShowFormulaManager(sDisplayOption);
-                    }));
+                    });
                 }
             }
         }

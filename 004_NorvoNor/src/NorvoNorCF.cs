@@ -161,7 +161,7 @@ namespace NorvoNor
             // Activate runs through the dispatcher queue so it happens after the code that is
             // currently showing the form has finished.
             if (bActivateForm)
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { oForm.Activate(); }));
+                System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() => { oForm.Activate(); });
         }
     }
 

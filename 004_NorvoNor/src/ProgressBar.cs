@@ -85,10 +85,10 @@ namespace NorvoNor
                 if (m_bHide)
                 {
                     this.WindowState = FormWindowState.Minimized;
-                    Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                    Dispatcher.CurrentDispatcher.InvokeQueued(() =>
                     {
                         Hide(true, true);
-                    }));
+                    });
                 }
             }
             catch { }
@@ -336,10 +336,10 @@ namespace NorvoNor
         {
             // Queued rather than called directly, since activating inside Deactivate would run
             // while the switch is still in progress.
-            Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+            Dispatcher.CurrentDispatcher.InvokeQueued(() =>
             {
                 Activate();
-            }));
+            });
         }
 
         public void InvokeEx(Action oAction, bool bAsync = false)

@@ -2365,7 +2365,7 @@ namespace NorvoNor
                         // after OpenItem and the HideDropdown that follows it have returned. So
                         // bCallBackSuccess is still false when it is checked below, and the
                         // post-save move only ever runs for the modal form.
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate { CallOnSelected(); }));
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(delegate { CallOnSelected(); });
                     }
 
                     if (IsEnableName())

@@ -104,7 +104,7 @@ namespace NorvoNor
                     }
                     // Queued on the dispatcher, so the reopen runs after this hook callback
                     // returns.
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { ShowRibbonDropdown(); }));
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() => { ShowRibbonDropdown(); });
                 }
             }
         }

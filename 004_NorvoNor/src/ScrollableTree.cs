@@ -47,14 +47,14 @@ namespace NorvoNor
         {
             // Runs later on the dispatcher so the callback sees the tree after the scroll has
             // taken effect.
-            Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+            Dispatcher.CurrentDispatcher.InvokeQueued(() =>
             {
                 // The callback is optional; scrolling with none set does nothing.
                 if (m_funcOnVScroll.NotNull())
                 {
                     m_funcOnVScroll();
                 }
-            }));
+            });
         }
     }
 }

@@ -81,7 +81,7 @@ namespace NorvoNor
                 // The async path applies the scaling later on the current dispatcher, but the
                 // factor is returned straight away.
                 if (bApplyAsync)
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { apply_Scaling.Invoke(); }));
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() => { apply_Scaling.Invoke(); });
                 else
                     apply_Scaling.Invoke();
             }

@@ -514,13 +514,13 @@ namespace ZenroRa
             }
 
             // Execute a full run with the new subsitution variable selections.
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => 
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() => 
             {
                 using (new SubVarRunFlag())
                 { 
                     Ribbon.OnButtonActionEx("PressRefreshDropdown");
                 }
-            })); 
+            }); 
         }
 
         dynamic INorvoNor.GetRange(List<MetadataLocation> arCells)

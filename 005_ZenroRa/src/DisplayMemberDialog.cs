@@ -151,7 +151,7 @@ namespace ZenroRa
                     NeonGlobals.m_oLastDropdownRange = range;
                     NorvoNor.Logger.Log("POSTING UI THREAD", LogLevel.Application);
                     //Posting on the current dispatcher queue that it has to be execute after the current one has completed
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { ShowInSheetDropdownOrBeginDragDrop(); }));
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued((Action)(() => { ShowInSheetDropdownOrBeginDragDrop(); }));
                 }
             }
         }
@@ -401,7 +401,7 @@ namespace ZenroRa
                         // The dropdown is captured in a local before queuing, because closing the
                         // picker clears the global before the queued refresh runs.
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { DropDownListDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued((Action)(() => { DropDownListDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
                     }
                 }
             }
@@ -454,7 +454,7 @@ namespace ZenroRa
 
                     string sRefreshOp = "PressRefresh";
                     ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { DropDownListDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued((Action)(() => { DropDownListDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
                 }
             }
         }
@@ -495,7 +495,7 @@ namespace ZenroRa
                         else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Sheet)
                             sRefreshOp = "PressRefreshDropdown";
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued((Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
                     }
                 }
             }
@@ -584,7 +584,7 @@ namespace ZenroRa
                         else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Sheet)
                             sRefreshOp = "PressRefreshDropdown";
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued((Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
                     }
                 }
             }
@@ -743,7 +743,7 @@ namespace ZenroRa
                         else if (eAutorefresh == NorvoNor.Helpers.Document2ContentBinding.SharedDocumentContent.POVAutoRefresh.Sheet)
                             sRefreshOp = "PressRefreshDropdown";
                         ZenroRa.RangeProcessor.ExcelRangeObject oLastDropdownEnum = NeonGlobals.m_oLastDropdownEnum;
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued((Action)(() => { MemberSelectorDlg.AutoRefresh(oLastDropdownEnum, sRefreshOp); }));
                     }
                 }
             }

@@ -35,7 +35,7 @@ namespace ZenroRa
          // in a delegate below. This allows us to display Save
          // file dialog from main Excel window thread and not from
          // a thread that the context menu operates in
-         System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => 
+         System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() => 
          {
              // Redraws and events are paused while the copies are opened and closed, and resumed
              // when the scope ends.
@@ -121,7 +121,7 @@ namespace ZenroRa
                      }
                  }
              }
-        }));
+        });
       } //OnDocumentSnapshot
    }
 }

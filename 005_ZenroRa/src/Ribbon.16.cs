@@ -327,7 +327,7 @@ namespace ZenroRa
             Cursor.Current = Cursors.WaitCursor;
             // The work is queued on the current dispatcher so the ribbon callback returns first;
             // exceptions inside are logged, not shown, and the cursor is reset in finally.
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() =>
             {
                 try
                 {
@@ -350,13 +350,13 @@ namespace ZenroRa
                 {
                     Cursor.Current = Cursors.Default;
                 }
-            }));
+            });
         }
 
         public static void UpdateCellDropDownActiveWorksheet(bool cellDropDownVisibility)
         {
             Cursor.Current = Cursors.WaitCursor;
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() =>
             {
                 try
                 {
@@ -377,13 +377,13 @@ namespace ZenroRa
                 {
                     Cursor.Current = Cursors.Default;
                 }
-            }));
+            });
         }
 
         public static void UpdateCellDropDownActiveWorkbook(bool cellDropDownVisibility)
         {
             Cursor.Current = Cursors.WaitCursor;
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() =>
             {
                 try
                 {
@@ -407,7 +407,7 @@ namespace ZenroRa
                 {
                     Cursor.Current = Cursors.Default;
                 }
-            }));
+            });
         }
 
         public static void UpdateCellDropDown(Microsoft.Office.Interop.Excel.Worksheet worksheet, bool cellDropDownVisibility)

@@ -121,14 +121,14 @@ namespace NorvoNor.Helpers
                 {
                     // Visibility is restored asynchronously and only if Excel is still hidden by
                     // then.
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() =>
                     {
                         if (!oExcelApp.Visible)
                         {
                             oExcelApp.Visible = true;
                             NorvoNorCF.Get.ActivateMainWnd();
                         }
-                    }));
+                    });
                 }
             }
         }
@@ -150,7 +150,7 @@ namespace NorvoNor.Helpers
 
             TrimBlankWorkbooks(oEmbeddedWB, oExcelApp);
 
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued(() =>
             {
                 oExcelApp.ActiveWorkbook.Activate();
                 NativeMethods.SetForegroundWindow((IntPtr)oExcelApp.Hwnd);
@@ -164,7 +164,7 @@ namespace NorvoNor.Helpers
                 GC.WaitForPendingFinalizers();
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
-            }));
+            });
         }
 
         public static void InsertEmbeddedDoc()

@@ -106,11 +106,11 @@ namespace NorvoNor.Helpers
 
                         // Activation is deferred to the dispatcher so it runs after the open and
                         // save have finished.
-                        Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                        Dispatcher.CurrentDispatcher.InvokeQueued(() =>
                         {
                             NorvoNorCF.Get.ActivateDocument(oWBook);
                             NorvoNorCF.Get.ActivateSpotlightRibbonTab();
-                        }));
+                        });
                     }
                 }
             }
@@ -187,7 +187,7 @@ namespace NorvoNor.Helpers
         {
             // The work is queued on the current dispatcher, so this method returns true at once,
             // before the upload has run or succeeded.
-            Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+            Dispatcher.CurrentDispatcher.InvokeQueued(() =>
             {
                 NorvoNorCF.Get.ExecuteOfficeAutomation(() =>
                 {
@@ -301,7 +301,7 @@ namespace NorvoNor.Helpers
                         }
                     }
                 });
-            }));
+            });
             return true;
         }
 

@@ -784,7 +784,7 @@ namespace ZenroRa.RangeProcessor
                             {
                                 var cellValues1 = (oRange.Value2) as object[,];
                                 var dispatcher = Dispatcher.CurrentDispatcher;
-                                dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action((() =>
+                                dispatcher.InvokeQueued((() =>
                                 {
                                     using (new PauseExcelWindowRedrawsAndEvents())
                                     using (new DisableUIEvents())
@@ -798,7 +798,7 @@ namespace ZenroRa.RangeProcessor
                                             }
                                         }
                                     }
-                                })));
+                                }));
                             }
                             break;
                         case FORMATCELL_FREEZEPANE:

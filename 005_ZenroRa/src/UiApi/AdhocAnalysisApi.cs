@@ -810,7 +810,7 @@ namespace ZenroRa.UiApi
             {
                 // Make sure that huge objects hanging around in memory from the chunk merge are finalized away
                 // 
-                Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { GC.Collect(); GC.WaitForPendingFinalizers(); GC.Collect(); GC.WaitForPendingFinalizers(); } ));
+                Dispatcher.CurrentDispatcher.InvokeQueued( () => { GC.Collect(); GC.WaitForPendingFinalizers(); GC.Collect(); GC.WaitForPendingFinalizers(); } );
             }
         }
 

@@ -2425,7 +2425,7 @@ namespace ZenroRa.UiApi
     {
       // The update is deferred to a background dispatcher call so that it runs after the current
       // Excel event has finished.
-      System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
+      System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued( () =>
       {
         Excel.Worksheet oSheet = oCommentCell.Parent as Excel.Worksheet;
         string sCellAddress = oCommentCell.Address[Missing.Value, Missing.Value, Excel.XlReferenceStyle.xlA1];
@@ -2458,7 +2458,7 @@ namespace ZenroRa.UiApi
             }
           }
         }
-      } ));
+      } , System.Windows.Threading.DispatcherPriority.Background);
     }
   }
 }

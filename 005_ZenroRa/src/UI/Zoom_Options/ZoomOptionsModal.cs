@@ -132,9 +132,8 @@ namespace ZenroRa.UI.Zoom_Options
             ZoomAttributes.Attributes eSymmetric = GetSelectedSymmetric();
 
             // Zoom
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeQueued
             (
-                System.Windows.Threading.DispatcherPriority.Normal, new Action(
                 () => AdhocAnalysisApi.ZoomView(
                     NeonGlobals.serverUrl,
                     NeonGlobals.authToken,
@@ -146,9 +145,9 @@ namespace ZenroRa.UI.Zoom_Options
                     eSymmetric,
                     NeonGlobals.IsViewDesignerMode
                 )
-            ));
+            );
 
-            // BeginInvoke only queues the call, so the dialog closes before the zoom request runs.
+            // InvokeQueued only queues the call, so the dialog closes before the zoom request runs.
             Close();
         }
 

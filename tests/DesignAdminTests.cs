@@ -61,6 +61,58 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RowAddedOnEachDesignAndAdminTableComesBackAfterARefresh()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			using (new ErrorSuppressor())
+			{
+				foreach (string[] asScreen in new[]
+				{
+					new[] { "DesignModel", "DesignModelCalculation", "Sales", "Copy Budget to Actual", "COPY Scenario Budget -> Actual" },
+					new[] { "DesignModel", "DesignModelMap", "Sales", "Headcount to Sales", "Headcount" },
+					new[] { "DesignModel", "DesignModelFormula", "Margin", "Sales", "Account" },
+					new[] { "DesignModel", "DesignModelValidation", "Sales", "Region", "North" },
+					new[] { "DesignModel", "DesignModelVariables", "Sales", "Region", "HomeRegion", "North" },
+					new[] { "DesignModel", "DesignVariables", "Headcount", "Department", "HomeDepartment", "R&D" },
+					new[] { "AdminApplication", "ReportManagement", "Sales", "Regional Review" },
+					new[] { "AdminApplication", "AdminAccessToken", "nightly", "demo" },
+					new[] { "AdminApplication", "CPMSettings", "Fiscal year start", "April" },
+				})
+				{
+					oSession.Click(asScreen[0], true);
+					oSession.Click(asScreen[1], true);
+					AddRow(oSession, asScreen.Skip(2).ToArray());
+					if (asScreen[1] != "DesignModelValidation")	// validation checks the sheet's rows at each refresh
+					{
+						oSession.Click("PressSave");
+					}
+					oSession.Click("PressRefresh");
+					Assert.True(FindRow(oSession, asScreen.Skip(2).ToArray()) > 1, asScreen[1] + ": " + string.Join(" | ", ErrorSuppressor.GetErrors()));
+				}
+			}
+		}
+
+		[Fact]
+		public void ParametersManagerListsTheMembersOfTheSelectedScriptLine()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			string[] asParameters = null;
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("DesignModel", true);
+				oSession.Click("DesignModelCalculation", true);
+				Ribbon.OpenModelCalculation("Copy Actual to Budget", "Sales");	// as the repository browser opens it
+				oSession.Select("A2");
+				ClickWithDialog(oSession, "PressParameters", f => f is ParametersManager, oDlg =>
+				{
+					asParameters = All(oDlg).OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value + "=" + r.Cells[4].Value + " in " + r.Cells[5].Value).ToArray();
+					oDlg.Close();
+				});
+			}
+			Assert.Equal(new[] { "Actual=Actual in Copy Actual to Budget:1 COPY Scenario Actual -> Budget", "Budget=Budget in Copy Actual to Budget:1 COPY Scenario Actual -> Budget" }, asParameters);
+		}
+
+		[Fact]
 		public void WeeklyScheduleIsSavedAndShownAgain()
 		{
 			AddinSession oSession = AddinSession.SignedIn();

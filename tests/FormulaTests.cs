@@ -151,6 +151,34 @@ namespace Tests
 		}
 
 		[Fact]
+		public void UpdateVariableChangesTheValueTheFormulasUse()
+		{
+			AddinSession oSession = OpenFormulaSheet();
+			Worksheet oSheet = oSession.ActiveSheet;
+			string sQuote = "\"&CHAR(34)&\"", sFormula = (string)oSheet.Range["C5"].Formula;
+			oSession.Type("C5", sFormula.Replace(sQuote + "Q2" + sQuote, sQuote + "&CurrentMonth" + sQuote));
+			oSession.Type("C8", sFormula.Replace(sQuote + "Q2" + sQuote, sQuote + "Jan" + sQuote));
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("DesignModel", true);
+				oSession.Click("DesignVariables", true);
+				WhileModal<ZenroRa.VariableUpdateDlg>(oDlg =>
+				{
+					All(oDlg).OfType<WinForms.CheckedListBox>().Single().SetItemChecked(0, true);
+					WinForms.ComboBox oVariable = All(oDlg).OfType<WinForms.ComboBox>().Last();
+					oVariable.SelectedIndex = oVariable.Items.Cast<object>().Select(Convert.ToString).ToList().IndexOf("CurrentMonth (Period)");
+					All(oDlg).OfType<WinForms.TextBox>().Last().Text = "Jan";
+					Press(oDlg, "Update");
+					oDlg.Close();
+				}, () => oSession.Click("PressUpdateVariable"));
+				oSheet.Activate();
+				oSession.Click("EBRTask", true);
+				oSession.Click("PressRefreshDropdown");
+			}
+			Assert.Equal(Convert.ToDouble(oSession.Value("C8")), Convert.ToDouble(oSession.Value("C5")));
+		}
+
+		[Fact]
 		public void FormulaCellDropdownOpensTheManagerThatChangesTheFormula()
 		{
 			AddinSession oSession = OpenFormulaSheet();

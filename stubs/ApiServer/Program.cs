@@ -316,7 +316,12 @@ sealed class Server
             case "ui/calcScript/getschedmetadata": case "ui/calcScript/updateschedmetadata": case "ui/scheduleManager/getschedmetadata": case "ui/scheduleManager/updateschedmetadata":
             case "ui/scheduleManager/get": case "ui/scheduleManager/refresh": case "ui/scheduleManager/save": case "ui/scheduleManager/delete": return Schedule(p, b);
             case "ui/calcScript/rename": return Rename(b, "calcscript");
-            case "ui/calcScript/delete": return DeleteItem(b, "calcscript");
+            case "ui/calcScript/deleteItem": return DeleteItem(b, "calcscript");
+            case "ui/calcScript/get": case "ui/calcScript/refresh": case "ui/calcScript/save": case "ui/calcScript/delete": return CalcScript(p[14..], b);
+            case "ui/calcScript/getvarmetadata": return Parameters(b);
+            case "modeldesigner/refresh": return Screen("modeldesigner", b == null ? "get" : "save", b);
+            case "variableSetup/ui/get/varMetaData": return VarMetaData(b);
+            case "variableSetup/ui/save/varMetaData": return SetVariable(b);
             case "file/upload": case "sourceDataLoad/upload": return Upload(p, form, ctx);
             case "file/download":
                 var doc = items.FirstOrDefault(i => i.Bytes != null && i.Id == b.G("params").S("documentId")) ?? throw new ApiEx(404, "No such document");
@@ -382,9 +387,29 @@ sealed class Server
     // models and members
     Model? Mod(string? name, bool need = true) => models.FirstOrDefault(m => J.Eq(m.Name, name)) ?? (need ? throw new ApiEx(412, $"Model '{name}' does not exist") : null);
     Dim Dimension(string? model, string? dim) => Mod(model)!.D(dim) ?? throw new ApiEx(412, $"Dimension '{dim}' is not in model '{model}'");
-    IEnumerable<JsonNode> Vars(string? model, string? dim) => ((JsonArray)tables["variables"]).OfType<JsonNode>().Where(v => J.Eq(v.S("model"), model) && (dim == null || J.Eq(v.S("dimension"), dim)));
+    IEnumerable<JsonNode> Vars(string? model, string? dim) => ((JsonArray)tables["variables"]).OfType<JsonNode>().Where(v => (model == null || J.Eq(v.S("model"), model)) && (dim == null || J.Eq(v.S("dimension"), dim)));
     string Resolve(Model m, Dim d, string? s) => s != null && s.StartsWith('&') ? d.Member(Vars(m.Name, d.Name).FirstOrDefault(v => J.Eq(v.S("variable"), s[1..])).S("value") ?? s) : d.Member(s);
     string[] Tuple(Model m, JsonNode? members) => m.Dims.Select(d => members.G(d.Name) is JsonNode x ? Resolve(m, d, J.Str(x)) : d.Root).ToArray();
+    // the Update Variable dialog: the models, a model's calculations and its variables (a value a dimension); an update sets the value
+    JsonObject VarMetaData(JsonNode? b)
+    {
+        string? model = Mod(b.S("modelName"), false)?.Name;
+        return new JsonObject
+        {
+            ["models"] = J.Arr(models.Select(m => m.Name)), ["modelName"] = model, ["calculations"] = J.Arr(items.Where(i => i.Type == "calcscript" && J.Eq(i.Model, model)).Select(i => i.Name)),
+            ["variables"] = new JsonArray(Vars(model, null).GroupBy(v => v.S("variable")!, J.CI).Select(g => (JsonNode?)new JsonObject
+            {
+                ["name"] = g.Key, ["valInfo"] = new JsonArray(g.Select(v => (JsonNode?)new JsonObject { ["value"] = v.S("value"), ["dimension"] = v.S("dimension") }).ToArray()),
+            }).ToArray()),
+        };
+    }
+    JsonObject SetVariable(JsonNode? b)
+    {
+        var vi = b.G("variableInfo"); string? model = b.S("modelName");
+        var v = Vars(model, vi.S("dimension")).FirstOrDefault(x => J.Eq(x.S("variable"), vi.S("name"))) ?? throw new ApiEx(404, $"No variable '{vi.S("name")}' in model '{model}'");
+        v["value"] = Dimension(model, v.S("dimension")).Member(vi.S("newValue"));
+        return new JsonObject { ["message"] = $"{v.S("variable")} is {v.S("value")} for {string.Join(", ", b.L("calcName").Select(J.Str))}" };
+    }
     static JsonObject MemberInfo(Dim d, string x) => new() { ["rootId"] = d.RootOf(x), ["code"] = x, ["hasChildren"] = !d.Leaf(x), ["displayCode"] = x };
 
     JsonArray Members(JsonNode? b)
@@ -1059,6 +1084,31 @@ sealed class Server
         ui["params"] = new JsonObject { ["name"] = it.Name, ["model"] = it.Model, ["script"] = it.Script };
         return ui;
     }
+    // the calculation sheet lists the scripts; an opened script (its id) is refreshed, saved (its lines) and deleted itself
+    JsonNode CalcScript(string verb, JsonNode? b)
+    {
+        var it = items.FirstOrDefault(i => i.Type == "calcscript" && i.Id == b.S("id"));
+        if (it == null) return Screen("ui/calcScript", verb, b);
+        if (verb == "delete") return DeleteItem(b, "calcscript");
+        if (verb == "save") it.Script = string.Join("\n", PostedRows("ui/calcScript", b).Select(r => r[2])).Trim();
+        return OpenScript(b);
+    }
+    // a calculation's parameters: the members that its selected lines (sheet rows from 2: an opened script's lines, or the
+    // scripts of the calculation sheet's rows) name, each with the lines that use it
+    JsonArray Parameters(JsonNode? b)
+    {
+        var it = items.FirstOrDefault(i => i.Type == "calcscript" && i.Id == b.S("id")); var ps = new List<JsonObject>();
+        var rows = PostedRows("ui/calcScript", b).Select(r => it == null ? r : new[] { it.Model ?? "", it.Name, r[2] }).ToList();
+        foreach (int row in b.G("params").L("selection").Select(x => (int)(J.Num(x) ?? 0)).Where(x => x >= 2 && x - 2 < rows.Count))
+            foreach (var (line, i) in rows[row - 2][2].Split('\n').Select((l, i) => (l.Trim(), i)))
+                if (CopyLine.Match(line) is { Success: true } cp && Mod(rows[row - 2][0], false) is Model m && m.D(cp.Groups[1].Value) is Dim d)
+                    foreach (var x in new[] { cp.Groups[2].Value, cp.Groups[3].Value })
+                    {
+                        var o = ps.FirstOrDefault(o => o.S("name") == x) ?? new JsonObject { ["name"] = x, ["model"] = m.Name, ["dimension"] = d.Name, ["filter"] = "member", ["value"] = Resolve(m, d, x), ["dependencies"] = new JsonArray() }.Also(ps.Add);
+                        o["dependencies"]!.AsArray().Add(new JsonObject { ["lineNumber"] = (it == null ? 0 : row - 2) + i + 1, ["name"] = line, ["calcArtefactName"] = rows[row - 2][1] });
+                    }
+        return new JsonArray(ps.Select(o => (JsonNode?)o).ToArray());
+    }
     // schedules of calc scripts: read and written from the script's own sheet or from the schedule management sheet,
     // whose lines (sheet rows from 2) are the scheduled scripts; a new schedule alerts the signed-in user's e-mail
     readonly Dictionary<string, JsonNode> schedules = new();
@@ -1107,6 +1157,7 @@ sealed class Server
                 t[3] = t[3] == "Queued" ? "Cancelled" : throw new ApiEx(412, $"Task {t[0]} is {t[3]} and cannot be cancelled");
         return J.Ui("tasks", null, "Tasks", FloatingRanges(new[] { "Task", "Request", "User", "Status", "Submitted" }, tasks, "tasks"), $"{tasks.Count} tasks");
     }
+    static readonly Regex CopyLine = new(@"^COPY\s+(.+?)\s+(.+?)\s*->\s*(.+)$", RegexOptions.IgnoreCase);
     JsonObject RunScript(JsonNode? b, Session s)
     {
         var (id, name, model) = Ref(b);
@@ -1114,7 +1165,7 @@ sealed class Server
         var m = Mod(it.Model)!; int n = 0;
         foreach (var line in (it.Script ?? "").Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
         {
-            var cp = Regex.Match(line, @"^COPY\s+(.+?)\s+(.+?)\s*->\s*(.+)$", RegexOptions.IgnoreCase);
+            var cp = CopyLine.Match(line);
             if (!cp.Success) throw new ApiEx(412, $"Cannot run '{line}'");
             var d = m.D(cp.Groups[1].Value) ?? throw new ApiEx(412, $"No dimension '{cp.Groups[1].Value}'"); int di = m.Dims.IndexOf(d);
             string from = d.Member(cp.Groups[2].Value), to = d.Member(cp.Groups[3].Value);
@@ -1180,7 +1231,9 @@ sealed class Server
     }
 
     // design and admin screens: one table each, a header row over one FLOATING_ROW column per field. Model setup and
-    // dimension setup are read from and written to the models; the other screens keep their rows, seeded from data.json.
+    // dimension setup are read from and written to the models, calculation and report management to the repository's calc
+    // scripts and formatted reports, the two variable screens to data.json's variables; validation checks each row at each
+    // refresh (its save); the other screens keep their rows, seeded from data.json.
     // A save refuses a row with an empty field up to its key; a delete (or a model clear, or a token removal) takes the
     // rows whose key (the token) the user cleared; saving the access keys generates one for each user that has none.
     static readonly Dictionary<string, (string[] Head, int Key)> Screens = new(J.CI)
@@ -1192,7 +1245,13 @@ sealed class Server
         ["ui/modelSecurity"] = (new[] { "Model", "Group", "Access" }, 1), ["ui/dataLocking"] = (new[] { "Model", "Scenario", "Period", "Locked" }, 2),
         ["ui/loadData"] = (new[] { "Model", "File", "Separator" }, 1), ["ui/dataExport"] = (new[] { "Model", "Name", "Format" }, 1),
         ["ui/groupAccess"] = (new[] { "Group", "Task", "Access" }, 1), ["navigation/ui"] = (new[] { "Group", "Menu", "Visible" }, 1),
+        ["ui/calcScript"] = (new[] { "Model", "Name", "Script" }, 1), ["ui/excelreport"] = (new[] { "Model", "Report" }, 1),
+        ["variableLookup/ui"] = (new[] { "Model", "Dimension", "Variable", "Value" }, 2), ["variableSetup/ui"] = (new[] { "Model", "Dimension", "Variable", "Value" }, 2),
+        ["ui/modelMap"] = (new[] { "Target Model", "Name", "Source Model" }, 1), ["ui/formulaDesigner"] = (new[] { "Name", "Model", "Dimension", "Formula" }, 0),
+        ["modeldesigner"] = (new[] { "Model", "Dimension", "Member", "Result" }, 0), ["accessToken/ui"] = (new[] { "Name", "User", "Expires" }, 0),
+        ["tenants"] = (new[] { "Setting", "Value" }, 0),
     };
+    static readonly Dictionary<string, string> ItemScreens = new(J.CI) { ["ui/calcScript"] = "calcscript", ["ui/excelreport"] = "executive" };
     readonly Dictionary<string, string> accessKeys = new(J.CI);
     readonly Dictionary<string, List<string[]>> screenRows = new(J.CI);
     List<string[]> ScreenRows(string key)
@@ -1201,6 +1260,8 @@ sealed class Server
         if (J.Eq(key, "ui/modelSetup")) return models.Select(m => new[] { m.Name, m.Type, string.Join(", ", m.Dims.Select(d => d.Name)) }).ToList();
         if (J.Eq(key, "ui/dimensionSetup")) return models.SelectMany(m => m.Dims.Select(d => new[] { m.Name, d.Name, d.Type })).ToList();
         if (J.Eq(key, "ui/user/accessKey")) return ScreenRows("ui/user").Select(r => new[] { r[0], accessKeys.GetValueOrDefault(r[0]) ?? "" }).ToList();
+        if (ItemScreens.TryGetValue(key, out var type)) return items.Where(i => i.Type == type).Select(i => new[] { i.Model ?? "", i.Name, i.Script ?? "" }[..Screens[key].Head.Length]).ToList();
+        if (key.StartsWith("variable")) return Vars(null, null).Select(v => new[] { v.S("model")!, v.S("dimension")!, v.S("variable")!, v.S("value") ?? "" }).ToList();
         if (screenRows.TryGetValue(key, out var rows)) return rows;
         return screenRows[key] = key switch
         {
@@ -1208,6 +1269,7 @@ sealed class Server
             "ui/group" => groups.Select(g => new[] { g, "" }).ToList(),
             "ui/userGroup" => groups.Select(g => new[] { user.S("username")!, g }).ToList(),
             "ui/modelSecurity" => models.SelectMany(m => groups.Select(g => new[] { m.Name, g, "Write" })).ToList(),
+            "modeldesigner" => models.Select(m => new[] { m.Name, "", "", Check(m.Name, "", "") }).ToList(),
             _ => new(),
         };
     }
@@ -1222,6 +1284,11 @@ sealed class Server
         var ranges = new JsonArray { J.Range("FIXED", 1, 1, 1, head.Length, null, null, head), J.Range("FORMAT", 1, 1, 1, head.Length, null, null, Array.Empty<string>(), new JsonObject { ["bold"] = "true" }) };
         for (int c = 0; c < head.Length; c++) { int k = c; ranges.Add(J.Range("FLOATING_ROW", 2, c + 1, Math.Max(rows.Count, 1) + 1, c + 1, head[c], null, rows.Select(r => r[k]), null, tableId)); }
         return ranges;
+    }
+    string Check(string model, string dim, string member)
+    {
+        try { _ = dim == "" ? Mod(model) : member == "" ? Dimension(model, dim) : (object)Dimension(model, dim).Member(member); return "Valid"; }
+        catch (ApiEx e) { return e.Message; }
     }
     List<string[]> PostedRows(string key, JsonNode? b)
     {
@@ -1276,6 +1343,8 @@ sealed class Server
                 else if (J.Eq(key, "ui/modelSetup") && J.Eq(verb, "clear")) Mod(r[0])!.Cells.Clear();
                 else if (J.Eq(key, "ui/modelSetup")) models.RemoveAll(m => J.Eq(m.Name, r[0]));
                 else if (J.Eq(key, "ui/dimensionSetup")) EditDimension("deleteDimension", new JsonObject { ["model"] = r[0], ["dimension"] = r[1] });
+                else if (ItemScreens.TryGetValue(key, out var kind)) items.RemoveAll(i => i.Type == kind && J.Eq(i.Name, r[1]));
+                else if (key.StartsWith("variable")) ((JsonArray)tables["variables"]).Remove(Vars(r[0], r[1]).First(v => J.Eq(v.S("variable"), r[2])));
                 else old.Remove(r);
             return ScreenUi(key, $"{gone.Count} rows: {verb} done");
         }
@@ -1298,13 +1367,21 @@ sealed class Server
                 if (d == null) EditDimension("addDimension", new JsonObject { ["model"] = r[0], ["dimension"] = r[1], ["type"] = type });
                 else d.Type = type;
             }
-        else if (!J.Eq(key, "ui/user/accessKey")) { old.Clear(); old.AddRange(posted); }
+        else if (ItemScreens.TryGetValue(key, out var type))
+            foreach (var r in posted)
+            {
+                var m = Mod(r[0])!; var it = FindItem(null, r[1], type, null) ?? new Item { Id = NewId(type), ParentId = items.FirstOrDefault(i => i.Type == "folder")?.Id ?? "", Name = r[1], Type = type }.Also(items.Add);
+                it.Model = m.Name; if (r.Length > 2) it.Script = r[2];
+            }
+        else if (key.StartsWith("variable"))
+            tables["variables"] = new JsonArray(posted.Select(r => (JsonNode?)new JsonObject { ["model"] = Mod(r[0])!.Name, ["dimension"] = Dimension(r[0], r[1]).Name, ["variable"] = r[2], ["value"] = Dimension(r[0], r[1]).Member(r[3]) }).ToArray());
+        else if (!J.Eq(key, "ui/user/accessKey")) { old.Clear(); old.AddRange(J.Eq(key, "modeldesigner") ? posted.Select(r => J.With(r, 3, Check(r[0], r[1], r[2]))) : posted); }
         return ScreenUi(key, "Saved");
     }
 
     // everything else: tables kept by path
     static readonly HashSet<string> ReadVerbs = new(J.CI) { "get", "refresh", "open", "all" }, DropVerbs = new(J.CI) { "delete", "deleteItem", "clear" };
-    static readonly HashSet<string> ListTables = new(J.CI) { "ui/calcScript/getBreakbackMetadata", "ui/calcScript/getvarmetadata" };
+    static readonly HashSet<string> ListTables = new(J.CI) { "ui/calcScript/getBreakbackMetadata" };
     JsonNode Generic(string method, string p, JsonNode? b)
     {
         var segs = p.Split('/'); string last = segs[^1];

@@ -57,6 +57,20 @@ namespace Tests
 				oSession.Click("PressDeleteSetupItem");
 				Assert.Empty(Text(oSession, iAnn, 2));
 				Assert.NotEmpty(Text(oSession, 2, 2));
+
+				// A tenant administrator (the sign-in's profile) also manages the applications and their support users.
+				Assert.True(oSession.Ribbon.GetSubMenuVisible(new AddinSession.RibbonControl("TenantAdmin")) && oSession.Ribbon.GetSubMenuVisible(new AddinSession.RibbonControl("SupportUser")));
+				oSession.Click("TenantAdmin", true);
+				AddRow(oSession, "INITECH", "25");
+				oSession.Click("PressUpdateLicenses");
+				oSession.Click("PressRefresh");
+				Assert.True(FindRow(oSession, "INITECH", "25") > 1, string.Join(" | ", ErrorSuppressor.GetErrors()));
+				oSession.Click("SupportUser", true);
+				AddRow(oSession, "helpdesk", "helpdesk@example.test");
+				oSession.Click("PressSave");
+				oSession.Click("TenantAdmin", true);
+				oSession.Click("SupportUser", true);
+				Assert.True(FindRow(oSession, "helpdesk", "helpdesk@example.test") > 1, string.Join(" | ", ErrorSuppressor.GetErrors()));
 			}
 		}
 

@@ -113,6 +113,7 @@ namespace NorvoNor
                 NeonGlobals.userRole = oUser.role;
                 NeonGlobals.userRoleDescription = oUser.roleDescription;
                 NeonGlobals.userGroups = oUser.groups;
+                NeonGlobals.userTenantAdmin = oUser.sys;
                 NeonGlobals.userAttributes = oUser.attributes;
                 NeonGlobals.accessRestrictions = oUser.restrict;
                 NeonGlobals.tenants = oUser.tenants;

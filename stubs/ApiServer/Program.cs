@@ -343,6 +343,7 @@ sealed class Server
                 : FloatingRanges(new[] { "Model", "Dimensions", "Members", "Cells" }, models.Select(m => new[] { m.Name, $"{m.Dims.Count}", $"{m.Dims.Sum(d => d.All.Count())}", $"{m.Cells.Count}" }).ToList(), "dbStats"));
         if (Regex.Match(p, @"^ui/user/(accessKey|refreshAccessKey|saveAccessKey|deleteAccessKey)$") is { Success: true } ak)
             return Screen("ui/user/accessKey", ak.Groups[1].Value switch { "saveAccessKey" => "save", "deleteAccessKey" => "delete", _ => "get" }, b);
+        if (p is "admin/tenants" or "admin/supportUser" or "admin/deleteSupportUser") return Screen(p.Replace("deleteS", "s"), method == "GET" ? "get" : p.Contains("delete") ? "delete" : "save", b);
         if (p.LastIndexOf('/') is int sl and > 0 && Screens.ContainsKey(p[..sl]) && p[(sl + 1)..] is var sv && (ReadVerbs.Contains(sv) || DropVerbs.Contains(sv) || sv is "save" or "createModel"))
             return Screen(p[..sl], sv, b);
         return Generic(method, p, b);
@@ -1250,6 +1251,7 @@ sealed class Server
         ["ui/modelMap"] = (new[] { "Target Model", "Name", "Source Model" }, 1), ["ui/formulaDesigner"] = (new[] { "Name", "Model", "Dimension", "Formula" }, 0),
         ["modeldesigner"] = (new[] { "Model", "Dimension", "Member", "Result" }, 0), ["accessToken/ui"] = (new[] { "Name", "User", "Expires" }, 0),
         ["tenants"] = (new[] { "Setting", "Value" }, 0),
+        ["admin/tenants"] = (new[] { "Application", "Licenses" }, 0), ["admin/supportUser"] = (new[] { "User", "Email", "Expires" }, 0),
     };
     static readonly Dictionary<string, string> ItemScreens = new(J.CI) { ["ui/calcScript"] = "calcscript", ["ui/excelreport"] = "executive" };
     readonly Dictionary<string, string> accessKeys = new(J.CI);
@@ -1270,6 +1272,7 @@ sealed class Server
             "ui/userGroup" => groups.Select(g => new[] { user.S("username")!, g }).ToList(),
             "ui/modelSecurity" => models.SelectMany(m => groups.Select(g => new[] { m.Name, g, "Write" })).ToList(),
             "modeldesigner" => models.Select(m => new[] { m.Name, "", "", Check(m.Name, "", "") }).ToList(),
+            "admin/tenants" => Tenants().Select(t => new[] { t, "" }).ToList(),
             _ => new(),
         };
     }

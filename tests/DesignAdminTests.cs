@@ -57,7 +57,73 @@ namespace Tests
 				oSession.Click("PressDeleteSetupItem");
 				Assert.Empty(Text(oSession, iAnn, 2));
 				Assert.NotEmpty(Text(oSession, 2, 2));
+
+				// A tenant administrator (the sign-in's profile) also manages the applications and their support users.
+				Assert.True(oSession.Ribbon.GetSubMenuVisible(new AddinSession.RibbonControl("TenantAdmin")) && oSession.Ribbon.GetSubMenuVisible(new AddinSession.RibbonControl("SupportUser")));
+				oSession.Click("TenantAdmin", true);
+				AddRow(oSession, "INITECH", "25");
+				oSession.Click("PressUpdateLicenses");
+				oSession.Click("PressRefresh");
+				Assert.True(FindRow(oSession, "INITECH", "25") > 1, string.Join(" | ", ErrorSuppressor.GetErrors()));
+				oSession.Click("SupportUser", true);
+				AddRow(oSession, "helpdesk", "helpdesk@example.test");
+				oSession.Click("PressSave");
+				oSession.Click("TenantAdmin", true);
+				oSession.Click("SupportUser", true);
+				Assert.True(FindRow(oSession, "helpdesk", "helpdesk@example.test") > 1, string.Join(" | ", ErrorSuppressor.GetErrors()));
 			}
+		}
+
+		[Fact]
+		public void RowAddedOnEachDesignAndAdminTableComesBackAfterARefresh()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			using (new ErrorSuppressor())
+			{
+				foreach (string[] asScreen in new[]
+				{
+					new[] { "DesignModel", "DesignModelCalculation", "Sales", "Copy Budget to Actual", "COPY Scenario Budget -> Actual" },
+					new[] { "DesignModel", "DesignModelMap", "Sales", "Headcount to Sales", "Headcount" },
+					new[] { "DesignModel", "DesignModelFormula", "Margin", "Sales", "Account" },
+					new[] { "DesignModel", "DesignModelValidation", "Sales", "Region", "North" },
+					new[] { "DesignModel", "DesignModelVariables", "Sales", "Region", "HomeRegion", "North" },
+					new[] { "DesignModel", "DesignVariables", "Headcount", "Department", "HomeDepartment", "R&D" },
+					new[] { "AdminApplication", "ReportManagement", "Sales", "Regional Review" },
+					new[] { "AdminApplication", "AdminAccessToken", "nightly", "demo" },
+					new[] { "AdminApplication", "CPMSettings", "Fiscal year start", "April" },
+				})
+				{
+					oSession.Click(asScreen[0], true);
+					oSession.Click(asScreen[1], true);
+					AddRow(oSession, asScreen.Skip(2).ToArray());
+					if (asScreen[1] != "DesignModelValidation")	// validation checks the sheet's rows at each refresh
+					{
+						oSession.Click("PressSave");
+					}
+					oSession.Click("PressRefresh");
+					Assert.True(FindRow(oSession, asScreen.Skip(2).ToArray()) > 1, asScreen[1] + ": " + string.Join(" | ", ErrorSuppressor.GetErrors()));
+				}
+			}
+		}
+
+		[Fact]
+		public void ParametersManagerListsTheMembersOfTheSelectedScriptLine()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			string[] asParameters = null;
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("DesignModel", true);
+				oSession.Click("DesignModelCalculation", true);
+				Ribbon.OpenModelCalculation("Copy Actual to Budget", "Sales");	// as the repository browser opens it
+				oSession.Select("A2");
+				ClickWithDialog(oSession, "PressParameters", f => f is ParametersManager, oDlg =>
+				{
+					asParameters = All(oDlg).OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value + "=" + r.Cells[4].Value + " in " + r.Cells[5].Value).ToArray();
+					oDlg.Close();
+				});
+			}
+			Assert.Equal(new[] { "Actual=Actual in Copy Actual to Budget:1 COPY Scenario Actual -> Budget", "Budget=Budget in Copy Actual to Budget:1 COPY Scenario Actual -> Budget" }, asParameters);
 		}
 
 		[Fact]

@@ -65,6 +65,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RowMemberCellListsTheMembersAndThePickIsWritten()
+		{
+			FormulaTests.Session();	// with Excel's main window, which owns the list
+			AddinSession oSession = OpenView("Revenue by Quarter");
+			oSession.Select("A5");
+			NorvoNorCF.Get.ShowRibbonDropdown("PressShowMembers", new System.Drawing.Rectangle(0, 0, 80, 20));	// as the Windows hook calls it
+			Pump();
+			Form oList = Application.OpenForms.OfType<ZenroRa.MemberSelectorDlg>().Single(f => f.Visible);
+			ListBox oMembers = All(oList).OfType<ListBox>().Single();
+			Assert.Equal("Product Sales", oMembers.SelectedItem);
+			oMembers.SelectedItem = "Service Sales";
+			typeof(ListBox).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(oMembers, new object[] { EventArgs.Empty });
+			Assert.Equal("Service Sales", oSession.Value("A5"));
+
+			oSession.Click("PressRefresh");
+			Assert.Equal(Number(oSession, "B6"), Number(oSession, "B5"));
+		}
+
+		[Fact]
 		public void ChangedCellsAreMarkedSavedAndReadBack()
 		{
 			AddinSession oSession = OpenView("Expenses by Region");

@@ -10,7 +10,7 @@ using static Tests.AddinSession;
 
 namespace Tests
 {
-	/// <summary>Comments on a formula sheet, the comment extraction formula, data history and the task pane, driven as a user.</summary>
+	/// <summary>Comments on a formula sheet and an ad hoc view, the comment extraction formula, data history and the task pane, driven as a user.</summary>
 	public class CommentTests
 	{
 		[Fact]
@@ -53,6 +53,25 @@ namespace Tests
 			});
 			oSession.Click("PressRefreshDropdown");
 			Assert.StartsWith(sText + " (demo, ", (string)oSession.Value("H5"));
+		}
+
+		[Fact]
+		public void CommentOnAViewIsListedWhenTheViewIsOpenedAgain()
+		{
+			AddinSession oSession = AddinSession.SignedIn();
+			oSession.Automation.GetAdhocView().OpenView("Sales", "Revenue by Quarter");
+			oSession.Select("C5");
+			oSession.Click("ToggleCommentsEnable", true);
+			WinForms.UserControl oPane = CTPHandler.GetCTP(CTPHandler.ContentTypes.COMMENTS).GetContent();
+			string sText = "Price review " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			oPane.Controls.OfType<WinForms.TextBox>().First().Text = sText;
+			All(oPane).OfType<WinForms.Button>().First().PerformClick();
+
+			// Opened again after another view, the view's comments come from the server only.
+			oSession.Automation.GetAdhocView().OpenView("Sales", "Expenses by Region");
+			oSession.Automation.GetAdhocView().OpenView("Sales", "Revenue by Quarter");
+			oSession.Select("B4");
+			Assert.Contains(sText, oPane.Controls.OfType<WinForms.ListBox>().First().Items.Cast<string>());
 		}
 
 		[Fact]

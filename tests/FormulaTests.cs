@@ -373,7 +373,7 @@ namespace Tests
 		}
 
 		/// <summary>Signed in, with Excel's main window (owner of the dropdowns) and its UDF calculation.</summary>
-		private static AddinSession Session()
+		internal static AddinSession Session()
 		{
 			AddinSession oSession = AddinSession.SignedIn();
 			if (s_oFormulas == null)

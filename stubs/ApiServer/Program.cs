@@ -818,24 +818,36 @@ sealed class Server
             col++;
         }
         int hr = v.Pov.Count > 0 ? 3 : 1, nr = v.RowDims.Count, nc = v.ColDims.Count, top = hr + nc, rows = v.Rows.Count, cols = v.Cols.Count;
-        for (int j = 0; j < nc; j++) { int k = j; ranges.Add(J.Range("DYNAMIC_COLUMN", hr + j, nr + 1, hr + j, nr + cols, v.ColDims[j], m.Name, v.Cols.Select(t => t[k]))); }
+        // the row and column member cells' in-cell dropdowns: the flat list of their dimension's members
+        for (int j = 0; j < nc; j++)
+        {
+            int k = j; var d = m.D(v.ColDims[j])!;
+            ranges.Add(J.Range("DYNAMIC_COLUMN", hr + j, nr + 1, hr + j, nr + cols, v.ColDims[j], m.Name, v.Cols.Select(t => t[k])));
+            ranges.Add(J.Range("DROPDOWN", hr + j, nr + 1, hr + j, nr + cols, null, m.Name, d.All));
+        }
         for (int i = 0; i < nr; i++)
         {
             int k = i; var d = m.D(v.RowDims[i])!;
             ranges.Add(J.Range("DYNAMIC_ROW", top, i + 1, top + rows - 1, i + 1, d.Name, m.Name, v.Rows.Select(t => t[k]), null, "grid"));
+            ranges.Add(J.Range("DROPDOWN", top, i + 1, top + rows - 1, i + 1, null, m.Name, d.All));
             ranges.Add(J.Range("FORMAT", top, i + 1, top + rows - 1, i + 1, null, m.Name, Array.Empty<string>(), new JsonObject { ["indent"] = new JsonArray(v.Rows.Select(t => (JsonNode?)(d.Ancestors(t[k]).Count + 1)).ToArray()) }));
         }
-        var vals = new List<string>(); var notes = new List<(int, int, string)>();
+        var vals = new List<string>(); var notes = new List<(int, int, Comment)>();
         for (int r = 0; r < rows; r++)
             for (int c = 0; c < cols; c++)
             {
                 var t = v.Tuple(m, r, c); vals.Add(J.Fmt(m.Value(t)));
                 var key = m.Name + "|" + Model.Key(t);
-                if (comments.LastOrDefault(x => x.Key == key) is Comment cm) notes.Add((top + r, nr + 1 + c, cm.Text));
+                if (comments.LastOrDefault(x => x.Key == key) is Comment cm) notes.Add((top + r, nr + 1 + c, cm));
             }
         ranges.Add(J.Range("DYNAMIC_GRID", top, nr + 1, top + rows - 1, nr + cols, null, m.Name, vals));
         ranges.Add(J.Range("FORMAT", hr, nr + 1, top - 1, nr + cols, null, m.Name, Array.Empty<string>(), new JsonObject { ["bold"] = "true" }));
-        foreach (var (r, c, text) in notes) ranges.Add(J.Range("COMMENT", r, c, r, c, null, m.Name, new[] { text }));
+        // a commented cell: its note, and the thread the comments pane lists (an ATTACHMENT with the comment's id and summary)
+        foreach (var (r, c, cm) in notes)
+        {
+            ranges.Add(J.Range("COMMENT", r, c, r, c, null, m.Name, new[] { cm.Text }));
+            ranges.Add(J.Range("ATTACHMENT", r, c, r, c, null, m.Name, Array.Empty<string>(), new JsonObject { ["commentsInfo"] = new JsonObject { ["id"] = cm.Id, ["summary"] = cm.Text } }));
+        }
         Display(m, ranges, ro, top + rows - 1, nr + cols);
         var opts = req.G("options")?.DeepClone() as JsonObject ?? new JsonObject();
         opts["model"] = m.Name; opts["display"] ??= "code"; opts["enableComments"] ??= J.True(user.G("settings").G("enableComments")); opts["enableDataCellTracking"] ??= J.True(user.G("settings").G("enableDataCellTracking"));

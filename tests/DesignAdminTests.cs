@@ -29,6 +29,10 @@ namespace Tests
 				oSession.Click("PressRefresh");
 				Assert.True(FindRow(oSession, "Sales", "Channel") > 1, string.Join(" | ", ErrorSuppressor.GetErrors()));
 
+				Assert.True(oSession.Ribbon.GetSubMenuVisible(new AddinSession.RibbonControl("DesignModelAttribute")));
+				oSession.Click("DesignModelAttribute", true);
+				Assert.Equal("Attribute", Text(oSession, 1, 3));
+
 				oSession.Click("DesignModelSetup", true);
 				AddRow(oSession, "Forecast", "Standard", "Account, Period");
 				oSession.Click("PressCreateModel");

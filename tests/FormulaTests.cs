@@ -65,6 +65,7 @@ namespace Tests
 			Assert.StartsWith("=SpotlightData(E1,", (string)oSession.ActiveSheet.Range["C6"].Formula);
 
 			// The data cells' in-cell dropdowns turn off and on for the sheet.
+			Assert.True(oSession.Ribbon.GetCommonVisible(new AddinSession.RibbonControl("PressDisableInCellDropDownDataCellWorksheet")));
 			foreach (bool bOn in new[] { false, true })
 			{
 				oSession.Click(bOn ? "PressEnableInCellDropDownDataCellWorksheet" : "PressDisableInCellDropDownDataCellWorksheet");

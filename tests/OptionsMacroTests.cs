@@ -26,6 +26,7 @@ namespace Tests
 			{
 				oSession.Automation.GetAdhocView().OpenView("Sales", "Revenue by Quarter");
 				Assert.Equal("Product Sales", oSession.Value("A5"));
+				Assert.True(oSession.Ribbon.GetButtonVisible(new AddinSession.RibbonControl("AdhocOptionDisplayMenu")));
 
 				oSession.Click("AdhocOptionDisplayLabelToggle", true);
 				Assert.Equal("Sales of products", oSession.Value("A5"));

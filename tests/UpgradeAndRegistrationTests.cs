@@ -47,5 +47,19 @@ namespace Tests
 			oFormulas.UnregisterAutomationAddin();
 			Assert.False(oFormulas.IsRegistered(oExcel));
 		}
+
+		[Fact]
+		public void FormulaTaskInstallsTheWorksheetFunctions()
+		{
+			// A fresh home with only the options key an installed Excel 16 has.
+			Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\16.0\Excel\Options").Close();
+			AddinSession oSession = AddinSession.SignedIn();
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("EBRTask", true);
+			}
+			Assert.True(new ExcelFormulas().IsRegistered(oSession.Excel));
+			Assert.True(oSession.Excel.AddIns["SpotlightXL.ExcelFormulas"].Installed);
+		}
 	}
 }

@@ -582,6 +582,8 @@ namespace ExcelHost
 		{
 			try
 			{
+				// Excel's install makes its options key, under which the automation add-ins it loads are named.
+				Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\" + m_oApp.Version + @"\Excel\Options").Close();
 				m_oFormulas = new SpotlightXL.ExcelFormulas();
 				Array aCustom = new object[0];
 				((Extensibility.IDTExtensibility2)m_oFormulas).OnConnection(m_oApp, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref aCustom);

@@ -47,11 +47,14 @@ namespace Microsoft.Office.Interop.Excel
 	{
 		internal AddIns(IEnumerable<AddIn> arAddIns) : base(arAddIns) { }
 
-		public AddIn this[string Index] => this.FirstOrDefault(a => string.Equals(a.Name, Index, StringComparison.OrdinalIgnoreCase));
+		/// <summary>A name Excel does not list raises an error, as Excel's collection does.</summary>
+		public AddIn this[string Index] => Find(Index) ?? throw new COMException("Exception from HRESULT: 0x8002000B (DISP_E_BADINDEX)", unchecked((int)0x8002000B));
+
+		private AddIn Find(string sName) => this.FirstOrDefault(a => string.Equals(a.Name, sName, StringComparison.OrdinalIgnoreCase));
 
 		public AddIn Add(string Filename, object CopyFile = null)
 		{
-			AddIn oAddIn = this[Filename] ?? new AddIn { ProgID = Filename };
+			AddIn oAddIn = Find(Filename) ?? new AddIn { ProgID = Filename };
 			RemoveAll(a => a == oAddIn);
 			base.Add(oAddIn);
 			return oAddIn;

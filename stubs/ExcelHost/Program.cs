@@ -5,7 +5,7 @@
 // Application.InputBox with a dialog. Given a script file it plays user actions, one a line ('#' comments):
 //   ExcelHost.exe [--addin PATH] [SCRIPT]
 //   select A1[:B2] | type A1 TEXT | click ID | toggle ID true|false | choose ID INDEX | edit ID TEXT (editBox/comboBox)
-//   macro MEMBER ARGS… | answer [TEXT] (the next InputBox's reply; none: Cancel) | sheet NAME | calc | dump (status bar and sheet) | wait MS | quit
+//   macro MEMBER[.MEMBER…] ARGS… | answer [TEXT] (the next InputBox's reply; none: Cancel) | sheet NAME | calc | dump (status bar and sheet) | wait MS | quit
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -1049,10 +1049,18 @@ namespace ExcelHost
 		private static List<string> SplitArgs(string s) => Regex.Matches(s, "\"((?:[^\"]|\"\")*)\"|(\\S+)").Cast<Match>()
 			.Select(m => m.Groups[1].Success ? m.Groups[1].Value.Replace("\"\"", "\"") : m.Groups[2].Value).ToList();
 
-		/// <summary>Calls a member of the automation object by reflection, as a VBA macro calls it late-bound.</summary>
+		/// <summary>Calls a member of the automation object by reflection, as a VBA macro calls it late-bound; in A.B the member B of what A returned.</summary>
 		private object Macro(string sMember, List<string> arArgs)
 		{
 			object oTarget = m_oAutomation ?? throw new InvalidOperationException("the add-in has no automation object");
+			string[] asPath = sMember.Split('.');
+			for (int i = 0; i < asPath.Length - 1; i++)
+				oTarget = Call(oTarget, asPath[i], new List<string>()) ?? throw new InvalidOperationException(asPath[i] + " returned Nothing");
+			return Call(oTarget, asPath.Last(), arArgs);
+		}
+
+		private static object Call(object oTarget, string sMember, List<string> arArgs)
+		{
 			Type t = oTarget.GetType();
 			MethodInfo mi = t.GetMethods(BindingFlags.Public | BindingFlags.Instance).Concat(t.GetInterfaces().SelectMany(i => i.GetMethods()))
 				.Where(m => m.Name.Equals(sMember, StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length >= arArgs.Count && m.GetParameters().Skip(arArgs.Count).All(p => p.IsOptional))

@@ -65,6 +65,7 @@ namespace Tests
 			Assert.StartsWith("=SpotlightData(E1,", (string)oSession.ActiveSheet.Range["C6"].Formula);
 
 			// The data cells' in-cell dropdowns turn off and on for the sheet.
+			Assert.True(oSession.Ribbon.GetCommonVisible(new AddinSession.RibbonControl("PressDisableInCellDropDownDataCellWorksheet")));
 			foreach (bool bOn in new[] { false, true })
 			{
 				oSession.Click(bOn ? "PressEnableInCellDropDownDataCellWorksheet" : "PressDisableInCellDropDownDataCellWorksheet");
@@ -401,7 +402,7 @@ namespace Tests
 		}
 
 		/// <summary>Signed in, with Excel's main window (owner of the dropdowns) and its UDF calculation.</summary>
-		private static AddinSession Session()
+		internal static AddinSession Session()
 		{
 			AddinSession oSession = AddinSession.SignedIn();
 			if (s_oFormulas == null)

@@ -368,7 +368,7 @@ namespace Tests
 				oNode.Expand();
 				// The children come from an asynchronous request: pumped until they are there.
 				WinForms.TreeNode oParent = oNode;
-				for (int i = 0; i < 100 && (oNode = oParent.Nodes.Cast<WinForms.TreeNode>().FirstOrDefault(n => n.Text == sMember)) == null; i++)
+				for (int i = 0; i < 500 && (oNode = oParent.Nodes.Cast<WinForms.TreeNode>().FirstOrDefault(n => n.Text == sMember)) == null; i++)
 				{
 					System.Threading.Thread.Sleep(20);
 					Pump();

@@ -241,6 +241,20 @@ namespace Tests
 			{
 				Assert.Contains("North", (string)oSession.ActiveSheet.Range[sCell].Formula);
 			}
+
+			// On a sheet without formulas the manager lists the model's dimensions with the macro's point of view.
+			((Worksheet)oSession.Excel.ActiveWorkbook.Worksheets.Add()).Activate();
+			using (new ErrorSuppressor())
+			{
+				WhileModal<NeonFormulaManager>(oDlg =>
+				{
+					List<WinForms.DataGridViewRow> listRows = All(oDlg).OfType<WinForms.DataGridView>().Single().Rows.Cast<WinForms.DataGridViewRow>().ToList();
+					Assert.Equal(new[] { "Account", "Period", "Region", "Scenario" }, listRows.Select(r => Convert.ToString(r.Cells[0].Value)));
+					Assert.Contains(listRows[2].Cells.Cast<WinForms.DataGridViewCell>(), c => Equals(c.Value, "North"));
+					Press(oDlg, "Cancel");
+				}, () => oSession.Automation.OpenFormulaManager("[{\"type\":\"@POV\",\"model\":\"Sales\",\"members\":{\"Region\":\"North\"}}]", "[]"));
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
 		}
 
 		[Fact]
@@ -317,15 +331,15 @@ namespace Tests
 				.Invoke(oGrid, new object[] { new WinForms.DataGridViewCellMouseEventArgs(iColumn, iRow, 1, 1, new WinForms.MouseEventArgs(WinForms.MouseButtons.Left, 2, 1, 1, 0)) });
 		}
 
-		/// <summary>Picks an item of a grid's dropdown cell: a click opens it (the dialog's code); Mono's grid marks no cell dirty, so this raises what .NET's does.</summary>
+		/// <summary>Picks an item of a grid's dropdown cell: a click opens it (the dialog's code), a click in its list selects and commits the item.</summary>
 		private static void PickItem(WinForms.DataGridView oGrid, int iRow, int iColumn, string sItem)
 		{
 			System.Reflection.BindingFlags eFlags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 			typeof(WinForms.DataGridView).GetMethod("OnCellClick", eFlags).Invoke(oGrid, new object[] { new WinForms.DataGridViewCellEventArgs(iColumn, iRow) });
 			WinForms.ComboBox oCombo = (WinForms.ComboBox)oGrid.EditingControl;
 			oCombo.SelectedIndex = oCombo.Items.Cast<object>().Select(Convert.ToString).ToList().IndexOf(sItem);
-			typeof(WinForms.DataGridView).GetField("isCurrentCellDirty", eFlags).SetValue(oGrid, true);
-			typeof(WinForms.DataGridView).GetMethod("OnCurrentCellDirtyStateChanged", eFlags).Invoke(oGrid, new object[] { EventArgs.Empty });
+			typeof(WinForms.ComboBox).GetMethod("OnSelectionChangeCommitted", eFlags).Invoke(oCombo, new object[] { EventArgs.Empty });
+			Pump();
 		}
 
 		/// <summary>Picks a member in the open member selector: expands the path from the last root, selects, presses Select.</summary>

@@ -639,7 +639,8 @@ namespace NorvoNor
             // The values must be added in the same order SetupTable creates the columns:
             // Dimension, the optional Exclude-from-POV, the optional Cascade, Current value, New
             // value, Actions. The optional values are added only when their column index is 0 or
-            // more, so every later value still lands in the right cell.
+            // more, and the New value only when it has a column of its own, so every later value
+            // still lands in the right cell.
             List<object> oRowValues = new List<object>();
             oRowValues.Add(sAttribite);
             if (m_iExcludeFromPOVColumn >= 0)
@@ -654,7 +655,10 @@ namespace NorvoNor
             }
 
             oRowValues.Add(sCaption);
-            oRowValues.Add(sMemberName);
+            if (m_iNewValueColumnIndex != m_iCurrentValueColumnIndex)
+            {
+                oRowValues.Add(sMemberName);
+            }
             oRowValues.Add("");
 
             DataGridViewRow oNewRow = (DataGridViewRow)m_listMembers.RowTemplate.Clone();

@@ -647,6 +647,9 @@ namespace ZenroRa
             // Editing starts and the list drops down on a single click, instead of needing extra
             // clicks.
             m_listAttributes.BeginEdit(true);
+            // A grid that raises no CurrentCellDirtyStateChanged gets the pick from the list's
+            // commit, after the message in which the grid would have raised it.
+            ((ComboBox)m_listAttributes.EditingControl).SelectionChangeCommitted += (oSender, oArgs) => BeginInvoke(new EventHandler(m_listAttributes_CurrentCellDirtyStateChanged), oSender, oArgs);
             ((ComboBox)m_listAttributes.EditingControl).DroppedDown = true;
         }
 
@@ -656,7 +659,8 @@ namespace ZenroRa
             {
                 return;
             }
-            if (m_listAttributes.IsCurrentCellDirty && m_listAttributes.CurrentCell.ColumnIndex == m_iValueDropdownColumn)
+            // From the list's commit the pick counts while the cell still holds another value.
+            if ((m_listAttributes.IsCurrentCellDirty || sender is ComboBox && ((ComboBox)sender).SelectedItem != m_listAttributes.CurrentCell.Value) && m_listAttributes.CurrentCell.ColumnIndex == m_iValueDropdownColumn)
             {
                 // The choice is committed at once, so the new value is stored as soon as an item
                 // is picked rather than when the cell loses focus.

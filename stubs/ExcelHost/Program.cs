@@ -781,7 +781,7 @@ namespace ExcelHost
 			catch (Exception ex)
 			{
 				Console.Error.WriteLine($"formula {sFunction}({sArgs}): {ex.Message}");
-				return "#NAME?";
+				return ex is ArgumentOutOfRangeException ? "#VALUE!" : "#NAME?";
 			}
 			if (arArgs.Count > aParams.Length)
 				return "#VALUE!";
@@ -802,26 +802,56 @@ namespace ExcelHost
 			}
 		}
 
-		/// <summary>The argument list: "strings", numbers, TRUE/FALSE, CHAR(n), references (a cell's value, a range's object[,]), joined by &amp;.</summary>
+		/// <summary>The argument list: "strings", numbers, TRUE/FALSE, CHAR(n), SUBSTITUTE(…), references (a cell's value, a range's object[,]), joined by &amp;.</summary>
 		private List<object> ParseArgs(string s, Excel.Worksheet oSheet)
 		{
+			int i = 0;
+			List<object> arArgs = ParseArgs(s, ref i, oSheet);
+			if (i < s.Length)
+				throw new FormatException($"unexpected '{s[i]}' at {i}");
+			return arArgs;
+		}
+
+		/// <summary>The arguments from i on, up to the end or to the ')' that closes a function's list (i is left on it).</summary>
+		private List<object> ParseArgs(string s, ref int i, Excel.Worksheet oSheet)
+		{
 			List<object> arArgs = new List<object>();
-			for (int i = 0; s.Trim().Length > 0; i++)
+			for (; s.Trim().Length > 0; i++)
 			{
 				SkipSpace(s, ref i);
-				object o = i >= s.Length || s[i] == ',' ? null : ParseTerm(s, ref i, oSheet);
+				object o = i >= s.Length || s[i] == ',' || s[i] == ')' ? null : ParseTerm(s, ref i, oSheet);
 				for (SkipSpace(s, ref i); i < s.Length && s[i] == '&'; SkipSpace(s, ref i))
 				{
 					i++;
 					o = Program.Show(o) + Program.Show(ParseTerm(s, ref i, oSheet));
 				}
 				arArgs.Add(o);
-				if (i >= s.Length)
+				if (i >= s.Length || s[i] == ')')
 					break;
 				if (s[i] != ',')
 					throw new FormatException($"unexpected '{s[i]}' at {i}");
 			}
 			return arArgs;
+		}
+
+		/// <summary>Excel's SUBSTITUTE(text, old_text, new_text[, instance_num]) on the arguments as text: every occurrence of old_text
+		/// (case-sensitive) replaced, or only the instance_num-th; an empty old_text leaves the text as it is.</summary>
+		private static string Substitute(List<string> arArgs)
+		{
+			string sText = arArgs[0], sOld = arArgs[1], sNew = arArgs[2];
+			if (sOld.Length == 0)
+				return sText;
+			if (arArgs.Count < 4)
+				return sText.Replace(sOld, sNew);
+			int iInstance = (int)double.Parse(arArgs[3], CultureInfo.InvariantCulture);
+			if (iInstance < 1)
+				throw new ArgumentOutOfRangeException("instance_num");
+			for (int iAt = sText.IndexOf(sOld, StringComparison.Ordinal); iAt >= 0; iAt = sText.IndexOf(sOld, iAt + sOld.Length, StringComparison.Ordinal))
+			{
+				if (--iInstance == 0)
+					return sText.Substring(0, iAt) + sNew + sText.Substring(iAt + sOld.Length);
+			}
+			return sText;
 		}
 
 		private static void SkipSpace(string s, ref int i)
@@ -849,6 +879,15 @@ namespace ExcelHost
 					}
 				}
 				throw new FormatException("unterminated string");
+			}
+			if (string.Compare(s, i, "SUBSTITUTE(", 0, 11, StringComparison.OrdinalIgnoreCase) == 0)
+			{
+				i += 11;
+				List<string> arArgs = ParseArgs(s, ref i, oSheet).Select(Program.Show).ToList();
+				if (i >= s.Length || arArgs.Count < 3 || arArgs.Count > 4)
+					throw new FormatException("SUBSTITUTE takes text, old_text, new_text and an optional instance_num");
+				i++;
+				return Substitute(arArgs);
 			}
 			Match m = s_rxTerm.Match(s, i);
 			if (!m.Success)

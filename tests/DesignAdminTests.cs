@@ -47,6 +47,15 @@ namespace Tests
 			using (new ErrorSuppressor())
 			{
 				oSession.Click("AdminApplication", true);
+				// Each admin screen can be reached: every menu around it answers visible, as Excel asks the ribbon.
+				foreach (string sScreen in new[] { "AdminUser", "AdminAccessToken", "AdminGroup", "ReportManagement", "TenantAdmin" })
+				{
+					foreach (string sMenu in oSession.RibbonXml.Descendants().First(e => (string)e.Attribute("id") == sScreen).Ancestors()
+						.Where(e => (string)e.Attribute("getVisible") == "GetGroupVisible").Select(e => (string)e.Attribute("id")))
+					{
+						Assert.True(oSession.Ribbon.GetGroupVisible(new AddinSession.RibbonControl(sMenu)), sScreen + " is inside hidden " + sMenu);
+					}
+				}
 				oSession.Click("AdminUser", true);
 				AddRow(oSession, "ann", "ann@example.test", "Planner");
 				oSession.Click("PressSave");
@@ -69,6 +78,16 @@ namespace Tests
 				oSession.Click("PressUpdateLicenses");
 				oSession.Click("PressRefresh");
 				Assert.True(FindRow(oSession, "INITECH", "25") > 1, string.Join(" | ", ErrorSuppressor.GetErrors()));
+				oSession.Click("PressCreateApp");
+				AddRow(oSession, "UMBRELLA", "10");
+				oSession.Click("PressSaveApp");
+				oSession.Click("PressRefresh");
+				Assert.True(FindRow(oSession, "UMBRELLA", "10") > 1, string.Join(" | ", ErrorSuppressor.GetErrors()));
+				oSession.Click("PressDeleteApp");
+				AddRow(oSession, "UMBRELLA");
+				oSession.Click("PressConfirmDeleteApp");
+				oSession.Click("PressRefresh");
+				Assert.Equal(-1, FindRow(oSession, "UMBRELLA"));
 				oSession.Click("SupportUser", true);
 				AddRow(oSession, "helpdesk", "helpdesk@example.test");
 				oSession.Click("PressSave");

@@ -345,6 +345,7 @@ sealed class Server
         if (Regex.Match(p, @"^ui/user/(accessKey|refreshAccessKey|saveAccessKey|deleteAccessKey)$") is { Success: true } ak)
             return Screen("ui/user/accessKey", ak.Groups[1].Value switch { "saveAccessKey" => "save", "deleteAccessKey" => "delete", _ => "get" }, b);
         if (p is "admin/tenants" or "admin/supportUser" or "admin/deleteSupportUser") return Screen(p.Replace("deleteS", "s"), method == "GET" ? "get" : p.Contains("delete") ? "delete" : "save", b);
+        if (p is "admin/newTenant" or "admin/deleteTenant") return method == "GET" ? ScreenUi(p, "Fill in the application") : TenantApps(p, b);
         if (p.LastIndexOf('/') is int sl and > 0 && Screens.ContainsKey(p[..sl]) && p[(sl + 1)..] is var sv && (ReadVerbs.Contains(sv) || DropVerbs.Contains(sv) || sv is "save" or "createModel"))
             return Screen(p[..sl], sv, b);
         return Generic(method, p, b);
@@ -1280,6 +1281,7 @@ sealed class Server
         ["modeldesigner"] = (new[] { "Model", "Dimension", "Member", "Result" }, 0), ["accessToken/ui"] = (new[] { "Name", "User", "Expires" }, 0),
         ["tenants"] = (new[] { "Setting", "Value" }, 0),
         ["admin/tenants"] = (new[] { "Application", "Licenses" }, 0), ["admin/supportUser"] = (new[] { "User", "Email", "Expires" }, 0),
+        ["admin/newTenant"] = (new[] { "Application", "Licenses" }, 0), ["admin/deleteTenant"] = (new[] { "Application" }, 0),
     };
     static readonly Dictionary<string, string> ItemScreens = new(J.CI) { ["ui/calcScript"] = "calcscript", ["ui/excelreport"] = "executive" };
     readonly Dictionary<string, string> accessKeys = new(J.CI);
@@ -1408,6 +1410,23 @@ sealed class Server
             tables["variables"] = new JsonArray(posted.Select(r => (JsonNode?)new JsonObject { ["model"] = Mod(r[0])!.Name, ["dimension"] = Dimension(r[0], r[1]).Name, ["variable"] = r[2], ["value"] = Dimension(r[0], r[1]).Member(r[3]) }).ToArray());
         else if (!J.Eq(key, "ui/user/accessKey")) { old.Clear(); old.AddRange(J.Eq(key, "modeldesigner") ? posted.Select(r => J.With(r, 3, Check(r[0], r[1], r[2]))) : posted); }
         return ScreenUi(key, "Saved");
+    }
+
+    // Create App and Delete App: a blank form whose rows name the applications to add (with their licenses) or to delete; the
+    // user's applications (offered at sign-in) and Tenant Admin's list follow, and the reply is that list
+    JsonNode TenantApps(string key, JsonNode? b)
+    {
+        var apps = (JsonArray)user["tenants"]!; var listed = ScreenRows("admin/tenants"); bool add = J.Eq(key, "admin/newTenant");
+        var named = PostedRows(key, b).Where(r => r[0] != "").ToList();
+        if (named.Count == 0) throw new ApiEx(412, "Fill in the Application");
+        foreach (var r in named)
+        {
+            var app = apps.FirstOrDefault(t => J.Eq(J.Str(t), r[0]));
+            if (add == (app != null)) throw new ApiEx(412, add ? $"Application '{r[0]}' exists already" : $"No application '{r[0]}'");
+            if (add) { apps.Add(r[0]); listed.Add(new[] { r[0], r[1] }); }
+            else { apps.Remove(app); listed.RemoveAll(x => J.Eq(x[0], r[0])); }
+        }
+        return ScreenUi("admin/tenants", $"{named.Count} applications {(add ? "created" : "deleted")}");
     }
 
     // everything else: tables kept by path

@@ -282,9 +282,10 @@ namespace ExcelHost
 			return x;
 		}
 
+		/// <summary>Calls the control's callback; Excel shows no control of a hidden tab, group or menu, so that counts as hidden.</summary>
 		private void Action(XElement x, string sAttribute, params object[] aoMore)
 		{
-			if (!Flag(x, "visible", true) || !Flag(x, "enabled", true))
+			if (x.AncestorsAndSelf().Any(a => !Flag(a, "visible", true)) || !Flag(x, "enabled", true))
 				throw new InvalidOperationException($"ribbon control {IdOf(x)} is hidden or disabled");
 			if (x.Attribute(sAttribute) is XAttribute a)
 				Call(a.Value, true, new object[] { Ctl(x) }.Concat(aoMore).ToArray());

@@ -172,7 +172,7 @@ namespace Tests
 					Press(oDlg, "Update");
 					oDlg.Close();
 				}, () => oSession.Click("PressUpdateVariable"));
-				oSheet.Activate();
+				// From the design sheet: the EBR task shows the formula sheet with its sub-task, so the refresh serves it.
 				oSession.Click("EBRTask", true);
 				oSession.Click("PressRefreshDropdown");
 			}

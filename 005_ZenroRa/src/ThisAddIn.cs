@@ -79,6 +79,7 @@ namespace ZenroRa
         /// <summary>
         /// Brings the add-in's state in line with the active sheet: the drill-through sheet has the
         /// drill-through sub-task, which gives way to the sub-task it was opened from on leaving it;
+        /// under the EBR task a formula sheet (blank of other add-in content) has the EBR sub-task;
         /// with bReloadContent, the ad hoc view bound to the sheet becomes the current view and
         /// analysis; the ribbon is redrawn.
         /// </summary>
@@ -95,6 +96,10 @@ namespace ZenroRa
                 else if (!bDrillThroughSheet && NeonGlobals.currentSubMenuSelection == Ribbon.RibbonIdRunAdhocDrillThrough)
                 {
                     NeonGlobals.currentSubMenuSelection = s_sSubtaskBeforeDrillThrough;
+                }
+                if (NeonGlobals.currentMenuSelection == Ribbon.RibbonIdEBRTask && !Ribbon.IsActiveWorkbookNull() && Ribbon.IsBlankSheet(null))
+                {
+                    Ribbon.SetEBRTaskSubtask();
                 }
                 if (bReloadContent && Ribbon.GetNeonSheetContentType() == WorksheetContentTypes.Adhoc)
                 {

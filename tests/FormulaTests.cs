@@ -300,6 +300,46 @@ namespace Tests
 			Assert.Equal("", oSession.ActiveSheet.Range["F10"].Formula);
 		}
 
+		[Fact]
+		public void EqaMigrationConvertsCubeValuesForTheModelChosenInItsDialog()
+		{
+			AddinSession oSession = Session();
+			((Worksheet)oSession.Excel.ActiveWorkbook.Worksheets.Add()).Activate();
+			string[] asCubeValues = { "=CUBEVALUE(\"SalesCube\",\"[Account].[Revenue]\",\"[Period].[Q1]\",\"[Region].[World]\")", "=CUBEVALUE(\"SalesCube\",\"[Account].[Expenses]\",\"[Period].[Q2]\",\"[Region].[World]\")" };
+			oSession.Type("B3", asCubeValues[0]);
+			oSession.Type("B4", asCubeValues[1]);
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("EBRTask", true);
+				// Cancel leaves the cube formulas; Update converts them for the model picked in the connection's row.
+				WhileModal<ZenroRa.UI.MDX_Conversion.MDXConversionMetadataResolution>(oDlg => Press(oDlg, "Cancel"), () => oSession.Click("PressEQAMigration"));
+				Assert.Equal(asCubeValues, new[] { "B3", "B4" }.Select(c => (string)oSession.ActiveSheet.Range[c].Formula));
+				WhileModal<ZenroRa.UI.MDX_Conversion.MDXConversionMetadataResolution>(oDlg =>
+				{
+					WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
+					Assert.Equal("SalesCube", oGrid.Rows[0].Cells[0].Value);
+					PickItem(oGrid, 0, 1, "Sales");
+					Assert.Equal("Sales", oGrid.Rows[0].Cells[1].Value);
+					Press(oDlg, "Update");
+				}, () => oSession.Click("PressEQAMigration"));
+				// Beside each, the same formula with the members' plain names: both compute Sales' value (Revenue Q1, Expenses Q2).
+				foreach (string sRow in new[] { "3", "4" })
+				{
+					string sFormula = (string)oSession.ActiveSheet.Range["B" + sRow].Formula;
+					Assert.StartsWith("=SpotlightData(", sFormula);
+					Assert.Contains("Sales", sFormula);
+					string sPlain = Regex.Replace(sFormula, @"\[\w+\]\.\[([^\]]+)\]", "$1");
+					Assert.NotEqual(sFormula, sPlain);
+					oSession.Type("C" + sRow, sPlain);
+				}
+				oSession.Click("PressRefreshDropdown");
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Assert.True(Convert.ToDouble(oSession.Value("B3")) > 0 && Convert.ToDouble(oSession.Value("B4")) > 0);
+			Assert.Equal(oSession.Value("C3"), oSession.Value("B3"));
+			Assert.Equal(oSession.Value("C4"), oSession.Value("B4"));
+		}
+
 		/// <summary>Opens the Formula Manager on C5 with fnOpen, changes its period from Q2 to Q1, and finds it computing B5's value.</summary>
 		private static void ChangePeriodOfC5ToQ1(AddinSession oSession, Action fnOpen)
 		{
@@ -360,7 +400,7 @@ namespace Tests
 				.Invoke(oGrid, new object[] { new WinForms.DataGridViewCellMouseEventArgs(iColumn, iRow, 1, 1, new WinForms.MouseEventArgs(WinForms.MouseButtons.Left, 2, 1, 1, 0)) });
 		}
 
-		/// <summary>Picks an item of a grid's dropdown cell: a click opens it (the dialog's code), a click in its list selects and commits the item.</summary>
+		/// <summary>Picks an item of a grid's dropdown cell: a click opens it (the dialog's code), a click in its list selects and commits the item and closes the list.</summary>
 		private static void PickItem(WinForms.DataGridView oGrid, int iRow, int iColumn, string sItem)
 		{
 			System.Reflection.BindingFlags eFlags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
@@ -368,6 +408,7 @@ namespace Tests
 			WinForms.ComboBox oCombo = (WinForms.ComboBox)oGrid.EditingControl;
 			oCombo.SelectedIndex = oCombo.Items.Cast<object>().Select(Convert.ToString).ToList().IndexOf(sItem);
 			typeof(WinForms.ComboBox).GetMethod("OnSelectionChangeCommitted", eFlags).Invoke(oCombo, new object[] { EventArgs.Empty });
+			oCombo.DroppedDown = false;
 			Pump();
 		}
 

@@ -87,7 +87,8 @@ sealed class Dim
     public List<string> Ancestors(string m) { var l = new List<string>(); while (Parent.TryGetValue(m, out var p)) { l.Add(p); m = p; } return l; }
     public string RootOf(string m) => Ancestors(m).LastOrDefault() ?? m;
     public bool Under(string m, string a) => J.Eq(m, a) || Ancestors(m).Contains(a, J.CI);
-    public string? Find(string? m) => m != null && Canon.TryGetValue(m.Trim(), out var c) ? c : null;
+    // a member may also be named as a cube formula names it, "[Dimension].[Member]" (the EQA migration keeps that name)
+    public string? Find(string? m) => m?.Trim() is string t && Canon.TryGetValue(t.StartsWith($"[{Name}].[", StringComparison.OrdinalIgnoreCase) && t.EndsWith(']') ? t[(Name.Length + 4)..^1] : t, out var c) ? c : null;
     public string Member(string? m) => Find(m) ?? throw new ApiEx(412, $"Member '{m}' is not in dimension '{Name}'");
     public JsonObject ToJson() => new()
     {

@@ -225,7 +225,8 @@ namespace ZenroRa.UI.MDX_Conversion
 
         // The model applied is the one captured when the dropdown last closed, not a value read
         // from the cell.
-        if(m_gridConnStrings.IsCurrentCellDirty) OnDropdownSelectionChanged(m_oLastSelectedValue);
+        // From the list's commit the pick counts while the row still holds another model.
+        if(m_gridConnStrings.IsCurrentCellDirty || sender is ComboBox && ((ConnStringInfo)m_gridConnStrings.CurrentRow.Tag).Model != m_oLastSelectedValue) OnDropdownSelectionChanged(m_oLastSelectedValue);
       });
     }
 
@@ -263,6 +264,8 @@ namespace ZenroRa.UI.MDX_Conversion
       var oAppInfo            = (ConnStringInfo)oSelectedRow.Tag;
 
       m_gridConnStrings.CurrentCell                           = oSelectedRow.Cells[iColumn];
+      // Mono's grid inserts a cell set at an index instead of replacing it: there the old cell goes first (.NET refuses that).
+      if(Type.GetType("Mono.Runtime") != null) oSelectedRow.Cells.RemoveAt(iColumn);
       // The read-only text cell is swapped for an editable combo cell only while choosing;
       // RestoreCell swaps it back.
       oSelectedRow.Cells[iColumn]                             = new DataGridViewComboBoxCell();
@@ -280,12 +283,21 @@ namespace ZenroRa.UI.MDX_Conversion
         oSelectedCell.Value = oAppInfo.Model;
       }
     
+      // Mono's grid edits no cell of a read-only column: there the column opens for the edit below only (.NET opened it with the cell).
+      var bColumnReadOnly     = m_gridConnStrings.Columns[iColumn].ReadOnly;
+      if(bColumnReadOnly) m_gridConnStrings.Columns[iColumn].ReadOnly = false;
+      // Mono's grid moves to its first cell when Items first binds: the cell is made current again (a no-op on .NET).
+      m_gridConnStrings.CurrentCell                           = oSelectedCell;
+
       // BeginEdit creates the ComboBox editing control that the cast below needs; it must come
       // before that cast.
       m_gridConnStrings.BeginEdit(true);
+      if(bColumnReadOnly) m_gridConnStrings.Columns[iColumn].ReadOnly = true;
 
       var oBox                = (ComboBox)m_gridConnStrings.EditingControl;
           oBox.DropDownClosed += OnComboBoxDropDownClosed;
+          // A grid that raises no CurrentCellDirtyStateChanged (Mono's) gets the pick from the list's commit, after its message.
+          oBox.SelectionChangeCommitted += (oSender, oArgs) => BeginInvoke(new EventHandler(gridConnStrings_CurrentCellDirtyStateChanged), oSender, oArgs);
           // Opening the list at once lets a single click both start editing and show the models.
           oBox.DroppedDown    = true;
     }
@@ -307,7 +319,11 @@ namespace ZenroRa.UI.MDX_Conversion
       var oSelectedRow    = m_gridConnStrings.CurrentRow;
       var oAppInfo        = (ConnStringInfo)oSelectedRow.Tag;
       var iColumn         = m_gridConnStrings.CurrentCell.ColumnIndex;
+      // As in OpenDropdown, under Mono the old cell goes first.
+      if(Type.GetType("Mono.Runtime") != null) oSelectedRow.Cells.RemoveAt(iColumn);
       oSelectedRow.Cells[iColumn] = new DataGridViewTextBoxCell();
+      // Mono's grid keeps the old cell current, in edit, until the new one is made current (on .NET it already is).
+      m_gridConnStrings.CurrentCell = oSelectedRow.Cells[iColumn];
       var oSelectedCell   = (DataGridViewTextBoxCell)oSelectedRow.Cells[iColumn];
 
       if(iColumn == m_iModelColumn )

@@ -65,10 +65,16 @@ namespace ClickonceUpgradeInfra
                     DialogResult userResp = MessageBox.Show("The current version of this application \r\nwill now be uninstalled for you,\r\nand then the new version will be installed.", "SpotlightXL Update", MessageBoxButtons.OKCancel);
                     if (userResp == DialogResult.OK)
                     {
+                        string uninstallCmd = FindUninstallCommand(appNameWithoutExtension);
+                        int uninstallArgsStartIndex = uninstallCmd?.IndexOf(" /Uninstall") ?? -1;
+                        if (uninstallArgsStartIndex < 0)
+                        {
+                            MessageBox.Show("There is some problem in updating. Please manually install/update the addin.");
+                            return false;
+                        }
+
                         OnCleanup?.Invoke();
 
-                        string uninstallCmd = FindUninstallCommand(appNameWithoutExtension);
-                        int uninstallArgsStartIndex = uninstallCmd.IndexOf(" /Uninstall");
                         string vstoInstallerPath = uninstallCmd.Substring(0, uninstallArgsStartIndex).Trim().Quotify();
                         Logger.Log("VstoInstallerPath: " + vstoInstallerPath);
                         string args = uninstallCmd.Substring(uninstallArgsStartIndex);
@@ -234,6 +240,10 @@ namespace ClickonceUpgradeInfra
                 StartInfo.FileName = tempPathfile;
                 OProcess.StartInfo = StartInfo;
                 OProcess.Start();
+                if (bHitInstall)
+                {
+                    HitInstallButton();
+                }
                 OProcess.WaitForExit();
 
                 File.Delete(tempPathfile);

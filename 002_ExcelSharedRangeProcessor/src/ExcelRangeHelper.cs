@@ -104,9 +104,9 @@ namespace ExcelShared.RangeProcessor
 		{
 			Range oEntireRange = null;
 			StringBuilder s255Chunk = new StringBuilder();
-			// Multi-area addresses must use the locale list separator. On some locales this is ';'
-			// instead of ','.
-			string sSeparator = oSheet.Application[XlApplicationInternational.xlListSeparator];
+			// Multi-area addresses passed through COM always use ',', whatever the locale list
+			// separator is.
+			string sSeparator = ",";
 
 			foreach (RangeRect oRect in m_arRangeRects)
 			{

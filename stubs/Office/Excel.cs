@@ -11,7 +11,6 @@ using System.Text.RegularExpressions;
 
 namespace Microsoft.Office.Interop.Excel
 {
-	public enum XlApplicationInternational { xlDecimalSeparator = 3, xlThousandsSeparator = 4, xlListSeparator = 5 }
 	public enum XlSearchOrder { xlByRows = 1, xlByColumns = 2 }
 	public enum XlFindLookIn { xlFormulas = -4123, xlComments = -4144, xlValues = -4163 }
 	public enum XlLookAt { xlWhole = 1, xlPart = 2 }
@@ -145,21 +144,6 @@ namespace Microsoft.Office.Interop.Excel
 			}
 			return arAreas.Count == 0 ? null : new Range(oArg1.Worksheet, arAreas);
 		}
-
-		public string this[XlApplicationInternational eIndex]
-		{
-			get
-			{
-				switch (eIndex)
-				{
-					case XlApplicationInternational.xlDecimalSeparator: return ".";
-					case XlApplicationInternational.xlThousandsSeparator: return ",";
-					default: return ",";
-				}
-			}
-		}
-
-		public dynamic International(XlApplicationInternational eIndex) => this[eIndex];
 
 		public Range Union(Range oArg1, Range oArg2, params object[] aoArgs)
 		{

@@ -71,11 +71,12 @@ namespace SpotlightXL
 			RegistryKey oUserRegistry = Registry.CurrentUser.OpenSubKey("Software", true);
 
 			// 1) Check if already registered - if so - exit
-			if (oUserRegistry.OpenSubKey(sAddinClassesCLSIDSubkey+ "\\InprocServer32\\"+ sAssemblyVersion) != null)
+			if (oUserRegistry.OpenSubKey(sAddinClassesCLSIDSubkey+ "\\InprocServer32\\"+ sAssemblyVersion) != null
+				&& string.Compare(oUserRegistry.OpenSubKey(sAddinClassesCLSIDSubkey + "\\InprocServer32").GetValue("") as string, GetCOMLoaderPath(), true) == 0)
 			{
-				// The version subkey is written last, so its presence means a full registration
-				// for this assembly version already exists; a new assembly version re-registers
-				// over the older keys.
+				// The version subkey is written last, so its presence, with the current loader
+				// path, means a full registration for this assembly version already exists; a new
+				// assembly version or loader re-registers over the older keys.
 				NorvoNor.Logger.Log("In - Automation Addin is already registered", LogLevel.Trace);
 				return;
 			}

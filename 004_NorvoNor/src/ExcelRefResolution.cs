@@ -24,9 +24,9 @@ namespace NorvoNor
 
             if (m_mapValues.ContainsKey(sRef))
             {
-                sValue = m_mapValues[sRef];
+                sValue = m_mapValues[sRef] ?? NorvoNor.Properties.Resources.ExcelCellReference_Invalid;
 
-                return true;
+                return m_mapValues[sRef] != null;
             }
             else
             {
@@ -46,9 +46,9 @@ namespace NorvoNor
                 }
                 finally
                 {
-                    // In finally so both the value and the invalid-reference text are cached; a
-                    // later hit returns true even for a failed reference.
-                    m_mapValues.Add(sRef, sValue);
+                    // In finally so both the value and a failed reference (stored as null) are cached;
+                    // a later hit returns false for a failed reference.
+                    m_mapValues.Add(sRef, bSuccess ? sValue : null);
                 }
 
                 return bSuccess;

@@ -6,6 +6,8 @@ namespace NorvoNor
 	{
 		private static Mutex m_mutexSuppressExcelWnd;
 
+		private static bool m_bMutexOwned = false;
+
 		private static int m_iRefCount = 0;
 
 		public static bool SuppressExcelWnd()
@@ -25,7 +27,11 @@ namespace NorvoNor
 		{
 			if(m_mutexSuppressExcelWnd.NotNull())
 			{
-				m_mutexSuppressExcelWnd.ReleaseMutex();
+				if (m_bMutexOwned)
+				{
+					m_mutexSuppressExcelWnd.ReleaseMutex();
+					m_bMutexOwned = false;
+				}
 				m_mutexSuppressExcelWnd.Dispose();
 				m_mutexSuppressExcelWnd = null;
 			}
@@ -40,7 +46,11 @@ namespace NorvoNor
 
 			try
 			{
-				m_mutexSuppressExcelWnd.WaitOne(0);
+				m_bMutexOwned = m_mutexSuppressExcelWnd.WaitOne(0);
+			}
+			catch (AbandonedMutexException)
+			{
+				m_bMutexOwned = true;
 			}
 			catch
 			{

@@ -51,7 +51,7 @@ namespace NorvoNor.Helpers
                     oOLEFormat.DoVerb(iActivationVerb);
                     bTryAgain = false;
                 }
-                catch
+                catch (System.Runtime.InteropServices.COMException ex) when (ex.HResult == unchecked((int)0x80010001) || ex.HResult == unchecked((int)0x8001010A))
                 {
                     Thread.Sleep(10);
                 }
@@ -228,6 +228,7 @@ namespace NorvoNor.Helpers
                 // scans again from the start, because closing a workbook renumbers the collection.
                 while (oExcelApp.Workbooks.Count > 1)
                 {
+                    iWorkbookCount = oExcelApp.Workbooks.Count;
                     // Workbooks is a COM collection, so its indexes run from 1 to Count.
                     for (int i = 1; i <= oExcelApp.Workbooks.Count; ++i)
                     {
@@ -239,7 +240,7 @@ namespace NorvoNor.Helpers
                         }
                     }
 
-                    // The count is compared with the count taken before the first pass. If that
+                    // The count is compared with the count taken before this pass. If that
                     // pass closed nothing, for example when every other workbook has unsaved
                     // changes, the loop stops here instead of repeating.
                     if (iWorkbookCount == oExcelApp.Workbooks.Count)

@@ -255,6 +255,10 @@ namespace NorvoNor.Helpers
                                 NorvoNorCF.Get.CloseDocument(oTempWorkbook, true);
                                 NorvoNorCF.Get.ActivateDocument(oWorkbook);
                             }
+                            else
+                            {
+                                return;
+                            }
                             ProgressScope.UpdateSummary(Properties.Resources.Progress_Summary_Report_Upload_Uploading);
                             IRestResponse oResponse = DocumentAPI.UploadDocumentFile(sSelectedItemId, sChangeId, sDocName, RepositoryBrowserDlg.GetRepositoryTypeEx(RepositoryBrowserDlg.RepositoryType.DocumentUpload));
 

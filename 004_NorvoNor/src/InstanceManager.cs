@@ -14,9 +14,15 @@ namespace NorvoNor
         public static T GetUniqInstance<T>()
         {
             Type objType = typeof(T);
-            if (m_InstanceDict.ContainsKey(objType))
+            bool found;
+            dynamic existing;
+            lock (instanceCreatorLock)
             {
-                return m_InstanceDict[objType];
+                found = m_InstanceDict.TryGetValue(objType, out existing);
+            }
+            if (found)
+            {
+                return existing;
             }
             else
             {
@@ -27,8 +33,8 @@ namespace NorvoNor
                         dynamic newObj = Activator.CreateInstance<T>();
                         m_InstanceDict.Add(objType, newObj);
                     }
+                    return m_InstanceDict[objType];
                 }
-                return m_InstanceDict[objType];
             }
         }
 

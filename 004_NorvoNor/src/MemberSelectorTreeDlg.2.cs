@@ -63,9 +63,19 @@ namespace NorvoNor
             m_iCheckNode = 0;
             m_oCheckNodesDisableTreeUpdates = null;
 
-            CheckNodesUpdateStatus();
+            try
+            {
+                CheckNodesUpdateStatus();
 
-            await CheckNodesEx(selectedNode, eCheckMode);
+                await CheckNodesEx(selectedNode, eCheckMode);
+            }
+            catch (Exception ex)
+            {
+                if (!m_bStopCheckNodes)
+                {
+                    UserNotification.ShowMessage(ex);
+                }
+            }
         }
 
         /// <summary>
@@ -108,6 +118,7 @@ namespace NorvoNor
                         // its completed path and fills selectedNode.Nodes before the loop below
                         // reads them.
                         await Task.WhenAll(new List<Task> { m_oMembersCache.GetChildren(tempSearch).Task }.ToArray());
+                        List<TreeNode> listRecurse = new List<TreeNode>();
                         // Tree changes must run on the UI thread.
                         InvokeEx(() =>
                         {
@@ -137,10 +148,14 @@ namespace NorvoNor
                                 // descend through every level.
                                 if (eCheckMode == CheckNodeModes.CheckAllChildren || eCheckMode == CheckNodeModes.CheckLeaves)
                                 {
-                                    CheckNodesEx(childNode, eCheckMode);
+                                    listRecurse.Add(childNode);
                                 }
                             }
                         });
+                        foreach (TreeNode oRecurseNode in listRecurse)
+                        {
+                            await CheckNodesEx(oRecurseNode, eCheckMode);
+                        }
                         break;
 
                     case CheckNodeModes.UncheckAllChildren:

@@ -481,13 +481,16 @@ namespace NorvoNor
                 else
                 {
                     m_arSearchResults = null;
+                    AsyncState<List<SearchMembersResult>> oSearchTask = null;
+                    List<SearchMembersResult> arSearchResults = null;
                     if (m_eSubVarDisplay == SubVarDisplay.Members || m_eSubVarDisplay == SubVarDisplay.MembersAndSubVars)
                     {
-                        m_taskAsyncSearch = MemberSelectionApi.SearchMembersAsync(m_sModel, m_sDimension, "", sRoot, m_sDisplayOption, sSearch, false, m_sFilterHierarchy);
+                        oSearchTask = MemberSelectionApi.SearchMembersAsync(m_sModel, m_sDimension, "", sRoot, m_sDisplayOption, sSearch, false, m_sFilterHierarchy);
+                        m_taskAsyncSearch = oSearchTask;
                         // Shows the searching text while the request runs.
                         SetSearchControlsState();
 
-                        m_arSearchResults = await m_taskAsyncSearch.Task;
+                        arSearchResults = await oSearchTask.Task;
                     }
 
                     if (this.IsDisposed)
@@ -498,17 +501,21 @@ namespace NorvoNor
                     try
                     {
                         // A later search or a close sets Cancelled, and this result is then
-                        // dropped. The task is cleared either way so the stats stop showing
-                        // searching.
-                        if (NeonExtensions.NotNull(m_taskAsyncSearch) && m_taskAsyncSearch.Cancelled)
+                        // dropped. The task is cleared either way, if it still holds this search,
+                        // so the stats stop showing searching.
+                        if (NeonExtensions.NotNull(oSearchTask) && oSearchTask.Cancelled)
                         {
                             return;
                         }
                     }
                     finally
                     {
-                        m_taskAsyncSearch = null;
+                        if (m_taskAsyncSearch == oSearchTask)
+                        {
+                            m_taskAsyncSearch = null;
+                        }
                     }
+                    m_arSearchResults = arSearchResults;
 
                     if (m_eSubVarDisplay == SubVarDisplay.MembersAndSubVars || m_eSubVarDisplay == SubVarDisplay.SubVars)
                     {

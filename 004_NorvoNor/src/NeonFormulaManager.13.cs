@@ -117,7 +117,7 @@ namespace NorvoNor
                         if(m_bCascaded)
                         {
                             // Backup cascaded settings and restore backed up (non-cascaded) settings
-                            m_arMembers = m_arNonCascadedMembers.Clone();
+                            m_arMembers = (m_arNonCascadedMembers ?? m_arMembers).Clone();
                             // The cloned members get their parent pointer set again, so every
                             // restored member refers to this manager.
                             m_arMembers.ForEach(oMember => oMember.m_oParent = m_oParent);

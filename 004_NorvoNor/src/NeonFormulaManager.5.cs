@@ -28,12 +28,14 @@ namespace NorvoNor
          }
          else if (m_sModel != oNeonFormulaObj.model)
          {
-            // With error-out set, a different model only shows the message and the formula is
-            // still processed below under the first model; otherwise both models are recorded and
-            // this formula is skipped.
+            // With error-out set, a different model shows the message and the formula is
+            // skipped; otherwise both models are recorded and this formula is skipped.
             if (bMultiModelsErrorOut)
+            {
                UserNotification.ShowMessage(NorvoNor.Properties.Resources
                                                .NeonFormulaManager_ProcessExcelCell_All_selected_Spotlight_formula_cells_must_share_the_same_model);
+               return;
+            }
             else
             {
                // Both names are added on every mismatch, so the list can hold duplicates of the

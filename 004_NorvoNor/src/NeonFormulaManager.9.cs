@@ -785,7 +785,7 @@ namespace NorvoNor
                 // The screen point is packed into LParam, with x in the low 16 bits and y in the
                 // high 16 bits. It is turned into client coordinates before being compared with
                 // the 16-pixel grip zones.
-                var p = new Point(m.LParam.ToInt32() & 0xffff, m.LParam.ToInt32() >> 16);
+                var p = new Point((short)(m.LParam.ToInt32() & 0xffff), m.LParam.ToInt32() >> 16);
                 p = this.PointToClient(p);
                 // Points above the client area report HTCAPTION (2), so dragging there moves the
                 // window the same way a title bar would.

@@ -151,7 +151,7 @@ namespace NorvoNor
                 // Comments are cleared together with the cells, so no stale report formula stays
                 // attached to a cell that is no longer used.
                 oReformattingRange.ClearComments();
-                oReformattingRange.Clear();
+                oReformattingRange.ClearContents();
             }
 
             // Subtotals run after the cells are cleared, because inserting rows first would shift
@@ -223,9 +223,12 @@ namespace NorvoNor
                             InsertCascadeSubtotalFormula(UiDataPoint.Type.CascadeSubtotalCaption, oDim.m_sName, oInsertedRows.Cells[1, oDimCell.Column], string.Format(Resources.NeonFormulaManager_Subtotal_Caption_Cell_Label, oDim.m_sName), null);
 
                             // add one subtotal cell per data column in each cascaded main data block
-                            for (int iColumn = oDim.CascadedDataRange.Column; iColumn < oDim.CascadedDataRange.Column + oDim.CascadedDataRange.Columns.Count; iColumn++)
+                            if (oDim.CascadedDataRange.NotNull())
                             {
-                                InsertCascadeSubtotalFormula(UiDataPoint.Type.CascadeSubtotal, oDim.m_sName, oInsertedRows.Cells[1, iColumn], null, new Dictionary<string, object> { { "op", "SUM" } });
+                                for (int iColumn = oDim.CascadedDataRange.Column; iColumn < oDim.CascadedDataRange.Column + oDim.CascadedDataRange.Columns.Count; iColumn++)
+                                {
+                                    InsertCascadeSubtotalFormula(UiDataPoint.Type.CascadeSubtotal, oDim.m_sName, oInsertedRows.Cells[1, iColumn], null, new Dictionary<string, object> { { "op", "SUM" } });
+                                }
                             }
 
                             // The row just inserted becomes the anchor for the next dimension, so

@@ -717,8 +717,8 @@ namespace NorvoNor
             MemberSearchRequest oMemberRequest = new MemberSearchRequest(sParentId, "");
 
             // When the reports hierarchy was loaded in one go, children come from cachedData
-            // before the cache is asked.
-            if (cachedData != null && cachedData.ContainsKey(sParentId))
+            // before the cache is asked, unless the cache is bypassed.
+            if (!bBypassCache && cachedData != null && cachedData.ContainsKey(sParentId))
             {
                 arMembers = cachedData[sParentId];
             }
@@ -1166,7 +1166,7 @@ namespace NorvoNor
 
                 bool bSelected = false;
 
-                if (!taskAsyncSelect.IsNull())
+                if (!taskAsyncSelect.IsNull() && taskAsyncSelect.Task.Status == TaskStatus.RanToCompletion)
                 {
                     var results = taskAsyncSelect.Task.Result;
                     taskAsyncSelect = null;
@@ -1265,7 +1265,7 @@ namespace NorvoNor
 
                 bool bSelected = false;
 
-                if (!taskAsyncSelect.IsNull())
+                if (!taskAsyncSelect.IsNull() && taskAsyncSelect.Task.Status == TaskStatus.RanToCompletion)
                 {
                     var results = taskAsyncSelect.Task.Result;
                     taskAsyncSelect = null;
@@ -1342,7 +1342,8 @@ namespace NorvoNor
 
                 SetSearchControlsState();
 
-                m_arSearchResults = await m_taskAsyncSearch.Task;
+                var oTaskAsyncSearch = m_taskAsyncSearch;
+                var arResults = await oTaskAsyncSearch.Task;
 
                 if (IsDisposed)
                 {
@@ -1352,16 +1353,21 @@ namespace NorvoNor
                 try
                 {
                     // A search cancelled while it was being awaited is dropped. The finally clears
-                    // the field in either case.
-                    if (!m_taskAsyncSearch.IsNull() && m_taskAsyncSearch.Cancelled)
+                    // the field if it still holds this search.
+                    if (oTaskAsyncSearch.Cancelled)
                     {
                         return;
                     }
                 }
                 finally
                 {
-                    m_taskAsyncSearch = null;
+                    if (m_taskAsyncSearch == oTaskAsyncSearch)
+                    {
+                        m_taskAsyncSearch = null;
+                    }
                 }
+
+                m_arSearchResults = arResults;
 
                 FilterSearchResults();
 
@@ -1931,7 +1937,7 @@ namespace NorvoNor
             {
                 // WM_NCHITTEST packs the screen point into lParam, with x in the low word and y in
                 // the high word.
-                Point ptLocation = new Point(m.LParam.ToInt32() & 0xFFFF, m.LParam.ToInt32() >> 16);
+                Point ptLocation = new Point(unchecked((short)(m.LParam.ToInt32() & 0xFFFF)), unchecked((short)(m.LParam.ToInt32() >> 16)));
                 ptLocation = PointToClient(ptLocation);
 
                 if (ptLocation.Y < 0)
@@ -2276,8 +2282,11 @@ namespace NorvoNor
                 return;
             }
 
-            // Expects the timer that BeginDrag created for a drag started in this tree.
-            m_oDragScrollTimer.Enabled = true;
+            // Uses the timer that BeginDrag created for a drag started in this tree.
+            if (!m_oDragScrollTimer.IsNull())
+            {
+                m_oDragScrollTimer.Enabled = true;
+            }
             NativeMethods.ImageList_DragEnter(treeRepository.Handle, e.X - treeRepository.Left, e.Y - treeRepository.Top);
 
             e.Effect = DragDropEffects.Move;
@@ -2459,7 +2468,10 @@ namespace NorvoNor
 
         private void treeRepository_DragLeave(object sender, EventArgs e)
         {
-            m_oDragScrollTimer.Enabled = false;
+            if (!m_oDragScrollTimer.IsNull())
+            {
+                m_oDragScrollTimer.Enabled = false;
+            }
             NativeMethods.ImageList_DragLeave(treeRepository.Handle);
         }
 

@@ -84,8 +84,8 @@ namespace NorvoNor
             // only needs to read once, only after a registry token reset, the state can change again
             if (m_bRegistryRead == false)
             {
-                // The flag is set before any reads, so a parse failure below (Boolean.Parse,
-                // int.Parse) is not retried on the next call.
+                // The flag is set before any reads, so a parse failure below (int.Parse) is not
+                // retried on the next call.
                 m_bRegistryRead = true;
                 // New Browser Control prerequisite - EBR needs to be enabled for Spotlight supervisor.
                 string sManageEBR = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.NewBrowserControlEnabledAtMachine);
@@ -126,9 +126,10 @@ namespace NorvoNor
                     NeonGlobals.userRole = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.LoginRole);
                     NeonGlobals.userRoleDescription = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.LoginRoleDescription);
                     NeonGlobals.userGroups = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.LoginGroups);
-                    // Boolean.Parse throws on an empty or non-boolean value, so a stored token
-                    // with no tenant-admin entry makes this call throw.
-                    NeonGlobals.userTenantAdmin = Boolean.Parse(OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.LoginTenantAdmin));
+                    // An empty or non-boolean tenant-admin entry is treated as false.
+                    bool bTenantAdmin;
+                    Boolean.TryParse(OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.LoginTenantAdmin), out bTenantAdmin);
+                    NeonGlobals.userTenantAdmin = bTenantAdmin;
                     NeonGlobals.requestAutoRetry = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.RequestAutoRetry) == "True";
                     NeonGlobals.webSession = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.LoginWebSession);
                     NeonGlobals.cookieData = OptionsPersistence.ReadOption(OptionsPersistence.OptionKeys.CookieData);

@@ -378,9 +378,9 @@ namespace NorvoNor
                 // the query string.
                 encryptedToken = WebUtility.UrlEncode(encryptedToken);
 
-                // The token is added with "?", so an appendix that already has a query string ends
-                // up with two.
-                baseUrl += "?id=" + encryptedToken;
+                // The token is added with "?", or with "&" when the appendix already has a query
+                // string.
+                baseUrl += (sURLAppendix.Contains("?") ? "&id=" : "?id=") + encryptedToken;
             }
             return baseUrl;
         }

@@ -8,6 +8,8 @@ namespace NorvoNor
 
 		private static int m_iRefCount = 0;
 
+		private static bool m_bOwnsMutex = false;
+
 		public static bool LoadSpotlightAddin()
 		{
 			Mutex mtx = null;
@@ -44,7 +46,11 @@ namespace NorvoNor
 
 			try
 			{
-				m_mutexSpotlightLoader.WaitOne(0);
+				m_bOwnsMutex = m_mutexSpotlightLoader.WaitOne(0);
+			}
+			catch (AbandonedMutexException)
+			{
+				m_bOwnsMutex = true;
 			}
 			catch
 			{
@@ -56,7 +62,11 @@ namespace NorvoNor
 		{
 			if (m_mutexSpotlightLoader.NotNull())
 			{
-				m_mutexSpotlightLoader.ReleaseMutex();
+				if (m_bOwnsMutex)
+				{
+					m_mutexSpotlightLoader.ReleaseMutex();
+					m_bOwnsMutex = false;
+				}
 				m_mutexSpotlightLoader.Dispose();
 				m_mutexSpotlightLoader = null;
 			}

@@ -135,7 +135,7 @@ namespace NorvoNor.UiApi
                             using (var sw = new StreamWriter(req.GetRequestStream()))
                             {
 
-                                var dateTimeConverter = new IsoDateTimeConverter { DateTimeFormat = "yyyy'-'MM'-'dd'T'HH':'mm':'ss.fff'Z'" };
+                                var dateTimeConverter = new IsoDateTimeConverter { DateTimeFormat = "yyyy'-'MM'-'dd'T'HH':'mm':'ss.fff'Z'", Culture = System.Globalization.CultureInfo.InvariantCulture };
                                 var jsonSerializerSettings = new JsonSerializerSettings();
                                 if (bIgnoreNullValues)
                                 {
@@ -437,7 +437,7 @@ namespace NorvoNor.UiApi
                         {
                             using (var sw = new StreamWriter(req.GetRequestStream()))
                             {
-                                var dateTimeConverter = new IsoDateTimeConverter { DateTimeFormat = "yyyy'-'MM'-'dd'T'HH':'mm':'ss.fff'Z'" };
+                                var dateTimeConverter = new IsoDateTimeConverter { DateTimeFormat = "yyyy'-'MM'-'dd'T'HH':'mm':'ss.fff'Z'", Culture = System.Globalization.CultureInfo.InvariantCulture };
                                 var jsonSerializerSettings = new JsonSerializerSettings();
                                 jsonSerializerSettings.Converters.Add(dateTimeConverter);
                                 sw.Write(JsonConvert.SerializeObject(body, jsonSerializerSettings));
@@ -445,6 +445,11 @@ namespace NorvoNor.UiApi
                         }
                     }).ContinueWith(task =>
                     {
+                        if (task.Status == TaskStatus.Faulted)
+                        {
+                            oReturnState.TCS.TrySetException(task.Exception.GetBaseException());
+                            return;
+                        }
                         req.GetResponseAsync().ContinueWith(responseTask =>
                         {
                             if (responseTask.Status == TaskStatus.Faulted)

@@ -264,7 +264,7 @@ namespace NorvoNor.UiApi
         public List<MemberFilter> filters { get; set; }
         /// <summary>
         /// This holds the filters only for cascade members while they are serialized. In memory it
-        /// is cleared again by FromNeonFormula.
+        /// is cleared again by ToNeonFormula and FromNeonFormula.
         /// </summary>
         public string filtersCompressed { get; set; }
         public List<string> sharedModels;
@@ -282,6 +282,7 @@ namespace NorvoNor.UiApi
             // even when serialization later fails.
             NeonGlobals.m_sLastFormulaModel = model;
 
+            List<MemberFilter> listFilters = filters;
             // convert filters to JSON and compress
             if (GetFormulaType() == Type.CascadeMember)
             {
@@ -293,7 +294,14 @@ namespace NorvoNor.UiApi
             // Null properties are left out of the JSON, so a nulled filters list and unset fields
             // such as sharedModels do not appear in the formula.
             settings.NullValueHandling = NullValueHandling.Ignore;
-            return JsonConvert.SerializeObject(this, bIndented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None, settings);
+            string sFormula = JsonConvert.SerializeObject(this, bIndented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None, settings);
+            // restore the in-memory filters
+            if (GetFormulaType() == Type.CascadeMember)
+            {
+                filters = listFilters;
+                filtersCompressed = null;
+            }
+            return sFormula;
         }
         /// <summary>
         /// Parses formula JSON back into a data point.

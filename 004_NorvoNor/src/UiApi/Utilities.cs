@@ -159,6 +159,11 @@ namespace NorvoNor.UiApi
 
                     var result = JsonConvert.DeserializeObject<IEnumerable<string>>(response.Content, converter);
 
+                    if (result == null)
+                    {
+                        throw new ApiError(response.StatusDescription);
+                    }
+
                     // Thrown inside the try, but ApiError is not a JsonException, so the catch
                     // below does not swallow it.
                     throw new ApiError(response.StatusDescription, result.ToList());

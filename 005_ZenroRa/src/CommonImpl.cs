@@ -397,9 +397,10 @@ namespace ZenroRa
         string INorvoNor.GetFormulaUnformattedValue(dynamic oCell)
         {
             Range oRange = oCell as Range;
-            // Value2 is read without date or currency conversion. The cast to string fails at
-            // runtime if the cell holds a number.
-            return oRange.Value2; 
+            // Value2 is read without date or currency conversion. A number is returned as its
+            // text.
+            object oValue = oRange.Value2;
+            return oValue == null ? null : oValue.ToString(); 
         }
 
         void INorvoNor.SetFormulaUnformattedValue(dynamic oCell, string sValue)

@@ -269,8 +269,8 @@ namespace ZenroRa
                 //Data point detected in Cell
                 UiDataPoint oDataPoint = UiDataPoint.FromNeonFormula(sNeonJson);
 
-                // A declaration that fails to parse is not checked for null here before its type
-                // is read.
+                // A declaration that fails to parse is skipped before its type is read.
+                if (oDataPoint.IsNull()) continue;
                 if (eDataPointType != UiDataPoint.Type.Any && eDataPointType != oDataPoint.GetFormulaType())
                 {
                     continue;

@@ -79,7 +79,14 @@ namespace ZenroRa
 
             if (dlg.ShowDialog() == DialogResult.OK)
             {
-                OnRestoreFileSelected(dlg.FileName);
+                try
+                {
+                    OnRestoreFileSelected(dlg.FileName);
+                }
+                catch (Exception exc)
+                {
+                    UserNotification.ShowMessage(exc);
+                }
             }
         }
 

@@ -91,6 +91,12 @@ namespace ZenroRa
                 if (m_oMemberSelector == null) m_oMemberSelector = new MemberSelectorDlg();
 
                 m_oMemberSelector.ResetData(true);
+                if (m_oMemberSelector.m_oLastDropdownEnum == null || m_oMemberSelector.m_oLastDropdownRange == null)
+                {
+                    m_oMemberSelector.Dispose();
+                    m_oMemberSelector = null;
+                    return;
+                }
                 m_oMemberSelector.PositionAndSize();
                 if (m_oMemberSelector!= null)
                 {
@@ -291,7 +297,7 @@ namespace ZenroRa
                 // Hit test: report caption, resize edges and the size grip corner
                 case 132:
                     // Get pos of mouse
-                    Point ptScreen = new Point(m.LParam.ToInt32() & 0xFFFF, m.LParam.ToInt32() >> 16);
+                    Point ptScreen = new Point(unchecked((short)(m.LParam.ToInt32() & 0xFFFF)), unchecked((short)(m.LParam.ToInt32() >> 16)));
                     // LParam carries screen x in the low word and y in the high word.
                     Point ptCurrent = PointToClient(ptScreen);
 
@@ -350,6 +356,7 @@ namespace ZenroRa
         public static bool AutoRefresh(ExcelRangeObject oDropdownRange, string sCommandID)
         {
             if( !NeonExtensions.IsNull(oDropdownRange) &&
+                (!NeonExtensions.IsNull(oDropdownRange.m_mapSupplementalInfo)) &&
                 (oDropdownRange.m_mapSupplementalInfo.ContainsKey("autoRefresh")) && 
                 (!string.IsNullOrWhiteSpace((string)oDropdownRange.m_mapSupplementalInfo["autoRefresh"])))
             {

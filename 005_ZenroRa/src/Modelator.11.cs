@@ -38,9 +38,9 @@ namespace ZenroRa
             // used range ends above the start row the loop body never runs.
             for (int row = rowStart; row <= rowEnd; row++)
             {
-                // Value2 is cast to string here, so a numeric cell in column 4 or 8 throws instead
-                // of being skipped.
-                string currentSheetName = currentSheet.Cells[row, 4].Value2;
+                // Value2 is converted to text here, so a numeric cell in column 4 or 8 is matched
+                // by its digits.
+                string currentSheetName = Convert.ToString((object)currentSheet.Cells[row, 4].Value2);
                 Worksheet currentSheetObj = getWorksheetByName(Globals.ThisAddIn.Application.ActiveWorkbook, currentSheetName);
                 // A link is added only when the cell names a sheet that exists in the active
                 // workbook; blank cells and unknown names are left without one.
@@ -50,7 +50,7 @@ namespace ZenroRa
                     // resolve, for example 'Test Data'!A1 rather than Test Data!A1.
                     currentSheet.Hyperlinks.Add(currentSheet.Cells[row, 4], "", SubAddress: $"'{currentSheetName}'!A1");
                 }
-                string referenceSheetName = currentSheet.Cells[row, 8].Value2;
+                string referenceSheetName = Convert.ToString((object)currentSheet.Cells[row, 8].Value2);
                 Worksheet referenceSheetObj = getWorksheetByName(Globals.ThisAddIn.Application.ActiveWorkbook, referenceSheetName);
                 if (!string.IsNullOrWhiteSpace(referenceSheetName) && referenceSheetObj != null)
                 {

@@ -28,13 +28,13 @@ namespace ZenroRa
             testCaseWorkbook = Globals.ThisAddIn.Application.ActiveWorkbook;
             testCaseWorksheet = getWorksheetByName(testCaseWorkbook, TESTCASE_NAME);
 
-            // This flag also gates credential loading. Only the literal text FALSE in any letter
-            // case turns it off, so a blank or missing cell leaves it on.
-            bool createEvaluationResultWorkbook = testCaseWorksheet != null && !"FALSE".Equals(testCaseWorksheet.Cells[12, 2].Value2, StringComparison.InvariantCultureIgnoreCase);
+            // This flag also gates credential loading. Only FALSE, as text in any letter case or
+            // as a boolean, turns it off, so a blank or missing cell leaves it on.
+            bool createEvaluationResultWorkbook = testCaseWorksheet != null && !"FALSE".Equals(Convert.ToString((object)testCaseWorksheet.Cells[12, 2].Value2), StringComparison.InvariantCultureIgnoreCase);
 
             // The fallback is -1 when the test sheet is missing or the cell does not parse as an
             // integer.
-            if (testCaseWorksheet == null || !int.TryParse(testCaseWorksheet.Cells[13, 2].Value2, out compareDoublePrecision))
+            if (testCaseWorksheet == null || !int.TryParse(Convert.ToString((object)testCaseWorksheet.Cells[13, 2].Value2), out compareDoublePrecision))
             {
                 compareDoublePrecision = -1;// default to -1
             }
@@ -133,6 +133,7 @@ namespace ZenroRa
             if (testCaseWorksheet == null)
             {
                 UserNotification.ShowMessage("Cannot find Worksheet: Test");
+                Globals.ThisAddIn.Application.ScreenUpdating = true;
                 return;
 
             }

@@ -45,8 +45,8 @@ namespace ZenroRa
             int lastRow = sheetRange.Rows[sheetRange.Rows.Count].Row;            
             // Cells[10, 2] and Cells[11, 2] are relative to the used range, so they shift if the
             // range does not start at A1.
-            string startRow = !string.IsNullOrWhiteSpace(sheetRange.Cells[10, 2].Value2) ? sheetRange.Cells[10, 2].Value2 : "";
-            string endRow = !string.IsNullOrWhiteSpace(sheetRange.Cells[11, 2].Value2) ? sheetRange.Cells[11, 2].Value2 : "";
+            string startRow = Convert.ToString((object)sheetRange.Cells[10, 2].Value2) ?? "";
+            string endRow = Convert.ToString((object)sheetRange.Cells[11, 2].Value2) ?? "";
             // The override applies only when both bounds are present and parse as integers; one
             // valid bound alone is ignored.
             if (!string.IsNullOrWhiteSpace(startRow) && !string.IsNullOrWhiteSpace(endRow)&& int.TryParse(startRow,out var firstRowverify)&& int.TryParse(endRow, out var lastRowverify))
@@ -62,11 +62,11 @@ namespace ZenroRa
                     name = !string.IsNullOrWhiteSpace(testSheet.Cells[j, 1].Value2) ? testSheet.Cells[j, 1].Value2 : "",
                     task = !string.IsNullOrWhiteSpace(testSheet.Cells[j, 2].Value2) ? testSheet.Cells[j, 2].Value2 : "",
                     subTask = !string.IsNullOrWhiteSpace(testSheet.Cells[j, 3].Value2) ? testSheet.Cells[j, 3].Value2 : "",
-                    requestSheet = !string.IsNullOrWhiteSpace(testSheet.Cells[j, 4].Value2) ? testSheet.Cells[j, 4].Value2 : "",
+                    requestSheet = Convert.ToString((object)testSheet.Cells[j, 4].Value2),
                     objectModel = !string.IsNullOrWhiteSpace(testSheet.Cells[j, 5].Value2) ? testSheet.Cells[j, 5].Value2 : "",
                     objectName = !string.IsNullOrWhiteSpace(testSheet.Cells[j, 6].Value2) ? testSheet.Cells[j, 6].Value2 : "",
                     action = !string.IsNullOrWhiteSpace(testSheet.Cells[j, 7].Value2) ? testSheet.Cells[j, 7].Value2 : "",
-                    responseSheet = !string.IsNullOrWhiteSpace(testSheet.Cells[j, 8].Value2) ? testSheet.Cells[j, 8].Value2 : "",
+                    responseSheet = Convert.ToString((object)testSheet.Cells[j, 8].Value2),
                     assert = !string.IsNullOrWhiteSpace(testSheet.Cells[j, 9].Value2) ? testSheet.Cells[j, 9].Value2 : "",
                     result = "",
                     info = "",

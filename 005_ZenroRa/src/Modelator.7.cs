@@ -68,7 +68,7 @@ namespace ZenroRa
             // Connection details go in column B, rows 6 to 9, alongside the counts in column E.
             worksheet.Cells[6, 2].Value2 = api;
             worksheet.Cells[7, 2].Value2 = username;
-            worksheet.Cells[8, 2].Value2 = password;
+            worksheet.Cells[8, 2].Value2 = "********";
             worksheet.Cells[9, 2].Value2 = application;
 
             List<string> worksheetNames = new List<string>();

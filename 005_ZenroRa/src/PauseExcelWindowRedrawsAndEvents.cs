@@ -57,7 +57,7 @@ namespace ZenroRa
                 {
                     // Saved before switching to manual so OnScopeEnd puts back the user's own
                     // mode, not always automatic.
-                    m_eExcelCalculationMode = NeonGlobals.excelApplication.Calculation;
+                    NeonExtensions.TRY_CATCH_EAT(() => { m_eExcelCalculationMode = NeonGlobals.excelApplication.Calculation; });
                     NeonExtensions.TRY_CATCH_EAT(() => { NeonGlobals.excelApplication.Calculation = Microsoft.Office.Interop.Excel.XlCalculation.xlCalculationManual; });
                 }
             }

@@ -179,7 +179,7 @@ namespace ZenroRa.RangeProcessor
                             // A new table's floating rows begin one row past the furthest end
                             // reached by the previous table, so tables stacked vertically do not
                             // overlap when earlier ones have grown.
-                            floatingRowStartingRow = floatingRowEndingRow + 1;
+                            floatingRowStartingRow = floatingRowEndingRow != -1 ? floatingRowEndingRow + 1 : rangeObject.StartRow;
                             rangeStartingRow = floatingRowStartingRow;
                         }
                     }

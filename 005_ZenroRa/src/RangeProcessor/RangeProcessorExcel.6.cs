@@ -54,13 +54,13 @@ namespace ZenroRa.RangeProcessor
                     string endIndex = getCellLabel(sr + rowCount - 1, sc + ColumnCount - 1);
                     if (rowCount == -1)
                     {
-                        // Reads one column of 10000 rows from sr. For example sr=1 gives rows 1 to
-                        // 10000, and the next chunk starts at row 10001.
-                        endIndex = getCellLabel(sr + 10000 - 1, sc);
+                        // Reads 10000 rows from sr across the requested columns. For example sr=1
+                        // gives rows 1 to 10000, and the next chunk starts at row 10001.
+                        endIndex = getCellLabel(sr + 10000 - 1, sc + Math.Max(ColumnCount, 1) - 1);
                     }
                     else if (ColumnCount == -1)
                     {
-                        endIndex = getCellLabel(sr, sc + 10000 - 1);
+                        endIndex = getCellLabel(sr + Math.Max(rowCount, 1) - 1, sc + 10000 - 1);
                     }
 
                     Excel.Range oCells = excelSheet.Range[startIndex, endIndex];

@@ -264,13 +264,13 @@ namespace ZenroRa.RangeProcessor
                     // ColumnWidth and RowHeight come back as DBNull when the cells in the range
                     // differ in size; the defaults are used then.
                     if (!ReferenceEquals(rangeChart.ColumnWidth, DBNull.Value))
-                        defaultColWidth = (float)rangeChart.ColumnWidth;
+                        defaultColWidth = (float)(double)rangeChart.ColumnWidth;
                     // Columns are about 5.5 points per width unit, so one column of 18 units gives
                     // (int)(1 * 18 * 5.5) = 99 points.
                     width = (int)(rangeChart.Columns.Count * defaultColWidth * 5.5);// the approximate number of points per column
                     float defaultRowHeight = 15.0f;
                     if (!ReferenceEquals(rangeChart.RowHeight, DBNull.Value))
-                        defaultRowHeight = (float)rangeChart.RowHeight;
+                        defaultRowHeight = (float)(double)rangeChart.RowHeight;
                     // With the 15 point default, a range of 10 rows gives a height of 150 points.
                     height = (int)(rangeChart.Rows.Count * defaultRowHeight);
                 }

@@ -86,9 +86,9 @@ namespace ZenroRa.RangeProcessor
                 // without attribute dimensions.
                 var mapDimensionsResolver = new NeonFormulaManager.DistinctDimensionMembersMap(null);
                 mapDimensionsResolver.FillAllDimensionsWithDefaults(model.m_sName, string.Empty, NorvoNor.UiApi.UiDataPoint.Type.DataPoint, null, NeonFormulaManager.DistinctDimensionMembersMap.AttributesUsage.ExcludeAttributes);
-                // Dictionary.Add throws ArgumentException on a duplicate key. Two connections
-                // mapped to the same model name would fail here before any sheet is converted.
-                mapModelDimensionsResolver.Add(model.m_sName, mapDimensionsResolver);
+                // Two connections may map to the same model name; they share one resolver entry,
+                // which holds the same defaults either way.
+                mapModelDimensionsResolver[model.m_sName] = mapDimensionsResolver;
             }
 
             return mapModelDimensionsResolver;

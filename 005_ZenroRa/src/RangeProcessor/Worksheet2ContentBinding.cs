@@ -351,7 +351,7 @@ namespace ZenroRa.RangeProcessor
             for ( ; ; )
             {
                 string sTry = ComposeSheetName( sName, sAppendixFormat, iVal );
-                if ( CheckSheetName( oSheet.Parent, sTry ) )
+                if ( CheckSheetName( oSheet.Parent, sTry, oSheet.Name ) )
                 {
                     oSheet.Name = sTry;
                     return;
@@ -375,12 +375,13 @@ namespace ZenroRa.RangeProcessor
             return sSheetName.Substring( 0, iMaxLenght ) + sAppendix;
         }
         /// <summary>
-        /// Only worksheets are compared; other sheet kinds cast to null and never match.
+        /// Only worksheets are compared; other sheet kinds cast to null and never match. Names
+        /// are compared ignoring case, as Excel does; the sheet being renamed does not count.
         /// </summary>
-        private static bool CheckSheetName( Excel.Workbook oBook, string sName )
+        private static bool CheckSheetName( Excel.Workbook oBook, string sName, string sOwnName )
         {
             foreach ( var oItem in oBook.Sheets )
-                if ( ( oItem as Excel.Worksheet )?.Name == sName )
+                if ( ( oItem as Excel.Worksheet )?.Name != sOwnName && string.Equals( ( oItem as Excel.Worksheet )?.Name, sName, StringComparison.OrdinalIgnoreCase ) )
                     return false;
 
             return true;

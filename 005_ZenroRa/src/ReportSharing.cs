@@ -84,7 +84,15 @@ namespace ZenroRa
                          {
                              // Formula replacement runs on the copy and is saved by Close(true);
                              // the source workbook keeps its live formulas.
-                             UiApi.NeonFormulaDataStorage.ReplaceEBRWithValues(tempFileWb);
+                             try
+                             {
+                                 UiApi.NeonFormulaDataStorage.ReplaceEBRWithValues(tempFileWb);
+                             }
+                             catch
+                             {
+                                 tempFileWb.Close(false);
+                                 throw;
+                             }
                              // The copy is closed before File.Copy so the file is no longer held
                              // open by Excel; the third argument overwrites an existing target.
                              tempFileWb.Close(true);
@@ -92,6 +100,12 @@ namespace ZenroRa
                              File.Copy(strTempFile, targetFile, true);
                              // cpoy temp file to final file, and open it for user's future usage
 
+                             // Excel cannot hold two workbooks with the same name, so the copy is
+                             // only opened when its name differs from the active workbook.
+                             if (string.Equals(Path.GetFileName(targetFile), activewb.Name, StringComparison.OrdinalIgnoreCase))
+                             {
+                                 return;
+                             }
                              var outFileWb = NeonGlobals.excelApplication.Workbooks.Open(targetFile);
                              if (NeonExtensions.NotNull(outFileWb))
                              {

@@ -196,9 +196,8 @@ namespace ZenroRa
         public static void RefreshViewDesign(RefreshDesignViewModes eRefreshMode, bool bGetOutOfPropertiesMode)
         {
             // Read before leaving properties mode or clearing anything, since ClearViewDesignSheet
-            // nulls the analysis state; this also dereferences currentView ahead of the null check
-            // below.
-            bool bEsmMode = NeonGlobals.currentView.IsEsmView();
+            // nulls the analysis state; with no current view this is simply false.
+            bool bEsmMode = !NeonGlobals.currentView.IsNull() && NeonGlobals.currentView.IsEsmView();
 
             if (bGetOutOfPropertiesMode)
             {

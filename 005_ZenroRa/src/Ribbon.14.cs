@@ -159,7 +159,7 @@ namespace ZenroRa
 			// This is the result when no worksheet can be found, including when the active sheet
 			// is not a Worksheet, such as a chart sheet.
 			Ribbon.NeonSheetIDs neonSheetID = Ribbon.NeonSheetIDs.SheetIdChartExcelSheet;
-			if (oSheet.IsNull())
+			if (oSheet.IsNull() && !IsActiveWorkbookNull())
 			{
 				oSheet = NeonGlobals.excelApplication.ActiveWorkbook.ActiveSheet as Worksheet;
 			}

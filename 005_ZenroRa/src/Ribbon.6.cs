@@ -754,6 +754,7 @@ namespace ZenroRa
                             if (!IsValidExcelSession4SaveWithoutRefresh())
                             {
                                 UserNotification.ShowMessage(Properties.Resources.No_Data_Writeback_Without_Refresh_First);
+                                return;
                             }
 
                             Excel.Worksheet sheet = (Excel.Worksheet)NeonGlobals.excelApplication.ActiveWorkbook.ActiveSheet;

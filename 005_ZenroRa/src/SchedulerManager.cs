@@ -348,7 +348,7 @@ namespace ZenroRa
         public static string FormatDateTimeAsUTCString( DateTime oDateTime )
         {
             // Control Chars [ \ " ' % ]
-            return oDateTime.ToString( @"yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'" );
+            return oDateTime.ToString( @"yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'", System.Globalization.CultureInfo.InvariantCulture );
         }
 
         private class FrequencyOption

@@ -452,7 +452,10 @@ namespace ZenroRa
                         {
                             string currJsonVal = JsonConvert.SerializeObject(currVal);
                             string prevJsonVal = JsonConvert.SerializeObject(prevVal);
-                            return (currJsonVal != prevJsonVal);
+                            if (currJsonVal != prevJsonVal)
+                            {
+                                return true;
+                            }
                         }
                     }
                 }           

@@ -602,7 +602,8 @@ namespace ZenroRa.UI.Comments
 		{
 			if (m.Msg == 132) // WM_NCHITTEST
 			{
-				Point pos = new Point(m.LParam.ToInt32() & 0xffff, m.LParam.ToInt32() >> 16);
+				int nLParam = unchecked((int)m.LParam.ToInt64());
+				Point pos = new Point(unchecked((short)(nLParam & 0xffff)), unchecked((short)(nLParam >> 16)));
 				pos = PointToClient(pos);
 				if (pos.X >= ClientSize.Width - cGrip && pos.Y >= ClientSize.Height - cGrip)
 				{

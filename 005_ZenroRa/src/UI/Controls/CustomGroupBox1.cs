@@ -34,7 +34,7 @@ namespace ZenroRa.UI.Controls
             Size tSize = TextRenderer.MeasureText(this.Text, this.Font);
 
             //create the rectangle that describes the entire client area - we'll use this to paint our custom border and text
-            Rectangle borderRectangle = e.ClipRectangle;
+            Rectangle borderRectangle = this.ClientRectangle;
 
             //adjust for the text height by moving the border down...
             borderRectangle.Y += tSize.Height / 2;

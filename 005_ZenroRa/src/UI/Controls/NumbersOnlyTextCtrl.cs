@@ -70,9 +70,24 @@ namespace ZenroRa.UI.Controls
                 return;
 
             // A zero value leaves the text untouched, so an empty box keeps showing the cue banner
-            // instead of "0".
+            // instead of "0"; only text left from an earlier non-zero value is cleared.
             if (Value == 0)
+            {
+                decimal dShown;
+                if (decimal.TryParse(Text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out dShown) && dShown != 0)
+                {
+                    try
+                    {
+                        m_bIngnoreTextChanged = true;
+                        Text = "";
+                    }
+                    finally
+                    {
+                        m_bIngnoreTextChanged = false;
+                    }
+                }
                 return;
+            }
 
             base.UpdateEditText();
             try

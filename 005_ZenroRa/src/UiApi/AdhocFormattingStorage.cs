@@ -228,6 +228,7 @@ namespace ZenroRa.UiApi {
       }
 
       Remove();
+      m_eRetentionMode = eRetentionMode;
       if(eRetentionMode != AdhocFormatting.RetentionModes.Disabled) {
         Init(NeonGlobals.excelApplication.ActiveSheet, eRetentionMode);
       }

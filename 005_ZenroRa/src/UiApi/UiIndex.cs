@@ -35,8 +35,16 @@ namespace ZenroRa.UiApi
 			}
 
 			// Anything that is not a CellLocation falls back to reference equality. GetHashCode is
-			// not overridden to match.
+			// overridden to match.
 			return base.Equals(obj);
+		}
+
+		public override int GetHashCode()
+		{
+			unchecked
+			{
+				return (m_iRow * 397) ^ m_iCol;
+			}
 		}
 
 		public int Row

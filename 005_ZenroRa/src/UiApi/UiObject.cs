@@ -79,7 +79,7 @@ namespace ZenroRa.UiApi
 			NeonGlobals.m_sLastFormulaModel = model;
 			// For cascade members the filter list is stored zipped and the plain list is cleared,
 			// so this call changes the object; FromNeonFormula reverses it.
-			if (GetFormulaType() == Type.CascadeMember)
+			if (GetFormulaType() == Type.CascadeMember && filters != null)
 			{
 				filtersCompressed = NorvoNor.StringCompression.Zip(JsonConvert.SerializeObject(filters));
 				filters = null;

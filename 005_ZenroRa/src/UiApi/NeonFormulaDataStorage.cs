@@ -150,8 +150,12 @@ namespace ZenroRa.UiApi
       //get saved comments from the sheet
       public Dictionary<string, object> GetComments()
       {
-        // Throws when properties is null. Callers reach this only for entries that came from the
-        // server, which appear to carry properties.
+        // Returns an empty map when properties is null, for example for entries that are not in
+        // the cache or that the server sent without properties.
+        if (properties.IsNull())
+        {
+          return new Dictionary<string, object>();
+        }
         return ((JObject)properties.GetOption<JObject>("commentsInfo", new JObject())).ToObject<Dictionary<string, object>>();
       }
       //----------------------------------------------------------------------------

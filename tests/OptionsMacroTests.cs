@@ -86,6 +86,12 @@ namespace Tests
 				string sResult = File.ReadAllText(Path.Combine(sFolder, "passed.json"));
 				Assert.Contains("\"passedTestCases\": \"1\"", sResult);
 				Assert.Contains("\"result\": \"SUCCESS\"", sResult);
+
+				// Typed into Excel, FALSE is a boolean and the rows and precision are numbers.
+				new Dictionary<string, object> { { "B10", 24.0 }, { "B11", 24.0 }, { "B12", false }, { "B13", 3.0 } }.ToList().ForEach(kv => oTest.Range[kv.Key].Value2 = kv.Value);
+				oCases.Activate();
+				oModelator.RunTestCases(Path.Combine(sFolder, "typed.xlsx"), Path.Combine(sFolder, "failed.xlsx"));
+				Assert.Contains("\"passedTestCases\": \"1\"", File.ReadAllText(Path.Combine(sFolder, "typed.json")));
 			}
 			finally
 			{

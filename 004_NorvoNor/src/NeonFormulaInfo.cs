@@ -149,7 +149,7 @@ namespace NorvoNor
                 DetectBackgroundPOV(arNeonFormulas, ref oBPOVI);
             }
 
-            // CD-721161 - Except in the scoreboard and Data Explorer grid scenario, we don't want to pull the
+            // Except in the scoreboard and Data Explorer grid scenario, we don't want to pull the
             // members from the UiDataPoint schema (used by EnumerateCellAddresses) because we don't support
             // partial members. Rather, we update/delete members based on the select cells alone. For example,
             // if someone makes a selection which would have added 100-999 to CostCenter but instead chose to

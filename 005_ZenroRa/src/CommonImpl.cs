@@ -327,7 +327,6 @@ namespace ZenroRa
                 // other types: value updated only if there is no Excel formula here
                 if (!oRange.HasFormula)
                 {                    
-                    // Fixing issue 3 in SWDV-460                    
                     newValue = Properties.Resources.NeonFormulaManager_btnOK_Click_UPDATED;
                 }
             }
@@ -411,7 +410,7 @@ namespace ZenroRa
 
         bool INorvoNor.MetadataManager_IsUpdateDisabled()
         {
-            // For Task 11535 Python: Performance: Python Report Design: Opening spreadsheet with Neon content
+            // In Excel-formula mode, Update stays disabled unless the user has EBR design access
             if (Ribbon.IsNeonExcelFormulasMode() && NorvoNor.NeonGlobals.IsExcelFormulaBasedReportingEnabled() != NorvoNor.NeonGlobals.EBRAccess.Design)
                 return true;
 
@@ -446,7 +445,7 @@ namespace ZenroRa
                 if (oSheetContent.IsNull())
                     return false;
 
-                // JIRA SWDV-7796: Feature 5261 - Additional changes for EBR & Classic EBR - Substitution Variables
+                // Substitution variables for EBR and classic EBR
                 // For snapshots, do not perform run but pick up the stored data
                 if (!oSheetContent.GetReportingContent().IsSnapshot() && 
                     NeonGlobals.reportExcelRanges.NotNull() && NeonGlobals.reportExcelRanges.m_Options.NotNull() && NeonGlobals.reportExcelRanges.m_Options.ContainsKey(SubVarRun.GetOptionsKey()))
@@ -506,7 +505,7 @@ namespace ZenroRa
                 //* Therefore, we would need to read the old value cached on this cell, normalize it, update it
                 //* with the new selection value (created from the dialog box) and store it in the old cell to be 
                 //* persisted again at the time of refresh so it is saved along with other metadata values.
-                // JIRA SWDV-7796: Feature 5261 - Additional changes for EBR & Classic EBR - Substitution Variables
+                // Substitution variables for EBR and classic EBR
                 UiApiNeonFormulasData oNeonFormulasData = UiApiNeonFormulasData.GetDataStorage(NeonGlobals.excelApplication.ActiveSheet as Worksheet);
                 oNeonFormulasData.m_mapOptions[SubVarRun.GetOptionsKey()] = JArray.FromObject(oSubVars);
                 // The updated options are written back to the sheet's storage so they persist with

@@ -220,7 +220,6 @@ namespace ZenroRa
                 // analysis is loaded.
                 if (bEsmMode)
                 {
-                    // Adhoc Design, Step 10
                     NeonGlobals.viewPropertiesDesignObject = UiApi.ESMViewApi.GetViewDesign(
                         NeonGlobals.serverUrl,
                         NeonGlobals.authToken,
@@ -231,7 +230,6 @@ namespace ZenroRa
                 }
                 else
                 {
-                    // Adhoc Design, Step 10
                     NeonGlobals.viewPropertiesDesignObject = UiApi.AdhocAnalysisApi.GetViewDesign(
                         NeonGlobals.serverUrl,
                         NeonGlobals.authToken,
@@ -269,7 +267,6 @@ namespace ZenroRa
                 // carry over to the new view.
                 if (bEsmMode)
                 {
-                    // Adhoc Design, Step 10
                     NeonGlobals.analysisObject = UiApi.ESMViewApi.GetViewDesign(
                         NeonGlobals.serverUrl,
                         NeonGlobals.authToken,
@@ -280,7 +277,6 @@ namespace ZenroRa
                 }
                 else
                 {
-                    // Adhoc Design, Step 10
                     NeonGlobals.analysisObject = UiApi.AdhocAnalysisApi.GetViewDesign(
                         NeonGlobals.serverUrl,
                         NeonGlobals.authToken,

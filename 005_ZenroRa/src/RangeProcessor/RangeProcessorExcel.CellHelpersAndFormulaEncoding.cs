@@ -298,7 +298,7 @@ namespace ZenroRa.RangeProcessor
                     }
                     Range excelRange = excelSheet.Rectangle2Range((oMultiSelectDropDown.GetRectangle()));
                     // The leading apostrophe stores the value as text, even when it is empty.
-                    excelRange.Value2 = "'" + cellValue; //Issue 3063 - workaround for cell getting cleared on click that doesn't reset colors
+                    excelRange.Value2 = "'" + cellValue; //workaround for cell getting cleared on click that doesn't reset colors
                 }
             });
         }
@@ -347,7 +347,7 @@ namespace ZenroRa.RangeProcessor
                     break;
                 case NorvoNor.UiApi.UiDataPoint.Type.DataPoint:
                 case NorvoNor.UiApi.UiDataPoint.Type.CascadeMember:
-                    // Issue 1316, will still keep using NeonDataFormulaID as its doc ID for option 
+                    // Will still keep using NeonDataFormulaID as its doc ID for option 
                     // XL_RANGE_COMMENT_OPTION_EXCEL_DATA_VALIDATION_DEFAULT.
                     SetCellDropdown(oRange, DisplayMemberDialog.m_sNeonDataFormulaID);
                     break;

@@ -365,7 +365,7 @@ namespace ZenroRa.ReportDesignApi
             return response;
         }
         /* 
-         * API - SPOT-35909 - Predict: GetPredictSignals (UI control help indicator and flags)
+         * API - Predict: GetPredictSignals (UI control help indicator and flags)
          * POST http://application-url/api/ui/predict/getSignals
          * Input Data: { "userSettings": "{userSettings:userSettings}" ,"params":{"{SELECTED_DROPDOWNS}":{"name":"reportName"},"{POV}":pov}, "showChartDataPOV" : true, "showSubVariablesPOV":false }
          * Output: {"{signal}":100,"{resultTypeControlLabel}":"Exceptions","{exceptionCount}":78,"{timelyReviewCount}":0,"{verifiedCount}":9}
@@ -382,7 +382,7 @@ namespace ZenroRa.ReportDesignApi
             UiObject response = ApiHelper.Execute<UiObject>(applicationUrl + "/api/ui/predict/getSignals", "POST", authToken, reportObject);
             return response;
         }
-        /* API - SPOT-35910- Predict: GetPredictSignalContext (Show / navigate signals popup)
+        /* API - Predict: GetPredictSignalContext (Show / navigate signals popup)
          * POST http://application-url/api/ui/predict/getSignalContext
          * Input Data: { "userSettings": "{userSettings:userSettings}" ,"params":{"{SELECTED_DROPDOWNS}":{"name":"reportName" },"{POV}":pov,
          * "{SELECTED_CELL}": gridCell}, "showSubVariablesPOV":false, "mode":"{mode: navigate/show}","userSettings":"{userSettings...}", showChartDataPOV: true}

@@ -356,7 +356,6 @@ namespace ZenroRa.UiApi
         NeonFormulasData oFormulasData = GetDataStorage(oSheet);
         if (oFormulasData.NotNull())
         {
-          //RAMP 22738
           oFormulasData.Clear();
           oFormulasData.SaveToSheet(oSheet);
         }
@@ -475,7 +474,7 @@ namespace ZenroRa.UiApi
         AddLoadedData( oData );
       }
       //----------------------------------------------------------------------------
-      internal static void ClearLoadedData() //RAMP-10788 BUG: After running a Substitution Variable in the substitutions Variables Dialog Box,
+      internal static void ClearLoadedData() // After running a Substitution Variable in the substitutions Variables Dialog Box,
                                              // any changes made to the mapping layout in the template tab and refreshed from the EBR caused the data to be missing. 
       { m_mapLoadedData.Clear(); }
       //----------------------------------------------------------------------------

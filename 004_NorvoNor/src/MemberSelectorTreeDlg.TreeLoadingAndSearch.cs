@@ -1024,7 +1024,8 @@ namespace NorvoNor
         /// Multi-select passes every checked member except the variables root to
         /// m_fnOnMembersSelected. Single-select returns early, leaving the picker open, when no
         /// usable node is selected. Otherwise it calls the callbacks, giving the Alt one the
-        /// display code when there is one. Both paths then close with true.
+        /// display code when there is one. Both paths then close with true; a multi-select with no
+        /// member or too many stops before that, as its message throws.
         /// </summary>
         private void OnSelectMember()
         {

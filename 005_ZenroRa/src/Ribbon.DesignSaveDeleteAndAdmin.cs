@@ -93,8 +93,8 @@ namespace ZenroRa
         {
             string sReportName = sNewName;
             string sSaveAsReportName = "";
-            // ValidateName only shows a message; it never throws or returns a result, so an empty
-            // or duplicate name still goes on to be saved below.
+            // ValidateName shows a message and throws on an empty or duplicate name, so the save
+            // stops there.
             ValidateName(sReportName, NeonGlobals.currentReports);
             ReportObject oReport = NeonGlobals.currentReport;
             // For an existing report the save keeps its current name and passes the entered name
@@ -260,7 +260,7 @@ namespace ZenroRa
         {
             string sViewName = sNewName;
             string sSaveAsViewName = "";
-            // As with reports, validation only warns and the save goes on regardless.
+            // As with reports, an empty or duplicate name stops the save.
             ValidateName(sViewName, NeonGlobals.currentViews);
             ReportObject oView = NeonGlobals.currentView;
             if (oView == null)

@@ -37,7 +37,7 @@ namespace NorvoNor.Helpers
                 Logger.Log(ex, LogLevel.Error);
             }
             
-            // A missing add-in is reported, yet GetSpotlightObject is still called with null.
+            // A missing add-in is reported; the message throws, so GetSpotlightObject is not reached.
             if (oSpotLightAddin == null) 
             {
                 UserNotification.ShowMessage(string.Format(Resources.FindSpotlightObject_AddinNotAvailable, sSpotlightAddinName), null, true);

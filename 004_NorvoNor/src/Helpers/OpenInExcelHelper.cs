@@ -31,7 +31,7 @@ namespace NorvoNor.Helpers
                 Logger.Log(ex, LogLevel.Error);
             }
 
-            // Any count other than one formula shows a message; execution still goes on below.
+            // Any count other than one formula shows a message, which throws and stops here.
             if (xFormulas.IsNull() || xFormulas.Count != 1)
             {
                 UserNotification.ShowMessage(Resources.OpenInExcel_SelectFormulaCell, null, true);

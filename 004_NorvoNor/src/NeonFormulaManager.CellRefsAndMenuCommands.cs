@@ -222,7 +222,7 @@ namespace NorvoNor
             using (new DisableUIEvents())
             {
                 m_listMembers.CurrentCell                                   = m_oSelectedRow.Cells[m_iNewValueColumnIndex];
-                m_listMembers.Columns[(int)m_iNewValueColumnIndex].ReadOnly = false;
+                m_listMembers.Columns[m_iNewValueColumnIndex].ReadOnly = false;
 
                 // The current new value starts the edit only when it is already a cell reference.
                 // Otherwise the edit starts empty.

@@ -629,7 +629,7 @@ namespace ZenroRa
 
         void INorvoNor.OnRepoItemRenamed(NorvoNor.UiApi.UiObject uiObject, string sRenamedItemArtifactId)
         {
-            var oSheetContent = Ribbon.GetNeonSheetContent() as WorksheetContent;
+            var oSheetContent = Ribbon.GetNeonSheetContent();
             // A refreshed model is only reloaded when the active sheet is the model calculation
             // sheet whose source id matches the renamed item.
             if (oSheetContent.NotNull())

@@ -96,7 +96,7 @@ namespace ZenroRa
                 if (_XLApplicationInstance != null)
                     return _XLApplicationInstance;
 
-                return (Excel.Application)Globals.ThisAddIn.Application;
+                return Globals.ThisAddIn.Application;
             }
         }
 

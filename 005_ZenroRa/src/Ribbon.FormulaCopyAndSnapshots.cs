@@ -52,7 +52,7 @@ namespace ZenroRa
             // Every saved cascade name must match "Cascade" followed by digits, for example
             // "Cascade12". The first key that does not match stops the check, and the user is
             // told.
-            foreach (var cascadeName in (((Dictionary<string, Object>)NorvoNorCF.Get.saveCascadeRangeValues)))
+            foreach (var cascadeName in NorvoNorCF.Get.saveCascadeRangeValues)
             {
                 string p = @"^Cascade\d+$";
                 if (!Regex.IsMatch(cascadeName.Key, p))

@@ -101,7 +101,7 @@ namespace ZenroRa
                     }
 
                     RangeProcessorUi.ExcelRangesToUiRanges(NeonGlobals.viewPredictSignalContextObject, NeonGlobals.predictSignalContextExcelRange);
-                    NeonGlobals.viewPredictSignalContextObject = ReportDesignMethodApi.GetPredictSignalContext(NeonGlobals.serverUrl, NeonGlobals.authToken, gridCell, NeonGlobals.currentReport.id, NeonGlobals.currentReport.name, (UiObject)NeonGlobals.viewPredictSignalContextObject);
+                    NeonGlobals.viewPredictSignalContextObject = ReportDesignMethodApi.GetPredictSignalContext(NeonGlobals.serverUrl, NeonGlobals.authToken, gridCell, NeonGlobals.currentReport.id, NeonGlobals.currentReport.name, NeonGlobals.viewPredictSignalContextObject);
 
                     // setExcelRange fills its out parameter from the object the server returned,
                     // replacing the range set that was built from the report before the request.
@@ -181,7 +181,7 @@ namespace ZenroRa
                         predictSignalInfoObject.AddOption("signalSelectedLines", false);
                     }
                     
-                    NeonGlobals.reportObject = ReportDesignMethodApi.GetPredictSignals(NeonGlobals.serverUrl, NeonGlobals.authToken, NeonGlobals.currentReport.id, NeonGlobals.currentReport.name, (UiObject)predictSignalInfoObject);
+                    NeonGlobals.reportObject = ReportDesignMethodApi.GetPredictSignals(NeonGlobals.serverUrl, NeonGlobals.authToken, NeonGlobals.currentReport.id, NeonGlobals.currentReport.name, predictSignalInfoObject);
 
                     ReportDesignProcessor.setExcelRange(out NeonGlobals.reportExcelRanges, NeonGlobals.reportObject);
 
@@ -210,7 +210,7 @@ namespace ZenroRa
                     return;
                 }
 
-                RemoveSignalsFromCells((Excel.Worksheet)excelSheet, excelRanges.Signals);
+                RemoveSignalsFromCells(excelSheet, excelRanges.Signals);
                 RemoveSignalsFromExcelRange(excelRanges);
                 RemoveSignalsFromUIObject(reportObject);
             }

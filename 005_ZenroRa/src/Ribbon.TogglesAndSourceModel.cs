@@ -126,7 +126,7 @@ namespace ZenroRa
     /// </summary>
     internal static bool IsBlankSheet(Excel.Worksheet oSheet)
     {
-      return (NeonSheetIDs) GetNeonSheetId(oSheet) == NeonSheetIDs.SheetIdRegularExcel &&
+      return GetNeonSheetId(oSheet) == NeonSheetIDs.SheetIdRegularExcel &&
               GetNeonSheetContentType(oSheet) == WorksheetContentTypes.NoNeonContent;
     }
 
@@ -154,7 +154,7 @@ namespace ZenroRa
       {
         // For model "Sales" and view "Q1" this gives "Sales Q1". Without view content the name
         // stays "", and that empty string is what gets passed to SetSheetName.
-        sDocumentName = string.Format((string)"{0} {1}", (object)content.GetViewContent().m_sModelName, (object)content.GetViewContent().m_sViewName); // only used for the source document's name
+        sDocumentName = string.Format("{0} {1}", (object)content.GetViewContent().m_sModelName, (object)content.GetViewContent().m_sViewName); // only used for the source document's name
       }
 
       // Add the new spotlight worksheet
@@ -186,7 +186,7 @@ namespace ZenroRa
           content.m_eType == WorksheetContentTypes.Adhoc &&
           content.GetViewContent().NotNull())
       {
-        importInfo.m_sName = string.Format((string)"{0} {1}", (object)content.GetViewContent().m_sModelName, (object)content.GetViewContent().m_sViewName); // only used for the source document's name
+        importInfo.m_sName = string.Format("{0} {1}", (object)content.GetViewContent().m_sModelName, (object)content.GetViewContent().m_sViewName); // only used for the source document's name
       }
       // The formulas come from the trimmed used range of the active sheet. RestoreAdhocContext
       // above runs first, so this reads the adhoc sheet even if the selection had moved off it.

@@ -88,7 +88,7 @@ namespace NorvoNor.Hooks
                    || wparam == NativeMethods.WindowsMessagesEnum.WM_LBUTTONDOWN)
                 {
 
-                    Point p = (Point)mouseHookStruct.pt;
+                    Point p = mouseHookStruct.pt;
                     MemberSelectorTreeDlg.OnClick(p);
                     RepositoryBrowserDlg.OnClick(p);
                     NeonFormulaManager.OnClick(p);

@@ -149,7 +149,7 @@ namespace ZenroRa.RangeProcessor
         {
             Worksheet oSheet = oSheetObj as Worksheet;
             // Non-worksheet sheets such as chart sheets come through as null and give false.
-            return oSheet != null && NeonFormulasData.IsPresent(oSheet as Worksheet);
+            return oSheet != null && NeonFormulasData.IsPresent(oSheet);
         }
 
         public static void RepairEBRFormulasAllSheets()

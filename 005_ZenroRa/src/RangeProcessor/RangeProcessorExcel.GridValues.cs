@@ -104,7 +104,7 @@ namespace ZenroRa.RangeProcessor
                                 break;
                             }
 
-                            str2 = (string)Convert2EN_US(cellValue);
+                            str2 = Convert2EN_US(cellValue);
                             // Formula text of the add-in's own formula is swapped for the computed
                             // value. Other formulas stay as text.
                             str2 = GetCellValue(bGetCellFormulas, oCells, str2, rowCountR, columnCountC);

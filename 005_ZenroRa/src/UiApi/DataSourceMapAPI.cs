@@ -32,7 +32,7 @@ namespace ZenroRa.UiApi
             models.Add(sModel);
             globalParam.name = sName;
             globalParam.@params = new Dictionary<String, Object>();
-            ((Dictionary<String, Object>)globalParam.@params).Add("models", models);            
+            globalParam.@params.Add("models", models);            
             var uiObject = ApiHelper.Execute<UiObject>(applicationUrl + "/api/dataSourceMap/ui/open", "POST", authToken, globalParam);
             return uiObject;
         }

@@ -28,7 +28,7 @@ namespace ZenroRa.UiApi
             requestObject.name = reportName;
             requestObject.type = "EsmView";
             requestObject.@params = new Dictionary<String, Object>();
-            ((Dictionary<String, Object>)requestObject.@params).Add("models", models);
+            requestObject.@params.Add("models", models);
             var uiObject = Execute<UiObject>(applicationUrl + "/api/ui/esmView/open", "POST", authToken, requestObject);
             return uiObject;
         }

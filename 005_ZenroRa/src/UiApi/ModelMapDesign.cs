@@ -41,7 +41,7 @@ namespace ZenroRa.UiApi
             // Params is declared more loosely than a dictionary, so it is cast back to add the
             // models entry.
             reportObject.@params = new Dictionary<string, object>();
-            ((Dictionary<string, object>)reportObject.@params).Add("models", models);
+            reportObject.@params.Add("models", models);
             return ApiHelper.Execute<UiObject>(applicationUrl + @"/api/ui/modelMap/open", "POST", authToken, reportObject);
         }
     }

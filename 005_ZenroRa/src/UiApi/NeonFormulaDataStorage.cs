@@ -156,7 +156,7 @@ namespace ZenroRa.UiApi
         {
           return new Dictionary<string, object>();
         }
-        return ((JObject)properties.GetOption<JObject>("commentsInfo", new JObject())).ToObject<Dictionary<string, object>>();
+        return properties.GetOption<JObject>("commentsInfo", new JObject()).ToObject<Dictionary<string, object>>();
       }
       //----------------------------------------------------------------------------
       //sets saved comments to sheet

@@ -184,9 +184,9 @@ namespace ZenroRa.UI.CTP
 
         private void UpdateProgress()
         {
-            // The cast truncates, so 66.7 shows as 66. ProgressBar throws if Value falls outside 0
-            // to 100.
-            m_progressTasks.Value = (int)m_oTasks.GetPercentageComplete();
+            // The percentage is a whole number, so 66.7 shows as 66. ProgressBar throws if Value
+            // falls outside 0 to 100.
+            m_progressTasks.Value = m_oTasks.GetPercentageComplete();
         }
 
         private void m_treeTasks_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)

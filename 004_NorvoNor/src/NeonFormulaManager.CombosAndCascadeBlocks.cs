@@ -425,11 +425,11 @@ namespace NorvoNor
             // The selection is exactly a stored block, so that block's name and address are shown.
             if (m_cascadeRangeValues.Values.Contains(selectedBlockRange))
             {
-                checkIfCascadeRangeIsEixsting(oRange);
+                checkIfCascadeRangeIsExisting(oRange);
             }
             else if (string.IsNullOrEmpty(checkIfIntersects(oRange.get_Address(), "")))
             {
-                int iMaxNoOfCasacdes = 0;
+                int iMaxNoOfCascades = 0;
                 foreach (string cascadeName in m_cascadeRangeValues.Keys)
                 {
                    int iNoOfCascades;
@@ -438,10 +438,10 @@ namespace NorvoNor
                      // with no numbered names the default is Cascade1.
                      if (int.TryParse(cascadeName.Substring(7), out iNoOfCascades))
                      {
-                         iMaxNoOfCasacdes = Math.Max(iMaxNoOfCasacdes, iNoOfCascades);
+                         iMaxNoOfCascades = Math.Max(iMaxNoOfCascades, iNoOfCascades);
                      }
                 }
-                string sAutoCascadeName = string.Format("Cascade{0}", iMaxNoOfCasacdes + 1);
+                string sAutoCascadeName = string.Format("Cascade{0}", iMaxNoOfCascades + 1);
                 m_comboCascadeNames.Items.Clear();
                 m_comboCascadeNames.Items.AddRange(m_cascadeRangeValues.Keys.ToArray<string>());
                 if (!m_comboCascadeNames.Items.Contains(sAutoCascadeName))
@@ -508,7 +508,7 @@ namespace NorvoNor
             }
         }
 
-        private void checkIfCascadeRangeIsEixsting(Excel.Range oRange)
+        private void checkIfCascadeRangeIsExisting(Excel.Range oRange)
         {
             string selectedBlockRange = convert_A1toRC(oRange);
 

@@ -67,12 +67,12 @@ namespace ZenroRa
                     {
                         StringBuilder sb = new StringBuilder();
                         byte[] b = new byte[1024];
-                        UTF8Encoding temp = new UTF8Encoding(true);
+                        UTF8Encoding oEncoding = new UTF8Encoding(true);
                         int bytesRead;
 
                         while ((bytesRead = fs.Read(b, 0, b.Length)) > 0)
                         {
-                            sb.Append(temp.GetString(b, 0, bytesRead));
+                            sb.Append(oEncoding.GetString(b, 0, bytesRead));
                         }
 
                         credentialData = sb.ToString();
@@ -82,26 +82,26 @@ namespace ZenroRa
                     {
                         // Each field is copied only when present, so an absent key leaves the null
                         // set at the start of the run.
-                        dynamic temp = JsonConvert.DeserializeObject(credentialData);
+                        dynamic oCredentials = JsonConvert.DeserializeObject(credentialData);
 
-                        if (temp.api != null)
+                        if (oCredentials.api != null)
                         {
-                            api = temp.api;
+                            api = oCredentials.api;
                         }
 
-                        if (temp.username != null)
+                        if (oCredentials.username != null)
                         {
-                            username = temp.username;
+                            username = oCredentials.username;
                         }
 
-                        if (temp.password != null)
+                        if (oCredentials.password != null)
                         {
-                            password = temp.password;
+                            password = oCredentials.password;
                         }
 
-                        if (temp.application != null)
+                        if (oCredentials.application != null)
                         {
-                            application = temp.application;
+                            application = oCredentials.application;
                         }
                     }
                 }

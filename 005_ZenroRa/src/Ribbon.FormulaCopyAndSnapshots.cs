@@ -503,12 +503,12 @@ namespace ZenroRa
 
                         // The POV layout comes from the server's report metadata rather than the
                         // local ranges. The local ranges are sent along with the request.
-                        UiObject oServerReportMeatadata = ReportDesignApi.ReportDesignMethodApi.GetReportMetadata(
+                        UiObject oServerReportMetadata = ReportDesignApi.ReportDesignMethodApi.GetReportMetadata(
                             oReportContent.m_sReportId,
                             oReportContent.m_sReportName,
                             oReportContent.m_oUIRanges);
 
-                        ReportDesignApi.ReportDesignProcessor.setExcelRange(out rgs, oServerReportMeatadata);
+                        ReportDesignApi.ReportDesignProcessor.setExcelRange(out rgs, oServerReportMetadata);
 
                         foreach (ExcelRangeObject comment in rgs.Comments)
                         {

@@ -118,10 +118,10 @@ namespace ZenroRa
         // Refreshes list of Views on Ribbon
         public static void RefreshViews(bool bTry2RetainCurrentViewSelection, bool bDesignReportMode)
         {
-            string sPreviuosViewId = "";
+            string sPreviousViewId = "";
             // The previous view id is read before currentViews is cleared, because the lookup
             // below needs it after the list is replaced.
-            if (!NeonGlobals.currentView.IsNull()) sPreviuosViewId = NeonGlobals.currentView!.id;
+            if (!NeonGlobals.currentView.IsNull()) sPreviousViewId = NeonGlobals.currentView!.id;
 
             NeonGlobals.currentViews = null;
             NeonGlobals.currentViewIndex = 0;
@@ -136,7 +136,7 @@ namespace ZenroRa
                     bool bFoundPrevious = false;
                     // The id lookup runs only when retention is asked for; otherwise, or if the id
                     // is gone, the view named "Default" is tried.
-                    if (bTry2RetainCurrentViewSelection) bFoundPrevious = FindView(sPreviuosViewId, true);
+                    if (bTry2RetainCurrentViewSelection) bFoundPrevious = FindView(sPreviousViewId, true);
                     if (!bTry2RetainCurrentViewSelection || !bFoundPrevious)
                     {
                         FindView("Default", false);
@@ -239,7 +239,7 @@ namespace ZenroRa
                     // Reading Sheets.Count touches the cached COM workbook; if the workbook was
                     // closed or the reference went stale, the call throws and the reference is
                     // dropped.
-                    var hack = m_oNeonWorkbook.Sheets.Count;
+                    _ = m_oNeonWorkbook.Sheets.Count;
                 }
                 catch (Exception e)
                 {

@@ -369,11 +369,11 @@ namespace ZenroRa.RangeProcessor
                 int tempEndRow = current.StartRow + current.RowCount;
                 if (current.StartColumn == col && tempEndRow == row)
                 {
-                    List<string> fOjbectsSep = current.Values;
+                    List<string> fObjectsSep = current.Values;
 
-                    fOjbectsSep.Add(fVal);
+                    fObjectsSep.Add(fVal);
 
-                    current.Values = fOjbectsSep;
+                    current.Values = fObjectsSep;
                     current.RowCount++;
                     bIsFirst = false;
                     // Stops at the first adjacent range, so a formula extends at most one existing

@@ -223,7 +223,7 @@ namespace ZenroRa.RangeProcessor
             List<string> rowHeightKey = new List<string>();
             List<List<Boolean>> rowHeightMap = new List<List<Boolean>>();
 
-            List<string> horiztonalAlignKey = new List<string>();
+            List<string> horizontalAlignKey = new List<string>();
             List<List<Boolean>> horizontalAlignMap = new List<List<Boolean>>();
 
             Range EachCell;
@@ -486,15 +486,15 @@ namespace ZenroRa.RangeProcessor
                 {
                     if (iHorizontalAlign == FORMATCELL_ALIGN_RIGHT)
                     {
-                        setRowFormat(horiztonalAlignKey, horizontalAlignMap, "right", i);
+                        setRowFormat(horizontalAlignKey, horizontalAlignMap, "right", i);
                     }
                     else if (iHorizontalAlign == FORMATCELL_ALIGN_CENTER)
                     {
-                        setRowFormat(horiztonalAlignKey, horizontalAlignMap, "center", i);
+                        setRowFormat(horizontalAlignKey, horizontalAlignMap, "center", i);
                     }
                     else
                     {
-                        setRowFormat(horiztonalAlignKey, horizontalAlignMap, "left", i);
+                        setRowFormat(horizontalAlignKey, horizontalAlignMap, "left", i);
                     }
                 }
                 else if (horizontalAlignMap.Count > 0)
@@ -583,10 +583,10 @@ namespace ZenroRa.RangeProcessor
                 formatValue.Add(rowHeightKey[i]);
                 formatMap.Add(rowHeightMap[i]);
             }
-            for (int i = 0; i < horiztonalAlignKey.Count; i++)
+            for (int i = 0; i < horizontalAlignKey.Count; i++)
             {
                 formatKey.Add(FORMATCELL_ALIGN_VALUE);
-                formatValue.Add(horiztonalAlignKey[i]);
+                formatValue.Add(horizontalAlignKey[i]);
                 formatMap.Add(horizontalAlignMap[i]);
             }
             #endregion SaveResults

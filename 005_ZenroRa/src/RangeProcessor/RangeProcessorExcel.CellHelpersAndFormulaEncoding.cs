@@ -17,7 +17,7 @@ namespace ZenroRa.RangeProcessor
         {
             // Turn off autofit if sheet contains NEON POV/Data formula since original column width is already properly set by NEON
 
-            bool bAutoFitOpitmizationDisabled = false;
+            bool bAutoFitOptimizationDisabled = false;
             ExcelRanges excelRanges = null;
             // Operator precedence groups this as RunAdhocView, or DesignAdhocView outside design
             // properties mode.
@@ -67,7 +67,7 @@ namespace ZenroRa.RangeProcessor
             // menu-based choices.
             if (NeonExtensions.NotNull(excelRanges) && excelRanges.m_Options.ContainsKey("disableAutofit"))
             {
-                bAutoFitOpitmizationDisabled = (bool) excelRanges.m_Options["disableAutofit"];
+                bAutoFitOptimizationDisabled = (bool) excelRanges.m_Options["disableAutofit"];
             }
 
             // Autofit runs only when both menu selections are non-empty and no excluded mode or
@@ -76,7 +76,7 @@ namespace ZenroRa.RangeProcessor
                 NeonGlobals.currentSubMenuSelection != null && NeonGlobals.currentSubMenuSelection != "" &&
                 !bIsAdhocViewDesignMode && !bIsAdhocModelingMode && !bIsAdhocFormulaMode && !bIsFormattedReportMode &&
                 !bIsFormattedReportDesignMode && !bAnyNeonFormulaOnSheet &&
-                !bAutoFitOpitmizationDisabled)
+                !bAutoFitOptimizationDisabled)
             {
                 NeonGlobals.excelApplication.ActiveSheet.UsedRange.EntireColumn.AutoFit();
             }

@@ -366,13 +366,13 @@ namespace ZenroRa.RangeProcessor
             // Characters Excel forbids in sheet names become underscores.
             sSheetName = Regex.Replace( sSheetName, @"[':\\/?*[\]]", "_" );
             string sAppendix = iIteration > 0 ? string.Format( sAppendixFormat, iIteration.ToString() ) : "";
-            int iMaxLenght = sSheetName.Length;
+            int iMaxLength = sSheetName.Length;
             // Excel caps sheet names at 31 characters, so the base is cut to leave room for the
             // suffix. Example: a 40 character name with suffix " (2)" keeps 27 characters plus 4
             // for the suffix, 31 in all. Iteration 0 adds no suffix.
-            if ( iMaxLenght + sAppendix.Length > 31 )
-                iMaxLenght = 31 - sAppendix.Length;
-            return sSheetName.Substring( 0, iMaxLenght ) + sAppendix;
+            if ( iMaxLength + sAppendix.Length > 31 )
+                iMaxLength = 31 - sAppendix.Length;
+            return sSheetName.Substring( 0, iMaxLength ) + sAppendix;
         }
         /// <summary>
         /// Only worksheets are compared; other sheet kinds cast to null and never match. Names

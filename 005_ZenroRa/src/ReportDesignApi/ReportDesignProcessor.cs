@@ -371,7 +371,7 @@ namespace ZenroRa.ReportDesignApi
 
 			// decimal_place and numeric_format are required and throw when missing;
 			// numeric_format_type is optional.
-			int numDecisas = Convert.ToInt32(reportObjectRange.maps["decimal_place"]);
+			int iDecimalPlaces = Convert.ToInt32(reportObjectRange.maps["decimal_place"]);
 			string sNumberFormat = reportObjectRange.maps["numeric_format"].ToString();
 			string sNumericFormatType = "";
 			if (reportObjectRange.maps.ContainsKey("numeric_format_type"))
@@ -379,7 +379,7 @@ namespace ZenroRa.ReportDesignApi
 				sNumericFormatType = reportObjectRange.maps["numeric_format_type"].ToString();
 			}
 			string numberFormat = "format='" + sNumberFormat + "'" +
-				" decimals='" + numDecisas.ToString() + "'";
+				" decimals='" + iDecimalPlaces.ToString() + "'";
 
 			ExcelFormatDecoder.DecodeHAFormat(
 				numberFormat,

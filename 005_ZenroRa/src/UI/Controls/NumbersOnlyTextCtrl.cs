@@ -12,7 +12,7 @@ namespace ZenroRa.UI.Controls
     /// </summary>
     class NumbersOnlyTextCtrl : NumericUpDown
     {
-        bool m_bIngnoreTextChanged = false;          // Ignore the WM_SETTEXT and WM_TEXTCHANGED messages.
+        bool m_bIgnoreTextChanged = false;          // Ignore the WM_SETTEXT and WM_TEXTCHANGED messages.
 
         string m_sCueBanner = "";
 
@@ -66,7 +66,7 @@ namespace ZenroRa.UI.Controls
         protected override void UpdateEditText()
         {
             // Ignore the WM_SETTEXT and WM_TEXTCHANGED messages. 
-            if (m_bIngnoreTextChanged)
+            if (m_bIgnoreTextChanged)
                 return;
 
             // A zero value leaves the text untouched, so an empty box keeps showing the cue banner
@@ -78,12 +78,12 @@ namespace ZenroRa.UI.Controls
                 {
                     try
                     {
-                        m_bIngnoreTextChanged = true;
+                        m_bIgnoreTextChanged = true;
                         Text = "";
                     }
                     finally
                     {
-                        m_bIngnoreTextChanged = false;
+                        m_bIgnoreTextChanged = false;
                     }
                 }
                 return;
@@ -96,7 +96,7 @@ namespace ZenroRa.UI.Controls
                 {
                     // Setting Text below calls back into this method. The flag stops that second
                     // pass, and finally clears it even if formatting throws.
-                    m_bIngnoreTextChanged = true;
+                    m_bIgnoreTextChanged = true;
                     // "#," adds group separators, and the trailing '#' digits drop trailing zeros.
                     // For example, 1234567.50 shows as "1,234,567.5" under en-US.
                     Text = Value.ToString("#,#." + new string('#', DecimalPlaces), System.Globalization.CultureInfo.CurrentCulture);
@@ -104,7 +104,7 @@ namespace ZenroRa.UI.Controls
             }
             finally
             {
-                m_bIngnoreTextChanged = false;
+                m_bIgnoreTextChanged = false;
             }
         }
 

@@ -760,9 +760,9 @@ namespace NorvoNor
         {
             if (m_bOpenAsDropdown)
             {
-                Rectangle c = new Rectangle(this.ClientSize.Width - 16,
-                                            this.ClientSize.Height - 16,
-                                            16, 16);
+                Rectangle c = new Rectangle(this.ClientSize.Width - cGrip,
+                                            this.ClientSize.Height - cGrip,
+                                            cGrip, cGrip);
                 ControlPaint.DrawSizeGrip(e.Graphics, this.BackColor, c);
 
                 Rectangle rcRsize = new Rectangle(0, 0, this.ClientSize.Width, 0);
@@ -798,21 +798,21 @@ namespace NorvoNor
                 // grip drawn in the Paint handler, so it has to be tested before the plain right
                 // and bottom edges. With a 300x200 client area, the point (290, 190) lands here
                 // rather than on either edge.
-                if (p.X >= this.ClientSize.Width - 16 && p.Y >= this.ClientSize.Height - 16)
+                if (p.X >= this.ClientSize.Width - cGrip && p.Y >= this.ClientSize.Height - cGrip)
                 {
                     m.Result = (IntPtr)17;
                     return;
                 }
                 // The rightmost 16-pixel strip reports HTRIGHT (11), which gives a horizontal-only
                 // resize.
-                if (p.X >= this.ClientSize.Width - 16)
+                if (p.X >= this.ClientSize.Width - cGrip)
                 {
                     m.Result = (IntPtr)11;
                     return;
                 }
                 // The bottom 16-pixel strip reports HTBOTTOM (15), which gives a vertical-only
                 // resize.
-                if (p.Y >= this.ClientSize.Height - 16)
+                if (p.Y >= this.ClientSize.Height - cGrip)
                 {
                     m.Result = (IntPtr)15;
                     return;

@@ -1690,11 +1690,11 @@ namespace NorvoNor
                     buttonOpen.SetBounds(rcClient.Width - ciMargin - rcOpen.Width, rcClient.Height - ciMargin - rcOpen.Height, rcOpen.Width, rcOpen.Height);
 
                     Rectangle rcSearch = textSearch.Bounds;
-                    int cyTree = rcSearch.Bottom + 6;
+                    int cyTree = rcSearch.Bottom + ciControlSpacing;
                     // The tree takes whatever height remains between the search box and the Open
                     // button. With a client height of 400 and the search box ending at 30, that is
                     // 400 - 36 - 10 - 23 - 6 = 325.
-                    treeRepository.SetBounds(ciMargin, cyTree, cxWidth, rcClient.Height - cyTree - ciMargin - rcOpen.Height - 6);
+                    treeRepository.SetBounds(ciMargin, cyTree, cxWidth, rcClient.Height - cyTree - ciMargin - rcOpen.Height - ciControlSpacing);
                     
                     buttonAddFolder.SetBounds(ciMargin, buttonOpen.Bounds.Top, buttonAddFolder.Width, buttonAddFolder.Height);
                     
@@ -1914,7 +1914,7 @@ namespace NorvoNor
             {
                 // The size grip is drawn in the same 16 × 16 corner that WndProc reports as the
                 // resize corner.
-                Rectangle rcGrip = new Rectangle(ClientSize.Width - 16, ClientSize.Height - 16, 16, 16);
+                Rectangle rcGrip = new Rectangle(ClientSize.Width - cGrip, ClientSize.Height - cGrip, cGrip, cGrip);
                 ControlPaint.DrawSizeGrip(e.Graphics, BackColor, rcGrip);
 
                 Rectangle rcCaption = new Rectangle(0, 0, ClientSize.Width, 0);
@@ -1947,7 +1947,7 @@ namespace NorvoNor
                     m.Result = new System.IntPtr(2);
                     return;
                 }
-                else if (ptLocation.X >= ClientSize.Width - 16 && ptLocation.Y >= ClientSize.Height - 16)
+                else if (ptLocation.X >= ClientSize.Width - cGrip && ptLocation.Y >= ClientSize.Height - cGrip)
                 {
                     // 17 is HTBOTTOMRIGHT. The corner test must come before the edge tests, or the
                     // corner would count as the right edge only. It matches the 16 × 16 grip drawn
@@ -1955,14 +1955,14 @@ namespace NorvoNor
                     m.Result = new System.IntPtr(17);
                     return;
                 }
-                else if (ptLocation.X >= ClientSize.Width - 16)
+                else if (ptLocation.X >= ClientSize.Width - cGrip)
                 {
                     // 11 is HTRIGHT, so the rightmost 16 pixels resize the width of the borderless
                     // dropdown.
                     m.Result = new System.IntPtr(11);
                     return;
                 }
-                else if (ptLocation.Y >= ClientSize.Height - 16)
+                else if (ptLocation.Y >= ClientSize.Height - cGrip)
                 {
                     // 15 is HTBOTTOM, so the bottom 16 pixels resize the height.
                     m.Result = new System.IntPtr(15);

@@ -14,27 +14,14 @@ namespace NorvoNor
         public static T GetUniqInstance<T>()
         {
             Type objType = typeof(T);
-            bool found;
-            dynamic existing;
             lock (instanceCreatorLock)
             {
-                found = m_InstanceDict.TryGetValue(objType, out existing);
-            }
-            if (found)
-            {
-                return existing;
-            }
-            else
-            {
-                lock (instanceCreatorLock)
+                if (!m_InstanceDict.ContainsKey(objType))
                 {
-                    if (!m_InstanceDict.ContainsKey(objType))
-                    {
-                        dynamic newObj = Activator.CreateInstance<T>();
-                        m_InstanceDict.Add(objType, newObj);
-                    }
-                    return m_InstanceDict[objType];
+                    dynamic newObj = Activator.CreateInstance<T>();
+                    m_InstanceDict.Add(objType, newObj);
                 }
+                return m_InstanceDict[objType];
             }
         }
 

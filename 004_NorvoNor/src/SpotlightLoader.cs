@@ -8,7 +8,7 @@ namespace NorvoNor
 
 		private static int m_iRefCount = 0;
 
-		private static bool m_bOwnsMutex = false;
+		private static bool m_bMutexOwned = false;
 
 		public static bool LoadSpotlightAddin()
 		{
@@ -46,11 +46,11 @@ namespace NorvoNor
 
 			try
 			{
-				m_bOwnsMutex = m_mutexSpotlightLoader.WaitOne(0);
+				m_bMutexOwned = m_mutexSpotlightLoader.WaitOne(0);
 			}
 			catch (AbandonedMutexException)
 			{
-				m_bOwnsMutex = true;
+				m_bMutexOwned = true;
 			}
 			catch
 			{
@@ -62,10 +62,10 @@ namespace NorvoNor
 		{
 			if (m_mutexSpotlightLoader.NotNull())
 			{
-				if (m_bOwnsMutex)
+				if (m_bMutexOwned)
 				{
 					m_mutexSpotlightLoader.ReleaseMutex();
-					m_bOwnsMutex = false;
+					m_bMutexOwned = false;
 				}
 				m_mutexSpotlightLoader.Dispose();
 				m_mutexSpotlightLoader = null;

@@ -398,8 +398,7 @@ namespace ZenroRa
             Range oRange = oCell as Range;
             // Value2 is read without date or currency conversion. A number is returned as its
             // text.
-            object oValue = oRange.Value2;
-            return oValue == null ? null : oValue.ToString(); 
+            return ((object)oRange.Value2)?.ToString(); 
         }
 
         void INorvoNor.SetFormulaUnformattedValue(dynamic oCell, string sValue)

@@ -45,8 +45,8 @@ namespace ZenroRa
             int lastRow = sheetRange.Rows[sheetRange.Rows.Count].Row;            
             // Cells[10, 2] and Cells[11, 2] are relative to the used range, so they shift if the
             // range does not start at A1.
-            string startRow = Convert.ToString((object)sheetRange.Cells[10, 2].Value2) ?? "";
-            string endRow = Convert.ToString((object)sheetRange.Cells[11, 2].Value2) ?? "";
+            string startRow = Convert.ToString((object)sheetRange.Cells[10, 2].Value2);
+            string endRow = Convert.ToString((object)sheetRange.Cells[11, 2].Value2);
             // The override applies only when both bounds are present and parse as integers; one
             // valid bound alone is ignored.
             if (!string.IsNullOrWhiteSpace(startRow) && !string.IsNullOrWhiteSpace(endRow)&& int.TryParse(startRow,out var firstRowverify)&& int.TryParse(endRow, out var lastRowverify))

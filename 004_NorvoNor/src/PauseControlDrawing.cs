@@ -5,9 +5,9 @@ namespace NorvoNor
     {
         public PauseControlDrawing(Control oCtrl)
 		{
-			Increment_CallFromDerivedCtor();
-
 			m_oCtrl = oCtrl;
+
+			Increment_CallFromDerivedCtor();
 		}
 
         #region Overrides

@@ -26,9 +26,9 @@ namespace ZenroRa.RangeProcessor
 
                     //Compute chart position
                     ExcelRange oRange = excelSheet.UsedRange;
-                    // The chart goes three row heights below the used range. When rows in the used
-                    // range differ in height, RowHeight is null and this product throws.
-                    double topPos = oRange.RowHeight * (oRange.Rows.Count + 3);
+                    // The chart goes three row heights below the used range. The mean row height is
+                    // used, because RowHeight is null when rows in the used range differ in height.
+                    double topPos = oRange.Height / oRange.Rows.Count * (oRange.Rows.Count + 3);
                     double leftPos = oRange.Left;
                     double width = 800;
                     double height = 200;

@@ -42,6 +42,7 @@ namespace Tests
 		[Fact]
 		public void ZoomKeepOnlyAndPivotReplaceTheGrid()
 		{
+			FormulaTests.Session();	// with Excel's main window, which owns the Zoom In dropdown
 			AddinSession oSession = OpenView("Revenue by Quarter");
 
 			// the leaf cells under a data cell open on their own sheet, refresh there and Go Back returns to the grid
@@ -72,6 +73,14 @@ namespace Tests
 			oSession.Select("B3");
 			oSession.Click("PressZoomIn");
 			Assert.Equal(new object[] { "Q1", "Jan", "Feb", "Mar", "Q2" }, new[] { "B3", "C3", "D3", "E3", "F3" }.Select(oSession.Value));
+
+			// the comprehensive Zoom In dropdown zooms with what is picked in it: here the parent kept below its children
+			oSession.Select("F3");
+			NorvoNorCF.Get.ShowRibbonDropdown("ComprehensiveZoomInDropdown", new System.Drawing.Rectangle(0, 0, 80, 20));
+			Form oZoomOptions = Application.OpenForms.OfType<ZenroRa.UI.Zoom_Options.ZoomOptionsForm>().Single(f => f.Visible);
+			All(oZoomOptions).OfType<ComboBox>().Single(c => c.Name == "m_comboZoomParentRetention").SelectedIndex = 1;
+			All(oZoomOptions).OfType<Button>().Single(b => b.Name == "m_btnRun").PerformClick();
+			Assert.Equal(new object[] { "Apr", "May", "Jun", "Q2" }, new[] { "F3", "G3", "H3", "I3" }.Select(oSession.Value));
 
 			oSession.Select("A5");
 			oSession.Click("PressKeepOnly");

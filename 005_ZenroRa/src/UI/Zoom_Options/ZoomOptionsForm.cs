@@ -216,23 +216,29 @@ namespace ZenroRa.UI.Zoom_Options
 
         private void Zoom(AdhocAnalysisApi.ZoomInOptions eZoomInOption)
         {
-            HideDropdown();
-
             if (eZoomInOption == AdhocAnalysisApi.ZoomInOptions.ZoomInCustom)
             {
                 // Each combo's choice is used only while that combo is visible. Otherwise
-                // TYPE_CHILDREN, PARENT_TOP and SYMMETRIC_TRUE are sent.
+                // TYPE_CHILDREN, PARENT_TOP and SYMMETRIC_TRUE are sent. The choices are read
+                // before the popup closes, as the closed form's combos no longer hold them.
+                ZoomAttributes.Attributes eType = m_comboZoomType.Visible ? ((ComboItem)m_comboZoomType.SelectedItem).ZoomAttribute : ZoomAttributes.Attributes.TYPE_CHILDREN;
+                ZoomAttributes.Attributes eParent = m_comboZoomParentRetention.Visible ? ((ComboItem)m_comboZoomParentRetention.SelectedItem).ZoomAttribute : ZoomAttributes.Attributes.PARENT_TOP;
+                ZoomAttributes.Attributes eSymmetric = m_comboZoomSymmetric.Visible ? ((ComboItem)m_comboZoomSymmetric.SelectedItem).ZoomAttribute : ZoomAttributes.Attributes.SYMMETRIC_TRUE;
+                HideDropdown();
+
                 AdhocAnalysisApi.ZoomView(NeonGlobals.serverUrl,
                                             NeonGlobals.authToken,
                                             NeonGlobals.selectCellRow,
                                             NeonGlobals.selectCellColumn,
                                             m_bZoomIn ? ZoomAttributes.Attributes.DIRECTION_ZOOMIN : ZoomAttributes.Attributes.DIRECTION_ZOOMOUT,
-                                            m_comboZoomType.Visible ? ((ComboItem)m_comboZoomType.SelectedItem).ZoomAttribute : ZoomAttributes.Attributes.TYPE_CHILDREN,
-                                            m_comboZoomParentRetention.Visible ? ((ComboItem)m_comboZoomParentRetention.SelectedItem).ZoomAttribute : ZoomAttributes.Attributes.PARENT_TOP,
-                                            m_comboZoomSymmetric.Visible ? ((ComboItem)m_comboZoomSymmetric.SelectedItem).ZoomAttribute : ZoomAttributes.Attributes.SYMMETRIC_TRUE,
+                                            eType,
+                                            eParent,
+                                            eSymmetric,
                                             NeonGlobals.IsViewDesignerMode);
             } else
             {
+                HideDropdown();
+
                 if (m_bZoomIn)
                 {
                     AdhocAnalysisApi.ZoominView(NeonGlobals.serverUrl,

@@ -126,6 +126,7 @@ namespace Tests
 			oSession.Type("D5", 17);
 			Assert.Equal(DirtyCellColor, (int)oSession.ActiveSheet.Range["D4"].Interior.Color);
 			Assert.Equal(2, ZenroRa.NeonGlobals.analysisExcelRanges.m_arDirtyCells.Count);
+			SaveRefusedKeepsTheChanges(oSession);
 
 			using (new ErrorSuppressor())
 			{
@@ -139,6 +140,19 @@ namespace Tests
 			oSession.Click("PressRefresh");
 			Assert.Equal(365d, Number(oSession, "D4"));
 			Assert.Equal(17d, Number(oSession, "D5"));
+
+			// an ESM view keeps its changes through a refused save too, and saves them after
+			oSession.Click("AdhocAnalysis", true);
+			oSession.Click("SelectModel", "", oSession.Ribbon.GetItemCount(new AddinSession.RibbonControl("SelectModel")) - 1);
+			oSession.Click("SelectReport", "", ItemIndex(oSession, "SelectReport", "Headcount by Department"));
+			oSession.Type("B5", 42);
+			SaveRefusedKeepsTheChanges(oSession);
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("PressSave");
+				Assert.Empty(ErrorSuppressor.GetErrors());
+			}
+			Assert.False(ZenroRa.NeonGlobals.m_oSheetChangedState.DataChanged);
 		}
 
 		[Fact]
@@ -190,6 +204,26 @@ namespace Tests
 		}
 
 		private static double Number(AddinSession oSession, string sAddress) => Convert.ToDouble(oSession.Value(sAddress));
+
+		/// <summary>Saves while the server refuses the request (a path it does not serve): the changes stay marked as unsaved.</summary>
+		private static void SaveRefusedKeepsTheChanges(AddinSession oSession)
+		{
+			string sServerUrl = NorvoNor.NeonGlobals.serverUrl;
+			NorvoNor.NeonGlobals.serverUrl = AddinSession.ApiUrl + "/refused";
+			try
+			{
+				using (new ErrorSuppressor())
+				{
+					oSession.Click("PressSave");
+					Assert.NotEmpty(ErrorSuppressor.GetErrors());
+				}
+			}
+			finally
+			{
+				NorvoNor.NeonGlobals.serverUrl = sServerUrl;
+			}
+			Assert.True(ZenroRa.NeonGlobals.m_oSheetChangedState.DataChanged);
+		}
 
 		/// <summary>Acts on the next modal dialog once it is up, as the user would.</summary>
 		private static void OnDialog(Action<Form> fnAct)

@@ -238,10 +238,12 @@ namespace ZenroRa.UiApi
         /// 
         public static UiObject SavedataView( string applicationUrl, string authToken, UiObject reportObject )
         {
-            // See "RefreshAll()" for explanation
+            UiObject oSavedObject = ApiHelper.Execute<UiObject>( applicationUrl + "/api/ui/adhoc/save", "POST", authToken, reportObject );
+            // See "RefreshAll()" for explanation. The reset follows the save, as a failed save
+            // throws above and keeps the changes marked as unsaved.
             //
             NeonGlobals.m_oSheetChangedState.Reset();
-            return( ApiHelper.Execute<UiObject>( applicationUrl + "/api/ui/adhoc/save", "POST", authToken, reportObject ));
+            return( oSavedObject );
         }
 
 

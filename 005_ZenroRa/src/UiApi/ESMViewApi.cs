@@ -81,10 +81,10 @@ namespace ZenroRa.UiApi
 
 		public static UiObject SavedataView(BaseTypesString applicationUrl, BaseTypesString authToken, UiObject reportObject)
 		{
-            // The sheet-changed state is reset before the request, so it is already cleared even
-            // if the save then fails.
-            NeonGlobals.m_oSheetChangedState.Reset(false);
             var responseObject = Execute<UiObject>(applicationUrl + "/api/ui/esmView/save", "POST", authToken, reportObject);
+            // The sheet-changed state is reset once the save went through; a failed save throws
+            // above and keeps the changes marked as unsaved.
+            NeonGlobals.m_oSheetChangedState.Reset(false);
 			return responseObject;
 		}
     }

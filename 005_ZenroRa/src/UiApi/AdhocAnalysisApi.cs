@@ -877,6 +877,12 @@ namespace ZenroRa.UiApi
                         }
                     }
                 }
+                else if( !listExcludedTypes.Contains( oGrid.type ) && oGrid.startRow > iSuppressRow )
+                {
+                    // A range below the removed row moves up with the rows under it
+                    oGrid.startRow--;
+                    oGrid.endRow--;
+                }
             }
         }
 

@@ -503,12 +503,15 @@ namespace ZenroRa.RangeProcessor
             bool skipEmptyValue = (rangeObject.Type != "DYNAMIC_GRID" || NeonGlobals.currentSubMenuSelection == "RunAdhocFormula");
 
             var rangeValues = getGridValues(excelSheet, rangeObject.StartRow, rangeObject.StartColumn, rowRangeRowCount, rowRangeColumnCount, skipEmptyValue);
-            // If nothing is read, the object keeps its previous values and size.
+            // If nothing is read, the object keeps its previous values and size. A count of -1 (no
+            // row or column range read yet) keeps the grid's own count in that direction.
             if (rangeValues != null && rangeValues.Count > 0)
             {
                 rangeObject.Values = rangeValues;
-                rangeObject.RowCount = rowRangeRowCount;
-                rangeObject.ColumnCount = rowRangeColumnCount;
+                if (rowRangeRowCount != -1)
+                    rangeObject.RowCount = rowRangeRowCount;
+                if (rowRangeColumnCount != -1)
+                    rangeObject.ColumnCount = rowRangeColumnCount;
             }
         }
     }

@@ -117,6 +117,22 @@ namespace Tests
 		{
 			AddinSession oSession = OpenFormulaSheet();
 			ChangePeriodOfC5ToQ1(oSession, () => oSession.Click("PressVariables"));
+
+			// a member taken from a cell: the custom cell reference opens on the reference it has
+			string sFormula = (string)oSession.ActiveSheet.Range["C5"].Formula;
+			oSession.Type("C5", sFormula.Replace("\"&CHAR(34)&\"Q1\"&CHAR(34)&\"", "\"&CHAR(34)&\"\"&$B$3&\"\"&CHAR(34)&\""));
+			using (new ErrorSuppressor())
+			{
+				oSession.Click("PressVariables");
+				NeonFormulaManager oDlg = Forms<NeonFormulaManager>().Single();
+				WinForms.DataGridView oGrid = All(oDlg).OfType<WinForms.DataGridView>().Single();
+				oGrid.CurrentCell = oGrid.Rows.Cast<WinForms.DataGridViewRow>().First(r => Convert.ToString(r.Cells[0].Value) == "Period").Cells[0];
+				((WinForms.ToolStripMenuItem)typeof(NeonFormulaManager).GetField("m_menuItemCustomCellRef", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(oDlg)).PerformClick();
+				Assert.Equal("$B$3", oGrid.EditingControl.Text);
+				oGrid.CancelEdit();
+				Press(oDlg, "Cancel");
+			}
+			Assert.Empty(Forms<NeonFormulaManager>());
 		}
 
 		[Fact]

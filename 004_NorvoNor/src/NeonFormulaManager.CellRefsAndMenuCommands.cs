@@ -238,9 +238,10 @@ namespace NorvoNor
 
                 // Validation handler for the one-shot edit. It restores the controls disabled at
                 // the end of this method, and when the value is not validated it reopens the
-                // custom editor with the typed text. It unhooks the end-edit handler, and the
-                // end-edit handler unhooks this one, so each edit session leaves no handlers
-                // attached.
+                // custom editor with the typed text. Validation comes before the end of the edit,
+                // so it unhooks itself and the end-edit handler; an edit that ends without
+                // validating is unhooked by the end-edit handler. Each edit session thus leaves no
+                // handlers attached.
                 OnCellValidating = (sender, e) =>
                 {
                     EnableDisableSecondaryControls(true);
@@ -266,6 +267,7 @@ namespace NorvoNor
                         if (m_bValidateCellEdit == false && oSelectedMember.IsNewValueCellRef(out bValidatingNoop))
                             ShowCustomRange(m_listMembers.EditingControl.Text);
                     }
+                    m_listMembers.CellValidating -= OnCellValidating;
                     m_listMembers.CellEndEdit -= OnCellEndEdit;
                 };
 
@@ -292,9 +294,10 @@ namespace NorvoNor
                 m_listMembers.CellValidating += OnCellValidating;
 
                 m_listMembers.BeginEdit(false);
-                // The editor text is replaced by sInitialValue. A reopen from the validating
-                // handler passes the text typed so far, so it is kept.
-                m_listMembers.EditingControl.Text = sInitialValue;
+                // The editor text is replaced by sInitialValue, or by the original reference when
+                // none is given. A reopen from the validating handler passes the text typed so
+                // far, so it is kept.
+                m_listMembers.EditingControl.Text = string.IsNullOrEmpty(sInitialValue) ? sOriginalRef : sInitialValue;
                 ((TextBoxBase)m_listMembers.EditingControl).Select(m_listMembers.EditingControl.Text.Length, 0);
                 // Secondary controls are disabled only after edit mode starts. Their earlier
                 // states are recorded so the validating handler can restore them.
